@@ -1,0 +1,6 @@
+/// <summary>
+/// Exposes the dirty flag without needing the element type.
+/// </summary>
+public interface ICList {
+	bool dirty { get; }
+}

@@ -1,0 +1,30 @@
+using System;
+using Cysharp.Threading.Tasks;
+using DesignPatterns;
+using ExtensionMethods;
+using NodeCanvas.BehaviourTrees;
+using NodeCanvas.Framework;
+using ParadoxNotion;
+using ParadoxNotion.Design;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace BT.ChannelingAttack
+{
+	[Category("Actions/ChannelingAttack")]
+	public class AfterChannelAnimation : BTAction
+	{
+		public BBParameter<int> attackState;
+
+		protected override void OnUpdate()
+		{
+			// The channel clip starts from its beginning, not offset by overrun.
+			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.rnd, 0,
+				float.PositiveInfinity, null, true);
+			model.animEndTime = C_Fight.time + clipLength;
+			// Phase 3 marks that the channel clip is playing.
+			akm.attackState = attackState.value = 3;
+			EndAction(true);
+		}
+	}
+}

@@ -1,0 +1,70 @@
+using System;
+using Cysharp.Threading.Tasks;
+using DesignPatterns;
+using ExtensionMethods;
+using NodeCanvas.BehaviourTrees;
+using NodeCanvas.Framework;
+using ParadoxNotion;
+using ParadoxNotion.Design;
+using UnityEngine;
+using Pathfinding;
+using Random = UnityEngine.Random;
+
+namespace BT.Devour
+{
+	[Category("Actions/Devour")]
+	public class AfterGrabStartAnimation : BTAction<M_DevourSkill>
+	{
+		public BBParameter<int> attackState;
+
+		protected override void OnUpdate()
+		{
+			// The grab clip continues from the overrun past the previous clip's end.
+			var clipLength = view.animator.Play(akm.controller.animationNames[1], view.animator.rnd,
+				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
+			akm.AfterGrabStart();
+			// Runs after AfterGrabStart and before the end time is taken from this clip's length.
+			akm.controller.CommitCast();
+			model.animEndTime = C_Fight.time + clipLength;
+			akm.attackState = attackState.value = 2;
+			EndAction(true);
+		}
+	}
+
+	[Category("Actions/Devour")]
+	public class AfterGrabEndAnimation : BTAction
+	{
+		public BBParameter<int> attackState;
+
+		protected override void OnUpdate()
+		{
+			view.animator.Play(akm.controller.animationNames[2], view.animator.rnd,
+				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
+			// Pushes the end time one second later instead of using the clip length.
+			model.animEndTime++;
+			akm.attackState = attackState.value = 3;
+			EndAction(true);
+		}
+	}
+
+	[Category("Actions/Devour")]
+	public class OnChannel : BTAction
+	{
+		public BBParameter<int> attackState;
+
+		protected override void OnUpdate()
+		{
+			// Does nothing until the current clip's end time is reached.
+			if (C_Fight.time < model.animEndTime) return;
+			if (akm.controller.OnChanneling())
+			{
+				var clipLength = view.animator.Play(akm.controller.animationNames[3], view.animator.rnd, 0,
+					float.PositiveInfinity, null, true);
+				model.animEndTime = C_Fight.time + clipLength;
+				akm.attackState = attackState.value = 4;
+				EndAction(true);
+			}
+			else model.animEndTime++;
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using System;
+using Cysharp.Threading.Tasks;
+using DesignPatterns;
+using ExtensionMethods;
+using NodeCanvas.BehaviourTrees;
+using NodeCanvas.Framework;
+using ParadoxNotion;
+using ParadoxNotion.Design;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace BT.Mage
+{
+	[Category("Actions/Mage")]
+	public class AfterMageInAnimation : BTAction
+	{
+		public BBParameter<int> attackState;
+
+		protected override void OnUpdate()
+		{
+			// Offset by the overrun past the previous clip's end; animEndTime and attackState are
+			// left as they are.
+			view.animator.Play(akm.controller.animationNames[1], view.animator.rnd,
+				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
+			EndAction(true);
+		}
+	}
+
+	[Category("Actions/Mage")]
+	public class OnChannel : BTAction
+	{
+		public BBParameter<int> attackState;
+
+		protected override void OnUpdate()
+		{
+			// Blocks until the class skill's channeling step reports true.
+			if (!((IC_ClassSkill) akm.controller).OnChanneling()) return;
+			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.rnd, 0,
+				float.PositiveInfinity, null, true);
+			// The next step reads this end time to know when the channel clip is over.
+			model.animEndTime = C_Fight.time + clipLength;
+			akm.attackState = attackState.value = 2;
+			EndAction(true);
+		}
+	}
+}

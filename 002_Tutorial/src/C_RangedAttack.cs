@@ -1,0 +1,17 @@
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// Non-generic form over M_DefaultAttack.
+/// </summary>
+public class C_RangedAttack : C_RangedAttack<M_DefaultAttack>
+{
+	//construct
+
+	public C_RangedAttack(M_DefaultAttack model, M_Unit _unit, JObject parameters = null) : base(model, _unit, parameters)
+	{
+	}
+
+	public C_RangedAttack(M_DefaultAttack model, M_Unit _unit, bool fromSave) : base(model, _unit, fromSave)
+	{
+	}
+}

@@ -1,0 +1,55 @@
+/// <summary>
+/// Numbers are explicit, so a member keeps its integer if others are reordered. Empty = 0 is what
+/// an unset Class field holds.
+/// </summary>
+public enum Class {
+    Empty = 0,
+    Novice = 1,
+    Warrior = 2,
+    Dodger = 3,
+    Tank = 4,
+    Shooter = 5,
+    Thrower = 6,
+    Mage = 7,
+    Medic = 8,
+    Monk = 9,
+    Cultist = 10,
+    Scientist = 11,
+    Tentacle = 12,
+    SciTower = 13,
+    Enemy = 14,
+    BigGuy = 15,
+    SmallDemon = 16,
+    Zombie = 17,
+    Dalek = 18,
+    DalekA = 19,
+    DalekB = 20,
+    Necromancer = 21,
+    Plant = 22,
+    BaraStunner = 23,
+    DocOctopus = 24,
+    BladeMailer = 25,
+    FurySwiper = 26,
+    AntiHealer = 27,
+    Shocker = 28,
+    VenomFeaster = 29,
+    AoeRanger = 30,
+    MagicResistant = 31,
+    ManaBurner = 32,
+    Shielder = 33,
+    Silencer = 34,
+    ActiveStunner = 35,
+    Slower = 36,
+    RangeBlinker = 37,
+    Tamer = 38,
+    MeleeBlinker = 39,
+    ArmorReducer = 40,
+    MagicDamager = 41,
+    BatteryAssaulter = 42,
+    Cloning = 43,
+    Mancrack = 44,
+    /// <summary>
+    /// A new class takes the next number, 46, so no existing value changes.
+    /// </summary>
+    Tomato = 45
+}

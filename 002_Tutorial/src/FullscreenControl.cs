@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class FullscreenControl : CheckboxControl
+{
+    protected override void Apply(bool a)
+    {
+        // The base call first stores value and sets originalValue, so SetFullscreen reads the
+        // final state.
+        base.Apply(a);
+        if (!preview) SetFullscreen();
+    }
+
+    protected override void Discard(bool a)
+    {
+        base.Discard(a);
+        if (preview) SetFullscreen();
+    }
+
+    private void SetFullscreen()
+    {
+        // Only the switch into fullscreen is done here, at the current display resolution; leaving
+        // fullscreen changes nothing here.
+        if (value)
+        {
+            var resolution = Screen.currentResolution;
+            Screen.SetResolution(resolution.width, resolution.height, true);
+        }
+    }
+}

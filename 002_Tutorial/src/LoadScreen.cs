@@ -1,0 +1,24 @@
+using UnityEngine;
+
+using MEC;
+using System;
+
+public class LoadScreen : MonoBehaviour {
+    private void Awake() {
+        // The renderer is forced on so the screen shows on its first frame whatever its scene
+        // setting.
+        GetComponent<SpriteRenderer>().enabled = true;
+
+        Global.Root.Get<bool>(M_Root._isLoading).Subscribe(OnLoading);
+    }
+
+    private void OnLoading(bool loading) {
+        if(loading) {
+            gameObject.SetActive(true);
+        } else {
+            MECUtils.Delay(() => {
+                gameObject.SetActive(false);
+            }, 2);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using SPSTools;
+using UnityEngine;
+
+/// <summary>
+/// AS aura status.
+/// </summary>
+public class M_ASAuraStatus : M_ASBonusStatus
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Timed armor bonus.
+/// </summary>
+public class M_ArmorBonusOverTimeStatus : M_BonusOverTimeStatus
+{
+}

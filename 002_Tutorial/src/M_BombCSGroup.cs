@@ -1,0 +1,29 @@
+using Newtonsoft.Json;
+
+/// <summary>
+/// Class skill group with area damage. It holds range, damage and radius.
+/// </summary>
+public class M_BombCSGroup : M_CSGroup
+{
+	public static ReactiveProperty<float> _range = new ReactiveProperty<float>();
+	public static ReactiveProperty<float> _damage = new ReactiveProperty<float>();
+	public static ReactiveProperty<float> _radius = new ReactiveProperty<float>();
+
+	public float range
+	{
+		get => _range;
+		set => _range.Set(this, value);
+	}
+
+	public float damage
+	{
+		get => _damage;
+		set => _damage.Set(this, value);
+	}
+
+	public float radius
+	{
+		get => _radius;
+		set => _radius.Set(this, value);
+	}
+}

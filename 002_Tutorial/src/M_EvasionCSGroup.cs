@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+
+/// <summary>
+/// Class skill group holding a single chance value.
+/// </summary>
+public class M_EvasionCSGroup : M_CSGroup
+{
+	public static ReactiveProperty<float> _chance = new ReactiveProperty<float>();
+
+	public float chance
+	{
+		get => _chance;
+		set => _chance.Set(this, value);
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Splash variant with the same fields.
+/// </summary>
+public class M_SplashAroundSkill : M_SplashSkill
+{
+}

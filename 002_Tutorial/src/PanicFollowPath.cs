@@ -1,0 +1,37 @@
+using ParadoxNotion.Design;
+using SPSTools;
+using UnityEngine;
+
+[Category("Units/Panic")]
+public class PanicFollowPath : BTAction {
+
+    /// <summary>
+    /// Works like FollowPath, but prefers the panic run clip when the animator has it.
+    /// </summary>
+    protected override void OnUpdate() {
+        if(model.hasNewPath) {
+            model.dungeonController.Move();
+            if(view.animator.HasClip("run-panic")) view.animator.Play("run-panic");
+            else view.animator.Play("run");
+            model.isRunning = false;
+        }else if(model.searching) return;
+        if(C_Session.time < model.nextSearchTime) return;
+        model.dungeonController.Search();
+    }
+
+    /// <summary>
+    /// Forwards the interrupted stop to the same cleanup as a normal stop.
+    /// </summary>
+    protected override void OnStop(bool interrupted) {
+        OnStop();
+    }
+
+    protected override void OnStop() {
+        if(akm != null && !akm.disposed) {
+            akm.searching = false;
+            akm.lastSortTime = float.NegativeInfinity;
+        }
+        // The running flag is cleared on every stop.
+        model.isRunning = false;
+    }
+}

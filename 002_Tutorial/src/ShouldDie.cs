@@ -1,0 +1,14 @@
+using ParadoxNotion.Design;
+using SPSTools;
+
+[Category("Units")]
+public class ShouldDie : BTCondition {
+    
+    /// <summary>
+    /// Zero health also counts as dead, not only negative health.
+    /// </summary>
+    protected override bool OnCheck() {
+        if(model.health <= 0f) return true;
+        return false;
+    }
+}

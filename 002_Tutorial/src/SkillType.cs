@@ -1,0 +1,10 @@
+/// <summary>
+/// Action = 0, so an unset SkillType field reads as Action.
+/// </summary>
+public enum SkillType
+{
+	Action,
+	Active,
+	Passive,
+	Class
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Steps of 100 leave room for new levels between existing ones.
+/// </summary>
+public enum StatusPriority {
+	None = 0,
+	Temporary = 100,
+	Aura = 200,
+	Bonus = 300,
+	Mutation = 400,
+	Permanent = 500
+}
