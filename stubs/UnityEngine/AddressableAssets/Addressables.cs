@@ -1,0 +1,190 @@
+// Stand-in for Addressables' UnityEngine.AddressableAssets.Addressables: loads by key from files under UnityPlayer.AssetsPath.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine.ResourceManagement;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using UnityEngine.ResourceManagement.ResourceLocations;
+
+namespace UnityEngine.AddressableAssets
+{
+    // Where assets come from (every handle completes on the next frame):
+    // - TextAsset under key K: the file <AssetsPath>/K; a missing file fails the handle.
+    // - GameObject under key K: the prefab data file <AssetsPath>/Prefabs/K.json read by UnityPlayer.LoadPrefab;
+    //   with no file, a blank inactive placeholder named K (a warning once per key).
+    // - a label L (LoadAssetsAsync, LoadResourceLocationsAsync): every prefab file under <AssetsPath>/Prefabs/L/,
+    //   with primary key its path under Prefabs/ without ".json" (none: an empty list).
+    // - any other type: a blank placeholder of that type named K; a list type: an empty list.
+    // Loaded assets are cached per key and type.
+    public static class Addressables
+    {
+        static readonly Dictionary<(string, Type), object> cache = new Dictionary<(string, Type), object>();
+        static readonly ResourceManager resourceManager = new ResourceManager();
+
+        public static ResourceManager ResourceManager => resourceManager;
+
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
+        {
+            string k = KeyString(key);
+            return AsyncOperationHandle<TObject>.Start($"LoadAssetAsync<{typeof(TObject).Name}>({k})", () => (TObject)Load(k, typeof(TObject)));
+        }
+
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location)
+        {
+            return AsyncOperationHandle<TObject>.Start($"LoadAssetAsync<{typeof(TObject).Name}>({location.PrimaryKey})", () => (TObject)LoadLocation(location, typeof(TObject)));
+        }
+
+        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback, bool releaseDependenciesOnFailure = true)
+        {
+            string k = KeyString(key);
+            return AsyncOperationHandle<IList<TObject>>.Start($"LoadAssetsAsync<{typeof(TObject).Name}>({k})", () => LoadAll(Locate(k, typeof(TObject)), callback));
+        }
+
+        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(IList<IResourceLocation> locations, Action<TObject> callback, bool releaseDependenciesOnFailure = true)
+        {
+            return AsyncOperationHandle<IList<TObject>>.Start($"LoadAssetsAsync<{typeof(TObject).Name}>({locations.Count} locations)", () => LoadAll(locations, callback));
+        }
+
+        public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null)
+        {
+            string k = KeyString(key);
+            return AsyncOperationHandle<IList<IResourceLocation>>.Start($"LoadResourceLocationsAsync({k})", () => Locate(k, type));
+        }
+
+        static string KeyString(object key)
+        {
+            if (key is AssetReference reference)
+                key = reference.RuntimeKey;
+            if (key is IResourceLocation location)
+                return location.PrimaryKey;
+            return key?.ToString() ?? throw new InvalidKeyException("null key");
+        }
+
+        static IList<TObject> LoadAll<TObject>(IList<IResourceLocation> locations, Action<TObject> callback)
+        {
+            var result = new List<TObject>(locations.Count);
+            foreach (var location in locations)
+            {
+                var asset = (TObject)LoadLocation(location, typeof(TObject));
+                result.Add(asset);
+                callback?.Invoke(asset);
+            }
+            return result;
+        }
+
+        static object LoadLocation(IResourceLocation location, Type requested)
+        {
+            Type type = location.ResourceType != null && requested.IsAssignableFrom(location.ResourceType) ? location.ResourceType : requested;
+            return Load(location.PrimaryKey, type);
+        }
+
+        static string PrefabPath(string key) => Path.Combine(UnityPlayer.AssetsPath ?? "", "Prefabs", key + ".json");
+        static string FilePath(string key) => Path.Combine(UnityPlayer.AssetsPath ?? "", key);
+
+        // The locations of a key: its own prefab or text file, and every prefab file under Prefabs/<key>/.
+        static IList<IResourceLocation> Locate(string key, Type type)
+        {
+            var result = new List<IResourceLocation>();
+            bool wantsPrefab = type == null || type.IsAssignableFrom(typeof(GameObject));
+            bool wantsText = type == null || type.IsAssignableFrom(typeof(TextAsset));
+            if (wantsPrefab && File.Exists(PrefabPath(key)))
+                result.Add(new ResourceLocationBase(key, PrefabPath(key), "PrefabProvider", typeof(GameObject)));
+            else if (wantsText && File.Exists(FilePath(key)))
+                result.Add(new ResourceLocationBase(key, FilePath(key), "TextDataProvider", typeof(TextAsset)));
+            string prefabs = Path.Combine(UnityPlayer.AssetsPath ?? "", "Prefabs");
+            string folder = Path.Combine(prefabs, key);
+            if (wantsPrefab && Directory.Exists(folder))
+            {
+                var files = Directory.GetFiles(folder, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal);
+                foreach (var file in files)
+                {
+                    string primaryKey = Path.GetRelativePath(prefabs, file).Replace('\\', '/');
+                    primaryKey = primaryKey.Substring(0, primaryKey.Length - ".json".Length);
+                    result.Add(new ResourceLocationBase(primaryKey, file, "PrefabProvider", typeof(GameObject)));
+                }
+            }
+            return result;
+        }
+
+        internal static object Load(string key, Type type)
+        {
+            if (cache.TryGetValue((key, type), out var cached) && !(cached is Object obj && obj == null))
+                return cached;
+            var asset = Create(key, type);
+            cache[(key, type)] = asset;
+            return asset;
+        }
+
+        static object Create(string key, Type type)
+        {
+            if (type == typeof(TextAsset))
+                return LoadText(key);
+            if (type == typeof(GameObject))
+                return LoadGameObject(key);
+            if (type == typeof(Object) || type == typeof(object))
+            {
+                if (!File.Exists(PrefabPath(key)) && File.Exists(FilePath(key)))
+                    return Load(key, typeof(TextAsset));
+                return Load(key, typeof(GameObject));
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+                return ((GameObject)Load(key, typeof(GameObject))).GetComponent(type);
+            if (type.IsArray)
+                return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericArguments().Length == 1 && type.IsAssignableFrom(typeof(List<>).MakeGenericType(type.GetGenericArguments())))
+                return Activator.CreateInstance(typeof(List<>).MakeGenericType(type.GetGenericArguments()));
+            return Placeholder(key, type);
+        }
+
+        static TextAsset LoadText(string key)
+        {
+            string path = FilePath(key);
+            if (!File.Exists(path))
+                throw new InvalidKeyException($"no file {path} for the TextAsset key {key}");
+            return new TextAsset(File.ReadAllText(path)) { name = Path.GetFileNameWithoutExtension(key) };
+        }
+
+        static GameObject LoadGameObject(string key)
+        {
+            string path = PrefabPath(key);
+            if (File.Exists(path))
+                return LoadPrefab(path);
+            Debug.LogWarning($"Addressables: no prefab file {path}; using a blank GameObject for {key}");
+            return new GameObject(key, true, null);
+        }
+
+        // Until unity-core's UnityPlayer.LoadPrefab is merged, it is looked up by name.
+        static GameObject LoadPrefab(string path)
+        {
+            var method = typeof(UnityPlayer).GetMethod("LoadPrefab", new[] { typeof(string) });
+            if (method == null)
+                throw new InvalidOperationException("UnityPlayer.LoadPrefab is missing");
+            return (GameObject)method.Invoke(null, new object[] { path });
+        }
+
+        static object Placeholder(string key, Type type)
+        {
+            if (type.IsAbstract || type.IsInterface)
+                throw new InvalidKeyException($"cannot make a placeholder of type {type} for key {key}");
+            object asset;
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+                asset = ScriptableObject.CreateInstance(type);
+            else if (type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                asset = Activator.CreateInstance(type, true);
+            else
+                asset = RuntimeHelpers.GetUninitializedObject(type);
+            if (asset is Object obj)
+                obj.name = key;
+            return asset;
+        }
+    }
+
+    public class InvalidKeyException : Exception
+    {
+        public InvalidKeyException(string message) : base(message)
+        {
+        }
+    }
+}

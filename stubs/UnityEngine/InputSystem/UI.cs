@@ -1,0 +1,7 @@
+// Stand-in for the Input System's UnityEngine.InputSystem.UI.InputSystemUIInputModule, plain: the game's own MouseInput raycasts the UI.
+namespace UnityEngine.InputSystem.UI
+{
+    public class InputSystemUIInputModule : MonoBehaviour
+    {
+    }
+}
