@@ -152,7 +152,9 @@ namespace UnityEngine.AddressableAssets
             if (File.Exists(path))
                 return LoadPrefab(path);
             Debug.LogWarning($"Addressables: no prefab file {path}; using a blank GameObject for {key}");
-            return new GameObject(key, true, null);
+            var placeholder = new GameObject(key, true, null);
+            placeholder.SetActive(false);
+            return placeholder;
         }
 
         // Until unity-core's UnityPlayer.LoadPrefab is merged, it is looked up by name.

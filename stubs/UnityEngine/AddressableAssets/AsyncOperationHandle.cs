@@ -132,21 +132,19 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
     }
 
-    // Requests made during a frame are run from UnityPlayer.OnUpdate of the next frame, on the main thread.
+    // A request is run from UnityPlayer.OnUpdate of the next frame (Time.frameCount moved on), on the main thread.
     internal static class ResourceOperationQueue
     {
         static readonly List<(int frame, ResourceOperation op)> pending = new List<(int, ResourceOperation)>();
-        static int frame;
 
         static ResourceOperationQueue()
         {
             UnityPlayer.OnUpdate += Tick;
-            UnityPlayer.OnEndOfFrame += () => frame++;
         }
 
         public static void Add(ResourceOperation op)
         {
-            pending.Add((frame, op));
+            pending.Add((Time.frameCount, op));
         }
 
         public static void Remove(ResourceOperation op)
@@ -159,7 +157,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             var due = new List<ResourceOperation>();
             pending.RemoveAll(p =>
             {
-                if (p.frame >= frame)
+                if (p.frame == Time.frameCount)
                     return false;
                 due.Add(p.op);
                 return true;
