@@ -16,6 +16,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float resumeAt;
+        internal int yieldFrame;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -222,6 +223,7 @@ namespace UnityEngine
                     continue;
                 }
                 c.wait = current;
+                c.yieldFrame = Time.frameCount;
                 if (current is WaitForSeconds w)
                 {
                     c.resumeAt = Time.time + w.seconds;
@@ -261,7 +263,7 @@ namespace UnityEngine
                     c.done = true;
                     continue;
                 }
-                if ((c.wait is WaitForEndOfFrame) != endOfFrame || !Ready(c))
+                if ((c.wait is WaitForEndOfFrame) != endOfFrame || (!endOfFrame && c.yieldFrame == Time.frameCount) || !Ready(c))
                 {
                     continue;
                 }

@@ -124,10 +124,6 @@ namespace UnityEngine
         {
             c.gameObject = this;
             components.Add(c);
-            if (c is MonoBehaviour mb)
-            {
-                UnityPlayer.Register(mb);
-            }
         }
 
         public T GetComponent<T>()

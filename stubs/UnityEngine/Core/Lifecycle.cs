@@ -77,6 +77,7 @@ namespace UnityEngine
             if (!mb.awoken)
             {
                 mb.awoken = true;
+                UnityPlayer.Register(mb);
                 Call(mb, For(mb).Awake);
             }
             EnableIfAwake(mb);
