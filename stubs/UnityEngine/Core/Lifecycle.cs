@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         internal sealed class Messages
         {
-            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationFocus;
+            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationFocus;
         }
 
         static readonly Dictionary<Type, Messages> cache = new Dictionary<Type, Messages>();
@@ -27,7 +27,6 @@ namespace UnityEngine
                     Start = Find(type, "Start"),
                     Update = Find(type, "Update"),
                     LateUpdate = Find(type, "LateUpdate"),
-                    FixedUpdate = Find(type, "FixedUpdate"),
                     OnDisable = Find(type, "OnDisable"),
                     OnDestroy = Find(type, "OnDestroy"),
                     OnApplicationQuit = Find(type, "OnApplicationQuit"),
