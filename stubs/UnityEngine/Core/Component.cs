@@ -132,18 +132,6 @@ namespace UnityEngine
             return CoroutineRunner.Start(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var method = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            var args = method.GetParameters().Length == 0 ? null : new[] { value };
-            return StartCoroutine((IEnumerator)method.Invoke(this, args));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             CoroutineRunner.Stop(this, routine);
@@ -157,11 +145,6 @@ namespace UnityEngine
         public void StopAllCoroutines()
         {
             CoroutineRunner.StopAll(this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }
