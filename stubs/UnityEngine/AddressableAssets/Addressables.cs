@@ -13,7 +13,7 @@ namespace UnityEngine.AddressableAssets
     // Where assets come from (every handle completes on the next frame):
     // - TextAsset under key K: the file <AssetsPath>/K; a missing file fails the handle.
     // - GameObject under key K: the prefab data file <AssetsPath>/Prefabs/K.json read by UnityPlayer.LoadPrefab;
-    //   with no file, a blank inactive placeholder named K (a warning once per key).
+    //   with no file, a blank template placeholder named K (in no scene, like a prefab) (a warning once per key).
     // - a label L (LoadAssetsAsync, LoadResourceLocationsAsync): every prefab file under <AssetsPath>/Prefabs/L/,
     //   with primary key its path under Prefabs/ without ".json" (none: an empty list).
     // - any other type: a blank placeholder of that type named K; a list type: an empty list.
@@ -150,20 +150,9 @@ namespace UnityEngine.AddressableAssets
         {
             string path = PrefabPath(key);
             if (File.Exists(path))
-                return LoadPrefab(path);
+                return UnityPlayer.LoadPrefab(path);
             Debug.LogWarning($"Addressables: no prefab file {path}; using a blank GameObject for {key}");
-            var placeholder = new GameObject(key, true, null);
-            placeholder.SetActive(false);
-            return placeholder;
-        }
-
-        // Until unity-core's UnityPlayer.LoadPrefab is merged, it is looked up by name.
-        static GameObject LoadPrefab(string path)
-        {
-            var method = typeof(UnityPlayer).GetMethod("LoadPrefab", new[] { typeof(string) });
-            if (method == null)
-                throw new InvalidOperationException("UnityPlayer.LoadPrefab is missing");
-            return (GameObject)method.Invoke(null, new object[] { path });
+            return new GameObject(key, true, null);
         }
 
         static object Placeholder(string key, Type type)
