@@ -1,0 +1,343 @@
+// Stand-in for Unity's UnityEngine.Animator: keeps parameters and, per layer, the state last played with its
+// normalized time advancing each frame (Time.deltaTime * speed over the clip length, 1 s without a clip);
+// calls the states' StateMachineBehaviours on enter, update and exit. Transitions are not run here.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class Animator : Behaviour
+    {
+        // Per-layer state tracking: everything about the current state lives here.
+        class LayerState
+        {
+            public int index;
+            public string name = "Base Layer";
+            public float weight = 1f;
+            public bool hasState;
+            public int shortNameHash;
+            public AnimatorControllerState data;
+            public float normalizedTime;
+            public bool hasPending;
+            public int pendingHash;
+            public float pendingTime;
+        }
+
+        static readonly Dictionary<int, string> s_HashNames = new Dictionary<int, string>();
+
+        RuntimeAnimatorController m_Controller;
+        readonly List<LayerState> m_Layers = new List<LayerState>();
+        readonly Dictionary<int, float> m_Values = new Dictionary<int, float>();
+        readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
+        bool m_Declared;
+        bool m_Initialized;
+
+        public float speed = 1f;
+        public bool keepAnimatorStateOnDisable;
+        public bool applyRootMotion;
+
+        static Animator()
+        {
+            UnityPlayer.OnUpdate += UpdateAll;
+        }
+
+        // Every animator on an active object advances once a frame, after the scripts' Update.
+        static void UpdateAll()
+        {
+            foreach (var animator in FindObjectsOfType<Animator>())
+                if (animator.isActiveAndEnabled)
+                    animator.Update(Time.deltaTime);
+        }
+
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+            }
+            int hash = (int)~crc;
+            s_HashNames[hash] = name;
+            return hash;
+        }
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => m_Controller;
+            set
+            {
+                m_Controller = value;
+                Rebind();
+            }
+        }
+
+        public bool hasBoundPlayables => m_Controller != null;
+
+        public int layerCount
+        {
+            get
+            {
+                Init();
+                return m_Layers.Count;
+            }
+        }
+
+        public AnimatorControllerParameter[] parameters
+        {
+            get
+            {
+                Init();
+                return m_Parameters.ToArray();
+            }
+        }
+
+        public int parameterCount => parameters.Length;
+
+        // Back to the controller's defaults: parameters reset, layers without a state until the next update.
+        public void Rebind()
+        {
+            m_Initialized = false;
+            m_Layers.Clear();
+            m_Values.Clear();
+            m_Parameters.Clear();
+        }
+
+        void Init()
+        {
+            if (m_Initialized)
+                return;
+            m_Initialized = true;
+            var layers = m_Controller?.Layers;
+            int count = layers != null && layers.Count > 0 ? layers.Count : 1;
+            for (int i = 0; i < count; i++)
+            {
+                var ls = new LayerState { index = i };
+                if (layers != null && i < layers.Count)
+                {
+                    ls.name = layers[i].name;
+                    ls.weight = i == 0 ? 1f : layers[i].defaultWeight;
+                }
+                m_Layers.Add(ls);
+            }
+            var declared = m_Controller?.Parameters;
+            m_Declared = declared != null && declared.Count > 0;
+            if (m_Declared)
+            {
+                foreach (var p in declared)
+                {
+                    m_Parameters.Add(p);
+                    m_Values[p.nameHash] = p.type == AnimatorControllerParameterType.Float ? p.defaultFloat
+                        : p.type == AnimatorControllerParameterType.Int ? p.defaultInt
+                        : p.defaultBool ? 1f : 0f;
+                }
+            }
+        }
+
+        AnimatorControllerLayer LayerData(int layer)
+        {
+            var layers = m_Controller?.Layers;
+            return layers != null && layer >= 0 && layer < layers.Count ? layers[layer] : null;
+        }
+
+        // ---- parameters ----
+
+        bool Knows(int hash, AnimatorControllerParameterType type)
+        {
+            Init();
+            foreach (var p in m_Parameters)
+                if (p.nameHash == hash)
+                    return true;
+            if (m_Declared)
+                return false;
+            // Without declared parameters, a parameter exists once it is set.
+            s_HashNames.TryGetValue(hash, out string name);
+            m_Parameters.Add(new AnimatorControllerParameter { name = name ?? hash.ToString(), type = type });
+            return true;
+        }
+
+        void Set(int hash, AnimatorControllerParameterType type, float value)
+        {
+            if (Knows(hash, type))
+                m_Values[hash] = value;
+        }
+
+        float Get(int hash)
+        {
+            Init();
+            return m_Values.TryGetValue(hash, out float v) ? v : 0f;
+        }
+
+        public void SetFloat(string name, float value) => Set(StringToHash(name), AnimatorControllerParameterType.Float, value);
+        public void SetFloat(int id, float value) => Set(id, AnimatorControllerParameterType.Float, value);
+        public float GetFloat(string name) => Get(StringToHash(name));
+        public float GetFloat(int id) => Get(id);
+        public void SetInteger(string name, int value) => Set(StringToHash(name), AnimatorControllerParameterType.Int, value);
+        public void SetInteger(int id, int value) => Set(id, AnimatorControllerParameterType.Int, value);
+        public int GetInteger(string name) => (int)Get(StringToHash(name));
+        public int GetInteger(int id) => (int)Get(id);
+        public void SetBool(string name, bool value) => Set(StringToHash(name), AnimatorControllerParameterType.Bool, value ? 1f : 0f);
+        public void SetBool(int id, bool value) => Set(id, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
+        public bool GetBool(string name) => Get(StringToHash(name)) != 0f;
+        public bool GetBool(int id) => Get(id) != 0f;
+        public void SetTrigger(string name) => Set(StringToHash(name), AnimatorControllerParameterType.Trigger, 1f);
+        public void SetTrigger(int id) => Set(id, AnimatorControllerParameterType.Trigger, 1f);
+        public void ResetTrigger(string name) => Set(StringToHash(name), AnimatorControllerParameterType.Trigger, 0f);
+        public void ResetTrigger(int id) => Set(id, AnimatorControllerParameterType.Trigger, 0f);
+
+        // ---- layers ----
+
+        public string GetLayerName(int layerIndex)
+        {
+            Init();
+            return layerIndex >= 0 && layerIndex < m_Layers.Count ? m_Layers[layerIndex].name : null;
+        }
+
+        public int GetLayerIndex(string layerName)
+        {
+            Init();
+            foreach (var ls in m_Layers)
+                if (ls.name == layerName)
+                    return ls.index;
+            return -1;
+        }
+
+        public float GetLayerWeight(int layerIndex)
+        {
+            Init();
+            return m_Layers[layerIndex].weight;
+        }
+
+        public void SetLayerWeight(int layerIndex, float weight)
+        {
+            Init();
+            m_Layers[layerIndex].weight = weight;
+        }
+
+        // ---- states ----
+
+        // Takes effect at the next update, as in Unity. A negative-infinity time keeps the time when the state is already playing.
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
+
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            Init();
+            if (layer < 0)
+            {
+                layer = 0;
+                for (int i = 0; i < m_Layers.Count; i++)
+                    if (LayerData(i)?.FindState(stateNameHash) != null)
+                    {
+                        layer = i;
+                        break;
+                    }
+            }
+            if (layer >= m_Layers.Count)
+                return;
+            var ls = m_Layers[layer];
+            ls.hasPending = true;
+            ls.pendingHash = stateNameHash;
+            ls.pendingTime = normalizedTime;
+        }
+
+        public bool HasState(int layerIndex, int stateID) => LayerData(layerIndex)?.FindState(stateID) != null;
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            Init();
+            if (layerIndex < 0 || layerIndex >= m_Layers.Count)
+                return default;
+            return StateInfo(m_Layers[layerIndex]);
+        }
+
+        float StateLength(LayerState ls)
+        {
+            var clip = ls.data != null ? m_Controller?.ResolveClip(ls.data.clip) : null;
+            return clip != null && clip.length > 0f ? clip.length : 1f;
+        }
+
+        AnimatorStateInfo StateInfo(LayerState ls)
+        {
+            if (!ls.hasState)
+                return default;
+            var clip = ls.data != null ? m_Controller?.ResolveClip(ls.data.clip) : null;
+            s_HashNames.TryGetValue(ls.shortNameHash, out string name);
+            return new AnimatorStateInfo
+            {
+                m_ShortNameHash = ls.shortNameHash,
+                m_FullPathHash = name != null ? StringToHash(ls.name + "." + name) : ls.shortNameHash,
+                m_TagHash = ls.data != null ? StringToHash(ls.data.tag) : 0,
+                m_NormalizedTime = ls.normalizedTime,
+                m_Length = StateLength(ls),
+                m_Speed = ls.data != null ? ls.data.speed : 1f,
+                m_SpeedMultiplier = 1f,
+                m_Loop = clip != null && clip.isLooping,
+            };
+        }
+
+        void Enter(LayerState ls, int hash, float normalizedTime)
+        {
+            if (ls.hasState && ls.data != null)
+            {
+                var exitInfo = StateInfo(ls);
+                foreach (var b in ls.data.behaviours)
+                    b.OnStateExit(this, exitInfo, ls.index);
+            }
+            ls.hasState = true;
+            ls.shortNameHash = hash;
+            ls.data = LayerData(ls.index)?.FindState(hash);
+            if (ls.data != null)
+                ls.shortNameHash = ls.data.nameHash;
+            ls.normalizedTime = normalizedTime;
+            if (ls.data != null)
+            {
+                var enterInfo = StateInfo(ls);
+                foreach (var b in ls.data.behaviours)
+                    b.OnStateEnter(this, enterInfo, ls.index);
+            }
+        }
+
+        // Advances every layer by deltaTime: pending Play first, else the default state on the first update.
+        public void Update(float deltaTime)
+        {
+            Init();
+            for (int i = 0; i < m_Layers.Count; i++)
+            {
+                var ls = m_Layers[i];
+                if (ls.hasPending)
+                {
+                    ls.hasPending = false;
+                    bool time = !float.IsNegativeInfinity(ls.pendingTime);
+                    if (ls.hasState && ls.pendingHash == ls.shortNameHash)
+                    {
+                        if (time)
+                            ls.normalizedTime = ls.pendingTime;
+                    }
+                    else
+                    {
+                        Enter(ls, ls.pendingHash, time ? ls.pendingTime : 0f);
+                    }
+                }
+                else if (!ls.hasState)
+                {
+                    var def = LayerData(ls.index)?.DefaultState;
+                    if (def != null)
+                        Enter(ls, def.nameHash, 0f);
+                }
+                else
+                {
+                    float stateSpeed = ls.data != null ? ls.data.speed : 1f;
+                    ls.normalizedTime += deltaTime * speed * stateSpeed / StateLength(ls);
+                }
+                if (ls.hasState && ls.data != null && ls.data.behaviours.Count > 0)
+                {
+                    var info = StateInfo(ls);
+                    foreach (var b in ls.data.behaviours)
+                        b.OnStateUpdate(this, info, ls.index);
+                }
+            }
+        }
+    }
+}

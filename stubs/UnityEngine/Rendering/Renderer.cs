@@ -1,0 +1,143 @@
+// Stand-in for Unity's UnityEngine.Renderer, SpriteRenderer and MeshRenderer: keep the values set on them; draw nothing.
+using System;
+
+namespace UnityEngine
+{
+    public enum SpriteDrawMode
+    {
+        Simple = 0,
+        Sliced = 1,
+        Tiled = 2,
+    }
+
+    public enum SpriteMaskInteraction
+    {
+        None = 0,
+        VisibleInsideMask = 1,
+        VisibleOutsideMask = 2,
+    }
+
+    public class Renderer : Component
+    {
+        static Material s_DefaultMaterial;
+
+        readonly MaterialPropertyBlock m_Block = new MaterialPropertyBlock();
+        Material[] m_SharedMaterials;
+        bool m_Instanced;
+
+        public bool enabled { get; set; } = true;
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
+
+        static Material DefaultMaterial => s_DefaultMaterial ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
+
+        public Material sharedMaterial
+        {
+            get => sharedMaterials.Length > 0 ? m_SharedMaterials[0] : null;
+            set
+            {
+                sharedMaterials = new[] { value };
+                m_Instanced = false;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get => m_SharedMaterials ??= new[] { DefaultMaterial };
+            set => m_SharedMaterials = value ?? new Material[0];
+        }
+
+        // Reading material gives this renderer its own copy of the shared material, as in Unity.
+        public Material material
+        {
+            get
+            {
+                if (!m_Instanced)
+                {
+                    var shared = sharedMaterials;
+                    for (int i = 0; i < shared.Length; i++)
+                        if (shared[i] != null)
+                            shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" };
+                    m_Instanced = true;
+                }
+                return sharedMaterial;
+            }
+            set => sharedMaterial = value;
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                _ = material;
+                return (Material[])sharedMaterials.Clone();
+            }
+            set
+            {
+                sharedMaterials = value;
+                m_Instanced = true;
+            }
+        }
+
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => m_Block.CopyFrom(properties);
+        public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(m_Block);
+        public bool HasPropertyBlock() => !m_Block.isEmpty;
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        Sprite m_Sprite;
+        Vector2 m_Size = Vector2.one;
+
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public SpriteDrawMode drawMode { get; set; }
+        public SpriteMaskInteraction maskInteraction { get; set; }
+
+        public Sprite sprite
+        {
+            get => m_Sprite;
+            set
+            {
+                m_Sprite = value;
+                // Simple mode takes the sprite's own size.
+                if (drawMode == SpriteDrawMode.Simple && value != null)
+                    m_Size = (Vector2)value.bounds.size;
+            }
+        }
+
+        public Vector2 size
+        {
+            get => m_Size;
+            set => m_Size = value;
+        }
+
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 scale = transform.lossyScale;
+                if (m_Sprite == null)
+                    return new Bounds(transform.position, Vector3.zero);
+                Bounds local = drawMode == SpriteDrawMode.Simple ? m_Sprite.bounds : new Bounds(Vector3.zero, m_Size);
+                Vector3 c = local.center;
+                if (flipX)
+                    c.x = -c.x;
+                if (flipY)
+                    c.y = -c.y;
+                Vector3 center = transform.position + Vector3.Scale(c, scale);
+                Vector3 size = Vector3.Scale(local.size, new Vector3(MathF.Abs(scale.x), MathF.Abs(scale.y), MathF.Abs(scale.z)));
+                return new Bounds(center, size);
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+}
