@@ -27,11 +27,12 @@ namespace UnityEngine
         static readonly Dictionary<int, string> s_HashNames = new Dictionary<int, string>();
 
         RuntimeAnimatorController m_Controller;
+        // Runtime state: not copied by Instantiate (readonly / NonSerialized), so a clone starts fresh.
         readonly List<LayerState> m_Layers = new List<LayerState>();
         readonly Dictionary<int, float> m_Values = new Dictionary<int, float>();
         readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
-        bool m_Declared;
-        bool m_Initialized;
+        [NonSerialized] bool m_Declared;
+        [NonSerialized] bool m_Initialized;
 
         public float speed = 1f;
         public bool keepAnimatorStateOnDisable;

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class PolygonCollider2D : Collider2D
     {
-        readonly List<Vector2[]> m_Paths = new List<Vector2[]>();
+        List<Vector2[]> m_Paths = new List<Vector2[]>();
 
         bool m_Traced;
 
