@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         // Every collider created (AddComponent, cloning); Physics2D filters the live, enabled ones.
         internal static readonly HashSet<Collider2D> s_All = new HashSet<Collider2D>(ReferenceEqualityComparer.Instance);
+        internal static bool s_Changed;
 
         public bool isTrigger;
         public Vector2 offset;
@@ -16,6 +17,7 @@ namespace UnityEngine
         protected Collider2D()
         {
             s_All.Add(this);
+            s_Changed = true;
         }
 
         // The collider's center in world space; z is the Transform's z.

@@ -15,6 +15,7 @@ namespace UnityEngine
         public static bool autoSyncTransforms;
 
         static readonly List<Collider2D> s_Candidates = new List<Collider2D>();
+        static readonly List<Collider2D> s_Ordered = new List<Collider2D>();
         static readonly List<RaycastHit2D> s_Hits = new List<RaycastHit2D>();
         static int s_ScannedFrame = -1;
 
@@ -23,28 +24,33 @@ namespace UnityEngine
         {
         }
 
-        // The enabled colliders on active objects whose layer is in the mask.
+        // The enabled colliders on active objects whose layer is in the mask, in creation order.
         static List<Collider2D> Candidates(int layerMask)
         {
             if (s_ScannedFrame != Time.frameCount)
             {
-                // Once a frame, also pick up colliders that were made without their constructor (clones).
+                // Once a frame: drop destroyed colliders, and pick up any made without their constructor.
                 s_ScannedFrame = Time.frameCount;
                 foreach (var c in Object.FindObjectsOfType<Collider2D>())
-                    Collider2D.s_All.Add(c);
+                    Collider2D.s_Changed |= Collider2D.s_All.Add(c);
+                Collider2D.s_Changed |= Collider2D.s_All.RemoveWhere(c => c == null) > 0;
             }
-            Collider2D.s_All.RemoveWhere(c => c == null);
-            s_Candidates.Clear();
-            foreach (var c in Collider2D.s_All)
+            if (Collider2D.s_Changed)
             {
-                if (!c.isActiveAndEnabled || (layerMask & (1 << c.gameObject.layer)) == 0)
+                Collider2D.s_Changed = false;
+                s_Ordered.Clear();
+                s_Ordered.AddRange(Collider2D.s_All);
+                s_Ordered.Sort((a, b) => b.GetInstanceID().CompareTo(a.GetInstanceID()));
+            }
+            s_Candidates.Clear();
+            foreach (var c in s_Ordered)
+            {
+                if (c == null || !c.isActiveAndEnabled || (layerMask & (1 << c.gameObject.layer)) == 0)
                     continue;
                 if (c.isTrigger && !queriesHitTriggers)
                     continue;
                 s_Candidates.Add(c);
             }
-            // A stable order (creation order) so repeated runs give the same results.
-            s_Candidates.Sort((a, b) => b.GetInstanceID().CompareTo(a.GetInstanceID()));
             return s_Candidates;
         }
 
