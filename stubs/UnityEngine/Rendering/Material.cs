@@ -11,6 +11,11 @@ namespace UnityEngine
         public Shader shader;
         public int renderQueue = -1;
 
+        // For blank placeholder assets.
+        internal Material()
+        {
+        }
+
         public Material(Shader shader)
         {
             this.shader = shader;

@@ -9,7 +9,14 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
+        Texture2D m_Texture;
+
+        // A blank placeholder sprite gets a blank texture of its rect's size.
+        public Texture2D texture
+        {
+            get => m_Texture ??= new Texture2D((int)rect.width, (int)rect.height) { name = name };
+            private set => m_Texture = value;
+        }
         public Rect rect { get; private set; }
         public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }

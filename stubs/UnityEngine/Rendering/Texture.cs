@@ -41,6 +41,12 @@ namespace UnityEngine
 
         public TextureFormat format { get; }
 
+        // For blank placeholder assets: 0 x 0.
+        internal Texture2D()
+            : this(0, 0)
+        {
+        }
+
         public Texture2D(int width, int height)
             : this(width, height, TextureFormat.RGBA32, true, false)
         {
