@@ -1,0 +1,127 @@
+// Stand-in for TextMesh Pro's TMP_Text, TextMeshProUGUI, TextMeshPro, TMP_SubMeshUI and TMP_FontAsset: keep the text
+// and its settings; sizes are estimated (a character is fontSize × 0.5 wide, a line fontSize high); nothing is drawn.
+using System;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_FontAsset : ScriptableObject
+    {
+    }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        private static readonly Regex RichTextTag = new Regex("<[^<>]*>");
+
+        [SerializeField] protected string m_text = string.Empty;
+
+        public virtual string text
+        {
+            get => m_text;
+            set => m_text = value ?? string.Empty;
+        }
+
+        public TMP_FontAsset font { get; set; }
+        public float fontSize { get; set; } = 36f;
+        public FontStyles fontStyle { get; set; }
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
+        public bool enableWordWrapping { get; set; } = true;
+        public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
+        public bool richText { get; set; } = true;
+        public float characterSpacing { get; set; }
+        public float lineSpacing { get; set; }
+        public float wordSpacing { get; set; }
+        public float paragraphSpacing { get; set; }
+        public int maxVisibleCharacters { get; set; } = 99999;
+        public Vector4 margin { get; set; }
+
+        // Visible characters: the text without rich-text tags.
+        private string VisibleText => richText ? RichTextTag.Replace(m_text, string.Empty) : m_text;
+
+        private float CharWidth => fontSize * 0.5f;
+
+        // The width lines wrap at, or infinity when wrapping is off or the rect has no width.
+        private float WrapWidth
+        {
+            get
+            {
+                var rt = rectTransform;
+                var width = rt != null ? rt.rect.width - margin.x - margin.z : 0f;
+                return enableWordWrapping && width > 0f ? width : float.PositiveInfinity;
+            }
+        }
+
+        private Vector2 Measure(string visible, float wrapWidth)
+        {
+            if (visible.Length == 0)
+            {
+                return new Vector2(0f, 0f);
+            }
+            var perLine = float.IsPositiveInfinity(wrapWidth) ? int.MaxValue : Math.Max(1, (int)(wrapWidth / CharWidth));
+            var widest = 0;
+            var lines = 0;
+            foreach (var line in visible.Split('\n'))
+            {
+                var length = line.TrimEnd('\r').Length;
+                lines += Math.Max(1, (length + perLine - 1) / perLine);
+                widest = Math.Max(widest, Math.Min(length, perLine));
+            }
+            return new Vector2(widest * CharWidth, lines * fontSize);
+        }
+
+        public float preferredWidth => Measure(VisibleText, float.PositiveInfinity).x;
+
+        public float preferredHeight => Measure(VisibleText, WrapWidth).y;
+
+        public int characterCount => VisibleText.Length;
+
+        public bool isTextOverflowing
+        {
+            get
+            {
+                var rt = rectTransform;
+                return rt != null && rt.rect.height > 0f && preferredHeight > rt.rect.height;
+            }
+        }
+
+        public Vector2 GetPreferredValues()
+        {
+            return new Vector2(preferredWidth, preferredHeight);
+        }
+
+        public Vector2 GetPreferredValues(string text)
+        {
+            var visible = richText ? RichTextTag.Replace(text ?? string.Empty, string.Empty) : text ?? string.Empty;
+            return Measure(visible, WrapWidth);
+        }
+
+        // The size the text takes inside its rect, wrapped at the rect's width.
+        public Vector2 GetRenderedValues()
+        {
+            return Measure(VisibleText, WrapWidth);
+        }
+
+        public void SetText(string sourceText)
+        {
+            text = sourceText;
+        }
+
+        public void ForceMeshUpdate()
+        {
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+
+    public class TextMeshPro : TMP_Text
+    {
+    }
+
+    public class TMP_SubMeshUI : MaskableGraphic
+    {
+    }
+}

@@ -1,0 +1,156 @@
+// Stand-in for Unity's Canvas, CanvasGroup, RenderMode, TextAnchor, RectOffset (UnityEngine) and UnityEngine.UI's
+// CanvasScaler, GraphicRaycaster, RectMask2D: keep the values set on them; nothing is drawn.
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0,
+        ScreenSpaceCamera = 1,
+        WorldSpace = 2
+    }
+
+    public enum TextAnchor
+    {
+        UpperLeft = 0,
+        UpperCenter = 1,
+        UpperRight = 2,
+        MiddleLeft = 3,
+        MiddleCenter = 4,
+        MiddleRight = 5,
+        LowerLeft = 6,
+        LowerCenter = 7,
+        LowerRight = 8
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public bool overrideSorting { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public float planeDistance { get; set; } = 100f;
+
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                var root = this;
+                for (var t = transform.parent; t != null; t = t.parent)
+                {
+                    var c = t.GetComponent<Canvas>();
+                    if (c != null)
+                    {
+                        root = c;
+                    }
+                }
+                return root;
+            }
+        }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+
+    [System.Serializable]
+    public class RectOffset
+    {
+        public int left;
+        public int right;
+        public int top;
+        public int bottom;
+
+        public RectOffset()
+        {
+        }
+
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+
+        public int horizontal => left + right;
+        public int vertical => top + bottom;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode
+        {
+            ConstantPixelSize,
+            ScaleWithScreenSize,
+            ConstantPhysicalSize
+        }
+
+        [SerializeField] private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
+        [SerializeField] protected float m_ScaleFactor = 1f;
+        [SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
+        [SerializeField] protected float m_ReferencePixelsPerUnit = 100f;
+
+        public ScaleMode uiScaleMode { get => m_UiScaleMode; set => m_UiScaleMode = value; }
+        public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
+        public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
+
+        // With a constant pixel size Unity hands the factor to the canvas.
+        public float scaleFactor
+        {
+            get => m_ScaleFactor;
+            set
+            {
+                m_ScaleFactor = System.Math.Max(0.01f, value);
+                var canvas = GetComponent<Canvas>();
+                if (canvas != null)
+                {
+                    canvas.scaleFactor = m_ScaleFactor;
+                }
+            }
+        }
+    }
+
+    public class GraphicRaycaster : BaseRaycaster
+    {
+        public bool ignoreReversedGraphics { get; set; } = true;
+
+        private Canvas canvas => GetComponent<Canvas>();
+
+        public override Camera eventCamera
+        {
+            get
+            {
+                var c = canvas;
+                return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
+            }
+        }
+
+        public override int sortOrderPriority => canvas != null && canvas.renderMode == RenderMode.ScreenSpaceOverlay ? canvas.sortingOrder : base.sortOrderPriority;
+
+        // The UI is not laid out or drawn, so no graphic is found under the pointer.
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+        }
+    }
+
+    public class RectMask2D : UIBehaviour
+    {
+        [SerializeField] private Vector4 m_Padding;
+
+        public Vector4 padding { get => m_Padding; set => m_Padding = value; }
+    }
+}
