@@ -31,6 +31,8 @@ namespace UnityEngine.EventSystems
 
     public abstract class BaseInputModule : UIBehaviour
     {
-        public abstract void Process();
+        public virtual void Process()
+        {
+        }
     }
 }

@@ -8,41 +8,64 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    // Stand-in for one serialized (persistent) call that a scene or prefab wires in: a target (a
+    // component, or a GameObject whose components are searched) and the name of a public method on it.
+    [Serializable]
+    internal sealed class PersistentCall
+    {
+        public Object target;
+        public string methodName;
+    }
+
     [Serializable]
     public abstract class UnityEventBase
     {
-        // Stand-in for the serialized (persistent) calls a scene or prefab wires in: a target object
-        // and the name of a public method on it, called before the runtime listeners, as Unity does.
-        private readonly List<(Object target, string methodName)> persistentCalls = new List<(Object, string)>();
+        // Filled by a prefab file ("onClick": { "m_PersistentCalls": [ { "target": "#", "methodName": "Choose" } ] })
+        // or AddPersistentListener; copied by Instantiate. Called before the runtime listeners, as Unity does.
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        // Stand-in only: what a prefab loader uses to wire an event as the editor would.
+        // Stand-in only: wires a call as the editor would.
         public void AddPersistentListener(Object target, string methodName)
         {
-            persistentCalls.Add((target, methodName));
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
         }
 
-        public int GetPersistentEventCount() => persistentCalls.Count;
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
         protected void InvokePersistent(object[] args)
         {
-            foreach (var (target, methodName) in persistentCalls.ToArray())
+            foreach (var call in m_PersistentCalls.ToArray())
             {
-                if (target == null)
+                if (call.target == null)
                 {
                     continue;
                 }
-                var type = target.GetType();
-                MethodInfo method = args.Length > 0
-                    ? type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance, null, Array.ConvertAll(args, a => a?.GetType() ?? typeof(object)), null)
-                    : null;
-                if (method != null)
+                var receivers = call.target is GameObject go ? (object[])go.GetComponents<Component>() : new object[] { call.target };
+                foreach (var receiver in receivers)
                 {
-                    method.Invoke(target, args);
-                    continue;
+                    if (TryCall(receiver, call.methodName, args))
+                    {
+                        break;
+                    }
                 }
-                method = type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
-                method?.Invoke(target, null);
             }
+        }
+
+        // A method taking the event's arguments if there is one, else one taking none.
+        private static bool TryCall(object receiver, string methodName, object[] args)
+        {
+            var type = receiver.GetType();
+            MethodInfo method = args.Length > 0
+                ? type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance, null, Array.ConvertAll(args, a => a?.GetType() ?? typeof(object)), null)
+                : null;
+            if (method != null)
+            {
+                method.Invoke(receiver, args);
+                return true;
+            }
+            method = type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+            method?.Invoke(receiver, null);
+            return method != null;
         }
     }
 
