@@ -13,7 +13,11 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get => m_EventSystems.Count > 0 ? m_EventSystems[0] : null;
+            get
+            {
+                m_EventSystems.RemoveAll(e => e == null);
+                return m_EventSystems.Count > 0 ? m_EventSystems[0] : null;
+            }
             set
             {
                 if (value == null)
