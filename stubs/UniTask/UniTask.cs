@@ -13,11 +13,14 @@ namespace Cysharp.Threading.Tasks
         private Action _continuation;
         public bool IsCompleted;
         public Exception Error;
+        // Someone awaited, forgot or read the task; a failure nobody observes by the next frame is logged.
+        public bool Observed;
         // The boxed state machine's MoveNext, kept by the async method builders.
         public Action MoveNext;
 
         public void OnCompleted(Action continuation)
         {
+            Observed = true;
             if (IsCompleted)
                 continuation();
             else
@@ -36,6 +39,15 @@ namespace Cysharp.Threading.Tasks
                 return;
             Error = error;
             Complete();
+            if (!Observed)
+            {
+                PlayerLoopHelper.Add(PlayerLoopTiming.Update, () =>
+                {
+                    if (!Observed)
+                        LogIfFaulted();
+                    return false;
+                });
+            }
         }
 
         protected void Complete()
@@ -48,6 +60,7 @@ namespace Cysharp.Threading.Tasks
 
         public void ThrowIfFaulted()
         {
+            Observed = true;
             if (Error != null)
                 ExceptionDispatchInfo.Capture(Error).Throw();
         }
