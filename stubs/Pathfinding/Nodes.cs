@@ -1,0 +1,59 @@
+// Stand-in for A* Pathfinding Project's graph nodes: GraphNode, GridNodeBase, GridNode.
+using System;
+
+namespace Pathfinding
+{
+    public abstract class GraphNode
+    {
+        static int nextNodeIndex;
+
+        public Int3 position;
+
+        protected GraphNode(NavGraph graph)
+        {
+            Graph = graph;
+            NodeIndex = ++nextNodeIndex;
+            Walkable = true;
+        }
+
+        public NavGraph Graph { get; }
+        public int NodeIndex { get; }
+        public bool Walkable { get; set; }
+        public uint Tag { get; set; }
+        public uint Penalty { get; set; }
+        public uint GraphIndex => Graph.graphIndex;
+        // The connected component of walkable nodes this node belongs to (0: unwalkable).
+        public uint Area { get; internal set; }
+        public bool Destroyed { get; internal set; }
+
+        // Calls action for every node this one connects to.
+        public abstract void GetConnections(Action<GraphNode> action);
+
+        public override string ToString() => $"{GetType().Name} {NodeIndex} {(UnityEngine.Vector3)position}";
+    }
+
+    public abstract class GridNodeBase : GraphNode
+    {
+        protected GridNodeBase(GridGraph graph, int indexInGrid) : base(graph)
+        {
+            NodeInGridIndex = indexInGrid;
+        }
+
+        public int NodeInGridIndex { get; }
+        public int XCoordinateInGrid => NodeInGridIndex % ((GridGraph)Graph).width;
+        public int ZCoordinateInGrid => NodeInGridIndex / ((GridGraph)Graph).width;
+        public Int3 CoordinatesInGrid => new Int3(XCoordinateInGrid, 0, ZCoordinateInGrid);
+    }
+
+    public class GridNode : GridNodeBase
+    {
+        public GridNode(GridGraph graph, int indexInGrid) : base(graph, indexInGrid)
+        {
+        }
+
+        public override void GetConnections(Action<GraphNode> action)
+        {
+            ((GridGraph)Graph).GetNeighbours(this, (node, cost) => action(node));
+        }
+    }
+}

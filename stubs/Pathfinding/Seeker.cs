@@ -1,0 +1,91 @@
+// Stand-in for A* Pathfinding Project's Seeker: starts paths for its game object and calls back with the current one.
+// Starting a path while the previous one is pending cancels the previous one (its callbacks from this Seeker are
+// not called); CancelCurrentPathRequest fails the pending path with "Canceled by script", and the callback gets it.
+using System;
+using UnityEngine;
+
+namespace Pathfinding
+{
+    public class Seeker : MonoBehaviour
+    {
+        public OnPathDelegate pathCallback;
+        public GraphMask graphMask = GraphMask.everything;
+        public ITraversalProvider traversalProvider;
+        public int traversableTags = -1;
+
+        Path path;
+        OnPathDelegate tmpPathCallback;
+
+        public Path GetCurrentPath() => path;
+
+        public bool IsDone() => path == null || path.IsDone();
+
+        public void CancelCurrentPathRequest(bool pool = true)
+        {
+            if (!IsDone())
+                path.FailWithError("Canceled by script (Seeker.CancelCurrentPathRequest)");
+        }
+
+        public ABPath StartPath(Vector3 start, Vector3 end) => (ABPath)StartPath(ABPath.Construct(start, end), null);
+
+        public ABPath StartPath(Vector3 start, Vector3 end, OnPathDelegate callback) => (ABPath)StartPath(ABPath.Construct(start, end), callback);
+
+        public ABPath StartPath(Vector3 start, Vector3 end, OnPathDelegate callback, GraphMask mask)
+        {
+            return (ABPath)StartPath(ABPath.Construct(start, end), callback, mask);
+        }
+
+        public Path StartPath(Path p, OnPathDelegate callback = null) => StartPath(p, callback, graphMask);
+
+        public Path StartPath(Path p, OnPathDelegate callback, GraphMask mask)
+        {
+            if (path != null && !path.IsDone())
+                path.FailWithError("Canceled path because a new one was requested.");
+            p.graphMask = mask;
+            p.enabledTags = traversableTags;
+            if (p.traversalProvider == null)
+                p.traversalProvider = traversalProvider;
+            p.seeker = this;
+            path = p;
+            tmpPathCallback = callback;
+            AstarPath.StartPath(p);
+            return p;
+        }
+
+        public MultiTargetPath StartMultiTargetPath(Vector3 start, Vector3[] endPoints, bool pathsForAll, OnPathDelegate callback = null)
+        {
+            return StartMultiTargetPath(start, endPoints, pathsForAll, callback, graphMask);
+        }
+
+        public MultiTargetPath StartMultiTargetPath(Vector3 start, Vector3[] endPoints, bool pathsForAll, OnPathDelegate callback, GraphMask mask)
+        {
+            var p = MultiTargetPath.Construct(start, endPoints, null);
+            p.pathsForAll = pathsForAll;
+            StartPath(p, callback, mask);
+            return p;
+        }
+
+        public MultiTargetPath StartMultiTargetPath(MultiTargetPath p, OnPathDelegate callback = null)
+        {
+            StartPath(p, callback, graphMask);
+            return p;
+        }
+
+        internal void OnPathComplete(Path p)
+        {
+            if (p != path || this == null)
+                return;
+            var callback = tmpPathCallback;
+            tmpPathCallback = null;
+            callback?.Invoke(p);
+            pathCallback?.Invoke(p);
+        }
+
+        protected void OnDestroy()
+        {
+            CancelCurrentPathRequest();
+            tmpPathCallback = null;
+            pathCallback = null;
+        }
+    }
+}
