@@ -225,6 +225,12 @@ namespace NodeCanvas.Framework
                 return;
             foreach (var graph in list.ToArray())
             {
+                // A graph whose owner was destroyed without stopping it is dropped.
+                if (graph.agent == null)
+                {
+                    list.Remove(graph);
+                    continue;
+                }
                 try
                 {
                     graph.UpdateGraph();

@@ -41,7 +41,10 @@ public class AstarPath : MonoBehaviour
     protected void OnDestroy()
     {
         if (active == this)
+        {
             active = null;
+            queue.Clear();
+        }
     }
 
     public void Scan() => Scan(data.graphs);
@@ -136,8 +139,8 @@ public class AstarPath : MonoBehaviour
         if (queue.Count == 0)
             return;
         var frame = Time.frameCount;
-        var ready = queue.FindAll(p => p.queuedFrame < frame);
-        queue.RemoveAll(p => p.queuedFrame < frame);
+        var ready = queue.FindAll(p => p.queuedFrame != frame);
+        queue.RemoveAll(p => p.queuedFrame != frame);
         foreach (var path in ready)
         {
             try
