@@ -208,7 +208,7 @@ namespace NodeCanvas.Framework
         // Initial variables in the serialized form above, as a prefab file sets them.
         [SerializeField] string _serializedBlackboard;
 
-        BlackboardSource _source;
+        [NonSerialized] BlackboardSource _source;
 
         BlackboardSource source
         {

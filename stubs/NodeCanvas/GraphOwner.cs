@@ -42,9 +42,10 @@ namespace NodeCanvas.Framework
         public string graphAsset;
 
         IBlackboard _blackboard;
-        Graph instance;
-        bool startCalled;
-        bool enableCalled;
+        // Runtime state, not copied by Instantiate.
+        [NonSerialized] Graph instance;
+        [NonSerialized] bool startCalled;
+        [NonSerialized] bool enableCalled;
 
         public abstract Graph graph { get; set; }
         public abstract Type graphType { get; }

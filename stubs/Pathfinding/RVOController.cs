@@ -17,11 +17,12 @@ namespace Pathfinding.RVO
         public bool lockWhenNotMoving;
         public bool debug;
 
-        Vector3 target;
-        float desiredSpeed;
-        bool hasTarget;
-        Vector3 forcedVelocity;
-        bool velocityForced;
+        // Runtime state, not copied by Instantiate.
+        [System.NonSerialized] Vector3 target;
+        [System.NonSerialized] float desiredSpeed;
+        [System.NonSerialized] bool hasTarget;
+        [System.NonSerialized] Vector3 forcedVelocity;
+        [System.NonSerialized] bool velocityForced;
 
         public Vector3 velocity { get; private set; }
 

@@ -10,11 +10,11 @@ namespace Pathfinding
     {
         public OnPathDelegate pathCallback;
         public GraphMask graphMask = GraphMask.everything;
-        public ITraversalProvider traversalProvider;
+        [NonSerialized] public ITraversalProvider traversalProvider;
         public int traversableTags = -1;
 
-        Path path;
-        OnPathDelegate tmpPathCallback;
+        [NonSerialized] Path path;
+        [NonSerialized] OnPathDelegate tmpPathCallback;
 
         public Path GetCurrentPath() => path;
 
