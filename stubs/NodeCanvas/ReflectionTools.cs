@@ -18,19 +18,24 @@ namespace ParadoxNotion
 
         // Accepts C# aliases, full names ("System.Int32", "BT.DefaultAttack.FollowPath"), simple class names
         // (a type in the global namespace wins over namespaced ones of the same name) and "List<T>".
-        public static Type GetType(string typeName)
+        public static Type GetType(string typeName) => GetType(typeName, typeof(object));
+
+        // As above, among the types deriving from baseType; a simple name that several namespaced types share (and no
+        // global one) is an error: the file must give the full name.
+        public static Type GetType(string typeName, Type baseType)
         {
             if (string.IsNullOrEmpty(typeName))
                 return null;
-            if (cache.TryGetValue(typeName, out var type))
+            var key = typeName + "|" + baseType.FullName;
+            if (cache.TryGetValue(key, out var type))
                 return type;
-            type = Resolve(typeName.Trim());
+            type = Resolve(typeName.Trim(), baseType);
             if (type != null)
-                cache[typeName] = type;
+                cache[key] = type;
             return type;
         }
 
-        static Type Resolve(string name)
+        static Type Resolve(string name, Type baseType)
         {
             if (aliases.TryGetValue(name, out var alias))
                 return alias;
@@ -49,8 +54,11 @@ namespace ParadoxNotion
                 if (type != null)
                     return type;
             }
-            var candidates = assemblies.SelectMany(SafeTypes).Where(t => t.Name == name && !t.IsNested).ToList();
-            return candidates.FirstOrDefault(t => string.IsNullOrEmpty(t.Namespace)) ?? candidates.FirstOrDefault();
+            var candidates = assemblies.SelectMany(SafeTypes).Where(t => t.Name == name && !t.IsNested && baseType.IsAssignableFrom(t)).ToList();
+            var global = candidates.FirstOrDefault(t => string.IsNullOrEmpty(t.Namespace));
+            if (global != null || candidates.Count <= 1)
+                return global ?? candidates.FirstOrDefault();
+            throw new ArgumentException($"Type name '{name}' is ambiguous ({string.Join(", ", candidates.Select(t => t.FullName))}): give the full name");
         }
 
         static IEnumerable<Type> SafeTypes(System.Reflection.Assembly assembly)
