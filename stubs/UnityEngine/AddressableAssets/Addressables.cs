@@ -1,4 +1,5 @@
 // Stand-in for Addressables' UnityEngine.AddressableAssets.Addressables: loads by key from files under UnityPlayer.AssetsPath.
+// NodeCanvas graphs (and lists of them) under key K come from the graph files under Assets/K (stubs/NodeCanvas/GraphLoader.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -131,6 +132,10 @@ namespace UnityEngine.AddressableAssets
             }
             if (typeof(Component).IsAssignableFrom(type))
                 return ((GameObject)Load(key, typeof(GameObject))).GetComponent(type);
+            if (typeof(NodeCanvas.Framework.Graph).IsAssignableFrom(type))
+                return NodeCanvas.Framework.Graph.Load(key + ".json", type);
+            if (type.IsGenericType && typeof(NodeCanvas.Framework.Graph).IsAssignableFrom(type.GetGenericArguments()[0]))
+                return typeof(NodeCanvas.Framework.Graph).GetMethod("LoadAll").MakeGenericMethod(type.GetGenericArguments()[0]).Invoke(null, new object[] { key });
             if (type.IsArray)
                 return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericArguments().Length == 1 && type.IsAssignableFrom(typeof(List<>).MakeGenericType(type.GetGenericArguments())))
