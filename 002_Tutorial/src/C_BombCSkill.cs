@@ -1,4 +1,3 @@
-using Effects;
 using Newtonsoft.Json.Linq;
 
 /// <summary>

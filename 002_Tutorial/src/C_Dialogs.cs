@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Dialogs.Events;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using Lib;
 using Newtonsoft.Json;
 using Random = System.Random;
 

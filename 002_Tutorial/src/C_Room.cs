@@ -2,7 +2,6 @@ using System;
 using Cysharp.Threading.Tasks;
 using Model;
 using Newtonsoft.Json.Linq;
-using SPSTools.Utils;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -1,4 +1,3 @@
-using Lib.Reactive;
 using UnityEngine;
 
 /// <summary>

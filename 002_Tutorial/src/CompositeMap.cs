@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Lib.MyCollections.Pools;
 
 /// <summary>
 /// Maps each property to the head of its decorator chain and reads or writes through it, or

@@ -1,5 +1,4 @@
 using ParadoxNotion.Design;
-using SPSTools;
 
 [Category("Units")]
 public class Die : BTAction {

@@ -1,4 +1,3 @@
-using Lib;
 
 public static class EnumExtensions
 {

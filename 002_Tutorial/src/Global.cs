@@ -1,7 +1,5 @@
 using System.Globalization;
 using Luna;
-using Luna.Services;
-using Luna.Variables;
 using MEC;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Utilities;

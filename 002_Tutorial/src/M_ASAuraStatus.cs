@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SPSTools;
 using UnityEngine;
 
 /// <summary>

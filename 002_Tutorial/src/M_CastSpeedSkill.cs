@@ -1,5 +1,4 @@
 using UnityEngine;
-using SPSTools;
 
 /// <summary>
 /// Cast speed bonus, flat or percentage.

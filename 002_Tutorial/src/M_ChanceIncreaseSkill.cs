@@ -1,5 +1,4 @@
 using UnityEngine;
-using SPSTools;
 
 /// <summary>
 /// Chance bonus, flat or percentage.

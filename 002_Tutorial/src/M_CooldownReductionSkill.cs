@@ -1,4 +1,3 @@
-using SPSTools;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using UnityEngine;
-using SPSTools;
 using System.Runtime.Serialization;
 
 /// <summary>

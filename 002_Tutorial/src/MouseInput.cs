@@ -1,10 +1,8 @@
 using UnityEngine;
 using System;
-using Lib;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using Newtonsoft.Json;
-using Item = Data.T_Item.Col;
 using UnityEngine.UI;
 using Cysharp.Threading.Tasks;
 using System.Linq;

@@ -1,5 +1,4 @@
 using ParadoxNotion.Design;
-using SPSTools;
 using UnityEngine;
 
 [Category("Units/Panic")]

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Lib;
 using System.Collections.Generic;
 
 public class ProjectileDefaultStrategy : ProjectileDefaultStrategy<ProjectileState>

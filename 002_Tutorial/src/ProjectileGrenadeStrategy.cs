@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Lib;
 
 /// <summary>
 /// Arcing projectile: it advances along the ground line and adds height from a parabola over the

@@ -1,6 +1,5 @@
 using NodeCanvas.StateMachines;
 using NodeCanvas.Framework;
-using SPSTools;
 using System.Collections.Generic;
 using UnityEngine.InputSystem;
 using UnityEngine;

@@ -1,8 +1,6 @@
-using Lib;
 using System;
 using UnityEngine;
 using SPSTools;
-using SPSTools.Sprites;
 
 /// <summary>
 /// Unity cannot serialize a generic dictionary directly, so each key and value pair needs its own

@@ -1,4 +1,3 @@
-using SPSTools;
 
 
 /// <summary>

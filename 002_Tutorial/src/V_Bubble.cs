@@ -1,4 +1,3 @@
-using SPSTools;
 using System;
 using TMPro;
 using UnityEngine;

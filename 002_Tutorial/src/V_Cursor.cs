@@ -1,4 +1,3 @@
-using SPSTools;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;

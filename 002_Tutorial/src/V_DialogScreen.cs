@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using CustomUtils;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -1,12 +1,9 @@
-using Lib;
 using MEC;
-using SPSTools;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 
-using MapGen;
 
 
 /// <summary>

@@ -1,11 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using CustomUtils;
 using Cysharp.Threading.Tasks;
 using System.Linq;
 using System;
-using Lib.ReactiveProperties.Source;
 
 /// <summary>
 /// Builds the upgrade grid and the simple mutation groups by class. Groups load their icons

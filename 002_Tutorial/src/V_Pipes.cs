@@ -1,6 +1,4 @@
 using Cysharp.Threading.Tasks;
-using MapGen;
-using SPSTools;
 using System.Collections.Generic;
 using UnityEngine;
 

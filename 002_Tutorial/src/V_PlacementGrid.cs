@@ -1,5 +1,3 @@
-using MapGen;
-using SPSTools;
 
 using UnityEngine;
 

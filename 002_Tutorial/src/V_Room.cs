@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using SPStools.V1.Pool;
 using SuperTiled2Unity;
 using UnityEngine;
 

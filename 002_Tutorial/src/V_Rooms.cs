@@ -1,11 +1,9 @@
-using AbilitySystem;
 using System;
 using System.Collections.Generic;
 using Pathfinding;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.U2D;
-using Lib;
 using Random = UnityEngine.Random;
 
 using Cysharp.Threading.Tasks;

@@ -1,4 +1,3 @@
-using Lib;
 using MEC;
 using TMPro;
 using UnityEngine;

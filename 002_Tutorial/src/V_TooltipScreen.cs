@@ -1,4 +1,3 @@
-using CustomUtils;
 using MEC;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CustomUtils;
 using UnityEngine.UI;
 using Cysharp.Threading.Tasks;
 using MEC;

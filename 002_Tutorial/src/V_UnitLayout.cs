@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Alrelin;
-using UGameTools;
 using System;
 
 /// <summary>

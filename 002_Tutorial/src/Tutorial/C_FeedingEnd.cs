@@ -1,4 +1,3 @@
-using Lib;
 
 namespace Tutorial {
   /// <summary>

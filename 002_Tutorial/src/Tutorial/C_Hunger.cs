@@ -1,5 +1,3 @@
-using Lib;
-using Ornament;
 using Spine;
 
 namespace Tutorial {

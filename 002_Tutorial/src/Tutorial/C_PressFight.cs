@@ -1,4 +1,3 @@
-using Lib;
 using Spine;
 
 namespace Tutorial {

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using UnityEngine;
-using DesignPatterns;
 using System;
 using System.Collections.Generic;
 using System.Linq;

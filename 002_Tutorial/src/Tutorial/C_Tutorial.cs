@@ -1,4 +1,3 @@
-using DesignPatterns;
 using UniRx;
 
 namespace Tutorial

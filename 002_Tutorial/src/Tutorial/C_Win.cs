@@ -1,4 +1,3 @@
-using Lib;
 using Spine;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using Lib;
 using MEC;
 using Newtonsoft.Json;
 using System.Collections.Generic;

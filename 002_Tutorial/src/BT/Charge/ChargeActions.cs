@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using Cysharp.Threading.Tasks;
-using DesignPatterns;
-using ExtensionMethods;
 using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;
 using ParadoxNotion;

@@ -1,7 +1,5 @@
 using System;
 using Cysharp.Threading.Tasks;
-using DesignPatterns;
-using ExtensionMethods;
 using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;
 using ParadoxNotion;

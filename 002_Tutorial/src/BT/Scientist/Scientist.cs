@@ -1,6 +1,5 @@
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
-using VE.Zoo;
 
 namespace BT.Scientist {
 	public abstract class BTScientistAction : BTAction {}

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using SPSTools;
 
 namespace Dialogs.Events {
 	using Newtonsoft.Json;
