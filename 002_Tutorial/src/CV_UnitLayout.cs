@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using static UnityEngine.EventSystems.EventTrigger;
 using MEC;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using Cysharp.Threading.Tasks;
-using Model;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -2,15 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum StatusPriority {
-    Favorable = 0, 
-    Default = 1, 
-    Temporary = 2
-}
-public enum StatusScope {
-    Fight, 
-    Shop
-}
 /// <summary>
 /// Status model recycled per concrete type: disposing one is declined and the instance goes onto a
 /// stack keyed by its model type, so Get can hand it out again.

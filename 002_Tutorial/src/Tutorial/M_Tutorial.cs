@@ -3,11 +3,6 @@ using System.Collections.Generic;
 
 namespace Tutorial {
     /// <summary>
-    /// Serialized by name or value; new keys should be appended so saved values keep their meaning.
-    /// </summary>
-    public enum TutorialKey { None, HauntedPitDenial, MutationScreen, SimpleMutations, UpgradableMutations, UnitScrollPortrait, Layout1, Layout2, Layout3, Portals }
-
-    /// <summary>
     /// Saved tutorial state: one tip model per key, the shown tip, and flags that block or hide
     /// game features while a tip is up.
     /// </summary>

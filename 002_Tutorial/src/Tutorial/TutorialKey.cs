@@ -35,6 +35,8 @@ namespace Tutorial {
         Sacrifice2          = 2600,
         Portals             = 2700,
         UnitTooBig = 2800,
-        NotEnoughSpace      = 2900
+        NotEnoughSpace      = 2900,
+        HauntedPitDenial    = 3000,
+        UnitScrollPortrait  = 3100
     }
 }
