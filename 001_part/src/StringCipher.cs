@@ -1,6 +1,11 @@
 using System.Security.Cryptography;
 using System.Text;
 using System.IO;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Modes;
+using Org.BouncyCastle.Crypto.Paddings;
+using Org.BouncyCastle.Crypto.Parameters;
 
 /// <summary>
 /// Output layout is salt (32 bytes), then IV (32 bytes), then cipher text. Decrypt reads these
@@ -29,32 +34,17 @@ public static class StringCipher
 		using (var password = new Rfc2898DeriveBytes(passPhrase, saltStringBytes, DerivationIterations))
 		{
 			var keyBytes = password.GetBytes(Keysize / 8);
-			using (var symmetricKey = new RijndaelManaged())
-			{
-				// The block size is 256 bits, so the 32-byte IV fits it. Changing either one stops
-				// existing payloads from decrypting.
-				symmetricKey.BlockSize = Keysize;
-				symmetricKey.Mode = CipherMode.CBC;
-				symmetricKey.Padding = PaddingMode.PKCS7;
-				using (var encryptor = symmetricKey.CreateEncryptor(keyBytes, ivStringBytes))
-				{
-					using (var memoryStream = new MemoryStream())
-					{
-						using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
-						{
-							cryptoStream.Write(bytes, 0, bytes.Length);
-							// The padded final block only reaches memoryStream after this flush,
-							// so ToArray must come after it.
-							cryptoStream.FlushFinalBlock();
-							byte[] cipherTextBytes = Concat(Concat(saltStringBytes, ivStringBytes), memoryStream.ToArray());
-							memoryStream.Close();
-							cryptoStream.Close();
-							return cipherTextBytes;
-						}
-					}
-				}
-			}
+			// The block size is 256 bits, so the 32-byte IV fits it. Changing either one stops
+			// existing payloads from decrypting.
+			return Concat(Concat(saltStringBytes, ivStringBytes), Rijndael(true, keyBytes, ivStringBytes).DoFinal(bytes));
 		}
+	}
+
+	// Rijndael with 256-bit blocks in CBC with PKCS7 (BouncyCastle: .NET refuses that block size).
+	static IBufferedCipher Rijndael(bool encrypt, byte[] key, byte[] iv) {
+		var cipher = new PaddedBufferedBlockCipher(new CbcBlockCipher(new RijndaelEngine(Keysize)), new Pkcs7Padding());
+		cipher.Init(encrypt, new ParametersWithIV(new KeyParameter(key), iv));
+		return cipher;
 	}
 
 	static byte[] Concat(byte[] arr1, byte[] arr2) {
@@ -92,28 +82,7 @@ public static class StringCipher
 		using (var password = new Rfc2898DeriveBytes(passPhrase, saltStringBytes, DerivationIterations))
 		{
 			var keyBytes = password.GetBytes(Keysize / 8);
-			using (var symmetricKey = new RijndaelManaged())
-			{
-				symmetricKey.BlockSize = Keysize;
-				symmetricKey.Mode = CipherMode.CBC;
-				symmetricKey.Padding = PaddingMode.PKCS7;
-				using (var decryptor = symmetricKey.CreateDecryptor(keyBytes, ivStringBytes))
-				{
-					using (var memoryStream = new MemoryStream(cipherTextBytes))
-					{
-						using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
-						{
-							// Plain text is never longer than the cipher text, so this buffer is
-							// big enough. The result is trimmed to the count Read returns.
-							var plainTextBytes = new byte[cipherTextBytes.Length];
-							var decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
-							memoryStream.Close();
-							cryptoStream.Close();
-							return Take(plainTextBytes, 0, decryptedByteCount);
-						}
-					}
-				}
-			}
+			return Rijndael(false, keyBytes, ivStringBytes).DoFinal(cipherTextBytes);
 		}
 	}
 
