@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pathfinding.Util;
 
 public class EnumObservable<T> : Observable<T> where T : struct, Enum
 {

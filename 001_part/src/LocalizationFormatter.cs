@@ -17,8 +17,8 @@ public class LocalizationFormatter : IFormatter {
 	static StringBuilder tmpBuilder = new StringBuilder(32);
 	static StringOutput tmpOutput = new StringOutput(tmpBuilder);
 
-	string[] names = new string[] { "loc" };
-	public string[] Names { get { return names; } set { names = value; } }
+	public string Name { get; set; } = "loc";
+	public bool CanAutoDetect { get; set; }
 
 	public bool TryEvaluateFormat(IFormattingInfo formattingInfo) {
 		builder.Clear();
@@ -45,12 +45,12 @@ public class LocalizationFormatter : IFormatter {
 			} else {
 				// An empty placeholder "{}" spans two characters and inserts the current value as
 				// is. Longer ones are formatted again with the original arguments.
-				if(item.startIndex + 2 == item.endIndex) {
+				if(item.StartIndex + 2 == item.EndIndex) {
 					builder.Append(formattingInfo.CurrentValue);
 				} else {
 					tmpBuilder.Clear();
 					bool success;
-					var result = TextUtils.Format(item.RawText, tmpBuilder, tmpOutput, TextUtils.formatCache, out success, formattingInfo.FormatDetails.OriginalArgs);
+					var result = TextUtils.Format(item.RawText, tmpBuilder, tmpOutput, TextUtils.formatCache, out success, System.Linq.Enumerable.ToArray(formattingInfo.FormatDetails.OriginalArgs));
 					builder.Append(result);
 				}
 			}

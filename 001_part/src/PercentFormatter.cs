@@ -15,8 +15,8 @@ public class PercentFormatter : IFormatter {
 		this.pluralLocalizationFormatter = pluralLocalizationFormatter;
 	}
 
-	string[] names = new string[] { "mult" };
-	public string[] Names { get { return names; } set { names = value; } }
+	public string Name { get; set; } = "mult";
+	public bool CanAutoDetect { get; set; }
 	
 	public bool TryEvaluateFormat(IFormattingInfo formattingInfo) {
 		// Only float and int are handled. Returning false lets later formatters try the value.
@@ -30,18 +30,13 @@ public class PercentFormatter : IFormatter {
 		var format = formattingInfo.Format.Items.Count > 0 ? formattingInfo.Format.Items[0] : null;
 		// With no nested format or with "{}", the bare multiplier is written. Otherwise the plural
 		// formatter renders the nested format using the multiplier.
-		if(format == null || format.startIndex + 2 == format.endIndex) {
+		if(format == null || format.StartIndex + 2 == format.EndIndex) {
 			formattingInfo.Write(mult.ToString());
 		} else {
-			//Hacky but works
-			((SmartFormat.Core.Formatting.FormattingInfo)formattingInfo).CurrentValue = mult;
-			((SmartFormat.Core.Formatting.FormattingInfo)formattingInfo).Placeholder.FormatterOptions = string.Empty;
-			// The value and options were swapped in just above and are put back below, so the
-			// placeholder keeps its own options afterwards. The value is put back as a float.
-			var result = pluralLocalizationFormatter.TryEvaluateFormat(formattingInfo);
-			((SmartFormat.Core.Formatting.FormattingInfo)formattingInfo).CurrentValue = val;
-			((SmartFormat.Core.Formatting.FormattingInfo)formattingInfo).Placeholder.FormatterOptions = options;
-			return result;
+			// The plural formatter renders the nested format for the multiplier, in a child without
+			// this placeholder's options (which it would read as a language).
+			var child = new SmartFormat.Core.Formatting.FormattingInfo().Initialize((SmartFormat.Core.Formatting.FormattingInfo)formattingInfo, formattingInfo.FormatDetails, formattingInfo.Format, mult);
+			return pluralLocalizationFormatter.TryEvaluateFormat(child);
 		}
 		return true;
 	}

@@ -115,7 +115,7 @@ public static class TextUtils {
 			var formatTmp = format;
 			Format tmpl;
 			if(!cache.TryGetValue(format, out tmpl)) {
-				tmpl = formatter.Parser.ParseFormat(format, formatter.GetNotEmptyFormatterExtensionNames());
+				tmpl = formatter.Parser.ParseFormat(format);
 				// Pure literal formats are cached as null, so later calls return at once.
 				if(tmpl.Items.Count == 1 && tmpl.Items[0] is LiteralText) tmpl = null;
 				cache[format] = tmpl;
@@ -126,7 +126,7 @@ public static class TextUtils {
 			// The first argument is the root for selectors. With an empty array, the array itself
 			// is used.
 			object current = args.Length > 0 ? args[0] : args;
-			var formattingInfo = new SmartFormat.Core.Formatting.FormattingInfo(new SmartFormat.Core.Formatting.FormatDetails(formatter, tmpl, args, null, null, output), tmpl, current);
+			var formattingInfo = new SmartFormat.Core.Formatting.FormattingInfo().Initialize(new SmartFormat.Core.Formatting.FormatDetails().Initialize(formatter, tmpl, args, null, output), tmpl, current);
 			formatter.Format(formattingInfo);
 			format = output.ToString();
 			//SmartFormat can only fully parse a format after several parse rounds since nested named format outputs can produce new format
@@ -143,21 +143,21 @@ public static class TextUtils {
 	}
 
 	static SmartFormat.SmartFormatter CreateDefaultSmartFormat() {
-		var formatter = new SmartFormat.SmartFormatter();
-		var listFormatter = new SmartFormat.Extensions.ListFormatter(formatter);
-		formatter.AddExtensions(listFormatter, new SmartFormat.Extensions.DictionarySource(formatter), new SmartFormat.Extensions.ReflectionSource(formatter));
-		var pluralLocalizationFormatter = new SmartFormat.Extensions.PluralLocalizationFormatter("en");
-		// PercentFormatter gets the same plural formatter that is registered here, so both use the
-		// "en" plural rules.
-		formatter.AddExtensions(listFormatter, new LocalizationFormatter(), new PercentFormatter(pluralLocalizationFormatter), pluralLocalizationFormatter, new SmartFormat.Extensions.ConditionalFormatter(), new SmartFormat.Extensions.DefaultFormatter());
-		// '\\' escapes braces.
-		formatter.Parser.UseAlternativeEscapeChar('\\');
+		var settings = new SmartSettings();
 		// Selector names may contain '-'.
-		formatter.Parser.AddAdditionalSelectorChars("-");
+		settings.Parser.AddCustomSelectorChars(new[] { '-' });
+		var formatter = new SmartFormat.SmartFormatter(settings);
+		var listFormatter = new SmartFormat.Extensions.ListFormatter();
+		formatter.AddExtensions(listFormatter, new SmartFormat.Extensions.DictionarySource(), new SmartFormat.Extensions.ReflectionSource());
+		var pluralLocalizationFormatter = new SmartFormat.Extensions.PluralLocalizationFormatter();
+		// PercentFormatter gets the same plural formatter that is registered here, so both use the
+		// same plural rules.
+		formatter.AddExtensions(listFormatter, new LocalizationFormatter(), new PercentFormatter(pluralLocalizationFormatter), pluralLocalizationFormatter, new SmartFormat.Extensions.ConditionalFormatter(), new SmartFormat.Extensions.DefaultFormatter());
+		// '\\' escapes braces: SmartFormat's default.
 		// MaintainTokens keeps unresolved placeholders in the output, which Format needs to detect
 		// a round that changed nothing. Parse errors throw.
-		formatter.Settings.FormatErrorAction = ErrorAction.MaintainTokens;
-		formatter.Settings.ParseErrorAction = ErrorAction.ThrowError;
+		formatter.Settings.Formatter.ErrorAction = FormatErrorAction.MaintainTokens;
+		formatter.Settings.Parser.ErrorAction = ParseErrorAction.ThrowError;
 		return formatter;
 	}
 }
