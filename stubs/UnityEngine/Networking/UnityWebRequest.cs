@@ -1,7 +1,11 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient on a background task; the result and `completed` reach the main thread from UnityPlayer.OnUpdate.
+// Only loopback is ever contacted. The environment variable GAME_SERVER_MAP (read once) maps the host:port of a URL to a
+// loopback host:port, e.g. "listener.logz.io:8071=127.0.0.1:5081;koth.game-server.example=127.0.0.1:5080" (no port: the
+// scheme's default). A URL to any other non-loopback host fails at once with a connection error; no request is sent.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -26,9 +30,40 @@ namespace UnityEngine.Networking
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         static readonly ConcurrentQueue<Action> finished = new ConcurrentQueue<Action>();
 
+        static readonly Dictionary<string, string> serverMap = ReadServerMap(Environment.GetEnvironmentVariable("GAME_SERVER_MAP"));
+
         static UnityWebRequest()
         {
             UnityPlayer.OnUpdate += DeliverFinished;
+        }
+
+        static Dictionary<string, string> ReadServerMap(string setting)
+        {
+            var map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var entry in (setting ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            {
+                var parts = entry.Split('=', 2, StringSplitOptions.TrimEntries);
+                if (parts.Length == 2)
+                    map[parts[0]] = parts[1];
+            }
+            return map;
+        }
+
+        // The URL to send to: loopback as is, a mapped host:port replaced by its loopback target, anything else null.
+        static Uri Redirect(string url)
+        {
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri))
+                return null;
+            if (uri.IsLoopback)
+                return uri;
+            if (!serverMap.TryGetValue(uri.Host + ":" + uri.Port, out var target) && !(uri.IsDefaultPort && serverMap.TryGetValue(uri.Host, out target)))
+                return null;
+            var builder = new UriBuilder(uri);
+            var colon = target.LastIndexOf(':');
+            builder.Host = colon < 0 ? target : target.Substring(0, colon);
+            if (colon >= 0)
+                builder.Port = int.Parse(target.Substring(colon + 1));
+            return builder.Uri.IsLoopback ? builder.Uri : null;
         }
 
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -80,7 +115,13 @@ namespace UnityEngine.Networking
             if (operation != null)
                 throw new InvalidOperationException("UnityWebRequest has already been sent");
             operation = new UnityWebRequestAsyncOperation(this);
-            var message = new HttpRequestMessage(new HttpMethod(method), url);
+            var target = Redirect(url);
+            if (target == null)
+            {
+                finished.Enqueue(() => Finish(0, null, null, "Cannot connect to destination host"));
+                return operation;
+            }
+            var message = new HttpRequestMessage(new HttpMethod(method), target);
             if (uploadHandler != null)
             {
                 message.Content = new ByteArrayContent(uploadHandler.data ?? new byte[0]);
