@@ -1,0 +1,54 @@
+using System;
+using System.Threading;
+using UnityEngine;
+
+/// <summary>
+/// dotnet run --project host [-- --frames N] [--assets PATH]
+/// Starts the game (GameHost.Start) and runs frames: N of them, or until the game quits (in real
+/// time then; Ctrl+C quits as closing the window would). The game's log goes to the console.
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        int frames = -1;
+        string assets = null;
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--frames" && i + 1 < args.Length)
+                frames = int.Parse(args[++i]);
+            else if (args[i] == "--assets" && i + 1 < args.Length)
+                assets = args[++i];
+            else
+            {
+                Console.Error.WriteLine("usage: Host [--frames N] [--assets PATH]");
+                return 2;
+            }
+        }
+
+        GameHost.Start(assets);
+        if (frames >= 0)
+        {
+            for (int i = 0; i < frames && !UnityPlayer.QuitRequested; i++)
+                UnityPlayer.Frame();
+        }
+        else
+        {
+            bool interrupted = false;
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; interrupted = true; };
+            var step = TimeSpan.FromSeconds(UnityPlayer.FrameStep);
+            var next = DateTime.UtcNow;
+            while (!UnityPlayer.QuitRequested && !interrupted)
+            {
+                UnityPlayer.Frame();
+                next += step;
+                var wait = next - DateTime.UtcNow;
+                if (wait > TimeSpan.Zero)
+                    Thread.Sleep(wait);
+            }
+        }
+        Console.WriteLine($"[host] {Time.frameCount} frames; ui state: {Global.Root?.uiState ?? "none"}");
+        UnityPlayer.Quit();
+        return 0;
+    }
+}

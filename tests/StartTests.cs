@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The start as the host does it (GameHost.Start, then frames), up to the main menu.
+public class StartTests
+{
+    static StartTests()
+    {
+        // Settings are kept under the persistent data folder: a fresh one for these tests.
+        var folder = Path.Combine(Path.GetTempPath(), "game-start-tests-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
+    }
+
+    static void StartToMainMenu()
+    {
+        GameHost.Start();
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached; ui state: " + Global.Root?.uiState);
+    }
+
+    [Fact]
+    public void StartEndsInMainMenu()
+    {
+        StartToMainMenu();
+
+        Assert.Equal("Main Menu", Global.Root.uiState);
+        Assert.Equal("Main Menu", Services.Navigator.fsm.currentStateName);
+        Assert.True(Global.Root.uiScreens["mainmenu"].active);
+        Assert.True(Global.Root.uiScreens["mainmenu"].enabled);
+        Assert.False(Global.Root.uiScreens["gamemenu"].active);
+        Assert.True(Global.Root.initialized);
+        Assert.True(Loader.data.ContainsKey("Game"));
+        Assert.True(Loader.csvData.ContainsKey("RoomLayouts"));
+        Assert.Contains("de", Loader.languages.Keys);
+        Assert.True(Loader.scenes["UI"].isLoaded && Loader.scenes["Fight"].isLoaded);
+        Assert.NotNull(MainCamera.Instance);
+        Assert.NotNull(Services.Options);
+        Assert.NotNull(Services.MusicFX);
+        Assert.NotNull(Services.SoundFX);
+        Assert.NotNull(Services.HealthBars);
+        Assert.NotNull(Services.LayoutMarks);
+        Assert.NotNull(Services.Minimap);
+        Assert.NotNull(Services.SimpleEffectPool);
+        Assert.NotNull(Services.PrefabEffectPool);
+        Assert.NotNull(Services.UnitPool);
+        Assert.NotNull(Services.ControllerPool);
+        Assert.NotNull(CS_Paths.astar);
+        Assert.Equal(3, CS_Paths.graphs.Length);
+
+        // The settings screen opens over the main menu and closes back to it.
+        Services.Navigator.Command("settings");
+        Assert.Equal("Main Menu Settings", Global.Root.uiState);
+        Assert.True(Global.Root.uiScreens["settings"].active);
+        Services.Navigator.Command("back");
+        Assert.Equal("Main Menu", Global.Root.uiState);
+        Assert.False(Global.Root.uiScreens["settings"].active);
+        Assert.True(Global.Root.uiScreens["mainmenu"].enabled);
+        UnityPlayer.Quit();
+    }
+
+    [Fact]
+    public void LanguageAndSettingsAreKeptAcrossRestart()
+    {
+        StartToMainMenu();
+        Assert.Equal("en", Global.Root.settings.twoLetterISOLanguageName);
+
+        // On the settings screen: confirm on the language control (the next language), move the
+        // music slider, then click Apply.
+        Services.Navigator.Command("settings");
+        Services.Navigator.Interact();
+        GameObject.Find("Screen settings/Inner/Music Volume").GetComponentInChildren<Slider>().value = 0.5f;
+        GameObject.Find("Screen settings/Inner/Apply").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        Assert.Equal("Main Menu", Global.Root.uiState);
+        Assert.Equal("de", Global.Root.settings.twoLetterISOLanguageName);
+        Assert.Equal("Weiter", BaseServices.Language.Get("Dialog.Continue"));
+        Services.Settings.Set(M_Settings._hpBars, true);
+        UnityPlayer.RunFrames(2);
+        UnityPlayer.Quit();
+
+        StartToMainMenu();
+        Assert.Equal("de", Global.Root.settings.twoLetterISOLanguageName);
+        Assert.Equal("Weiter", BaseServices.Language.Get("Dialog.Continue"));
+        Assert.Equal(0.5f, Global.Root.settings.musicVolume);
+        Assert.True(Global.Root.settings.hpBars);
+        Assert.False(Global.Root.settings.firstLaunch);
+        UnityPlayer.Quit();
+    }
+}
