@@ -7,15 +7,19 @@ using UnityEngine;
 /// </summary>
 public static class MBUtils
 {
-    public static T Ref<T>(this T obj) where T : Object
+    /// <summary>
+    /// Works on interfaces too (IPrefabEffect ...): a reference to a destroyed Unity object becomes
+    /// null, any other reference is returned as it is.
+    /// </summary>
+    public static T Ref<T>(this T obj) where T : class
     {
-        return obj != null ? obj : null;
+        return obj is Object unityObject && unityObject == null ? null : obj;
     }
 
     /// <summary>
     /// Each out is the first component of its type on the behaviour's own object, or null.
     /// </summary>
-    public static void Components<T1, T2, T3, T4, T5, T6, T7>(Component self, out T1 c1, out T2 c2, out T3 c3, out T4 c4, out T5 c5, out T6 c6, out T7 c7)
+    public static void Components<T1, T2, T3, T4, T5, T6, T7>(this Component self, out T1 c1, out T2 c2, out T3 c3, out T4 c4, out T5 c5, out T6 c6, out T7 c7)
     {
         c1 = self.GetComponent<T1>();
         c2 = self.GetComponent<T2>();
@@ -27,10 +31,19 @@ public static class MBUtils
     }
 
     /// <summary>
+    /// Fills only the references that are still empty (or destroyed), keeping ones already set.
+    /// </summary>
+    public static void Components<T1, T2>(this Component self, ref T1 c1, ref T2 c2) where T1 : class where T2 : class
+    {
+        if (c1.Ref() == null) c1 = self.GetComponent<T1>();
+        if (c2.Ref() == null) c2 = self.GetComponent<T2>();
+    }
+
+    /// <summary>
     /// Each out is the first component of its type on the object or its children, inactive ones
     /// included, or null.
     /// </summary>
-    public static void ComponentsInChildren<T1, T2, T3, T4>(Component self, out T1 c1, out T2 c2, out T3 c3, out T4 c4)
+    public static void ComponentsInChildren<T1, T2, T3, T4>(this Component self, out T1 c1, out T2 c2, out T3 c3, out T4 c4)
     {
         c1 = self.GetComponentInChildren<T1>(true);
         c2 = self.GetComponentInChildren<T2>(true);
