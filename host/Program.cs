@@ -27,6 +27,16 @@ public static class Program
         }
 
         GameHost.Start(assets);
+        Debug.Log($"[host] first scene: {string.Join(", ", Array.ConvertAll(UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects(), go => go.name))}");
+        bool inMainMenu = false;
+        UnityPlayer.OnLateUpdate += () =>
+        {
+            if (inMainMenu || !GameHost.InMainMenu)
+                return;
+            inMainMenu = true;
+            Debug.Log($"[host] main menu after {Time.frameCount} frames: data {string.Join(", ", Loader.data.Keys)}; CSV {string.Join(", ", Loader.csvData.Keys)}; "
+                + $"languages {string.Join(", ", Loader.languageNames.Values)} ({Global.Root.settings.twoLetterISOLanguageName}); screen mainmenu active");
+        };
         if (frames >= 0)
         {
             for (int i = 0; i < frames && !UnityPlayer.QuitRequested; i++)

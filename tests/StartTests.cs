@@ -70,7 +70,7 @@ public class StartTests
         // music slider, then click Apply.
         Services.Navigator.Command("settings");
         Services.Navigator.Interact();
-        GameObject.Find("Screen settings/Inner/Music Volume").GetComponentInChildren<Slider>().value = 0.5f;
+        GameObject.Find("Screen settings/Controls/Music Volume").GetComponentInChildren<Slider>().value = 0.5f;
         GameObject.Find("Screen settings/Inner/Apply").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
         Assert.Equal("Main Menu", Global.Root.uiState);
         Assert.Equal("de", Global.Root.settings.twoLetterISOLanguageName);
