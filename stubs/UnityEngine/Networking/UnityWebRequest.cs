@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient on a background task; the result and `completed` reach the main thread from UnityPlayer.OnUpdate.
 // Only loopback is ever contacted. The environment variable GAME_SERVER_MAP (read once) maps the host:port of a URL to a
 // loopback host:port, e.g. "listener.logz.io:8071=127.0.0.1:5081;koth.game-server.example=127.0.0.1:5080" (no port: the
-// scheme's default). A URL to any other non-loopback host fails at once with a connection error; no request is sent.
+// scheme's default); a mapped https URL is sent as plain http to that listener. A URL to any other non-loopback host
+// fails at once with a connection error; no request is sent.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -58,7 +59,7 @@ namespace UnityEngine.Networking
                 return uri;
             if (!serverMap.TryGetValue(uri.Host + ":" + uri.Port, out var target) && !(uri.IsDefaultPort && serverMap.TryGetValue(uri.Host, out target)))
                 return null;
-            var builder = new UriBuilder(uri);
+            var builder = new UriBuilder(uri) { Scheme = Uri.UriSchemeHttp };
             var colon = target.LastIndexOf(':');
             builder.Host = colon < 0 ? target : target.Substring(0, colon);
             if (colon >= 0)
