@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -66,10 +67,13 @@ public class StartTests
         StartToMainMenu();
         Assert.Equal("en", Global.Root.settings.twoLetterISOLanguageName);
 
-        // On the settings screen: confirm on the language control (the next language), move the
+        // On the settings screen: Enter on the language control (the next language), move the
         // music slider, then click Apply.
         Services.Navigator.Command("settings");
-        Services.Navigator.Interact();
+        Keyboard.current.Press(Key.Enter);
+        UnityPlayer.Frame();
+        Keyboard.current.Release(Key.Enter);
+        UnityPlayer.Frame();
         GameObject.Find("Screen settings/Controls/Music Volume").GetComponentInChildren<Slider>().value = 0.5f;
         GameObject.Find("Screen settings/Inner/Apply").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
         Assert.Equal("Main Menu", Global.Root.uiState);
