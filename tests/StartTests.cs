@@ -58,7 +58,10 @@ public class StartTests
         Assert.Equal("Main Menu", Global.Root.uiState);
         Assert.False(Global.Root.uiScreens["settings"].active);
         Assert.True(Global.Root.uiScreens["mainmenu"].enabled);
-        UnityPlayer.Quit();
+
+        // Quit on the main menu ends the host's frame loop.
+        GameObject.Find("Screen mainmenu/Inner/Quit").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        Assert.True(UnityPlayer.QuitRequested);
     }
 
     [Fact]
