@@ -1,5 +1,4 @@
 using System.Globalization;
-using Luna;
 using MEC;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Utilities;
