@@ -13,7 +13,7 @@ public static class CS_Enemy
     public static async UniTask<M_Team> CreateTeam(M_Session session)
     {
         var team = new M_Team() { identity = Team.Enemy };
-        var controller = new C_Team(team);
+        var controller = new C_Team(team, false);
 
         // Mutations apply only in KingOfTheHill and only when mutation data is loaded.
         if (session.mode == GameMode.KingOfTheHill && Loader.data.ContainsKey("EnemyMutations"))
@@ -35,16 +35,16 @@ public static class CS_Enemy
 
             // An explicit JSON null or a blank item name means no item, and the class is then read
             // from "Class".
-            if (data["Item"].Type != JTokenType.Null && !string.IsNullOrWhiteSpace(itemName = Get(data, "Item", (string)null)))
+            if (data["Item"].Type != JTokenType.Null && !string.IsNullOrWhiteSpace(itemName = data.Get("Item", (string)null)))
                 item = Items.CreateItem(itemName);
 
             // When an item exists, its class overrides any "Class" entry.
-            var unitClass = item != null ? item.classValue : EnumUtils.ToEnum<Class>(Get<string>(data, "Class"));
-            int level = Get(data, "Level", defaultValue: 1);
-            float health = Get(data, "Health", defaultValue: -1f);
+            var unitClass = item != null ? item.classValue : EnumUtils.ToEnum<Class>(data.Get<string>("Class"));
+            int level = data.Get("Level", 1);
+            float health = data.Get("Health", -1f);
 
-            string name = Get<string>(data, "Name"),
-                surname = Get<string>(data, "Surname");
+            string name = data.Get<string>("Name"),
+                surname = data.Get<string>("Surname");
             bool? gender = data.Value<bool?>("Gender");
 
             asyncOperations.Add(controller.CreateUnit(unitClass, level, item, null, name, surname, gender, health));

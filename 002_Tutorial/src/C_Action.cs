@@ -22,7 +22,7 @@ public abstract class C_Action<TSkillModel> : IC_Action<TSkillModel>, IMultiPath
 	/// the cooldown empty.
 	/// </summary>
 	protected virtual bool ResetCooldownBeforeFight => 
-		session.mode == GameMode.KingOfTheHill || unit.teamIdentity == TeamIdentity.Player;
+		session.mode == GameMode.KingOfTheHill || unit.teamIdentity == Team.Ally;
 	protected virtual CommitPoint CastCommitPoint => CommitPoint.EndFirstAnimation;
 	public virtual bool adjustAnimationSpeed => false;
 	public virtual float SkillRange => unit.range;

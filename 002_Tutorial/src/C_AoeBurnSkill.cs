@@ -109,7 +109,7 @@ public class C_AoeBurnSkill
 			if (status == null)
 			{
 				status = _statusController.CreateStatus(target,
-					StatusScope.Timed, StatusPriority.Temporary, model, saveStatus: true
+					StatusScope.Timed, StatusPriority.Temporary, model, commit: true
 				);
 
 				// Spreads the burn over its ticks: duration 6 with 3 ticks means a tick every 2

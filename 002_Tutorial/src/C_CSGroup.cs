@@ -19,7 +19,7 @@ public abstract class C_CSGroup<TModel> : C_BaseCSGroup<TModel> where TModel : M
         // Each template row adds one tier, so every param list lines up by index with
         // humansRequired; a row with a missing or null param leaves that list shorter and shifts
         // later tiers.
-        foreach (var json in Global.Root.session.data.classSkills.templates[model.name])
+        foreach (JObject json in Global.Root.session.data.classSkills.templates[model.name])
         {
             model.humansRequired.Add(json.Get<int>("HumansRequired"));
 

@@ -35,7 +35,7 @@ public class C_ChanceIncreaseSkill
 		for (var i = 0; i < unit.passiveSkills.Count; i++)
 			DecorateSkill(unit.passiveSkills[i]);
 
-		_token = unit.Get(M_Unit._passiveSkills).SubscribeToInserted(DecorateSkill);
+		_token = unit.Get(M_Unit._passiveSkills).Cast<ListObservable<M_PassiveSkill>>().SubscribeToInserted(DecorateSkill);
 	}
 
 

@@ -44,14 +44,14 @@ public class C_CooldownReductionSkill
 				for (var i = 0; i < unit.actions.Count; i++)
 					DecorateSkill(unit.actions[i]);
 
-				_tokenMap[model.skillType] = unit.Get(M_Unit._actions).SubscribeToInserted(DecorateSkill);
+				_tokenMap[model.skillType] = unit.Get(M_Unit._actions).Cast<ListObservable<M_Action>>().SubscribeToInserted(DecorateSkill);
 				break;
 
 			case SkillType.Active:
 				for (var i = 0; i < unit.activeSkills.Count; i++)
 					DecorateSkill(unit.activeSkills[i]);
 
-				_tokenMap[model.skillType] = unit.Get(M_Unit._activeSkills).SubscribeToInserted(DecorateSkill);
+				_tokenMap[model.skillType] = unit.Get(M_Unit._activeSkills).Cast<ListObservable<M_ActiveSkill>>().SubscribeToInserted(DecorateSkill);
 				break;
 			
 			// Decorates only the first class skill, with no subscription, so later class skills

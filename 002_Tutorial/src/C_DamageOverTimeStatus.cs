@@ -12,7 +12,7 @@ public abstract class C_DamageOverTimeStatus<TStatusModel> : C_OverTimeStatus<TS
 	protected override void Tick()
 		=> CS_Damage
 			.Apply(
-				M_Damage.Get(DamageType, Damage, unit: _model.unit)
+				M_Damage.Get(DamageType, Damage, source: null, target: _model.unit)
 			)
 			.Dispose();
 }

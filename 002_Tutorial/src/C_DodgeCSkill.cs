@@ -74,8 +74,8 @@ public class C_DodgeCSkill : C_ClassSkill<M_DodgeCSkill, M_DodgeCSGroup>
 
 	M_Knockback CreateKnockback(M_Unit target, UnityEngine.Vector3 pos)
 	{
-		return M_Knockback.Get(kind: KnockbackType.Dodge, kstr: 150, yforce: -280, target: target.view.tr.position,
-			from: pos, damage: null);
+		return M_Knockback.Get(type: KnockbackType.Dodge, speed: 150, acceleration: -280, target: target.view.tr.position,
+			source: pos, damage: null);
 	}
 
     /// <summary>

@@ -23,7 +23,7 @@ public class C_ExplodeOnDeathSkill
 		if (unit.dead == true)
 			return;
 
-		unit.Get(M_Unit._traits).Subscribe(Traits.Dead, OnDeath);
+		unit.Get(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Dead, OnDeath);
 	}
 
 

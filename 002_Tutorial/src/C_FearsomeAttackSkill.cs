@@ -25,7 +25,7 @@ public class C_FearsomeAttackSkill
 					// A target already afraid reuses its status, and Activate resets its duration.
 					var status = _statusController.GetStatus(damage.target)
 						?? _statusController.CreateStatus(damage.target,
-							StatusScope.Permanent, StatusPriority.Temporary, saveStatus: true
+							StatusScope.Permanent, StatusPriority.Temporary, commit: true
 						);
 
 					_statusController.Activate(status, model.duration);

@@ -134,12 +134,12 @@ public class C_Fight {
         // same fight.
         if (_enhanceStatusController.HasStatus(unit, model)) { return; }
         var status = _enhanceStatusController.CreateStatus(
-            target: unit,
+            statusOwner: unit,
             scope: StatusScope.Fight | StatusScope.Timed,
             priority: StatusPriority.Temporary,
-            source: model,
-            preset: "BattleFury",
-            addToNewFights: true
+            referenceModel: model,
+            source: "BattleFury",
+            commit: true
         );
         // Every 2 seconds the unit's damage grows by 10 percent.
         status.tickTimer = 2f;
@@ -151,12 +151,12 @@ public class C_Fight {
     private void ExhaustUnit(M_Unit unit) {
         if (_exhaustStatusController.HasStatus(unit, model)) { return; }
         var status = _exhaustStatusController.CreateStatus(
-            target: unit,
+            statusOwner: unit,
             scope: StatusScope.Fight | StatusScope.Timed,
             priority: StatusPriority.Temporary,
-            source: model,
-            preset: null,
-            addToNewFights: true
+            referenceModel: model,
+            source: null,
+            commit: true
         );
         // Every 3 seconds the unit loses 10 percent, with percentage set.
         status.tickTimer = 3f;

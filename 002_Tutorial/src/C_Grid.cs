@@ -316,7 +316,7 @@ public class C_Grid
     /// Cell centres of the four corners in the order bottom-left, top-left, bottom-right,
     /// top-right.
     /// </summary>
-    public (Vector3, Vector3, Vector3, Vector3) GetCorners()
+    public (Vector3 BottomLeftCorner, Vector3 TopLeftCorner, Vector3 BottomRightCorner, Vector3 TopRightCorner) GetCorners()
     {
         return (first, first + new Vector3(0, (height - 1) * cellSize), first + new Vector3((width - 1) * cellSize, 0), first + new Vector3((width - 1) * cellSize, (height - 1) * cellSize));
     }

@@ -65,7 +65,7 @@ public class C_HealCSkill : C_ClassSkill<M_CSkill, M_HealCSGroup>
 		jc.InsertRange(0, unit.team.units);
 		jc.Remove(unit);
 
-		targetsSub = unit.team.Get(M_Team._units).SubscribeToInserted(unit =>
+		targetsSub = unit.team.Get(M_Team._units).Cast<ListObservable<M_Unit>>().SubscribeToInserted(unit =>
 		{
 			jc.Add(unit);
 		});

@@ -277,7 +277,7 @@ public class C_MageCSGroup : C_CSGroup<M_MageCSGroup>
         }
 
         if (unitCount == 0) return null;
-        return M_Damage.Get(DamageType.Magical, model.damage * unitCount, receiver: subgroup.target);
+        return M_Damage.Get(DamageType.Magical, model.damage * unitCount, source: null, target: subgroup.target);
     }
 
     private static Comparison<M_Unit> targetComparison = (t1, t2) =>

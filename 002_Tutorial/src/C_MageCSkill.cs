@@ -44,7 +44,7 @@ public class C_MageCSkill : C_ClassSkill<M_CSkill, M_MageCSGroup>
 	public override bool OnChanneling()
 	{
 		var res = skillController.HasFinished(unit);
-		if (res == M_MageCSGroup.CastResult.StillChanneling)
+		if (res == M_MageCSGroup.CastResult.None)
 		{
 			return false;
 		}

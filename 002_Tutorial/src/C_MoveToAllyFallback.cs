@@ -73,7 +73,7 @@ public class C_MoveToAllyFallback : C_Action<M_Action>
 		jc.InsertRange(0, unit.team.units);
 		jc.Remove(unit);
 
-		targetsSub = unit.team.Get(M_Team._units).SubscribeToInserted(unit =>
+		targetsSub = unit.team.Get(M_Team._units).Cast<ListObservable<M_Unit>>().SubscribeToInserted(unit =>
 		{
 			jc.Add(unit);
 		});

@@ -32,7 +32,7 @@ public class C_PlagueHealCSkill : C_HealCSkill
 		// appended by the subscription.
 		jc.InsertRange(0, unit.team.enemy.units);
 
-		targetsSub = unit.team.enemy.Get(M_Team._units).SubscribeToInserted(unit =>
+		targetsSub = unit.team.enemy.Get(M_Team._units).Cast<ListObservable<M_Unit>>().SubscribeToInserted(unit =>
 		{
 			jc.Add(unit);
 		});

@@ -56,7 +56,7 @@ public class C_ScientistCSGroup : C_SummonCSGroup<M_ScientistCSGroup>
             return;
         }
         
-        subgroup.summon.animEndTime = C_Fight.time + subgroup.summon.view.animator.Play("spawn", -1, 0, float.PositiveInfinity, castSpeed: model.castSpeed);
+        subgroup.summon.animEndTime = C_Fight.time + subgroup.summon.view.animator.Play("spawn", -1, 0, float.PositiveInfinity, speed: model.castSpeed);
     }
 
     protected override void DestroySubgroup(M_SummonCSGroup.Subgroup subgroup)

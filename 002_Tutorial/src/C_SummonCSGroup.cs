@@ -79,7 +79,7 @@ public abstract class C_SummonCSGroup<TModel> : C_CSGroup<TModel>, IC_SummoningC
     public virtual bool Start(M_Unit unit)
     {
         (M_SummonCSGroup.Subgroup subgroup, int _) = FindSubgroup(unit);
-        if (subgroup.state != M_SummonCSGroup.SubgroupState.Waiting)
+        if (subgroup.state != M_SummonCSGroup.SubgroupState.Idle)
         {
             return false;
         }
@@ -343,7 +343,7 @@ public abstract class C_SummonCSGroup<TModel> : C_CSGroup<TModel>, IC_SummoningC
             return;
         }
 
-        summon.animEndTime = C_Fight.time + summon.view.animator.Play("spawn", -1, 0, float.PositiveInfinity, castSpeed: model.castSpeed);
+        summon.animEndTime = C_Fight.time + summon.view.animator.Play("spawn", -1, 0, float.PositiveInfinity, speed: model.castSpeed);
         
         // Pushes nearby units away before the summon takes the spot. Busy allies, who are the
         // casters, are not moved.

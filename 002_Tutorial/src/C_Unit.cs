@@ -220,7 +220,7 @@ public class C_Unit {
         // Unless attributes are overridden, a unit immune to this knockback type still takes the
         // attached damage, but it is not moved.
         if (!knockback.overrideAttributes) {
-            if ((knockback.type == KnockbackType.Throw && !model.attributes.Has(Attributes.Throwable)) ||
+            if ((knockback.type == KnockbackType.Fly && !model.attributes.Has(Attributes.Throwable)) ||
                 (knockback.type == KnockbackType.Push && !model.attributes.Has(Attributes.Pushable))) {
                 if (knockback.damage != null) CS_Damage.Apply(knockback.damage);
 
@@ -252,7 +252,7 @@ public class C_Unit {
 
         // Push is advanced per frame by ApplyPushKnockback; throw and dodge run as a flight
         // through the view.
-        if (knockback.type == KnockbackType.Throw || knockback.type == KnockbackType.Dodge) view.StartKnockbackFly();
+        if (knockback.type == KnockbackType.Fly || knockback.type == KnockbackType.Dodge) view.StartKnockbackFly();
     }
 
     public bool ApplyPushKnockback() {
@@ -276,7 +276,7 @@ public class C_Unit {
         var knockback = model.knockback;
 
         // A dodge does not move until it has left its start stage.
-        if (knockback.type == KnockbackType.Dodge && knockback.stage == KnockbackStage.Start) return false;
+        if (knockback.type == KnockbackType.Dodge && knockback.stage == KnockbackStage.In) return false;
 
         var reachedCell = false;
 
@@ -676,10 +676,10 @@ public class C_Unit {
     }
 
     protected M_Action ConstructClassSkill() {
-        if (model.item == null) return null;
+        if (this.model.item == null) return null;
 
-        JObject itemTemplate = (JObject)session.data.items.templates[model.item.name],
-            classDatum = (JObject)session.data.units.classData[model.classValue];
+        JObject itemTemplate = (JObject)session.data.items.templates[this.model.item.name],
+            classDatum = (JObject)session.data.units.classData[this.model.classValue];
 
         // The item's meta.CSController wins; otherwise the class's Skill entry is used.
         var controllerName =

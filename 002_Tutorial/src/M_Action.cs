@@ -54,63 +54,63 @@ public class M_Action : Model, IM_Action, IPropertyCompositor<float>
 
 	public string name
 	{
-		get => _name;
+		get => _name.Get(this);
 		set => _name.Set(this, value);
 	}
 
 	public string subType
 	{
-		get => _subType;
+		get => _subType.Get(this);
 		set => _subType.Set(this, value);
 	}
 
 	[JsonIgnore]
 	public string icon
 	{
-		get => _icon;
+		get => _icon.Get(this);
 		set => _icon.Set(this, value);
 	}
 
 	public M_Unit target
 	{
-		get => _target;
+		get => _target.Get(this);
 		set => _target.Set(this, value);
 	}
 
 	public float channelDuration
 	{
-		get => _channelDuration;
+		get => _channelDuration.Get(this);
 		set => _channelDuration.Set(this, value);
 	}
 
 	public float nextSearchTime
 	{
-		get => _nextSearchTime;
+		get => _nextSearchTime.Get(this);
 		set => _nextSearchTime.Set(this, value);
 	}
 
 	[JsonIgnore]
 	public bool searching
 	{
-		get => _searching;
+		get => _searching.Get(this);
 		set => _searching.Set(this, value);
 	}
 
 	public float manaCost
 	{
-		get => _manaCost;
+		get => _manaCost.Get(this);
 		set => _manaCost.Set(this, value);
 	}
 
 	public float elapsedCooldown
 	{
-		get => _elapsedCooldown;
+		get => _elapsedCooldown.Get(this);
 		set => _elapsedCooldown.Set(this, value);
 	}
 
 	public float castStartTime
 	{
-		get => _castStartTime;
+		get => _castStartTime.Get(this);
 		set => _castStartTime.Set(this, value);
 	}
 

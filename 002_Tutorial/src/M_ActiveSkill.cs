@@ -15,19 +15,19 @@ public class M_ActiveSkill : M_Action, IM_ActiveSkill
 
 	public float duration
 	{
-		get => _duration;
+		get => _duration.Get(this);
 		set => _duration.Set(this, value);
 	}
 
 	public M_Tooltip tooltip
 	{
-		get => _tooltip;
+		get => _tooltip.Get(this);
 		set => _tooltip.Set(this, value);
 	}
 
 	public M_Mutation sourceMutation
 	{
-		get => _sourceMutation;
+		get => _sourceMutation.Get(this);
 		set => _sourceMutation.Set(this, value);
 	}
 	#endregion

@@ -35,49 +35,49 @@ public class M_BaseCSGroup : Model, IPropertyCompositor<float>
 
 	public Class classValue
 	{
-		get => _classValue;
+		get => _classValue.Get(this);
 		set => _classValue.Set(this, value);
 	}
 
 	public string name
 	{
-		get => _name;
+		get => _name.Get(this);
 		set => _name.Set(this, value);
 	}
 
 	public CList<M_Unit> units
 	{
-		get => _units;
+		get => _units.Get(this);
 		set => _units.Set(this, value);
 	}
 
 	public M_Team team
 	{
-		get => _team;
+		get => _team.Get(this);
 		set => _team.Set(this, value);
 	}
 
 	public int variants
 	{
-		get => _variants;
+		get => _variants.Get(this);
 		set => _variants.Set(this, value);
 	}
 
 	public int maxVariants
 	{
-		get => _maxVariants;
+		get => _maxVariants.Get(this);
 		set => _maxVariants.Set(this, value);
 	}
 
 	public M_Class classModel
 	{
-		get => _classModel;
+		get => _classModel.Get(this);
 		set => _classModel.Set(this, value);
 	}
 
 	public CList<M_PassiveSkill> passiveSkills
 	{
-		get => _passiveSkills;
+		get => _passiveSkills.Get(this);
 		set => _passiveSkills.Set(this, value);
 	}
 

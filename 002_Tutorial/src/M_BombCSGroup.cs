@@ -11,19 +11,19 @@ public class M_BombCSGroup : M_CSGroup
 
 	public float range
 	{
-		get => _range;
+		get => _range.Get(this);
 		set => _range.Set(this, value);
 	}
 
 	public float damage
 	{
-		get => _damage;
+		get => _damage.Get(this);
 		set => _damage.Set(this, value);
 	}
 
 	public float radius
 	{
-		get => _radius;
+		get => _radius.Get(this);
 		set => _radius.Set(this, value);
 	}
 }

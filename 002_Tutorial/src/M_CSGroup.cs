@@ -26,67 +26,67 @@ public class M_CSGroup : M_BaseCSGroup
 
 	public bool active
 	{
-		get => _active;
+		get => _active.Get(this);
 		set => _active.Set(this, value);
 	}
 
 	public CList<int> humansRequired
 	{
-		get => _humansRequired;
+		get => _humansRequired.Get(this);
 		set => _humansRequired.Set(this, value);
 	}
 
 	public int level
 	{
-		get => _level;
+		get => _level.Get(this);
 		set => _level.Set(this, value);
 	}
 
 	public CList<float> param1
 	{
-		get => _param1;
+		get => _param1.Get(this);
 		set => _param1.Set(this, value);
 	}
 
 	public CList<float> param2
 	{
-		get => _param2;
+		get => _param2.Get(this);
 		set => _param2.Set(this, value);
 	}
 
 	public CList<float> param3
 	{
-		get => _param3;
+		get => _param3.Get(this);
 		set => _param3.Set(this, value);
 	}
 
 	public CList<float> param4
 	{
-		get => _param4;
+		get => _param4.Get(this);
 		set => _param4.Set(this, value);
 	}
 
 	public CList<float> param5
 	{
-		get => _param5;
+		get => _param5.Get(this);
 		set => _param5.Set(this, value);
 	}
 
 	public float cooldown
 	{
-		get => _cooldown;
+		get => _cooldown.Get(this);
 		set => _cooldown.Set(this, value);
 	}
 
 	public float manaCost
 	{
-		get => _manaCost;
+		get => _manaCost.Get(this);
 		set => _manaCost.Set(this, value);
 	}
 
 	public M_Tooltip tooltip
 	{
-		get => _tooltip;
+		get => _tooltip.Get(this);
 		set => _tooltip.Set(this, value);
 	}
 	#endregion

@@ -10,13 +10,13 @@ public class M_CriticalStrikeCSGroup : M_CSGroup
 
 	public float chance
 	{
-		get => _chance;
+		get => _chance.Get(this);
 		set => _chance.Set(this, value);
 	}
 
 	public float mult
 	{
-		get => _mult;
+		get => _mult.Get(this);
 		set => _mult.Set(this, value);
 	}
 }

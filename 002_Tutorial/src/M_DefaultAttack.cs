@@ -8,7 +8,7 @@ public class M_DefaultAttack : M_Action
 	#region critical strike
 	public float critMult
 	{
-		get => _critMult;
+		get => _critMult.Get(this);
 		set => _critMult.Set(this, value);
 	}
 

@@ -9,7 +9,7 @@ public class M_EvasionCSGroup : M_CSGroup
 
 	public float chance
 	{
-		get => _chance;
+		get => _chance.Get(this);
 		set => _chance.Set(this, value);
 	}
 }

@@ -9,7 +9,7 @@ public class M_HealCSGroup : M_CSGroup
 
 	public float amount
 	{
-		get => _amount;
+		get => _amount.Get(this);
 		set => _amount.Set(this, value);
 	}
 }

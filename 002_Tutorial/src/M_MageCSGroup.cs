@@ -38,19 +38,19 @@ public class M_MageCSGroup : M_CSGroup
 
 	public float damage
 	{
-		get => _damage;
+		get => _damage.Get(this);
 		set => _damage.Set(this, value);
 	}
 
 	public float joinPeriod
 	{
-		get => _joinPeriod;
+		get => _joinPeriod.Get(this);
 		set => _joinPeriod.Set(this, value);
 	}
 
 	public float afterJoinPeriod
 	{
-		get => _afterJoinPeriod;
+		get => _afterJoinPeriod.Get(this);
 		set => _afterJoinPeriod.Set(this, value);
 	}
 	#endregion

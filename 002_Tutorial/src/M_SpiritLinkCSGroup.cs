@@ -29,19 +29,19 @@ public class M_SpiritLinkCSGroup : M_CSGroup
 
 	public float duration
 	{
-		get => _duration;
+		get => _duration.Get(this);
 		set => _duration.Set(this, value);
 	}
 
 	public float share
 	{
-		get => _share;
+		get => _share.Get(this);
 		set => _share.Set(this, value);
 	}
 
 	public int unitCount
 	{
-		get => _unitCount;
+		get => _unitCount.Get(this);
 		set => _unitCount.Set(this, value);
 	}
 	#endregion

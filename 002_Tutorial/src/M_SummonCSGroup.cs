@@ -38,7 +38,7 @@ public class M_SummonCSGroup : M_CSGroup
 
 	public int summonLevel
 	{
-		get => _summonLevel;
+		get => _summonLevel.Get(this);
 		set => _summonLevel.Set(this, value);
 	}
 	#endregion

@@ -32,19 +32,19 @@ public class M_TankCSGroup : M_CSGroup
 
 	public float duration
 	{
-		get => _duration;
+		get => _duration.Get(this);
 		set => _duration.Set(this, value);
 	}
 
 	public float armorBonus
 	{
-		get => _armorBonus;
+		get => _armorBonus.Get(this);
 		set => _armorBonus.Set(this, value);
 	}
 
 	public float speedBonus
 	{
-		get => _speedBonus;
+		get => _speedBonus.Get(this);
 		set => _speedBonus.Set(this, value);
 	}
 	#endregion

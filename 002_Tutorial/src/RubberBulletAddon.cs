@@ -42,7 +42,7 @@ public class RubberBulletAddon : PassiveSkillEffectAddon<M_RubberProjectileSkill
 
         // The strategy is resolved from its type name. If no controller is found, bouncing stops.
         var controllerType = Type.GetType(effect.strategyName);
-        var controller = ControllerPool.Get(controllerType);
+        var controller = Services.ControllerPool.Get(controllerType);
 
         if (controller == null)
         {
@@ -130,7 +130,7 @@ public class RubberBulletAddon : PassiveSkillEffectAddon<M_RubberProjectileSkill
         effect.startPosition = effect.pos = previousTargetPosition;
 
         controller.Retarget(effect, nextTarget, effect.offset != Vector3.zero);
-        PrefabEffectPool.Create(effect, effect.address, previousTargetPosition);
+        Services.PrefabEffectPool.Create(effect, effect.address, previousTargetPosition);
     }
 
     protected void Split(ProjectileRailStrategy controller)
@@ -173,7 +173,7 @@ public class RubberBulletAddon : PassiveSkillEffectAddon<M_RubberProjectileSkill
             controller.Retarget(null, clone.offset != Vector3.zero);
         }
 
-        PrefabEffectPool.Create(effect, effect.address, position);
-        PrefabEffectPool.Create(clone, effect.address, position);
+        Services.PrefabEffectPool.Create(effect, effect.address, position);
+        Services.PrefabEffectPool.Create(clone, effect.address, position);
     }
 }

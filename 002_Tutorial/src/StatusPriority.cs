@@ -2,6 +2,8 @@
 /// Steps of 100 leave room for new levels between existing ones.
 /// </summary>
 public enum StatusPriority {
+	Lowest = -200,
+	Low = -100,
 	None = 0,
 	Temporary = 100,
 	Aura = 200,

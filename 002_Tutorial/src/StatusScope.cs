@@ -8,5 +8,7 @@ public enum StatusScope {
 	None        = 0,
 	Permanent   = 1,
 	Fight       = 2,
-	Timed       = 4
+	Timed       = 4,
+	BeforeFight = 8,
+	AfterFight  = 16
 }

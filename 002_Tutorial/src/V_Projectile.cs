@@ -48,7 +48,7 @@ public class V_Projectile : PrefabEffect<M_ProjectileEffect>
 
         if (shell != null) {
             M_Unit source = model.Source;
-            Services.SimpleEffectPool.Create(shell, source.view.transform);
+            Services.SimpleEffectPool.Create(shell, source.view.transform, false);
         }
     }
 

@@ -5,7 +5,7 @@ public class V_ProjectileEased : V_Projectile
     public float startSpeed = 100f;
     public float endSpeed = 20f;
     public float easeDuration = 0.5f;
-    public Easing easing = Easing.CircularOut;
+    public Easing easing = Easing.OutCirc;
 
     protected override void OnInit()
     {

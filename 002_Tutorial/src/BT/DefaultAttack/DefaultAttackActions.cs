@@ -122,7 +122,7 @@ namespace BT.DefaultAttack
 			var sequence = akm.controller.adjustAnimationSpeed ? akm.controller.animationNames : emptySequence;
 			// The first clip is stretched to the cooldown, and its length sets the end time.
 			var clipLength = view.animator.Play(akm.controller.animationNames[0],
-				duration: akm.cooldown, animationSequence: sequence);
+				maxTime: akm.cooldown, sequence: sequence);
 			model.animEndTime = C_Fight.time + clipLength;
 			akm.attackState = attackState.value = 1;
 			EndAction(true);
