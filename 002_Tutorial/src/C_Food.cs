@@ -33,30 +33,30 @@ public class C_Food {
 
     private M_CombinedStatus ConstructStatus(M_Unit unit) {
         var statuses = _statusController.CreateStatus(
-            target: unit,
+            statusOwner: unit,
             scope: StatusScope.Permanent,
             priority: StatusPriority.Permanent,
-            source: model,
-            preset: "Hunger"
+            referenceModel: model,
+            source: "Hunger"
         );
         
         M_StatBonusStatus status = M_Status.LookForController<M_DamageBonusStatus>().CreateStatus(
-            target: unit,
+            statusOwner: unit,
             scope: StatusScope.None,
             priority: StatusPriority.None,
-            source: null,
-            preset: "Hunger"
+            referenceModel: null,
+            source: "Hunger"
         );
         // Penalties are applied as negative percentage bonuses to damage and armor.
         status.Setup(-model.damagePenalty, true);
         statuses.AddChild(status);
         
         status = M_Status.LookForController<M_ArmorBonusStatus>().CreateStatus(
-            target: unit,
+            statusOwner: unit,
             scope: StatusScope.None,
             priority: StatusPriority.None,
-            source: null,
-            preset: "Hunger"
+            referenceModel: null,
+            source: "Hunger"
         );
         status.Setup(-model.armorPenalty, true);
         statuses.AddChild(status);

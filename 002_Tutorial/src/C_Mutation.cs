@@ -145,7 +145,7 @@ public class C_Mutation<TMutationModel> : IC_Mutation where TMutationModel : M_M
         UpgradeInternal(this.model.level);
 
         // If it's not from KotH and the team belongs to the player
-        if (session.mode != GameMode.KingOfTheHill && this.model.team.identity == TeamIdentity.Player) {
+        if (session.mode != GameMode.KingOfTheHill && this.model.team.identity == Team.Ally) {
             Services.SoundFX.PlayOneShot("coins");
         }
     }

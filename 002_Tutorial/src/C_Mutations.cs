@@ -31,7 +31,7 @@ public class C_Mutations {
         session = Global.Root.session;
 
         // Only the player's team is exposed through Services.
-        if (team.identity == TeamIdentity.Player) {
+        if (team.identity == Team.Ally) {
             Services.Mutations = this;
         }
 
@@ -238,7 +238,7 @@ public class C_Mutations {
         }
 
         HashSet<Class> freshClasses = HashSetPool<Class>.Claim();
-        ExtractClasses(parameters.GetOneOf(null, "class", "Class"), freshClasses);
+        ExtractClasses(parameters.GetOneOf<string>(null, "class", "Class"), freshClasses);
         freshClasses.ExceptWith(dirtyClasses);
         ListPool<Class>.Release(dirtyClasses);
 

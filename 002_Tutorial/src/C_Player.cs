@@ -73,7 +73,7 @@ public class C_Player
 		}
 		unit.view.animator.Play("idle");
 		// The reservation is released just before the unit is registered on the same cell.
-		layoutController.ReserveCell(desiredCell.Value, unitSize, free: false);
+		layoutController.ReserveCell(desiredCell.Value, unitSize, reserve: false);
 		this.teamController.AddUnit(unit);
 		layoutController.AddUnit(unit, desiredCell.Value);
 		unit.view.Stop();
@@ -92,7 +92,7 @@ public class C_Player
 		int num = Mathf.Max(oldUnit.cellSize, oldUnit.item.cellSize);
 		C_UnitLayout layoutController = session.rooms.current.unitLayout.controller;
 		Vector2Int? vector2Int = layoutController.GetCellByUnit(oldUnit);
-		layoutController.ReserveCell(oldUnit.item.reservedCell, num, free: false);
+		layoutController.ReserveCell(oldUnit.item.reservedCell, num, reserve: false);
 		// The original cell is saved here because vector2Int may be cleared or replaced below, and
 		// the fallback and the animation start both need the old cell.
 		Vector2Int value = vector2Int.Value;
@@ -121,7 +121,7 @@ public class C_Player
 		{
 			return;
 		}
-		layoutController.ReserveCell(vector2Int.Value, num, free: false);
+		layoutController.ReserveCell(vector2Int.Value, num, reserve: false);
 		// When the upgraded unit had to move, it appears on the old cell and then walks to its new
 		// registered cell.
 		if (vector2Int.Value == value)
@@ -159,7 +159,7 @@ public class C_Player
 			return null;
 		}
 		unit.view.animator.Play("idle");
-		layoutController.ReserveCell(cell, 1, free: false);
+		layoutController.ReserveCell(cell, 1, reserve: false);
 		// Health keeps the same fraction of max health. For example, 30 of 60 becomes 50 of 100.
 		unit.health = unit.totalMaxHealth * (oldUnit.health / oldUnit.totalMaxHealth);
 		unit.experience = oldUnit.experience;

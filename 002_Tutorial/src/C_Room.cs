@@ -70,7 +70,7 @@ public class C_Room {
 	public void InitLayout(M_RoomLayout layout) {
 		model.roomLayout = layout;
 		model.unitLayout = new M_UnitLayout();
-		if (model.questType != QuestType.None) {
+		if (model.questType != Quest.None) {
 			model.unitLayout.horizontalPriority = rooms.quest.horizontalPriority;
 			model.unitLayout.verticalPriority = rooms.quest.verticalPriority;
 			model.unitLayout.guaranteedPositions = rooms.quest.guaranteedPositions;
@@ -258,7 +258,7 @@ public class C_Room {
 	}
 
 	public void InstantiateCorpse(M_Corpse corpse) {
-		Services.Instantiator.Create(rooms.view.corpsePrefab, model.view.transform, corpse.pos)
+		Services.Instantiator.Create(rooms.view.corpsePrefab, model.view.transform, corpse.pos).GetComponent<V_Corpse>()
 			   .Init(corpse)
 			   .Forget();
 	}
@@ -267,7 +267,7 @@ public class C_Room {
 		// Never-visited rooms and the current room are always off limits. Other restrictions apply
 		// only when unrestrictedTeleport is off: then both rooms must be portals and the current
 		// fight must be decided.
-		if (model.state == RoomState.NeverVisited) {
+		if (model.state == RoomState.Unexplored) {
 			return false;
 		}
 
@@ -309,12 +309,12 @@ public class C_Room {
 		var standardLayout = session.standardUnitLayout;
 		var playerCellsMatch = model.roomLayout.ArePlayerCellsEqual(otherRoomLayout);
 		var nextIsStandard = otherRoomLayout.ArePlayerCellsEqual(session.standardRoomLayout);
-		var nextIsNoDoors = nextIsStandard && otherRoomLayout.type == RoomLayoutType.NoDoors;
+		var nextIsNoDoors = nextIsStandard && (RoomLayoutType)otherRoomLayout.type == RoomLayoutType.NoDoors;
 		var currIsStandard = model.roomLayout.ArePlayerCellsEqual(session.standardRoomLayout);
-		var currIsNoDoors = currIsStandard && model.roomLayout.type == RoomLayoutType.NoDoors;
+		var currIsNoDoors = currIsStandard && (RoomLayoutType)model.roomLayout.type == RoomLayoutType.NoDoors;
 		// Copy back into the session's standard layout only when the next room has the standard
 		// NoDoors arrangement and the current room does not.
-		var copyStandard = nextIsStandard && otherRoomLayout.type == RoomLayoutType.NoDoors && (!currIsStandard || model.roomLayout.type != RoomLayoutType.NoDoors);
+		var copyStandard = nextIsStandard && (RoomLayoutType)otherRoomLayout.type == RoomLayoutType.NoDoors && (!currIsStandard || (RoomLayoutType)model.roomLayout.type != RoomLayoutType.NoDoors);
 
 		otherLayout.controller.RemoveDeadUnits();
 		model.unitLayout.unitOrigins.Clear();

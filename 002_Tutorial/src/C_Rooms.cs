@@ -461,7 +461,7 @@ public partial class C_Rooms
         // when FightInFirst is set.
         if (SerializationUtils.Get(data, "Generate", false) || !SerializationUtils.Get(data, "FightInFirst", false))
         {
-            current.controller.AfterFight(sendEvent: true);
+            current.controller.AfterFight(win: true);
         }
         else
         {
@@ -613,7 +613,7 @@ public partial class C_Rooms
         var current = model.current;
         // A move needs a finished fight in the current room, a door on that side and that door
         // open.
-        if (current.fightResult == FightResult.None || !current.doors.ContainsKey(dir) || !current.controller.IsDoorOpen(dir))
+        if (current.fightResult == 0 || !current.doors.ContainsKey(dir) || !current.controller.IsDoorOpen(dir))
         {
             blockMove = false;
             return;
@@ -654,7 +654,7 @@ public partial class C_Rooms
 
         if (Services.Options.noFightsAtAll)
         {
-            next.controller.AfterFight(sendEvent: true);
+            next.controller.AfterFight(win: true);
         }
 
         blockMove = true;
@@ -748,7 +748,7 @@ public partial class C_Rooms
             }
             // A room with no fight result keeps the door the party came through shut until the
             // fight ends.
-            if (next.fightResult == FightResult.None)
+            if (next.fightResult == 0)
             {
                 next.doors[dir.Reverse()].Set(M_Door._state, DoorState.Closed);
             }
@@ -803,7 +803,7 @@ public partial class C_Rooms
     public async UniTaskVoid InstantMove(Direction dir)
     {
         var current = model.current;
-        if (current.fightResult == FightResult.None)
+        if (current.fightResult == 0)
         {
             return;
         }

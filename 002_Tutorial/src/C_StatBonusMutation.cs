@@ -38,8 +38,8 @@ public class C_StatBonusMutation
 
 		// Subscribed on both fresh and loaded paths, so units that join or leave later are handled
 		// either way.
-		model.team.Get(M_Team._units).SubscribeToInserted(OnInserted);
-		model.team.Get(M_Team._units).SubscribeToDeleted(OnRemoved);
+		model.team.Get(M_Team._units).Cast<ListObservable<M_Unit>>().SubscribeToInserted(OnInserted);
+		model.team.Get(M_Team._units).Cast<ListObservable<M_Unit>>().SubscribeToDeleted(OnRemoved);
 	}
 
 
@@ -50,12 +50,12 @@ public class C_StatBonusMutation
 	M_StatBonusStatus ConstructStatus(IC_Status<M_StatBonusStatus> statusController, M_Unit unit)
 	{
 		var status = statusController.CreateStatus(
-			target: unit,
+			statusOwner: unit,
 			scope: StatusScope.Permanent,
 			priority: StatusPriority.Mutation,
-			source: model,
-			managerScope: "Mutation",
-			saveStatus: true
+			referenceModel: model,
+			source: "Mutation",
+			commit: true
 		);
 		
 		status.Setup(model.bonus, model.percentage);

@@ -100,7 +100,7 @@ public class C_UnitLayout : BaseController {
     /// Reserving keeps a cell out of GetEmptyCell and IsCellEmpty before a unit is registered on
     /// it.
     /// </summary>
-    public void ReserveCell(Vector2Int cell, int size, bool reserve) {
+    public void ReserveCell(Vector2Int cell, int size, bool reserve = true) {
         for (int i = cell.x; i < cell.x + size; i++) {
             for (int j = cell.y; j < cell.y + size; j++) {
                 if (reserve) {
@@ -229,7 +229,7 @@ public class C_UnitLayout : BaseController {
             foreach (var kvp in _model.unitOrigins) {
                 var effect = M_Effect.Get();
                 effect.unit = kvp.Key;
-                var addon = HideUnitAddon.Get(effect.unit, effect);
+                var addon = (HideUnitAddon)HideUnitAddon.Get(effect.unit, effect);
                 addon.hidden = true;
                 effect.addons.Add(addon);
                 Services.PrefabEffectPool.Create(effect, "Effects/Prefabs/teleport-origin");
@@ -250,7 +250,7 @@ public class C_UnitLayout : BaseController {
         foreach (var kvp in _model.unitOrigins) {
             var effect = M_Effect.Get();
             effect.unit = kvp.Key;
-            var addon = HideUnitAddon.Get(effect.unit, effect);
+            var addon = (HideUnitAddon)HideUnitAddon.Get(effect.unit, effect);
             addon.hidden = false;
             effect.addons.Add(addon);
             Services.PrefabEffectPool.Create(effect, "Effects/Prefabs/teleport-destination");
@@ -274,7 +274,7 @@ public class C_UnitLayout : BaseController {
     public void TeleportUnit(V_Unit view, int ix, int iy) {
         var localPos = (Vector3)_model.worldOffset + new Vector3(24 * (ix + view.model.cellSize / 2f), -24 * (iy + view.model.cellSize / 2f), 0);
         view.transform.position = localPos;
-        view.OccupyCurrentPosition();
+        view.OccupyCurrentPosition(true);
     }
 
     public IEnumerable<Vector2Int> GetProspectivePositions(List<M_Unit> units, Vector2Int offset) {
@@ -322,7 +322,7 @@ public class C_UnitLayout : BaseController {
     /// Searches along direction first; if nothing is found, it steps one cell further along
     /// direction each time and looks both ways along the normal, until a step leaves the grid.
     /// </summary>
-    public Vector2Int FindCellInDirection(Vector2Int fromCell, Vector2Int direction, Vector2Int normal, Vector2Int layoutSize, System.Predicate<Vector2Int> filter) {
+    public Vector2Int FindCellInDirection(Vector2Int fromCell, Vector2Int direction, Vector2Int normal, Vector2Int layoutSize, System.Predicate<Vector2Int> filter = null) {
         if (direction == Vector2Int.zero) {
             return fromCell;
         }
@@ -351,7 +351,7 @@ public class C_UnitLayout : BaseController {
         return fromCell;
     }
 
-    public Vector2Int FindCellInDirection(Vector2Int fromCell, Vector2Int direction, Vector2Int layoutSize, System.Predicate<Vector2Int> filter) {
+    public Vector2Int FindCellInDirection(Vector2Int fromCell, Vector2Int direction, Vector2Int layoutSize, System.Predicate<Vector2Int> filter = null) {
         if (direction == Vector2Int.zero) {
             return fromCell;
         }

@@ -137,7 +137,7 @@ public partial class LevelGenerator
         for (int i = 0; i < rooms.Count; i++)
         {
             RoomNode node = rooms[i];
-            if (node.type != RoomType.None)
+            if (node.type != RoomType.Default)
                 continue;
 
             //doors
@@ -181,7 +181,7 @@ public partial class LevelGenerator
         for (int i = 0; i < rooms.Count; i++)
         {
             RoomNode node = rooms[i];
-            if (node.type != RoomType.None)
+            if (node.type != RoomType.Default)
                 continue;
 
             if (node.articulationPoint)
@@ -217,7 +217,7 @@ public partial class LevelGenerator
         for (int i = 0; i < rooms.Count; i++)
         {
             RoomNode node = rooms[i];
-            if (node.type != RoomType.None)
+            if (node.type != RoomType.Default)
                 continue;
 
             if (node.articulationPoint)
@@ -253,7 +253,7 @@ public partial class LevelGenerator
             for (int i = 0; i < rooms.Count; i++)
             {
                 RoomNode node = rooms[i];
-                if (node.type != RoomType.None)
+                if (node.type != RoomType.Default)
                     continue;
 
                 if (node.articulationPoint)
@@ -297,7 +297,7 @@ public partial class LevelGenerator
                     for (int k = 0; k < rooms.Count; k++)
                     {
                         RoomNode node = rooms[k];
-                        if (node.type != RoomType.None)
+                        if (node.type != RoomType.Default)
                             continue;
                         if (choices.Contains(node))
                             continue;
@@ -488,7 +488,7 @@ public partial class LevelGenerator
         {
             // Only untyped rooms or rooms whose sole flag is Portal are eligible. Removing each
             // pick means no room gets both a mutation shop and a shrine.
-            if (rooms[i].type == RoomType.None || rooms[i].type == RoomType.Portal)
+            if (rooms[i].type == RoomType.Default || rooms[i].type == RoomType.Portal)
             {
                 poss.Add(rooms[i]);
             }

@@ -12,19 +12,19 @@ public class M_Class : Model
 
 	public Class classValue
 	{
-		get => _classValue;
+		get => _classValue.Get(this);
 		set => _classValue.Set(this, value);
 	}
 
 	public M_CSGroup skill
 	{
-		get => _skill;
+		get => _skill.Get(this);
 		set => _skill.Set(this, value);
 	}
 
 	public M_Tooltip tooltip
 	{
-		get => _tooltip;
+		get => _tooltip.Get(this);
 		set => _tooltip.Set(this, value);
 	}
 	#endregion

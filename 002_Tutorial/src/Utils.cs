@@ -78,7 +78,7 @@ public static class Utils {
         return slashedBuilder.ToString();
     }
 
-    public static Direction Reverse(Direction dir) {
+    public static Direction Reverse(this Direction dir) {
         switch (dir) {
             case Direction.Left: return Direction.Right;
             case Direction.Right: return Direction.Left;

@@ -222,7 +222,7 @@ public class V_UnitLayout : MonoBehaviour, IClickable, IAltNavigable, IMonoBehav
         if(session.stage != SessionStage.Dungeon) {
             for(int i = selectedUnits.Count - 1; i >= 0; i--) {
                 var unit = selectedUnits[i];
-                if(unit.disposed || unit.teamIdentity == Team.Player) continue;
+                if(unit.disposed || unit.teamIdentity == Team.Ally) continue;
                 unit.dungeonController.ResetHighlight();
             }
         }
@@ -550,7 +550,7 @@ public class V_UnitLayout : MonoBehaviour, IClickable, IAltNavigable, IMonoBehav
 
     public void SelectMainUnit() {
         if(selectedUnits.Count == 0) {
-            if(player.selected != null && !player.selected.disposed && player.selected.teamIdentity == Team.Player && !player.selected.dead) {
+            if(player.selected != null && !player.selected.disposed && player.selected.teamIdentity == Team.Ally && !player.selected.dead) {
                 selectedUnits.Add(player.selected);
             }
             else {
@@ -559,7 +559,7 @@ public class V_UnitLayout : MonoBehaviour, IClickable, IAltNavigable, IMonoBehav
         }
 
         _isSelecting = true;
-        BaseUnitController delegateController = player.controller;
+        C_Player delegateController = player.controller;
         // With a multi-selection, the top-left unit becomes the player's selected unit.
         delegateController.Select(selectedUnits.Count == 1 ? selectedUnits[0] : FindTopLeftSelectedUnit());
         _isSelecting = false;

@@ -59,6 +59,14 @@ namespace UnityEngine
             return MathF.Abs(point.x - c.x) <= h.x && MathF.Abs(point.y - c.y) <= h.y;
         }
 
+        // The point of the shape nearest to position (position itself when inside); here the box around the shape.
+        public Vector2 ClosestPoint(Vector2 position)
+        {
+            Vector2 c = WorldCenter;
+            Vector2 h = HalfExtents();
+            return new Vector2(Math.Clamp(position.x, c.x - h.x, c.x + h.x), Math.Clamp(position.y, c.y - h.y, c.y + h.y));
+        }
+
         // Whether a circle touches the shape.
         internal virtual bool OverlapCircle(Vector2 center, float radius)
         {
