@@ -29,5 +29,9 @@ public enum Easing {
 	InOutQuint,
 	InOutSine,
 	InOutExpo,
-	InOutCirc
+	InOutCirc,
+
+	// Other names of the same curves
+	CircularOut = OutCirc,
+	CircularInOut = InOutCirc
 }

@@ -20,5 +20,9 @@ public enum InteractableBits {
 	None = 0,
 	Self = 1 << 0,
 	Other = 1 << 1,
-	Parent = 1 << 2
+	Parent = 1 << 2,
+	Mouse = 1 << 3,
+	Navigate = 1 << 4,
+	Click = 1 << 5,
+	Scroll = 1 << 6
 }

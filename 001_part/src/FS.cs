@@ -139,7 +139,7 @@ public static class FS {
       }
    }
 
-   public static byte[] GZipForServer(string data) {
+   public static byte[] GZipForServer(this string data) {
       var bytes = System.Text.Encoding.UTF8.GetBytes(data);
       using(var stream = new MemoryStream()) {
          using (var zip = new GZipStream(stream, CompressionMode.Compress)) {
@@ -153,7 +153,7 @@ public static class FS {
       }
    }
 
-   public static string UnGZipFromServer(byte[] data) {
+   public static string UnGZipFromServer(this byte[] data) {
       using(var stream = new MemoryStream(data)){
          using (var zip = new GZipStream(stream, CompressionMode.Decompress)) {
             using(var outStream = new MemoryStream()){

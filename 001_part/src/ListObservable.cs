@@ -97,3 +97,11 @@ public class ListObservable<T> : Observable<CList<T>>
         base.Dispose();
     }
 }
+
+public static class ListObservableExtensions
+{
+    public static ListObservable<T> Cast<T>(this Observable<CList<T>> observable)
+    {
+        return (ListObservable<T>)observable;
+    }
+}

@@ -26,6 +26,7 @@ public class Observable<T> : Observable
         OnValue += a;
         return new SubscriptionToken(this, a);
     }
+    public SubscriptionToken this[ValueDelegate a] => Subscribe(a);
     public bool Unsubscribe(ValueDelegate @delegate)
     {
         OnValue -= @delegate;
@@ -100,6 +101,7 @@ public class ConfirmationObservable : Observable<bool>
         this.OnConfirmation += a;
         return new SubscriptionToken(this, a);
     }
+    public SubscriptionToken this[ConfirmationDelegate a] => Subscribe(a);
 
     public override bool Unsubscribe(Delegate a, ISubscriptionToken token)
     {

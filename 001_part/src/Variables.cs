@@ -66,5 +66,6 @@ public class Variables
         }
         return current;
     }
-    
+
+    public C_Variable<T> GetVariable<T>(string path) => (C_Variable<T>)GetVariable(path);
 }

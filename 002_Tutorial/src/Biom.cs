@@ -6,5 +6,7 @@ public enum Biom {
     Desporite = 1,
     Veganite = 2,
     Necro = 4,
-    Moonite = 8
+    Moonite = 8,
+    Nature = 16,
+    Hell = 32
 }

@@ -206,7 +206,7 @@ public class C_KingOfTheHill
 		if (session.kothStage < KOTHStage.PlacedUnits)
 		{
 			session.kothStage = KOTHStage.PlacedUnits;
-			Services.SessionLoader.Save(null, before: true);
+			Services.SessionLoader.Save(null, force: true, instant: true);
 			session.kothStage = KOTHStage.RequestedGuid;
 		}
 		
@@ -409,7 +409,7 @@ public class C_KingOfTheHill
 
 		JObject ModifyMutations(JObject original, JObject remote)
 		{
-			foreach (string key in original.Keys)
+			foreach (string key in ((IDictionary<string, JToken>)original).Keys)
 			{
 				// Each remote entry is either a bare integer level or an object with a "Level"
 				// field. Every key of the local mutation table must exist in the remote one, or
@@ -543,7 +543,7 @@ public class C_KingOfTheHill
 					{
 						// because it is an instance property
 						Class value = (Class) prop.GetValue(mutation);
-						if (value != Class.Unknown)
+						if (value != Class.Empty)
 						{
 							mutationObject["Class"] = JToken.FromObject(EnumUtils.ToString(value));
 						}
@@ -597,7 +597,7 @@ public class C_KingOfTheHill
 
 				if (prop.Name == "classValue") {
 					Class value = (Class) prop.GetValue(mutation);
-					if (value != Class.Unknown) {
+					if (value != Class.Empty) {
 						serializedMutations[i]["class"] = EnumUtils.ToString(value);
 					}
 				}

@@ -52,8 +52,9 @@ public class C_Language : ILocalizationProvider
         // currentIso is set before the setting is written, so the subscription re-entering
         // SetLanguage with the same iso returns early.
         currentIso = iso;
-        // Plural rules take only the first two letters, e.g. "pt-BR" gives "pt".
-        TextUtils.formatter.GetFormatterExtension<SmartFormat.Extensions.PluralLocalizationFormatter>().DefaultTwoLetterISOLanguageName = iso.Substring(0, 2);
+        // Plural rules take only the first two letters, e.g. "pt-BR" gives "pt". TextUtils formats
+        // without a provider, so the plural formatter reads the UI culture.
+        System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = System.Globalization.CultureInfo.GetCultureInfo(iso.Substring(0, 2));
         settings.controller.Set(M_Settings._twoLetterISOLanguageName, iso);
         Trigger(iso);
         this.initialized = true;

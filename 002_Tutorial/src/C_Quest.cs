@@ -340,7 +340,7 @@ public class C_Quest
         model.variables.Clear();
         for (int i = 0; i < model.events.Length; i++)
         {
-            (eventControllers[i], _) = Services.Dialogs.PrepareEvents(model.events[i], 1, model.variables);
+            (eventControllers[i], _, _) = Services.Dialogs.PrepareEvents(model.events[i], 1, model.variables);
         }
     }
 

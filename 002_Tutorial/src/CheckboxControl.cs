@@ -12,7 +12,7 @@ public class CheckboxControl : BaseControl, IRootLoaded
     
     private Toggle toggle;
     
-    private ReactiveProperty<bool> prop;
+    private BaseReactiveProperty<bool> prop;
     private Model model;
 
     [SerializeField] private Sprite checkedSprite;

@@ -93,7 +93,7 @@ public class MouseInput : MonoBehaviour
         var mouse = Mouse.current;
 
         var screenMousePos = mouse.position.ReadValue();
-        var mousePos = mainCamera.ScreenToViewportPoint(screenMousePos);
+        Vector2 mousePos = mainCamera.ScreenToViewportPoint(screenMousePos);
 
         // Any mouse motion inside the viewport (both coordinates in 0..1) switches back to mouse
         // mode from gamepad or keyboard; motion outside the window is ignored so a stray cursor
@@ -109,13 +109,13 @@ public class MouseInput : MonoBehaviour
                 Services.Navigator.NavigateFrom();
                 state.device = Device.Mouse;
                 Global.Root.settings.Set(M_Settings._deviceIsMouse, true);
-                cursor.Show();
+                this.cursor.Show();
             }
         }
         // In non-mouse mode the scene gets no pointer events at all, so hover and click handlers
         // never fire under gamepad control.
         if (state.device != Device.Mouse) {
-            cursor.Hide();
+            this.cursor.Hide();
             Global.Root.settings.Set(M_Settings._deviceIsMouse, false);
             return;
         }

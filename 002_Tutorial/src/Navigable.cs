@@ -71,7 +71,7 @@ public class Navigable : MonoBehaviour
         // IDeviceIgnore, so mouse users don't get gamepad highlights.
         if (navigables != null)
             for (int i = 0; i < navigables.Length; i++)
-                if (MouseInput.state.device >= Device.Joystick || navigables[i] is IDeviceIgnore)
+                if (MouseInput.state.device >= Device.Gamepad || navigables[i] is IDeviceIgnore)
                     navigables[i].NavigateTo();
 
         if (showTooltipAutomatically)

@@ -81,7 +81,7 @@ public class PrefabEffect<TEffectModel> : MonoBehaviour, IPrefabEffect, IMonoBeh
             transform.parent = _model.unit.view.tr;
             // With a Center mount point, or a unit point that is not found, the effect uses the
             // unit's root position.
-            _model.pos = mountPoint == UnitPoint.Center || !_model.unit.view.TryGetUnitPoint(mountPoint, out Transform point)
+            _model.pos = mountPoint == UnitPoint.Default || !_model.unit.view.TryGetUnitPoint(mountPoint, out Transform point)
                 ? _model.unit.view.tr.position : point.position;
             _model.unit.OnBeforeDispose += onBeforeDisposeDelegate;
             hiddenSubscription = _model.unit.Get(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Hidden, onHiddenDelegate);

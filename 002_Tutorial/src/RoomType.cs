@@ -17,5 +17,6 @@ public enum RoomType {
     Shrine = 128 + 64,
     MutationShop = 256 + 64,
     Quest = 512,
-    QuestExtra = 1024
+    QuestExtra = 1024,
+    Upgraded = 2048
 }

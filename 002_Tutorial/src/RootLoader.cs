@@ -33,7 +33,7 @@ public class RootLoader
 		root.data = data ?? new M_Data();
 		if (data == null)
 		{
-			Dialogs.Load();
+			DataLoaders.Dialogs.Load();
 			GameData.Load();
 			UnitData.Load();
 			ItemData.Load();

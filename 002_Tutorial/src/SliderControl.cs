@@ -10,7 +10,7 @@ public class SliderControl : BaseControl, IRootLoaded, IAltNavigable, IMonoBehav
     
     private Slider slider;
     
-    private ReactiveProperty<float> prop;
+    private BaseReactiveProperty<float> prop;
     private Model model;
 
     protected override void Init()

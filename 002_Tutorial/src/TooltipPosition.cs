@@ -4,5 +4,6 @@
 public enum TooltipPosition {
     Default,
     Top,
-    Bottom
+    Bottom,
+    RelativeHalf
 }

@@ -63,7 +63,7 @@ public class V_Music : MonoBehaviour, IRootLoaded, ISessionRestart, ICustomEvent
         // Applies the current volume at once; the subscription handles later changes.
         OnVolumeChanged(root.settings.musicVolume);
 
-        BaseServices.Variables.GetVariable("session.rooms").Subscribe<M_Rooms>(OnLevelChange);
+        BaseServices.Variables.GetVariable<M_Rooms>("session.rooms").Subscribe(OnLevelChange);
 
         MasterAudio.LogOutOfVoices = false;
     }

@@ -21,7 +21,7 @@ public class V_Statuses : MonoBehaviour
 
     private async UniTaskVoid Preload()
     {
-        var images = await MultiAssetContainer<Sprite>.Get("Icons/Statuses", AssetPackType.User).LoadAsync();
+        var images = await MultiAssetContainer<Sprite>.Get("Icons/Statuses", AssetPackType.Folder).LoadAsync();
         // Another instance may have filled the shared maps while this load was awaited.
         if (V_Status.iconNames != null)
             return;

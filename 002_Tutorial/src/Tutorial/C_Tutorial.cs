@@ -13,7 +13,7 @@ namespace Tutorial
 
 			// Tips are only made in Adventure mode; each constructor registers itself with the
 			// session.
-			if (Global.Root.session.mode != SessionMode.Adventure) return;
+			if (Global.Root.session.mode != GameMode.Default) return;
 
 			new C_Intro1();
 			new C_Intro2();
