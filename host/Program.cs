@@ -35,7 +35,8 @@ public static class Program
                 return;
             inMainMenu = true;
             Debug.Log($"[host] main menu after {Time.frameCount} frames: data {string.Join(", ", Loader.data.Keys)}; CSV {string.Join(", ", Loader.csvData.Keys)}; "
-                + $"languages {string.Join(", ", Loader.languageNames.Values)} ({Global.Root.settings.twoLetterISOLanguageName}); screen mainmenu active");
+                + $"languages {string.Join(", ", Loader.languageNames.Values)} ({Global.Root.settings.twoLetterISOLanguageName}); screen mainmenu active; "
+                + $"music {(Services.MusicFX.transform.childCount > 0 ? Services.MusicFX.transform.GetChild(0).name : "none")}");
         };
         if (frames >= 0)
         {

@@ -39,6 +39,7 @@ public class StartTests
         Assert.NotNull(MainCamera.Instance);
         Assert.NotNull(Services.Options);
         Assert.NotNull(Services.MusicFX);
+        Assert.Equal(1, Services.MusicFX.transform.childCount);   // the music PlayMusic started
         Assert.NotNull(Services.SoundFX);
         Assert.NotNull(Services.HealthBars);
         Assert.NotNull(Services.LayoutMarks);
