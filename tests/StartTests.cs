@@ -37,6 +37,10 @@ public class StartTests
         Assert.Contains("de", Loader.languages.Keys);
         Assert.True(Loader.scenes["UI"].isLoaded && Loader.scenes["Fight"].isLoaded);
         Assert.NotNull(MainCamera.Instance);
+        int canvases = 0;
+        Loader.ApplyToAll<Canvas>(canvas => { canvases++; Assert.Same(MainCamera.Instance.camera, canvas.worldCamera); });
+        Assert.True(canvases >= 4);
+        Assert.NotNull(Global.Root.steamUser?.steamIDAsString);
         Assert.NotNull(Services.Options);
         Assert.NotNull(Services.MusicFX);
         Assert.Equal(1, Services.MusicFX.transform.childCount);   // the music PlayMusic started
