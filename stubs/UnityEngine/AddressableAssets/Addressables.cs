@@ -17,6 +17,7 @@ namespace UnityEngine.AddressableAssets
     //   with no file, a blank template placeholder named K (in no scene, like a prefab) (a warning once per key).
     // - a label L (LoadAssetsAsync, LoadResourceLocationsAsync): every prefab file under <AssetsPath>/Prefabs/L/,
     //   with primary key its path under Prefabs/ without ".json" (none: an empty list).
+    // - IList<AnimationClip> under key K: the clips of the data file Assets/K.json (stubs/UnityEngine/Animation/AnimationData.cs).
     // - any other type: a blank placeholder of that type named K; a list type: an empty list.
     // Loaded assets are cached per key and type.
     public static class Addressables
@@ -136,6 +137,8 @@ namespace UnityEngine.AddressableAssets
                 return NodeCanvas.Framework.Graph.Load(key + ".json", type);
             if (type.IsGenericType && typeof(NodeCanvas.Framework.Graph).IsAssignableFrom(type.GetGenericArguments()[0]))
                 return typeof(NodeCanvas.Framework.Graph).GetMethod("LoadAll").MakeGenericMethod(type.GetGenericArguments()[0]).Invoke(null, new object[] { key });
+            if (type == typeof(IList<AnimationClip>))
+                return AnimationData.LoadClips(key);
             if (type.IsArray)
                 return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericArguments().Length == 1 && type.IsAssignableFrom(typeof(List<>).MakeGenericType(type.GetGenericArguments())))

@@ -41,8 +41,9 @@ namespace UnityEngine
         public readonly List<AnimatorControllerLayer> layers = new List<AnimatorControllerLayer>();
         public readonly List<AnimatorControllerParameter> parameters = new List<AnimatorControllerParameter>();
 
-        internal virtual List<AnimatorControllerLayer> Layers => layers;
-        internal virtual List<AnimatorControllerParameter> Parameters => parameters;
+        // Filled from a data file named by the controller's name when first read (AnimationData.cs).
+        internal virtual List<AnimatorControllerLayer> Layers { get { AnimationData.Fill(this); return layers; } }
+        internal virtual List<AnimatorControllerParameter> Parameters { get { AnimationData.Fill(this); return parameters; } }
 
         // The clip a state plays (an override controller swaps it).
         internal virtual AnimationClip ResolveClip(AnimationClip clip) => clip;
