@@ -12,8 +12,9 @@
 //       "states": [ { "name": "fly", "tag": "", "speed": 1, "clip": { "name": "fly", "length": 1, "loop": true },
 //                     "behaviours": [ "SMB_DestroyOnExit" ],
 //                     "transitions": [ { "to": "end", "trigger": "end" }, { "to": "gone", "exitTime": 1 } ] } ] } ] }
-//   "behaviours": StateMachineBehaviour classes by name. A transition leaves the state once its trigger is set (the
-//   trigger is consumed) or once the state's normalized time reaches exitTime; it is run by a behaviour added to the
+//   "behaviours": StateMachineBehaviour classes by name. A transition leaves the state once its condition holds: its
+//   trigger is set (the trigger is consumed), its bool parameter is true ("if") or false ("ifNot"), or the state's
+//   normalized time reaches exitTime (with a condition too, both must hold); it is run by a behaviour added to the
 //   state, through Animator.Play, so the new state starts on the next update.
 using System;
 using System.Collections.Generic;
@@ -80,7 +81,8 @@ namespace UnityEngine
                     {
                         var run = ScriptableObject.CreateInstance<Transitions>();
                         foreach (JObject t in transitions)
-                            run.list.Add(((string)t["to"], (string)t["trigger"], (float?)t["exitTime"]));
+                            run.list.Add(new Transition { to = (string)t["to"], trigger = (string)t["trigger"], ifTrue = (string)t["if"],
+                                ifFalse = (string)t["ifNot"], exitTime = (float?)t["exitTime"] });
                         state.behaviours.Add(run);
                     }
                     layer.states.Add(state);
@@ -89,20 +91,27 @@ namespace UnityEngine
             }
         }
 
+        sealed class Transition
+        {
+            public string to, trigger, ifTrue, ifFalse;
+            public float? exitTime;
+        }
+
         sealed class Transitions : StateMachineBehaviour
         {
-            public readonly List<(string to, string trigger, float? exitTime)> list = new List<(string, string, float?)>();
+            public readonly List<Transition> list = new List<Transition>();
 
             public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
             {
-                foreach (var (to, trigger, exitTime) in list)
+                foreach (var t in list)
                 {
-                    bool go = trigger != null ? animator.GetBool(trigger) : exitTime.HasValue && stateInfo.normalizedTime >= exitTime.Value;
+                    bool go = (t.trigger == null || animator.GetBool(t.trigger)) && (t.ifTrue == null || animator.GetBool(t.ifTrue))
+                        && (t.ifFalse == null || !animator.GetBool(t.ifFalse)) && (!t.exitTime.HasValue || stateInfo.normalizedTime >= t.exitTime.Value);
                     if (!go)
                         continue;
-                    if (trigger != null)
-                        animator.ResetTrigger(trigger);
-                    animator.Play(to, layerIndex, 0f);
+                    if (t.trigger != null)
+                        animator.ResetTrigger(t.trigger);
+                    animator.Play(t.to, layerIndex, 0f);
                     return;
                 }
             }
