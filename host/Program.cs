@@ -3,7 +3,7 @@ using System.Threading;
 using UnityEngine;
 
 /// <summary>
-/// dotnet run --project host [-- --frames N] [--assets PATH]
+/// dotnet run --project host [-- --frames N] [--assets PATH] [--new-game [MODE]]
 /// Starts the game (GameHost.Start) and runs frames: N of them, or until the game quits (in real
 /// time then; Ctrl+C quits as closing the window would). The game's log goes to the console.
 /// </summary>
@@ -13,15 +13,18 @@ public static class Program
     {
         int frames = -1;
         string assets = null;
+        string newGame = null;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--frames" && i + 1 < args.Length)
                 frames = int.Parse(args[++i]);
             else if (args[i] == "--assets" && i + 1 < args.Length)
                 assets = args[++i];
+            else if (args[i] == "--new-game")
+                newGame = i + 1 < args.Length && !args[i + 1].StartsWith("--") ? args[++i] : "";
             else
             {
-                Console.Error.WriteLine("usage: Host [--frames N] [--assets PATH]");
+                Console.Error.WriteLine("usage: Host [--frames N] [--assets PATH] [--new-game [MODE]]");
                 return 2;
             }
         }
@@ -37,6 +40,16 @@ public static class Program
             Debug.Log($"[host] main menu after {Time.frameCount} frames: data {string.Join(", ", Loader.data.Keys)}; CSV {string.Join(", ", Loader.csvData.Keys)}; "
                 + $"languages {string.Join(", ", Loader.languageNames.Values)} ({Global.Root.settings.twoLetterISOLanguageName}); screen mainmenu active; "
                 + $"music {(Services.MusicFX.transform.childCount > 0 ? Services.MusicFX.transform.GetChild(0).name : "none")}");
+            if (newGame != null)
+                GameHost.NewGame(newGame.Length == 0 ? (GameMode?)null : EnumUtils.ToEnum<GameMode>(newGame));
+        };
+        bool began = false;
+        UnityPlayer.OnLateUpdate += () =>
+        {
+            if (began || !GameHost.SessionBegan)
+                return;
+            began = true;
+            Debug.Log("[host] " + GameHost.DescribeSession());
         };
         if (frames >= 0)
         {
