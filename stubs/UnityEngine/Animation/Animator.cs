@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.Animator: keeps parameters and, per layer, the state last played with its
 // normalized time advancing each frame (Time.deltaTime * speed over the clip length, 1 s without a clip);
-// calls the states' StateMachineBehaviours on enter, update and exit; takes a state's transitions whose
-// conditions on the parameters (and exit time) hold, one a frame.
+// calls the states' StateMachineBehaviours on enter, update and exit. Transitions are not run here.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -301,32 +300,6 @@ namespace UnityEngine
             }
         }
 
-        // The destination of the first transition out of the current state that can be taken now.
-        string Transition(LayerState ls)
-        {
-            foreach (var t in ls.data.transitions)
-            {
-                if (t.hasExitTime ? ls.normalizedTime < t.exitTime : t.conditions.Count == 0)
-                    continue;
-                bool holds = true;
-                foreach (var c in t.conditions)
-                {
-                    float v = Get(StringToHash(c.parameter));
-                    holds &= c.mode == AnimatorConditionMode.If ? v != 0f : c.mode == AnimatorConditionMode.IfNot ? v == 0f
-                        : c.mode == AnimatorConditionMode.Greater ? v > c.threshold : c.mode == AnimatorConditionMode.Less ? v < c.threshold
-                        : c.mode == AnimatorConditionMode.Equals ? v == c.threshold : v != c.threshold;
-                }
-                if (!holds)
-                    continue;
-                foreach (var c in t.conditions)
-                    foreach (var p in m_Parameters)
-                        if (p.name == c.parameter && p.type == AnimatorControllerParameterType.Trigger)
-                            m_Values[p.nameHash] = 0f;
-                return t.destination;
-            }
-            return null;
-        }
-
         // Advances every layer by deltaTime: pending Play first, else the default state on the first update.
         public void Update(float deltaTime)
         {
@@ -358,9 +331,6 @@ namespace UnityEngine
                 {
                     float stateSpeed = ls.data != null ? ls.data.speed : 1f;
                     ls.normalizedTime += deltaTime * speed * stateSpeed / StateLength(ls);
-                    var next = ls.data != null ? Transition(ls) : null;
-                    if (next != null)
-                        Enter(ls, Animator.StringToHash(next), 0f);
                 }
                 if (ls.hasState && ls.data != null && ls.data.behaviours.Count > 0)
                 {

@@ -12,36 +12,8 @@ namespace UnityEngine
         public AnimationClip clip;
         public float speed = 1f;
         public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
-        public readonly List<AnimatorStateTransition> transitions = new List<AnimatorStateTransition>();
 
         public int nameHash => Animator.StringToHash(name);
-    }
-
-    // Stand-in only: a transition out of a state, taken when all its conditions hold (and, with an exit
-    // time, once the state's normalized time reaches it); a trigger it tests is reset when it is taken.
-    public class AnimatorStateTransition
-    {
-        public string destination;
-        public bool hasExitTime;
-        public float exitTime = 1f;
-        public readonly List<AnimatorCondition> conditions = new List<AnimatorCondition>();
-    }
-
-    public enum AnimatorConditionMode
-    {
-        If = 1,
-        IfNot = 2,
-        Greater = 3,
-        Less = 4,
-        Equals = 6,
-        NotEqual = 7,
-    }
-
-    public class AnimatorCondition
-    {
-        public AnimatorConditionMode mode;
-        public string parameter;
-        public float threshold;
     }
 
     // Stand-in only: one layer of a controller; the first state is the default unless defaultState names another.
