@@ -1,6 +1,7 @@
 // Stand-in for A* Pathfinding Project's paths: Path, ABPath, MultiTargetPath and the traversal provider, with a real
 // A* search over the grid graph the start point snaps to (chosen among the graphs of the path's graphMask).
-// vectorPath holds the centres of the path's nodes. Saves (Json.NET) keep only the points of a path.
+// vectorPath holds the centres of the path's nodes (an ABPath's first and last point: the start and end points
+// asked for, clamped into their nodes). Saves (Json.NET) keep only the points of a path.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -266,6 +267,17 @@ namespace Pathfinding
                 return;
             }
             Trace(parents, endNode, out path, out vectorPath);
+            // As the Seeker's start-end modifier (ClosestOnNode): the path starts and ends at the points asked for,
+            // within their nodes.
+            vectorPath[0] = ClosestOnNode(startNode, originalStartPoint);
+            vectorPath[vectorPath.Count - 1] = ClosestOnNode(endNode, originalEndPoint);
+        }
+
+        static Vector3 ClosestOnNode(GraphNode node, Vector3 point)
+        {
+            var center = (Vector3)node.position;
+            var half = node.Graph is GridGraph grid ? grid.nodeSize / 2f : 0f;
+            return new Vector3(Mathf.Clamp(point.x, center.x - half, center.x + half), Mathf.Clamp(point.y, center.y - half, center.y + half), center.z);
         }
     }
 

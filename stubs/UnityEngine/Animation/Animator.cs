@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Animator: keeps parameters and, per layer, the state last played with its
 // normalized time advancing each frame (Time.deltaTime * speed over the clip length, 1 s without a clip);
-// calls the states' StateMachineBehaviours on enter, update and exit. Transitions are not run here.
+// calls the states' StateMachineBehaviours (its own copies of them, as Unity makes per Animator) on enter, update and exit. Transitions are not run here.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -31,6 +31,8 @@ namespace UnityEngine
         readonly List<LayerState> m_Layers = new List<LayerState>();
         readonly Dictionary<int, float> m_Values = new Dictionary<int, float>();
         readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
+        // This animator's own copies of the states' behaviours (Unity gives each Animator its instances).
+        readonly Dictionary<StateMachineBehaviour, StateMachineBehaviour> m_Behaviours = new Dictionary<StateMachineBehaviour, StateMachineBehaviour>();
         [NonSerialized] bool m_Declared;
         [NonSerialized] bool m_Initialized;
 
@@ -136,6 +138,21 @@ namespace UnityEngine
                 }
             }
         }
+
+        List<StateMachineBehaviour> Behaviours(AnimatorControllerState state)
+        {
+            var list = new List<StateMachineBehaviour>(state.behaviours.Count);
+            foreach (var b in state.behaviours)
+            {
+                if (!m_Behaviours.TryGetValue(b, out var own))
+                    m_Behaviours[b] = own = (StateMachineBehaviour)s_MemberwiseClone.Invoke(b, null);
+                list.Add(own);
+            }
+            return list;
+        }
+
+        static readonly System.Reflection.MethodInfo s_MemberwiseClone =
+            typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
         AnimatorControllerLayer LayerData(int layer)
         {
@@ -283,7 +300,7 @@ namespace UnityEngine
             if (ls.hasState && ls.data != null)
             {
                 var exitInfo = StateInfo(ls);
-                foreach (var b in ls.data.behaviours)
+                foreach (var b in Behaviours(ls.data))
                     b.OnStateExit(this, exitInfo, ls.index);
             }
             ls.hasState = true;
@@ -295,7 +312,7 @@ namespace UnityEngine
             if (ls.data != null)
             {
                 var enterInfo = StateInfo(ls);
-                foreach (var b in ls.data.behaviours)
+                foreach (var b in Behaviours(ls.data))
                     b.OnStateEnter(this, enterInfo, ls.index);
             }
         }
@@ -335,7 +352,7 @@ namespace UnityEngine
                 if (ls.hasState && ls.data != null && ls.data.behaviours.Count > 0)
                 {
                     var info = StateInfo(ls);
-                    foreach (var b in ls.data.behaviours)
+                    foreach (var b in Behaviours(ls.data))
                         b.OnStateUpdate(this, info, ls.index);
                 }
             }
