@@ -27,13 +27,21 @@ public class FightTests
         var room = start.controller.GetNeighbor(dir);
         Services.Rooms.InstantMove(dir).Forget();
         Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == room && session.stage == SessionStage.Dungeon, 600), $"room not entered; stage {session.stage}");
-        Keyboard.current.Press(Key.F);
-        UnityPlayer.Frame();
-        Keyboard.current.Release(Key.F);
+        Tap(Key.F);
         Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight; stage {session.stage}");
         Debug.Log($"[fight] room {room.position}: {Describe(session.fight.team1)} against {Describe(session.fight.team2)}");
         return session.fight;
     }
+
+    static void Tap(Key key)
+    {
+        Keyboard.current.Press(key);
+        UnityPlayer.Frame();
+        Keyboard.current.Release(key);
+        UnityPlayer.Frame();
+    }
+
+    static void Click(Navigable button) => button.GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
 
     static string Describe(M_Team team) => string.Join(", ", team.units.Select(u => $"{u.classValue} L{u.level} {u.health:0}/{u.totalMaxHealth:0}"));
 
@@ -50,9 +58,19 @@ public class FightTests
         var reward = enemies.Sum(e => e.goldReward) * Mathf.Pow(session.rewardMultiplier, session.levels.currentLevel - 1) + room.goldReward;
         var before = team.ToDictionary(u => u, u => (u.level, u.experience));
 
+        // The HUD's Pause button stops the fight's clock, its Resume button starts it again.
+        UnityPlayer.RunFrames(30);
+        Click(Services.Navigator.pause);
+        var paused = C_Fight.time;
+        UnityPlayer.RunFrames(30);
+        Assert.Equal(paused, C_Fight.time);
+        Click(Services.Navigator.resume);
+        UnityPlayer.RunFrames(30);
+        Assert.True(C_Fight.time > paused, "fight not resumed");
+
         Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 120), "fight not over");
         var survivors = team.Where(u => !u.disposed && !u.dead).ToList();
-        Debug.Log($"[fight] won after {C_Fight.time:0.0}s: gold {gold} -> {session.gold}; {string.Join(", ", team.Select(u => $"{u.classValue} {(u.disposed || u.dead ? "dead" : $"{u.health:0} hp, L{u.level} {u.experience:0} xp")}"))}");
+        Debug.Log($"[fight] won after {C_Fight.time:0.0}s: gold {gold} -> {session.gold}; {string.Join(", ", team.Select(u => u.disposed || u.dead ? "dead" : $"{u.classValue} {u.health:0} hp, L{u.level} {u.experience:0} xp"))}");
 
         Assert.True(enemies.All(e => e.disposed || e.corpse), "an enemy is still standing");
         Assert.Equal(1, session.rooms.current.fightResult);
