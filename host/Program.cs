@@ -58,7 +58,7 @@ public static class Program
                     Thread.Sleep(wait);
             }
         }
-        Console.WriteLine($"[host] {Time.frameCount} frames; ui state: {Global.Root?.uiState ?? "none"}");
+        Console.WriteLine($"[host] {Time.frameCount} frames; ui state: {Global.Root?.uiState ?? "none"}; log service received {GameHost.LogListener.Received.Count} reports");
         UnityPlayer.Quit();
         return 0;
     }

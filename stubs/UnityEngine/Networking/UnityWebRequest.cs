@@ -2,7 +2,8 @@
 // Only loopback is ever contacted. The environment variable GAME_SERVER_MAP (read once) maps the host:port of a URL to a
 // loopback host:port, e.g. "listener.logz.io:8071=127.0.0.1:5081;koth.game-server.example=127.0.0.1:5080" (no port: the
 // scheme's default); a mapped https URL is sent as plain http to that listener. A URL to any other non-loopback host
-// fails at once with a connection error; no request is sent.
+// fails at once with a connection error; no request is sent. UnityWebRequest.MapServer(from, to) adds or replaces one such
+// entry in code (the host maps the game's fixed server addresses to the stand-in servers it starts).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -48,6 +49,12 @@ namespace UnityEngine.Networking
                     map[parts[0]] = parts[1];
             }
             return map;
+        }
+
+        // One GAME_SERVER_MAP entry: from = "host:port" (or "host" for the scheme's default port), to = a loopback "host:port".
+        public static void MapServer(string from, string to)
+        {
+            serverMap[from] = to;
         }
 
         // The URL to send to: loopback as is, a mapped host:port replaced by its loopback target, anything else null.
