@@ -69,7 +69,7 @@ public class KothServerTests
         Assert.Equal("Error", error.Type);
         var body = JObject.Parse(error.Body);
         Assert.Equal(Application.version, body.Value<string>("version"));
-        Assert.Equal("en", body.Value<string>("lang"));
+        Assert.Equal(Global.Root.settings.twoLetterISOLanguageName, body.Value<string>("lang"));
         Assert.Equal(-1, body.Value<int>("restoreCount"));   // no session in the main menu
         Assert.Equal("Warning", Find(message + " (warning)").Type);
         UnityPlayer.RunFrames(10);
