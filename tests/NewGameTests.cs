@@ -57,6 +57,18 @@ public class NewGameTests
         Assert.Equal(1, session.rooms.current.fightResult);
         Assert.True(CS_Paths.graphs[0].CountNodes() > 0);
 
+        // The start room's doors: one per neighbour, open after the start room's won "fight"; the
+        // door's animator runs closed -> opening -> opened when the door view opens.
+        var start = session.rooms.current;
+        Assert.NotEmpty(start.neighbors);
+        Assert.Equal(start.neighbors.Keys.OrderBy(d => d), start.view.GetComponentsInChildren<V_Door>().Select(d => d.direction).OrderBy(d => d));
+        var door = start.doors[start.neighbors.Keys.First()];
+        Assert.Equal(DoorState.Open, door.state);
+        Assert.True(door.view.isClosed && !door.view.isOpen);
+        Assert.True(door.view.Open() > 0);
+        Assert.True(UnityPlayer.RunUntil(() => door.view.isOpen, 120), "the door did not open");
+        Assert.False(door.view.isClosed);
+
         // The dungeon tick runs.
         float time = session.time;
         UnityPlayer.RunFrames(10);
