@@ -20,7 +20,8 @@ public class NewGameTests
     // The began session of a new game in mode (null: the main menu's New Game button).
     static M_Session NewGame(GameMode? mode = null)
     {
-        Assert.True(GameHost.StartNewGame(mode), "no began session; ui state: " + Global.Root?.uiState);
+        Assert.True(GameHost.StartNewGame(mode), $"no began session; ui state: {Global.Root?.uiState}, session {Global.Root?.session != null}, "
+            + $"began {Global.Root?.session?.began}, active {Global.Root?.hasActiveSession}, loading {Global.Root?.isLoading}, team {Global.Root?.session?.team?.units.Count}");
         return Global.Root.session;
     }
 
