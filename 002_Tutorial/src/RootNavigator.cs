@@ -223,12 +223,12 @@ public class RootNavigator : Navigator, IRootLoaded
             }
         };
 
-        new InputActionWrapper(inputActions.DialogChoices.One, () => { Services.Dialogs.Choose(0); });
-        new InputActionWrapper(inputActions.DialogChoices.Two, () => { Services.Dialogs.Choose(1); });
-        new InputActionWrapper(inputActions.DialogChoices.Three, () => { Services.Dialogs.Choose(2); });
-        new InputActionWrapper(inputActions.DialogChoices.Four, () => { Services.Dialogs.Choose(3); });
-        new InputActionWrapper(inputActions.DialogChoices.Five, () => { Services.Dialogs.Choose(4); });
-        new InputActionWrapper(inputActions.DialogChoices.Six, () => { Services.Dialogs.Choose(5); });
+        new InputActionWrapper(inputActions.DialogChoices.One, () => { Services.Dialogs.Choose(0, true); });
+        new InputActionWrapper(inputActions.DialogChoices.Two, () => { Services.Dialogs.Choose(1, true); });
+        new InputActionWrapper(inputActions.DialogChoices.Three, () => { Services.Dialogs.Choose(2, true); });
+        new InputActionWrapper(inputActions.DialogChoices.Four, () => { Services.Dialogs.Choose(3, true); });
+        new InputActionWrapper(inputActions.DialogChoices.Five, () => { Services.Dialogs.Choose(4, true); });
+        new InputActionWrapper(inputActions.DialogChoices.Six, () => { Services.Dialogs.Choose(5, true); });
 
         // Common stays on; the other maps are turned off so ActivateMaps controls them per state.
         // Wrapper constructors enable their own actions, but disabling a map also disables its

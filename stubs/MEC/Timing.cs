@@ -122,7 +122,10 @@ namespace MEC
             _routines.Add(routine);
             if (!_instances.Contains(this))
                 _instances.Add(this);
-            Step(routine);
+            // A coroutine starts at once, except in the EndOfFrame segment: its first step runs at
+            // the end of the frame.
+            if (segment != Segment.EndOfFrame)
+                Step(routine);
             return new CoroutineHandle(routine.Id);
         }
 

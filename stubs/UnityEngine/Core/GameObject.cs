@@ -214,22 +214,23 @@ namespace UnityEngine
             return GetComponentInChildren(type, false);
         }
 
+        // The object itself is always searched, its children only when active (or includeInactive).
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (includeInactive || activeInHierarchy)
+            var c = GetComponent(type);
+            if (c != null)
             {
-                var c = GetComponent(type);
-                if (c != null)
-                {
-                    return c;
-                }
+                return c;
             }
             foreach (var child in transform.children)
             {
-                var c = child.gameObject.GetComponentInChildren(type, includeInactive);
-                if (c != null)
+                if (includeInactive || child.gameObject.activeInHierarchy)
                 {
-                    return c;
+                    c = child.gameObject.GetComponentInChildren(type, includeInactive);
+                    if (c != null)
+                    {
+                        return c;
+                    }
                 }
             }
             return null;
