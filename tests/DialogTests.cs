@@ -54,4 +54,58 @@ public class DialogTests
         UnityPlayer.RunFrames(5);
         Debug.Log($"[dialog] {dialogs.current?.text} gold {session.gold} shown {screen.shown} state {Global.Root.uiState}");
     }
+
+    static V_Bubble ShownBubble(V_Quest quest) => quest.GetComponentsInChildren<V_Bubble>().FirstOrDefault(b => !(b is V_ChoiceBubble));
+    static string Describe(V_Quest quest) => string.Join(" | ", quest.GetComponentsInChildren<V_Bubble>().Select(b => b.name + ": " + b.GetComponent<TMPro.TextMeshProUGUI>().text));
+
+    [Fact]
+    public void ExploreQuest()
+    {
+        NewGame();
+        session.levels.randomDialogs.Remove("Gamble");
+        session.levels.randomDialogs.Insert(0, "Gamble");
+        session.levels.levelWon = true;
+        session.levels.controller.ChangeLevel().Forget();
+        Assert.True(UnityPlayer.RunUntil(() => Shown("Dialog.Gamble.Title"), 600));
+        Tap(Key.Digit3);
+        Assert.True(UnityPlayer.RunUntil(() => dialogs.current == null && Global.Root.uiState == "Default", 60));
+        var quest = session.rooms.quest;
+        Assert.NotNull(quest);
+        Debug.Log($"[quest] room {quest.room.position} {quest.room.type} extra {quest.extraRoom.position} {quest.extraRoom.type} status {quest.status}");
+        Services.Rooms.TeleportTo(quest.room).Forget();
+        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == quest.room && quest.room.view?.quest != null && ShownBubble(quest.room.view.quest) != null, 600), "no bubble");
+        var view = quest.room.view.quest;
+        Debug.Log($"[quest] {Describe(view)}");
+        view.transform.Find("Choices/Accept").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        UnityPlayer.RunFrames(120);
+        Debug.Log($"[quest] status {quest.status} extra state {quest.extraRoom.state}; {Describe(view)}");
+        Services.Rooms.TeleportTo(quest.extraRoom).Forget();
+        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == quest.extraRoom && session.stage == SessionStage.Dungeon, 600), "extra room not entered");
+        foreach (var unit in session.team.units)
+            unit.damage = 500f;
+        Debug.Log($"[quest] extra room: fight result {quest.extraRoom.fightResult}, team {session.team.units.Count}");
+        Tap(Key.F);
+        Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight; stage {session.stage}");
+        Debug.Log($"[quest] enemies {string.Join(", ", session.fight.team2.units.Select(u => u.classValue))}");
+        Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 60), "fight not over");
+        Debug.Log($"[quest] fight over: {session.stage} result {session.rooms.current.fightResult}");
+        V_Quest extra = null;
+        Assert.True(UnityPlayer.RunUntil(() => (extra = quest.extraRoom.view.GetComponentInChildren<V_Quest>()) != null && ShownBubble(extra) != null, 60 * 30), $"no extra quest; stage {session.stage}");
+        Debug.Log($"[quest] extra: {Describe(extra)}; actors {string.Join(", ", quest.actors.Select(u => u.classValue))}");
+        extra.OnLeftClick(null);
+        Assert.True(UnityPlayer.RunUntil(() => ShownBubble(extra)?.name == "Bitten", 600), "not bitten");
+        Debug.Log($"[quest] extra: {Describe(extra)}; actors {string.Join(", ", quest.actors.Select(u => u.classValue + (u.questUnit ? "*" : "")))}; team {string.Join(", ", session.team.units.Select(u => u.classValue))}");
+        extra.OnLeftClick(null);
+        UnityPlayer.RunFrames(120);
+        Debug.Log($"[quest] status {quest.status}; doors {string.Join(", ", quest.extraRoom.doors.Select(d => d.Key + " " + d.Value.state))}");
+        Services.Rooms.TeleportTo(quest.room).Forget();
+        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == quest.room && ShownBubble(view) != null, 600), "no bubble on return");
+        Debug.Log($"[quest] back: {Describe(view)}; gold {session.gold}");
+        view.transform.Find("Choices/GiveZombie").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        Assert.True(UnityPlayer.RunUntil(() => ShownBubble(view)?.name == "Thanks", 600), "no thanks");
+        Debug.Log($"[quest] thanks: {Describe(view)}; gold {session.gold}");
+        view.OnLeftClick(null);
+        UnityPlayer.RunFrames(120);
+        Debug.Log($"[quest] status {quest.status}; gold {session.gold}; team {string.Join(", ", session.team.units.Select(u => u.classValue))}");
+    }
 }
