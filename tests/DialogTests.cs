@@ -108,4 +108,111 @@ public class DialogTests
         UnityPlayer.RunFrames(120);
         Debug.Log($"[quest] status {quest.status}; gold {session.gold}; team {string.Join(", ", session.team.units.Select(u => u.classValue))}");
     }
+
+    static (Dialogs.Events.C_Event[] events, bool enabled) Prepare(string json)
+    {
+        var events = Newtonsoft.Json.Linq.JArray.Parse(json).Select(e => DataLoaders.Dialogs.CreateEvent((Newtonsoft.Json.Linq.JObject)e)).ToArray();
+        var (controllers, enabled, _) = Services.Dialogs.PrepareEvents(events, 0);
+        return (controllers, enabled);
+    }
+
+    [Fact]
+    public void ExploreEvents()
+    {
+        NewGame();
+        void Try(string json)
+        {
+            try
+            {
+                var (c, enabled) = Prepare(json);
+                Services.Dialogs.ApplyEvents(c);
+                UnityPlayer.RunFrames(30);
+                Debug.Log($"[event] {json}: enabled {enabled}; gold {session.gold} food {session.food.amount} items [{string.Join(", ", session.items.items.Select(x => x.name))}] team [{string.Join(", ", session.team.units.Select(u => u.classValue + (u.item != null ? "+" + u.item.name : "") + " " + u.health))}] mutations {session.team.mutations.simpleMutations.Count} vars [{string.Join(", ", screen.variables.Select(kv => kv.Key + "=" + kv.Value))}] internal [{string.Join(", ", dialogs.internalData.Select(kv => kv.Key + "=" + kv.Value))}]");
+            }
+            catch (Exception e)
+            {
+                Debug.Log($"[event] {json}: {e}");
+            }
+        }
+        Try("[{\"className\":\"PlusGold\",\"parameters\":{\"amount\":10}}]");
+        Try("[{\"className\":\"MinusGold\",\"parameters\":{\"amount\":5}}]");
+        Try("[{\"className\":\"CheckGold\",\"parameters\":{\"amount\":500}}]");
+        Try("[{\"className\":\"PlusFood\",\"parameters\":{\"amount\":2}}]");
+        Try("[{\"className\":\"MinusFood\",\"parameters\":{\"amount\":1.5}}]");
+        Try("[{\"className\":\"CheckFood\",\"parameters\":{\"amount\":100}}]");
+        Try("[{\"className\":\"CheckItem\"}]");
+        Try("[{\"className\":\"GiveItem\",\"parameters\":{\"item\":\"Bombs\"}}]");
+        Try("[{\"className\":\"CheckItem\"}]");
+        Try("[{\"className\":\"RemoveItem\",\"parameters\":{\"prioritizeName\":\"Bombs\"}}]");
+        Try("[{\"className\":\"RemoveItem\",\"parameters\":{\"prioritizeClass\":\"Warrior\"}}]");
+        Try("[{\"className\":\"GiveUnit\",\"parameters\":{\"classes\":[\"Novice\"],\"items\":[\"Sword\"],\"names\":[\"Name.Male.4\"],\"genders\":[true]}}]");
+        Try("[{\"className\":\"GetNames\",\"parameters\":{\"number\":2}},{\"className\":\"RemoveUnit\",\"parameters\":{\"id\":2}}]");
+        Try("[{\"className\":\"GiveMutation\",\"parameters\":{\"id\":1}}]");
+        Try("[{\"className\":\"GiveMutation\",\"parameters\":{\"id\":2}}]");
+        Try("[{\"className\":\"DefineVariables\",\"parameters\":{\"pot\":10}},{\"className\":\"AddToVariable\",\"parameters\":{\"name\":\"pot\",\"value\":5}},{\"className\":\"MultiplyVariable\",\"parameters\":{\"name\":\"pot\",\"value\":2}},{\"className\":\"CompareVariable\",\"parameters\":{\"name\":\"pot\",\"op\":\">\",\"value\":20}}]");
+        Try("[{\"className\":\"PlusGold\",\"parameters\":{\"fromVariable\":\"pot\"}}]");
+        Try("[{\"className\":\"Ambush\"}]");
+        Debug.Log($"[event] room fight {session.rooms.current.fightResult}");
+        Try("[{\"className\":\"KingOfTheHill_End\"}]");
+        Try("[{\"className\":\"KingOfTheHill_OldSeason\"}]");
+        Debug.Log($"[event] ui {Global.Root.uiState}");
+        Try("[{\"className\":\"DejaVu\"}]");
+        var s0 = session;
+        Try("[{\"className\":\"Restart\"}]");
+        UnityPlayer.RunUntil(() => GameHost.SessionBegan && session != s0, 1200);
+        Debug.Log($"[event] restarted {session != s0} {session.mode}");
+        Try("[{\"className\":\"Quit\"}]");
+        Debug.Log($"[event] quit {UnityPlayer.QuitRequested}");
+    }
+
+    [Fact]
+    public void ExploreRestart()
+    {
+        foreach (var json in new[] {
+            "[{\"className\":\"GiveItem\",\"parameters\":{\"item\":\"Bombs\"}}]",
+            "[{\"className\":\"RemoveItem\",\"parameters\":{\"prioritizeClass\":\"Warrior\"}}]",
+            "[{\"className\":\"GiveUnit\",\"parameters\":{\"classes\":[\"Novice\"],\"items\":[\"Sword\"],\"names\":[\"Name.Male.4\"],\"genders\":[true]}}]",
+            "[{\"className\":\"GetNames\",\"parameters\":{\"number\":2}},{\"className\":\"RemoveUnit\",\"parameters\":{\"id\":2}}]",
+            "[{\"className\":\"Ambush\"}]",
+            "[{\"className\":\"KingOfTheHill_OldSeason\"}]",
+        })
+        {
+            NewGame();
+            var s0 = session;
+            var (g, _) = Prepare(json);
+            Services.Dialogs.ApplyEvents(g);
+            UnityPlayer.RunFrames(30);
+            var (c, _) = Prepare("[{\"className\":\"Restart\"}]");
+            Services.Dialogs.ApplyEvents(c);
+            UnityPlayer.RunUntil(() => GameHost.SessionBegan && session != s0, 1200);
+            Debug.Log($"[event] {json} restarted {session != s0} {session.mode} team {session.team.units.Count}");
+        }
+    }
+
+    [Fact]
+    public void ExploreReload()
+    {
+        NewGame();
+        session.levels.randomDialogs.Remove("Gamble");
+        session.levels.randomDialogs.Insert(0, "Gamble");
+        session.levels.levelWon = true;
+        session.levels.controller.ChangeLevel().Forget();
+        Assert.True(UnityPlayer.RunUntil(() => Shown("Dialog.Gamble.Title"), 600));
+        Tap(Key.Digit2);
+        Assert.True(UnityPlayer.RunUntil(() => Shown("Dialog.Gamble.Title") && dialogs.current.text == "Dialog.Gamble.Raised", 60));
+        UnityPlayer.Quit();
+        GameHost.Start();
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200));
+        GameObject.Find("Screen mainmenu/Inner/Continue").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        var ok = UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200);
+        Debug.Log($"[reload] began {ok} current {dialogs?.current?.text} shown {screen.shown} state {Global.Root.uiState} level {session?.levels.currentLevel}");
+        UnityPlayer.RunFrames(10);
+        Debug.Log($"[reload] current {dialogs?.current?.text} shown {screen.shown} state {Global.Root.uiState} {Title}: {Text} | {string.Join(" | ", Rows())}");
+        foreach (var o in dialogs.current.outcomes[0])
+            Debug.Log($"[reload] outcome {o.text} w {o.weight} choices {o.choices?.Length} outcomes {o.outcomes?.Length} sums {string.Join(",", dialogs.current.cSums[0])}");
+        float gold = session.gold;
+        Tap(Key.Digit1);
+        UnityPlayer.RunFrames(10);
+        Debug.Log($"[reload] current {dialogs?.current?.text} gold {gold} -> {session.gold} shown {screen.shown} state {Global.Root.uiState}");
+    }
 }

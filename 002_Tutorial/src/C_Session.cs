@@ -118,6 +118,7 @@ public class C_Session
 
 		Services.Items = new C_Items(model.items, true);
 		Services.Food = new C_Food(model.food, true);
+		new C_Dialogs(model.data.dialogs, Global.Root.uiScreens["dialog"], true);
 		Services.Levels = new C_Levels(model.levels, true);
 
 		Services.Faction.InitMutations(null, true);
@@ -148,7 +149,6 @@ public class C_Session
 		}
 
 		new Tutorial.C_Tutorial(model.tutorial);
-		new C_Dialogs(model.data.dialogs, Global.Root.uiScreens["dialog"], true);
 
 		// Proxies are kept for one Update frame so views restored this frame can still read them,
 		// then dropped.

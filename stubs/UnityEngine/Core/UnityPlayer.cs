@@ -121,7 +121,8 @@ namespace UnityEngine
             return condition();
         }
 
-        // Destroys every object, empties the scenes, sets time to 0; event subscribers stay.
+        // Destroys every object, empties the scenes, sets time to 0, drops the enabled input actions;
+        // event subscribers stay.
         public static void Reset()
         {
             InstallContext();
@@ -132,6 +133,7 @@ namespace UnityEngine
             context.Clear();
             Time.Reset();
             PlayerPrefs.Unload();
+            InputSystem.InputSystem.ResetActions();
             QuitRequested = false;
             quitCalled = false;
         }

@@ -66,6 +66,13 @@ namespace UnityEngine.InputSystem
                     action.OnControlChanged(control);
         }
 
+        // Stand-in only (UnityPlayer.Reset): a new start of the player has no enabled action yet, as a
+        // new process would; the actions of the destroyed objects no longer answer the devices.
+        internal static void ResetActions()
+        {
+            enabledActions.Clear();
+        }
+
         // Hold and tap interactions time out from here.
         static void Update()
         {
