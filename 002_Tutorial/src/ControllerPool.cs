@@ -13,8 +13,8 @@ public class ControllerPool
 
     /// <summary>
     /// Orders a derived type before its base types, so the first assignable key found in a linear
-    /// scan is the most specific match. Unrelated types are ordered by hash code, which is not
-    /// stable between runs and may tie.
+    /// scan is the most specific match. Unrelated types are ordered by depth, then by name, so the
+    /// order is total and the sorted list finds every key.
     /// </summary>
     private static int TypeComparer(Type _l, Type _r)
     {
@@ -26,8 +26,11 @@ public class ControllerPool
         var rAssignable = _r.IsAssignableFrom(_l);
         if (rAssignable) return -1;
 
-        return Comparer<int>.Default.Compare(_l.GetHashCode(), _r.GetHashCode());
+        int depth = Depth(_r) - Depth(_l);
+        return depth != 0 ? depth : string.CompareOrdinal(_l.FullName, _r.FullName);
     }
+
+    private static int Depth(Type type) => type == null ? 0 : 1 + Depth(type.BaseType);
 
     private static ControllerPool _instance;
 
