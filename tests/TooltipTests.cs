@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+// Tooltips from the host's start: a model from the game data gets its tooltip controller, the
+// pointer hovers an object with a Tooltip, and the tooltip screen shows the text in each language.
+public class TooltipTests
+{
+    static TooltipTests()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "game-tooltip-tests-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
+    }
+
+    // The host's start, then the game data (items, skills, mutations ...) read as a new game reads it.
+    static void StartNewGame()
+    {
+        GameHost.Start();
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached");
+        Services.RootLoader.LoadData();
+    }
+
+    // Hovers an object holding the tooltip, in the given language, until the screen shows it;
+    // returns the text of the screen's panel under `panel`.
+    static string Hover(M_Tooltip tooltip, string language, string panel)
+    {
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, language);
+        var go = new GameObject("Hovered");
+        go.AddComponent<BoxCollider2D>().size = new Vector2(20, 20);
+        go.AddComponent<Tooltip>().Attach(tooltip);
+        var screen = Global.Root.uiScreens["tooltip"];
+        var text = GameObject.Find("Screen tooltip").transform.Find(panel).GetComponent<TMP_Text>();
+        var camera = MainCamera.Instance.camera;
+        Mouse.current.MoveTo(camera.WorldToScreenPoint(go.transform.position + new Vector3(1, 0, 0)));
+        UnityPlayer.Frame();
+        Mouse.current.MoveTo(camera.WorldToScreenPoint(go.transform.position));
+        var shown = UnityPlayer.RunUntil(() => screen.active && text.gameObject.activeInHierarchy && text.text == tooltip.text, 120);
+        Assert.True(shown, $"tooltip not shown: loading {Global.Root.isLoading}, hits {UnityEngine.Physics2D.GetRayIntersectionNonAlloc(camera.ScreenPointToRay(Mouse.current.position.ReadValue()), new RaycastHit2D[4])}, device {MouseInput.state.device}, screen {screen.active}, text '{text.text}', model '{tooltip.text}'");
+        Mouse.current.MoveTo(new Vector2(1, 1));
+        UnityPlayer.Frame();
+        Assert.False(screen.active);
+        UnityEngine.Object.Destroy(go);
+        UnityPlayer.Frame();
+        return text.text;
+    }
+
+    // The text in English, then in German; the game is back in English after.
+    static void AssertText(M_Tooltip tooltip, string panel, string en, string de)
+    {
+        Assert.Equal(en, Hover(tooltip, "en", panel));
+        Assert.Equal(de, Hover(tooltip, "de", panel));
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+        UnityPlayer.Frame();   // the settings are written at the end of the frame
+    }
+
+    [Fact]
+    public void ItemTooltip()
+    {
+        StartNewGame();
+        var item = new M_Item();
+        Model.Populate(item, Global.Root.data.items.templates["Sword"]);
+        new C_ItemTooltip(item);
+        AssertText(item.tooltip, "Item/Text", "Sword (quality 1)", "Schwert (Qualität 1)");
+        var tooltip = (M_ItemTooltip)item.tooltip;
+        Assert.Equal("+8 damage", tooltip.damageText);
+        Assert.Equal("+20 health", tooltip.healthText);
+        Assert.Null(tooltip.rangeText);
+        Assert.Equal("", tooltip.warningText);
+    }
+
+    [Fact]
+    public void MutationTooltip()
+    {
+        StartNewGame();
+        var mutation = new M_GreedMutation { name = "Greed" };
+        Model.Populate(mutation, JObject.Parse("{\"Costs\":[15,25],\"Percents\":[10,20]}"));
+        C_Mutations.CreateTooltip(mutation);
+        AssertText(mutation.tooltip, "Mutation/Text", "Greed", "Gier");
+        Assert.Equal("+10% gold.", ((M_MutationTooltip)mutation.tooltip).description);
+    }
+
+    [Fact]
+    public void SkillTooltip()
+    {
+        StartNewGame();
+        var skill = new M_StunSkill { name = "Stun" };
+        Model.Populate(skill, Global.Root.data.skills.skills[1].parameters);
+        new C_ActiveSkillTooltip<M_StunSkill>(skill);
+        AssertText(skill.tooltip, "Skill/Text", "Stun", "Betäuben");
+        Assert.Equal("Throws a hammer that stuns for 1.5 s. Cooldown 6 s.", ((M_SkillTooltip)skill.tooltip).description);
+    }
+
+    [Fact]
+    public void ClassTooltip()
+    {
+        StartNewGame();
+        var classModel = new M_Class { classValue = Class.Novice };
+        new C_ClassTooltip(classModel);
+        AssertText(classModel.tooltip, "Class/Text", "Novice", "Novize");
+        Assert.Equal("A novice.", ((M_ClassTooltip)classModel.tooltip).description);
+    }
+
+    [Fact]
+    public void StatusTooltip()
+    {
+        StartNewGame();
+        var status = new M_StunStatus { name = "Stunned" };
+        new C_StatusTooltip(status);
+        AssertText(status.tooltip, "Inner/Text", "Stunned", "Betäubt");
+        var bonus = new M_DamageBonusStatus { name = "DamageBonus", stat = Stat.Damage, value = 5 };
+        new C_StatBonusStatusTooltip(bonus);
+        AssertText(bonus.tooltip, "Inner/Text", "5 Damage", "5 Schaden");
+    }
+}
