@@ -11,9 +11,9 @@ namespace Tutorial
 			model = _model;
 			model.controller = this;
 
-			// Tips are only made in Adventure mode; each constructor registers itself with the
+			// Tips are only made in the Prologue; each constructor registers itself with the
 			// session.
-			if (Global.Root.session.mode != GameMode.Default) return;
+			if (Global.Root.session.mode != GameMode.Prologue) return;
 
 			new C_Intro1();
 			new C_Intro2();
