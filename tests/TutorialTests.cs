@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using TMPro;
+using Tutorial;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using Xunit;
+
+// The Prologue's tutorial from the host's start: its tips in order on the tutorial screen, closed
+// by a click or cancel, moved on by a shop purchase, their progress kept for the next game.
+public class TutorialTests
+{
+    static TutorialTests()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "game-tutorial-tests-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
+    }
+
+    static M_Tutorial Tutorial => Global.Root.session.tutorial;
+
+    // The key of the tip shown, or None.
+    static TutorialKey Shown => Tutorial.tips.FirstOrDefault(t => t.Value == Tutorial.activeTip && t.Value.active).Key;
+
+    static string TipText => GameObject.Find("Screen tutorial").transform.Find("Inner/Text").GetComponent<TMP_Text>().text;
+
+    static void AssertShown(TutorialKey key, string text)
+    {
+        Assert.Equal(key, Shown);
+        Assert.True(Global.Root.uiScreens["tutorial"].active);
+        Assert.True(Tutorial.activeTip.view.gameObject.activeSelf);
+        Assert.Equal(text, TipText);
+    }
+
+    // A click in the middle of the screen, where the tutorial screen takes it.
+    static void Click()
+    {
+        Mouse.current.MoveTo(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        UnityPlayer.Frame();
+        Mouse.current.Press(MouseButton.Left);
+        UnityPlayer.Frame();
+        Mouse.current.Release(MouseButton.Left);
+        UnityPlayer.RunFrames(2);
+    }
+
+    // The navigation cancel, as the cancel action (Backspace) calls it on the root navigator.
+    // (Pressed keys would reach the actions of every earlier start in this process as well.)
+    static void Cancel()
+    {
+        Services.Navigator.Cancel();
+        UnityPlayer.RunFrames(2);
+    }
+
+    [Fact]
+    public void PrologueTutorialFirstStepsInOrder()
+    {
+        Assert.True(GameHost.StartNewGame(GameMode.Prologue), "no began session; ui state: " + Global.Root?.uiState);
+        var session = Global.Root.session;
+        var progress = Global.Root.settings.tutorialProgress;
+        Assert.Equal(31, Tutorial.tips.Count);
+        AssertShown(TutorialKey.Intro1, "This is your team.");
+        Assert.True(Tutorial.hideShop && Tutorial.blockFight);
+
+        // Over the prologue's introduction dialog, cancel closes the first tip before the dialog;
+        // the second follows, in the language chosen.
+        Assert.Equal("Dialog", Global.Root.uiState);
+        Cancel();
+        Assert.True(Tutorial.tips[TutorialKey.Intro1].finished);
+        Assert.Equal("Dialog", Global.Root.uiState);
+        AssertShown(TutorialKey.Intro2, "Beat every room to reach the boss.");
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "de");
+        Assert.Equal("Besiegt jeden Raum bis zum Boss.", TipText);
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+
+        // The dialog answered, a click closes the second tip; the shop opens for the purchase tip.
+        Services.Dialogs.Choose(0);
+        UnityPlayer.RunFrames(2);
+        Click();
+        AssertShown(TutorialKey.BuyItemInShop, "Buy an item in the shop.");
+        Assert.True(progress[TutorialKey.Intro2]);
+        Assert.False(Tutorial.hideShop || Tutorial.blockShop);
+
+        // A purchase (the shop slot's click: the item to the stash) moves it on to giving the item.
+        var item = ((C_ItemShop)session.rooms.current.shop.controller).Buy(0, true);
+        Assert.NotNull(item);
+        UnityPlayer.Frame();
+        AssertShown(TutorialKey.ItemDragAndDrop, "Drag the item onto a novice.");
+        Assert.True(progress[TutorialKey.BuyItemInShop]);
+
+        // The item dropped on the novice: the novice becomes its class, and the next tip shows.
+        Assert.True(Services.Items.GiveItem(item, session.team.units.First(u => u.classValue == Class.Novice)));
+        Assert.True(UnityPlayer.RunUntil(() => Shown == TutorialKey.BuyMoreItems, 300), "no BuyMoreItems tip; shown: " + Shown);
+        Assert.Equal("Buy more items to grow stronger.", TipText);
+        Assert.DoesNotContain(session.team.units, u => u.classValue == Class.Novice);
+        Click();
+        Assert.Equal(TutorialKey.None, Shown);
+        Assert.False(Global.Root.uiScreens["tutorial"].active);
+        Assert.True(progress[TutorialKey.Intro1] && progress[TutorialKey.BuyMoreItems]);
+        UnityPlayer.Frame();
+
+        // Progress is kept: the next game, after a restart, shows none of these tips.
+        Assert.True(GameHost.StartNewGame(GameMode.Prologue), "no began session after restart");
+        Assert.True(Global.Root.settings.tutorialProgress[TutorialKey.Intro1]);
+        Assert.Equal(TutorialKey.None, Shown);
+        Assert.True(Tutorial.tips[TutorialKey.Intro1].finished);
+        Assert.False(Global.Root.uiScreens["tutorial"].active);
+        UnityPlayer.Quit();
+    }
+}
