@@ -3,13 +3,14 @@ using System.IO;
 using System.Linq;
 using TMPro;
 using Tutorial;
+using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 using Xunit;
 
 // The Prologue's tutorial from the host's start: its tips in order on the tutorial screen, closed
-// by a click or cancel, moved on by a shop purchase, their progress kept for the next game.
+// by a click or cancel, moved on by a shop purchase and a fight, their progress kept for the next game.
 public class TutorialTests
 {
     static TutorialTests()
@@ -53,7 +54,7 @@ public class TutorialTests
     }
 
     [Fact]
-    public void PrologueTutorialFirstStepsInOrder()
+    public void PrologueTutorialStepsInOrder()
     {
         Assert.True(GameHost.StartNewGame(GameMode.Prologue), "no began session; ui state: " + Global.Root?.uiState);
         var session = Global.Root.session;
@@ -97,6 +98,34 @@ public class TutorialTests
         Assert.Equal(TutorialKey.None, Shown);
         Assert.False(Global.Root.uiScreens["tutorial"].active);
         Assert.True(progress[TutorialKey.Intro1] && progress[TutorialKey.BuyMoreItems]);
+        UnityPlayer.Frame();
+
+        // Through a door (its click: the move the tips allow) into a room with enemies: the unit
+        // tip; a unit moved on the layout (a drag's drop) moves it on to the Fight button's tip.
+        var start = session.rooms.current;
+        var dir = start.doors.Keys.First(d => start.controller.GetNeighbor(d).fightResult == 0);
+        var room = start.controller.GetNeighbor(dir);
+        Assert.True(M_SessionTriggers._allowMove.Confirm(session.triggers));
+        Services.Rooms.Move(dir).Forget();
+        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == room && session.stage == SessionStage.Dungeon, 1200), "room not entered; stage " + session.stage);
+        AssertShown(TutorialKey.MoveUnit, "Drag a unit to move it.");
+        var layout = room.unitLayout;
+        Assert.True(layout.controller.TryGetCellByUnit(session.team.units[0], out var cell));
+        layout.view.SelectUnitAtCell(cell);
+        layout.view.MoveUnitsToCell(layout.controller.GetEmptyCell(1).Value, false);
+        AssertShown(TutorialKey.PressFight, "Press Fight when ready.");
+        Assert.False(Tutorial.blockFight);
+
+        // The fight: its start ends the tip, its win shows the next one.
+        Services.Navigator.fight.GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), "no fight; stage " + session.stage);
+        Assert.True(progress[TutorialKey.PressFight] && progress[TutorialKey.MoveUnit]);
+        Assert.Equal(TutorialKey.None, Shown);
+        Assert.True(UnityPlayer.RunUntil(() => Shown == TutorialKey.Win, 60 * 120), "no Win tip; stage " + session.stage + ", result " + room.fightResult);
+        Assert.Equal("Victory! Pick a door to go on.", TipText);
+        Click();
+        Assert.Equal(TutorialKey.None, Shown);
+        Assert.True(progress[TutorialKey.Win]);
         UnityPlayer.Frame();
 
         // Progress is kept: the next game, after a restart, shows none of these tips.
