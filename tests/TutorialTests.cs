@@ -37,6 +37,8 @@ public class TutorialTests
     // A click in the middle of the screen, where the tutorial screen takes it.
     static void Click()
     {
+        Mouse.current.MoveTo(new Vector2(Screen.width / 2f - 1, Screen.height / 2f));
+        UnityPlayer.Frame();
         Mouse.current.MoveTo(new Vector2(Screen.width / 2f, Screen.height / 2f));
         UnityPlayer.Frame();
         Mouse.current.Press(MouseButton.Left);
@@ -53,10 +55,19 @@ public class TutorialTests
         UnityPlayer.RunFrames(2);
     }
 
+    static string Describe(M_Team team) => team == null ? "-" : string.Join(", ", team.units.Select(u => $"{u.classValue} {u.health:0}/{u.totalMaxHealth:0} at {u.view?.tr.position} dead {u.dead} corpse {u.corpse}"));
+
     [Fact]
     public void PrologueTutorialStepsInOrder()
     {
-        Assert.True(GameHost.StartNewGame(GameMode.Prologue), "no began session; ui state: " + Global.Root?.uiState);
+        // As a new process: Unity's random numbers from seed 0; in English (the settings are kept
+        // for the whole test run), a new Prologue game.
+        UnityEngine.Random.InitState(0);
+        GameHost.Start();
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached");
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+        GameHost.NewGame(GameMode.Prologue);
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no began session; ui state: " + Global.Root.uiState);
         var session = Global.Root.session;
         var progress = Global.Root.settings.tutorialProgress;
         Assert.Equal(31, Tutorial.tips.Count);
@@ -121,9 +132,9 @@ public class TutorialTests
         Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), "no fight; stage " + session.stage);
         Assert.True(progress[TutorialKey.PressFight] && progress[TutorialKey.MoveUnit]);
         Assert.Equal(TutorialKey.None, Shown);
-        Assert.True(UnityPlayer.RunUntil(() => Shown == TutorialKey.Win, 60 * 120), "no Win tip; stage " + session.stage + ", result " + room.fightResult);
+        Assert.True(UnityPlayer.RunUntil(() => Shown == TutorialKey.Win, 60 * 120), "no Win tip; stage " + session.stage + ", result " + room.fightResult + "; " + Describe(session.fight?.team1) + " against " + Describe(session.fight?.team2));
         Assert.Equal("Victory! Pick a door to go on.", TipText);
-        Click();
+        Cancel();
         Assert.Equal(TutorialKey.None, Shown);
         Assert.True(progress[TutorialKey.Win]);
         UnityPlayer.Frame();
