@@ -1,13 +1,14 @@
 using System;
 using System.IO;
-using Newtonsoft.Json.Linq;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-// Tooltips from the host's start: a model from the game data gets its tooltip controller, the
-// pointer hovers an object with a Tooltip, and the tooltip screen shows the text in each language.
+// Tooltips in a new game from the host's start: a model of the session (or one made as its
+// controllers make it) has its tooltip controller, the pointer hovers an object with a Tooltip,
+// and the tooltip screen shows the text in each language.
 public class TooltipTests
 {
     static TooltipTests()
@@ -16,12 +17,11 @@ public class TooltipTests
         Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
     }
 
-    // The host's start, then the game data (items, skills, mutations ...) read as a new game reads it.
-    static void StartNewGame()
+    static M_Session StartNewGame()
     {
-        GameHost.Start();
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached");
-        Services.RootLoader.LoadData();
+        UnityEngine.Random.InitState(0);
+        Assert.True(GameHost.StartNewGame(), "no began session; ui state " + Global.Root?.uiState);
+        return Global.Root.session;
     }
 
     // Hovers an object holding the tooltip, in the given language, until the screen shows it;
@@ -29,12 +29,14 @@ public class TooltipTests
     static string Hover(M_Tooltip tooltip, string language, string panel)
     {
         Services.Settings.Set(M_Settings._twoLetterISOLanguageName, language);
+        var camera = MainCamera.Instance.camera;
+        // An object of the room's upper right, away from the team.
         var go = new GameObject("Hovered");
+        go.transform.position = camera.ViewportToWorldPoint(new Vector3(0.9f, 0.9f, 10));
         go.AddComponent<BoxCollider2D>().size = new Vector2(20, 20);
         go.AddComponent<Tooltip>().Attach(tooltip);
         var screen = Global.Root.uiScreens["tooltip"];
         var text = GameObject.Find("Screen tooltip").transform.Find(panel).GetComponent<TMP_Text>();
-        var camera = MainCamera.Instance.camera;
         Mouse.current.MoveTo(camera.WorldToScreenPoint(go.transform.position + new Vector3(1, 0, 0)));
         UnityPlayer.Frame();
         Mouse.current.MoveTo(camera.WorldToScreenPoint(go.transform.position));
@@ -61,9 +63,7 @@ public class TooltipTests
     public void ItemTooltip()
     {
         StartNewGame();
-        var item = new M_Item();
-        Model.Populate(item, Global.Root.data.items.templates["Sword"]);
-        new C_ItemTooltip(item);
+        var item = Services.Items.CreateItem("Sword");
         AssertText(item.tooltip, "Item/Text", "Sword (quality 1)", "Schwert (Qualität 1)");
         var tooltip = (M_ItemTooltip)item.tooltip;
         Assert.Equal("+8 damage", tooltip.damageText);
@@ -75,10 +75,8 @@ public class TooltipTests
     [Fact]
     public void MutationTooltip()
     {
-        StartNewGame();
-        var mutation = new M_GreedMutation { name = "Greed" };
-        Model.Populate(mutation, JObject.Parse("{\"Costs\":[15,25],\"Percents\":[10,20]}"));
-        C_Mutations.CreateTooltip(mutation);
+        var session = StartNewGame();
+        var mutation = session.team.mutations.upgradableMutations.First(m => m?.name == "Greed");
         AssertText(mutation.tooltip, "Mutation/Text", "Greed", "Gier");
         Assert.Equal("+10% gold.", ((M_MutationTooltip)mutation.tooltip).description);
     }
@@ -97,11 +95,13 @@ public class TooltipTests
     [Fact]
     public void ClassTooltip()
     {
-        StartNewGame();
-        var classModel = new M_Class { classValue = Class.Novice };
-        new C_ClassTooltip(classModel);
-        AssertText(classModel.tooltip, "Class/Text", "Novice", "Novize");
-        Assert.Equal("A novice.", ((M_ClassTooltip)classModel.tooltip).description);
+        var session = StartNewGame();
+        var group = (M_CSGroup)session.team.classSkills.First(c => c.classValue == Class.Warrior);
+        AssertText(group.classModel.tooltip, "Class/Text", "Warrior", "Krieger");
+        Assert.StartsWith("Made from a Novice with a warrior item. Class skill: Critical strike (", ((M_ClassTooltip)group.classModel.tooltip).description);
+        // The class's skill, on the skill panel; its warning only while items are missing.
+        AssertText(group.tooltip, "Skill/Text", "Critical strike (level 1)", "Kritischer Treffer (Stufe 1)");
+        Assert.Equal("", ((M_SkillTooltip)group.tooltip).warning);
     }
 
     [Fact]
