@@ -506,7 +506,7 @@ public class M_Unit : Model
 			}
 			// Registers the converted view as this unit's proxy in the session; the Add call runs
 			// once for each serialization of the unit.
-			Global.Root.session.proxies.Add(this, MBConverter.ConvertMB(view, true));
+			Global.Root.session.proxies.Add(this, MBConverter.ConvertMB(view, true, savePlayable: true));
 			
 			// Only subtrees under the node tagged FightSelector are read back, and only those with
 			// a running instance.

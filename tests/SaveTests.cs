@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+// Saving and continuing as the host runs it: play, quit (Loader.OnApplicationQuit saves), start the
+// host again (GameHost.Start in the same process, the persistent data folder kept), the main menu's
+// Continue. Then the rules the save rests on: which sessions are saved, the save file, a missing or
+// broken file.
+public class SaveTests
+{
+    static SaveTests()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "game-save-tests-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
+    }
+
+    static M_Session session => Global.Root.session;
+
+    // The file Savegame writes: fixed at its first use in the process (persistentDataPath/<steamID>/savegame/savegame.bin).
+    static string SaveFile => (string)typeof(Savegame).GetProperty("FILEPATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+    static void StartToMainMenu()
+    {
+        GameHost.Start();
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached; ui state: " + Global.Root?.uiState);
+    }
+
+    static void NewGame(GameMode? mode = null) => Assert.True(GameHost.StartNewGame(mode), "no session; ui state " + Global.Root?.uiState);
+
+    static void ClickMainMenu(string button) => GameObject.Find("Screen mainmenu/Inner/" + button).GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+
+    // Quit, start the host again and click Continue on its main menu, up to the restored session.
+    static M_Session QuitAndContinue()
+    {
+        UnityPlayer.Quit();
+        Assert.True(File.Exists(SaveFile), "no save file at " + SaveFile);
+        StartToMainMenu();
+        Assert.True(Global.Root.savegameIsAvailable);
+        ClickMainMenu("Continue");
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no restored session; ui state " + Global.Root.uiState);
+        Assert.False(Global.Root.savegameIsAvailable);
+        return session;
+    }
+
+    static void Tap(Key key)
+    {
+        Keyboard.current.Press(key);
+        UnityPlayer.Frame();
+        Keyboard.current.Release(key);
+        UnityPlayer.Frame();
+    }
+
+    static M_Room EnterRoomWithEnemies()
+    {
+        var start = session.rooms.current;
+        var dir = start.doors.Keys.First(d => start.controller.GetNeighbor(d).fightResult == 0);
+        var room = start.controller.GetNeighbor(dir);
+        Services.Rooms.Move(dir).Forget();
+        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == room && session.stage == SessionStage.Dungeon, 1200), $"room not entered; stage {session.stage}");
+        return room;
+    }
+
+    static string Describe(M_Unit u) => $"{u.classValue} L{u.level} {u.name} {u.health:0.#}/{u.totalMaxHealth:0.#} xp {u.experience:0.#} item {u.item?.name}";
+
+    // What the player sees of a session: its room, money, food, team, items, mutations, level and rooms.
+    static string Snapshot(M_Session s)
+    {
+        var room = s.rooms.current;
+        var cells = s.team.units.Select(u => room.unitLayout.controller.TryGetCellByUnit(u, out var cell) ? cell.ToString() : "-");
+        return string.Join("\n", new[]
+        {
+            $"mode {s.mode}, stage {s.stage}, result {s.result}, koth {s.kothStage}",
+            $"level {s.levels.currentLevel} {s.levels.biom}, room {room.position} {room.type} fight {room.fightResult}",
+            $"rooms {string.Join(" ", s.rooms.rooms.Values.OrderBy(r => r.position.x).ThenBy(r => r.position.y).Select(r => $"{r.position}:{r.type}:{r.state}:{r.fightResult}"))}",
+            $"gold {s.gold:0.##}, food {s.food.amount:0.##} moves {s.food.movesLeft}/{s.food.maxMoves} hunger {s.food.hungerLevel}",
+            $"team {string.Join("; ", s.team.units.Select(Describe))}",
+            $"cells {string.Join(" ", cells)}",
+            $"items {string.Join(", ", s.items.items.Select(i => i.name))}",
+            $"shop {string.Join(", ", s.itemShop.items.Select(i => $"{i.name}{(i.bought ? " bought" : "")}"))}",
+            $"mutations {string.Join(", ", s.team.mutations.upgradableMutations.Select(m => $"{m.name}:{m.level}"))}",
+        });
+    }
+
+    [Fact]
+    public void QuitSavesTheGameAndContinueRestoresItAfterARestart()
+    {
+        NewGame();
+        // Buy in the start room's item shop (a shop slot's click), go through a door into the
+        // next room, then feed the team (the HUD's food button).
+        var start = session.rooms.current;
+        var bought = ((C_ItemShop)start.shop.controller).Buy(0, true);
+        Assert.NotNull(bought);
+        var room = EnterRoomWithEnemies();
+        GameObject.FindObjectOfType<UIInput>().Feed();
+        Assert.True(session.food.amount < Loader.data["Game"]["Food"].Value<float>("amount"), "no food spent");
+        Assert.Contains(session.items.items, i => i.name == bought.name);
+        UnityPlayer.RunFrames(10);
+        var before = Snapshot(session);
+
+        var restored = QuitAndContinue();
+        Assert.Equal(before, Snapshot(restored));
+        Assert.Equal(SessionStage.Dungeon, restored.stage);
+        Assert.False(Global.Root.uiScreens["mainmenu"].active);
+        Assert.All(restored.team.units, u => Assert.True(u.view != null && u.view.gameObject.activeInHierarchy, u.classValue + " has no view"));
+        Assert.NotNull(restored.rooms.current.view);
+
+        // Play goes on: the room's fight, to its end.
+        Tap(Key.F);
+        Assert.True(UnityPlayer.RunUntil(() => restored.stage == SessionStage.Fight, 600), $"no fight; stage {restored.stage}");
+        Assert.True(UnityPlayer.RunUntil(() => restored.stage != SessionStage.Fight, 60 * 120), "fight not over");
+        Assert.NotEqual(0, restored.rooms.current.fightResult);
+        UnityPlayer.Quit();
+    }
+}
