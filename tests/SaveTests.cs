@@ -117,4 +117,62 @@ public class SaveTests
         Assert.NotEqual(0, restored.rooms.current.fightResult);
         UnityPlayer.Quit();
     }
+
+    // A fight in progress comes back with both teams as they were, the units walking on their paths,
+    // and goes on to its end; a dialog open at the quit is open again and answers as before.
+    [Fact]
+    public void AFightInProgressAndAnOpenDialogAreRestored()
+    {
+        NewGame();
+        var room = EnterRoomWithEnemies().position;
+        Tap(Key.F);
+        Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight; stage {session.stage}");
+        // Quit while the units walk towards each other.
+        Assert.True(UnityPlayer.RunUntil(() => session.team.units.Any(u => !u.view.pathfinder.reachedEndOfPath), 600), "nobody walks");
+        UnityPlayer.RunFrames(10);
+        var fight = session.fight;
+        var teams = new[] { fight.team1, fight.team2 }.Select(t => string.Join("; ", t.units.Select(Describe))).ToArray();
+        var walking = fight.team1.units.Concat(fight.team2.units).Where(u => u.path != null && !u.view.pathfinder.reachedEndOfPath).ToDictionary(u => u.ID, u => u.path.vectorPath.Last());
+        Assert.NotEmpty(walking);
+        float time = C_Fight.time;
+
+        var restored = QuitAndContinue();
+        fight = restored.fight;
+        Assert.NotNull(fight);
+        Assert.Equal(SessionStage.Fight, restored.stage);
+        Assert.Equal(room, restored.rooms.current.position);
+        Assert.Equal(teams, new[] { fight.team1, fight.team2 }.Select(t => string.Join("; ", t.units.Select(Describe))).ToArray());
+        Assert.Same(restored.team, fight.team1);
+        foreach (var unit in fight.team1.units.Concat(fight.team2.units).Where(u => walking.ContainsKey(u.ID)))
+        {
+            Assert.False(unit.view.pathfinder.reachedEndOfPath, unit.classValue + " stands still");
+            Assert.Equal(walking[unit.ID], unit.path.vectorPath.Last());
+        }
+        Assert.True(C_Fight.time >= time);
+        Assert.True(UnityPlayer.RunUntil(() => restored.stage != SessionStage.Fight, 60 * 120), "fight not over");
+        Assert.NotEqual(0, restored.rooms.current.fightResult);
+        Assert.True(UnityPlayer.RunUntil(() => restored.stage == SessionStage.Dungeon || restored.result == SessionResult.Loss, 1200), "stage " + restored.stage);
+        if (restored.result == SessionResult.Loss)
+        {
+            UnityPlayer.Quit();
+            return;
+        }
+
+        // The merchant's dialog, open at the quit.
+        restored.gold = 50;
+        Assert.True(Services.Dialogs.StartDialog("Merchant"));
+        UnityPlayer.RunFrames(5);
+        Assert.Equal("Dialog", Global.Root.uiState);
+        var before = Snapshot(restored);
+        restored = QuitAndContinue();
+        Assert.Equal(before, Snapshot(restored));
+        Assert.Equal("Dialog.Merchant.Title", restored.data.dialogs.current?.title);
+        Assert.Equal("Dialog", Global.Root.uiState);
+        float food = restored.food.amount;
+        Services.Dialogs.Choose(0);
+        UnityPlayer.RunFrames(5);
+        Assert.Equal(40, restored.gold);
+        Assert.True(restored.food.amount > food);
+        UnityPlayer.Quit();
+    }
 }

@@ -4,6 +4,7 @@
 // of the "any state" and of the current state are checked in order; the first whose conditions all hold (a transition
 // without conditions: once the state's enter actions have all finished) exits the state (running actions are
 // interrupted, exit actions run) and enters the target, whose enter actions start at once. One transition per update.
+// An "any state" transition to the current state exits and enters it again, unless dontRetriggerStates is set.
 using System.Collections.Generic;
 using NodeCanvas.Framework;
 using UnityEngine;
@@ -21,8 +22,9 @@ namespace NodeCanvas.StateMachines
     {
         public FSMState startState;
         public List<FSMState> states = new List<FSMState>();
-        // Transitions checked from every state (their target is never the current state).
+        // Transitions checked from every state.
         public List<FSMTransition> anyStateTransitions = new List<FSMTransition>();
+        public bool dontRetriggerStates;
 
         public FSMState currentState { get; private set; }
         public FSMState previousState { get; private set; }
@@ -77,7 +79,7 @@ namespace NodeCanvas.StateMachines
             currentState.Update(agent, taskBlackboard);
             foreach (var transition in anyStateTransitions)
             {
-                if (transition.target != currentState && transition.Check(currentState, agent, taskBlackboard))
+                if ((!dontRetriggerStates || transition.target != currentState) && transition.Check(currentState, agent, taskBlackboard))
                 {
                     EnterState(transition.target);
                     return;
