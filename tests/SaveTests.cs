@@ -175,4 +175,105 @@ public class SaveTests
         Assert.True(restored.food.amount > food);
         UnityPlayer.Quit();
     }
+
+    // Continue without a save file, or with a broken one: the error is in the log, no session
+    // starts, and the main menu's New Game still starts a game.
+    [Theory]
+    [InlineData(null)]
+    [InlineData("not a save")]
+    public void AMissingOrBrokenSaveIsReportedAndTheMainMenuStaysUsable(string content)
+    {
+        StartToMainMenu();
+        Savegame.Delete();
+        if (content != null)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
+            File.WriteAllText(SaveFile, content);
+        }
+        var errors = new List<string>();
+        Application.LogCallback log = (condition, stackTrace, type) => { if (type == LogType.Exception) errors.Add(condition); };
+        Application.logMessageReceived += log;
+        try
+        {
+            ClickMainMenu("Continue");
+            UnityPlayer.RunFrames(30);
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+        }
+        Assert.Single(errors);
+        Assert.Null(session);
+        Assert.False(Global.Root.hasActiveSession);
+        Assert.True(GameHost.InMainMenu, "not on the main menu; ui state " + Global.Root.uiState);
+
+        ClickMainMenu("New Game");
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no new game after the failed Continue; ui state " + Global.Root.uiState);
+        UnityPlayer.Quit();
+    }
+
+    // The save file: the session's JSON zipped and encrypted in the user's folder; read back it is
+    // the JSON the session exported, its level is read without the rest, a named save sits beside
+    // the default one, and UpdateLastSave rewrites the last save from its JSON.
+    [Fact]
+    public void TheSaveFileHoldsTheSessionAsExported()
+    {
+        NewGame();
+        Assert.EndsWith(Path.Combine(Global.Root.steamUser.steamIDAsString, "savegame", "savegame.bin"), SaveFile);
+        var named = Path.Combine(Path.GetDirectoryName(SaveFile), "named.bin");
+        var json = Savegame.PrepareData(session);
+        Savegame.Save(session, "named", instant: true);
+        Assert.True(Savegame.IsSavegameAvailable("named"));
+        Assert.True(File.Exists(named));
+        Assert.DoesNotContain("\"levels\"", System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(named)));
+        Assert.Equal(json, Savegame.Load("named"));
+        Assert.Equal(session.levels.currentLevel, Savegame.GetSavedLevel("named"));
+        Assert.Equal(0, Savegame.GetSavedLevel("none"));
+
+        Savegame.UpdateLastSave("named", data => data.Replace("\"currentLevel\":1", "\"currentLevel\":2"));
+        Assert.Equal(2, Savegame.GetSavedLevel("named"));
+        Assert.Equal(2, JObject.Parse(Savegame.Load("named"))["levels"].Value<int>("currentLevel"));
+
+        Savegame.Delete("named");
+        Assert.False(Savegame.IsSavegameAvailable("named"));
+        UnityPlayer.Quit();
+    }
+
+    // A quit saves a normal session that is not lost; a King of the Hill session is never saved;
+    // a new normal game deletes the old save; a won game is saved at once for the hill's start,
+    // and Continue opens the hill's start dialog.
+    [Fact]
+    public void WhichSessionsAreSaved()
+    {
+        NewGame();
+        UnityPlayer.Quit();
+        var saved = File.ReadAllBytes(SaveFile);
+
+        NewGame(GameMode.KingOfTheHill);
+        Assert.Equal(saved, File.ReadAllBytes(SaveFile));
+        UnityPlayer.Quit();
+        Assert.Equal(saved, File.ReadAllBytes(SaveFile));
+
+        NewGame();
+        Assert.False(File.Exists(SaveFile));
+        Assert.False(Global.Root.savegameIsAvailable);
+        session.controller.Lose();
+        Assert.Equal(SessionResult.Loss, session.result);
+        UnityPlayer.Quit();
+        Assert.False(File.Exists(SaveFile));
+
+        // The last level's won room (C_Levels.WinLevel) wins the game.
+        NewGame();
+        session.Set(M_Session._result, SessionResult.Win);
+        UnityPlayer.RunFrames(2);
+        Assert.Equal(KOTHStage.Starting, session.kothStage);
+        Assert.Equal("Starting", JObject.Parse(Savegame.Load()).Value<string>("kothStage"));
+        Assert.Equal("Dialog.KingOfTheHill_Start.Title", session.data.dialogs.current?.title);
+
+        var restored = QuitAndContinue();
+        Assert.Equal(SessionResult.Win, restored.result);
+        Assert.Equal(KOTHStage.Starting, restored.kothStage);
+        Assert.Equal("Dialog.KingOfTheHill_Start.Title", restored.data.dialogs.current?.title);
+        UnityPlayer.Quit();
+    }
 }

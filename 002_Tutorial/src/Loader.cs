@@ -284,6 +284,7 @@ public class Loader : MonoBehaviour {
             // The flag is cleared on failure too, or no further load or restart would ever be
             // accepted.
             restartInProgress = false;
+            Services.UIScreens.Enable("mainmenu");
             return;
         }
 
