@@ -276,4 +276,51 @@ public class SaveTests
         Assert.Equal("Dialog.KingOfTheHill_Start.Title", restored.data.dialogs.current?.title);
         UnityPlayer.Quit();
     }
+
+    // After a won game the hill's first fight saves the placed team at once (PlacedUnits, forced);
+    // the server's guid is then written into that save, and Continue resumes the hill with it. The
+    // season's first team is its king at once (no guid, the run ends and its save is deleted); the
+    // next won game gets its guid.
+    [Fact]
+    public void TheHillsFirstFightIsSavedWithTheServersGuid()
+    {
+        for (int game = 0; ; game++)
+        {
+            NewGame();
+            session.Set(M_Session._result, SessionResult.Win);
+            UnityPlayer.RunFrames(2);
+            Services.Dialogs.Choose(0);
+            UnityPlayer.RunFrames(2);
+            Assert.Equal("Dialog.KingOfTheHill_PlaceUnits.Title", session.data.dialogs.current?.title);
+            Services.Dialogs.Choose(0);
+            Assert.True(UnityPlayer.RunUntil(() => session.kothStage == KOTHStage.PlacingUnits && session.stage == SessionStage.Dungeon, 600), "stage " + session.stage);
+            Tap(Key.F);
+            Assert.True(UnityPlayer.RunUntil(() => !Global.Root.kingOfTheHill.loading && session.kothStage >= KOTHStage.RequestedGuid, 600), "no answer; koth stage " + session.kothStage);
+            UnityPlayer.RunFrames(2);
+            if (Global.Root.kingOfTheHill.firstEntry)
+            {
+                // The run ends at the top: its end dialog deletes the save.
+                Assert.Equal(0, game);
+                Assert.Equal("Dialog.KingOfTheHill_End.Title", session.data.dialogs.current?.title);
+                Assert.False(File.Exists(SaveFile));
+                UnityPlayer.Quit();
+                continue;
+            }
+            // The guid replaces PlacedUnits in the save FirstFight wrote.
+            var save = JObject.Parse(Savegame.Load());
+            var guid = session.kothGuid;
+            Assert.Equal(KOTHStage.GotGuid, session.kothStage);
+            Assert.False(string.IsNullOrEmpty(guid));
+            Assert.Equal("GotGuid", save.Value<string>("kothStage"));
+            Assert.Equal(guid, save.Value<string>("kothGuid"));
+
+            var restored = QuitAndContinue();
+            Assert.Equal(KOTHStage.GotGuid, restored.kothStage);
+            Assert.Equal(guid, restored.kothGuid);
+            Assert.True(Global.Root.kingOfTheHill.inProgress);
+            UnityPlayer.Quit();
+            return;
+        }
+    }
 }
+
