@@ -121,7 +121,7 @@ namespace UnityEngine
             return condition();
         }
 
-        // Destroys every object, empties the scenes, sets time to 0; event subscribers stay.
+        // Destroys every object, empties the scenes, disables the input actions, sets time to 0; event subscribers stay.
         public static void Reset()
         {
             InstallContext();
@@ -132,6 +132,10 @@ namespace UnityEngine
             context.Clear();
             Time.Reset();
             PlayerPrefs.Unload();
+            foreach (var action in UnityEngine.InputSystem.InputSystem.enabledActions.ToArray())
+            {
+                action.Disable();
+            }
             QuitRequested = false;
             quitCalled = false;
         }
