@@ -1,10 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
-using UnityEngine;
-using Xunit;
 using Cysharp.Threading.Tasks;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
 
+// Shops, items, food and mutations through the host's setup: a new game, then the shop panels'
+// slots and buttons (Assets/Prefabs/UI) as a click reaches them, the items panel and the unit
+// layout for giving, the HUD's Feed and Mutations buttons, the pit for a sacrifice and the
+// mutation screen's grid. Then the price, reroll, hunger and item-bonus rules.
 public class ShopTests
 {
     static ShopTests()
@@ -13,66 +18,150 @@ public class ShopTests
     }
 
     static M_Session session => Global.Root.session;
-    static string Team() => string.Join(", ", session.team.units.Select(u => $"{u.classValue}:{u.name} L{u.level} dmg{u.damage} hp{u.totalMaxHealth} item {u.item?.name}"));
+    static M_ItemShop itemShop => session.itemShop;
+    static M_Food food => session.food;
+
+    static void NewGame(float gold)
+    {
+        Assert.True(GameHost.StartNewGame(), "no session; ui state " + Global.Root?.uiState);
+        session.Set(M_Session._gold, gold);
+    }
+
+    static Transform Panel(Navigator navigator) => navigator.transform;
+
+    // A HUD or panel button's click.
+    static void Click(Transform button) => button.GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+
+    static void Click(Navigator panel, string button) => Click(Panel(panel).Find(button));
+
+    // A shop slot's left click, with Ctrl held when asked: the mouse moves onto the screen and
+    // MouseInput reads the keyboard's modifiers on the next frame.
+    static void ClickSlot(Navigator panel, string slot, bool ctrl = false)
+    {
+        if (ctrl)
+        {
+            Mouse.current.MoveTo(new Vector2(Screen.width / 2 + Time.frameCount % 7, Screen.height / 2));
+            Keyboard.current.Press(Key.LeftCtrl);
+            UnityPlayer.Frame();
+            Assert.True(MouseInput.state.ctrl);
+        }
+        Panel(panel).Find(slot).GetComponent<V_ShopItem>().OnLeftClick(MouseInput.state);
+        if (ctrl)
+        {
+            Keyboard.current.Release(Key.LeftCtrl);
+            UnityPlayer.Frame();
+        }
+    }
+
+    static bool Done(UniTask task, int maxFrames = 1200)
+    {
+        bool done = false;
+        async UniTaskVoid Wait() { await task; done = true; }
+        Wait().Forget();
+        return UnityPlayer.RunUntil(() => done, maxFrames);
+    }
+
+    // Into a room through the portal's path (C_Rooms.TeleportTo), then the room won as a won fight ends it.
+    static M_Room WinRoom(RoomType type)
+    {
+        var room = session.rooms.rooms.Values.First(r => r.type.Has(type));
+        Assert.True(Done(session.rooms.controller.TeleportTo(room)), "no teleport to the " + type);
+        Assert.Same(room, session.rooms.current);
+        room.controller.AfterFight(true);
+        UnityPlayer.Frame();
+        return room;
+    }
+
+    static bool Upgraded(M_Unit novice) => novice.disposed && !C_UnitDungeon.HasChangingUnits();
+
+    static string Offers() => string.Join(", ", itemShop.items.Take(itemShop.quantity).Select(i => $"{i.name}:{i.cost}{(i.bought ? " bought" : "")}"));
 
     [Fact]
-    public void Explore()
+    public void ItemShopBuysRerollsUpgradesGivesAndRecruits()
     {
-        Assert.True(GameHost.StartNewGame());
-        var room = session.rooms.current;
-        Debug.Log($"[x] panels item {Services.Navigator.itemShopNavigator.gameObject.activeSelf} food {Services.Navigator.foodShopNavigator.gameObject.activeSelf} mut {Services.Navigator.mutationShopNavigator.gameObject.activeSelf}");
-        var shop = session.itemShop;
-        var c = (C_ItemShop)shop.controller;
-        Debug.Log($"[x] items: {string.Join(", ", shop.items.Select(i => $"{i.name}/{i.classValue}/{i.cost}/{i.bought}"))} lvl {shop.level} roll {shop.rollCost} upg {shop.upgradeCost} human {shop.humanCost}");
-        var item = c.Buy(0, true);
-        Debug.Log($"[x] bought {item?.name} gold {session.gold} stash {session.items.items.Count}");
+        NewGame(100f);
+        var shop = Services.Navigator.itemShopNavigator;
+        Assert.True(shop.gameObject.activeSelf, "the start room's item shop is not shown");
+        Assert.Equal(3, itemShop.quantity);
+        Debug.Log("[shops] offers " + Offers());
+
+        // A slot's click buys its item into the stash; a bought slot sells nothing more.
+        var offer = itemShop.items[0];
+        ClickSlot(shop, "Item 0");
+        Assert.Equal(100f - offer.cost, session.gold);
+        Assert.True(offer.bought);
+        var bought = Assert.Single(session.items.items);
+        Assert.Equal((offer.name, offer.classValue), (bought.name, bought.classValue));
+        ClickSlot(shop, "Item 0");
+        Assert.Single(session.items.items);
+        Assert.Equal(100f - offer.cost, session.gold);
         UnityPlayer.RunFrames(2);
-        Debug.Log($"[x] item view {item.view != null}");
-        c.Roll();
-        Debug.Log($"[x] rolled gold {session.gold}: {string.Join(", ", shop.items.Select(i => $"{i.name}/{i.classValue}/{i.cost}/{i.bought}"))}");
-        session.gold += 100;
-        c.Upgrade();
-        Debug.Log($"[x] upgraded gold {session.gold} lvl {shop.level} q {shop.quantity} items {shop.items.Count}");
+        Assert.NotNull(bought.view);
+
+        // Reroll: the roll's price, a fresh stock; Upgrade: the next level's price, more slots.
+        float gold = session.gold;
+        Click(shop, "Reroll");
+        Assert.Equal(gold - 2f, session.gold);
+        Assert.All(itemShop.items, i => Assert.False(i.bought));
+        Click(shop, "Upgrade");
+        Assert.Equal(gold - 2f - 15f, session.gold);
+        Assert.Equal(2, itemShop.level);
+        Assert.Equal(4, itemShop.quantity);
+        Assert.Equal(30f, itemShop.upgradeCost);
+        UnityPlayer.Frame();
+        Assert.True(Panel(shop).Find("Item 3").gameObject.activeSelf, "the fourth slot is not shown at level 2");
+        Assert.False(Panel(shop).Find("Item 4").gameObject.activeSelf);
+        Debug.Log("[shops] after reroll and upgrade " + Offers());
+
+        // The stash item given from the items panel: Interact picks it and a novice (the give-item
+        // command), the layout's Interact gives it; the novice becomes the item's class.
         var novice = session.team.units.First(u => u.classValue == Class.Novice);
-        Debug.Log("[x] team " + Team());
-        Debug.Log($"[x] give {Services.Items.GiveItem(item, novice)}");
-        var ok = UnityPlayer.RunUntil(() => session.team.units.All(u => u.classValue != Class.Novice || u != novice) && !C_UnitDungeon.HasChangingUnits(), 600);
-        Debug.Log($"[x] upgraded {ok} team " + Team());
-        M_Unit human = null; bool done = false;
-        Cysharp.Threading.Tasks.UniTaskExtensions.Forget(Cysharp.Threading.Tasks.UniTaskExtensions.ContinueWith(c.BuyHuman(), u => { human = u; done = true; }));
-        ok = UnityPlayer.RunUntil(() => done, 600);
-        Debug.Log($"[x] human {ok} gold {session.gold} team " + Team());
-        foreach (var r in session.rooms.rooms.Values)
-            Debug.Log($"[x] room {r.position} {r.type} shop {r.shop?.GetType().Name} enemies {r.roomLayout?.enemies.Count} fight {r.fightResult} pit {r.roomLayout?.sacrificialPit}");
-        Debug.Log($"[x] food {session.food.amount} moves {session.food.movesLeft}/{session.food.maxMoves} needed {session.food.needed}");
-        Debug.Log($"[x] mutations: {string.Join(", ", session.team.mutations.upgradableMutations.Select(m => m == null ? "-" : $"{m.name}/{m.level}/{m.cost}/{m.available}"))}");
-        void Go(RoomType type)
-        {
-            var target = session.rooms.rooms.Values.First(r => r.type.Has(type));
-            bool d = false;
-            async Cysharp.Threading.Tasks.UniTaskVoid T() { await session.rooms.controller.TeleportTo(target); d = true; }
-            T().Forget();
-            Debug.Log($"[x] teleport {type} {UnityPlayer.RunUntil(() => d, 1200)} stage {session.stage}");
-            target.controller.AfterFight(true);
-            UnityPlayer.RunFrames(5);
-        }
-        Go(RoomType.FoodShop);
-        Debug.Log($"[x] panels item {Services.Navigator.itemShopNavigator.gameObject.activeSelf} food {Services.Navigator.foodShopNavigator.gameObject.activeSelf} mut {Services.Navigator.mutationShopNavigator.gameObject.activeSelf}");
-        var fs = (M_FoodShop)session.rooms.current.shop;
-        Debug.Log($"[x] foodshop open {fs.open} sizes {string.Join(",", fs.sizes)} costs {string.Join(",", fs.costs)} q {string.Join(",", fs.quantities)}");
-        Debug.Log($"[x] buy food {((C_FoodShop)fs.controller).Buy(0)} gold {session.gold} food {session.food.amount}");
-        for (int i = 0; i < 7; i++) { Services.Food.Move(); Debug.Log($"[x] move: left {session.food.movesLeft} hunger {session.food.hungerLevel} canmove {session.food.canMove} canfeed {session.food.canFeed} team {Team()}"); }
-        Services.Food.Feed();
-        Debug.Log($"[x] fed: food {session.food.amount} left {session.food.movesLeft} hunger {session.food.hungerLevel} team {Team()}");
-        Go(RoomType.MutationShop);
-        Debug.Log($"[x] panels item {Services.Navigator.itemShopNavigator.gameObject.activeSelf} food {Services.Navigator.foodShopNavigator.gameObject.activeSelf} mut {Services.Navigator.mutationShopNavigator.gameObject.activeSelf}");
-        UIInput.Instance.Mutations(); UnityPlayer.RunFrames(3);
-        Debug.Log($"[x] mutation screen {Global.Root.uiScreens["mutations"].active} state {Services.Navigator.currentState} cells {GameObject.FindObjectsOfType<V_Mutation>().Length}");
-        var ms = (M_MutationShop)session.rooms.current.shop;
-        Debug.Log($"[x] mutshop open {ms.open} {string.Join(", ", ms.items.Select(m => $"{m?.name}/{m?.subType}/{m?.classValue}/{m?.cost}"))} buy {ms.buyCount} roll {ms.rollCount}/{ms.rollCost}");
-        Debug.Log($"[x] buy mut {((C_MutationShop)ms.controller).Buy(0)} gold {session.gold} simple {session.team.mutations.simpleMutations.Count} team {Team()}");
-        Services.Session.UpgradeMutation(0);
-        Debug.Log($"[x] upgraded mut gold {session.gold} {string.Join(", ", session.team.mutations.upgradableMutations.Select(m => m == null ? "-" : $"{m.name}/{m.level}/{m.cost}/{m.available}"))} team {Team()}");
+        var (name, level, experience) = (novice.name, novice.level, novice.experience);
+        ((IInteractor)bought.view).Interact(null);
+        Assert.Equal(RootNavigator.STATES.GIVE_ITEM_STATE, Services.Navigator.currentState);
+        Assert.Same(novice, session.player.selected);
+        var layout = session.rooms.current.unitLayout.view;
+        ((IInteractor)Services.ControllerPool.LookForController(typeof(V_UnitLayout))).Interact(layout);
+        Assert.Empty(session.items.items);
+        Assert.True(UnityPlayer.RunUntil(() => Upgraded(novice), 600), "the novice did not take the item");
+        var upgraded = session.team.units.Single(u => u.item == bought);
+        Assert.Equal(bought.classValue, upgraded.classValue);
+        Assert.Equal((name, level, experience), (upgraded.name, upgraded.level, upgraded.experience));
+        Assert.Equal(RootNavigator.STATES.DEFAULT_STATE, Services.Navigator.currentState);
+
+        // Ctrl-click: bought and handed straight to the first novice.
+        novice = session.team.units.First(u => u.classValue == Class.Novice);
+        name = novice.name;
+        offer = itemShop.items[1];
+        gold = session.gold;
+        ClickSlot(shop, "Item 1", ctrl: true);
+        Assert.Equal(gold - offer.cost, session.gold);
+        Assert.Empty(session.items.items);
+        Assert.True(UnityPlayer.RunUntil(() => Upgraded(novice), 600), "the ctrl-bought item was not given");
+        Assert.Contains(session.team.units, u => u.classValue == offer.classValue && u.name == name);
+        Assert.DoesNotContain(session.team.units, u => u.classValue == Class.Novice);
+
+        // The recruit slot: a new novice in the layout for the human cost.
+        int count = session.team.units.Count;
+        gold = session.gold;
+        ClickSlot(shop, "Human");
+        Assert.True(UnityPlayer.RunUntil(() => session.team.units.Count == count + 1, 600), "no recruit");
+        Assert.Equal(gold - itemShop.humanCost, session.gold);
+        var recruit = session.team.units.Single(u => u.classValue == Class.Novice);
+        Assert.True(session.rooms.current.unitLayout.controller.TryGetCellByUnit(recruit, out _));
+
+        // Without enough gold nothing is bought, rerolled or recruited.
+        session.Set(M_Session._gold, 1f);
+        var offers = Offers();
+        ClickSlot(shop, "Item 2");
+        ClickSlot(shop, "Item 2", ctrl: true);
+        Click(shop, "Reroll");
+        ClickSlot(shop, "Human");
+        UnityPlayer.RunFrames(10);
+        Assert.Equal(1f, session.gold);
+        Assert.Equal(offers, Offers());
+        Assert.Empty(session.items.items);
+        Assert.Equal(count + 1, session.team.units.Count);
         UnityPlayer.Quit();
     }
 }
