@@ -164,4 +164,120 @@ public class ShopTests
         Assert.Equal(count + 1, session.team.units.Count);
         UnityPlayer.Quit();
     }
+
+    [Fact]
+    public void FoodShopHungerFeedingAndSacrifice()
+    {
+        NewGame(100f);
+        var room = WinRoom(RoomType.FoodShop);
+        Assert.Equal(100f + room.goldReward, session.gold, 3);   // the won room's reward, through goldUpdater
+        float gold = session.gold;
+        var shop = Services.Navigator.foodShopNavigator;
+        var foodShop = (M_FoodShop)room.shop;
+        Assert.True(shop.gameObject.activeSelf, "the food shop is not shown");
+        Assert.False(Services.Navigator.itemShopNavigator.gameObject.activeSelf);
+
+        // A pack's click: its price for its food, one pack fewer; a sold-out pack sells nothing.
+        float amount = food.amount;
+        int stock = foodShop.quantities[0];
+        ClickSlot(shop, "Grid/Pack 0");
+        Assert.Equal(gold - foodShop.costs[0], session.gold);
+        Assert.Equal(amount + foodShop.sizes[0], food.amount);
+        Assert.Equal(stock - 1, foodShop.quantities[0]);
+        int soldOut = foodShop.quantities.IndexOf(0);
+        ClickSlot(shop, $"Grid/Pack {soldOut}");
+        Assert.Equal(amount + foodShop.sizes[0], food.amount);
+        Assert.Equal(gold - foodShop.costs[0], session.gold);
+
+        // Each move through a door eats one of the moves; hunger comes with its penalties.
+        var units = session.team.units.ToList();
+        var dir = room.doors.Keys.First();
+        Services.Rooms.InstantMove(dir).Forget();
+        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current != room && session.stage == SessionStage.Dungeon, 600), "no move");
+        Assert.Equal(food.maxMoves - 1, food.movesLeft);
+        Assert.Equal(0, food.hungerLevel);
+        while (food.hungerLevel == 0)
+            Services.Food.Move();
+        Assert.Equal(5, food.movesLeft);
+        Assert.All(units, u => Assert.Equal((0.85f, 0.85f), (u.damageMult, u.armorMult)));
+        Debug.Log($"[shops] hungry after {food.maxMoves - food.movesLeft} moves: food {food.amount}, needed {food.needed}");
+
+        // The HUD's Feed: one food a unit, the moves back, no more penalties.
+        amount = food.amount;
+        Click(Services.Navigator.transform.Find("Feed"));
+        Assert.Equal(amount - units.Count, food.amount);
+        Assert.Equal(food.maxMoves, food.movesLeft);
+        Assert.Equal(0, food.hungerLevel);
+        Assert.All(units, u => Assert.Equal((1f, 1f), (u.damageMult, u.armorMult)));
+
+        // A unit sent to the pit (selected, right click on the pit) is sacrificed for food.
+        var victim = units.Last();
+        var layout = session.rooms.current.unitLayout.view;
+        Services.Player.Select(victim);
+        MouseInput.state.point = layout.CellToWorldCoords(layout.SacrificialPit.position);
+        ((IRightClickHandler)Services.ControllerPool.LookForController(typeof(V_UnitLayout))).OnRightClick(layout, MouseInput.state);
+        Assert.True(victim.toBeSacrificed);
+        amount = food.amount;
+        Assert.True(UnityPlayer.RunUntil(() => !session.team.units.Contains(victim), 60 * 20), "the unit did not reach the pit");
+        Assert.Equal(amount + food.foodPerSacrifice, food.amount);
+        Assert.Equal(units.Count - 1, session.team.units.Count);
+        Assert.Equal(units.Count - 1, food.needed);
+        UnityPlayer.Quit();
+    }
+
+    [Fact]
+    public void MutationShopAndTheUpgradeGrid()
+    {
+        NewGame(100f);
+        var room = WinRoom(RoomType.MutationShop);
+        float gold = session.gold;
+        var shop = Services.Navigator.mutationShopNavigator;
+        var mutationShop = (M_MutationShop)room.shop;
+        var mutations = session.team.mutations;
+        Assert.True(shop.gameObject.activeSelf, "the mutation shop is not shown");
+        Assert.All(mutationShop.items, m => Assert.True(m.name != null && m.cost > 0));
+        Debug.Log("[shops] mutation offers " + string.Join(", ", mutationShop.items.Select(m => $"{m.name} {m.subType} {m.classValue}:{m.cost}")));
+
+        // Reroll: one of the shop's rolls, for its roll cost (none here); then one buy, after which it closes.
+        var before = mutationShop.items.ToList();
+        Click(shop, "Reroll");
+        Assert.Equal(1, mutationShop.rollCount);
+        Assert.Equal(gold - mutationShop.rollCost, session.gold);
+        Assert.True(mutationShop.items.Any(m => !before.Contains(m)), "no new offers");
+        var offer = mutationShop.items[0];
+        gold = session.gold;
+        ClickSlot(shop, "Mutation 0");
+        Assert.Equal(gold - offer.cost, session.gold);
+        Assert.Same(offer, Assert.Single(mutations.simpleMutations));
+        Assert.True(offer.bought && offer.controller != null);
+        Assert.False(mutationShop.open);
+        UnityPlayer.Frame();
+        Assert.False(shop.gameObject.activeSelf);
+
+        // The HUD's Mutations button opens the screen; a grid cell's button buys its next level:
+        // +10% health for every unit, and its right neighbour unlocked.
+        Click(Services.Navigator.transform.Find("Mutations"));
+        Assert.True(Global.Root.uiScreens["mutations"].active);
+        Assert.Equal(RootNavigator.STATES.MUTATIONS_STATE, Services.Navigator.currentState);
+        var cells = Services.Navigator.navDictionary["mutations"].transform.Find("Inner/Grid").GetComponentsInChildren<V_Mutation>();
+        Assert.Equal(mutations.width * mutations.height, cells.Length);
+        var health = mutations.upgradableMutations[0];
+        Assert.False(mutations.upgradableMutations[1].available);
+        var maxHealth = session.team.units.ToDictionary(u => u, u => u.totalMaxHealth);
+        gold = session.gold;
+        Click(cells[0].transform);
+        Assert.Equal(1, health.level);
+        Assert.Equal(gold - 10f, session.gold);
+        Assert.Equal(20f, health.cost);
+        Assert.True(mutations.upgradableMutations[1].available);
+        Assert.All(session.team.units, u => Assert.Equal(maxHealth[u] * 1.1f, u.totalMaxHealth, 3));
+
+        // Without enough gold the next level is not bought.
+        session.Set(M_Session._gold, 5f);
+        Click(cells[0].transform);
+        Assert.Equal((1, 5f), (health.level, session.gold));
+        Click(Services.Navigator.transform.Find("Mutations"));
+        Assert.False(Global.Root.uiScreens["mutations"].active);
+        UnityPlayer.Quit();
+    }
 }
