@@ -62,10 +62,11 @@ public class ShopTests
     }
 
     // Into a room through the portal's path (C_Rooms.TeleportTo), then the room won as a won fight ends it.
-    static M_Room WinRoom(RoomType type)
+    static M_Room WinRoom(RoomType type) => WinRoom(session.rooms.rooms.Values.First(r => r.type.Has(type) && !r.type.Has(RoomType.Start)));
+
+    static M_Room WinRoom(M_Room room)
     {
-        var room = session.rooms.rooms.Values.First(r => r.type.Has(type));
-        Assert.True(Done(session.rooms.controller.TeleportTo(room)), "no teleport to the " + type);
+        Assert.True(Done(session.rooms.controller.TeleportTo(room)), "no teleport to the " + room.type);
         Assert.Same(room, session.rooms.current);
         room.controller.AfterFight(true);
         UnityPlayer.Frame();
@@ -278,6 +279,144 @@ public class ShopTests
         Assert.Equal((1, 5f), (health.level, session.gold));
         Click(Services.Navigator.transform.Find("Mutations"));
         Assert.False(Global.Root.uiScreens["mutations"].active);
+        UnityPlayer.Quit();
+    }
+
+    // Prices and rolls: offers at their template's cost and class; a won room's roll is free, a
+    // paid one costs the shop level's roll cost; each level draws qualities by its probabilities;
+    // the grid's cheap reroll, item discount and greed change those prices and the gold earned.
+    [Fact]
+    public void ItemShopPriceAndRerollRules()
+    {
+        NewGame(1000f);
+        var controller = (C_ItemShop)itemShop.controller;
+        var items = session.data.items;
+        var meta = Loader.data["Meta"]["Items"];
+        int Quality(M_Item item) => items.templates[item.name].Value<int>("Quality");
+
+        foreach (var item in itemShop.items)
+        {
+            Assert.Equal(items.templates[item.name].Value<float>("Cost"), item.cost);
+            Assert.Equal(meta[item.name].Value<string>("UnitClass"), item.classValue.ToString());
+        }
+
+        // A won item-shop room rolls the shared shop for free; a paid roll charges the roll cost.
+        Assert.NotNull(controller.Buy(0, true));
+        float gold = session.gold;
+        var room = WinRoom(RoomType.ItemShop);
+        Assert.Same(itemShop, room.shop);
+        Assert.Equal(gold + room.goldReward, session.gold, 3);
+        Assert.All(itemShop.items, i => Assert.False(i.bought));
+        gold = session.gold;
+        controller.Roll();
+        Assert.Equal(gold - 2f, session.gold);
+
+        // Level 1 never draws quality 3; level 3 stocks five and draws it.
+        var qualities = new System.Collections.Generic.HashSet<int>();
+        for (int i = 0; i < 100; i++)
+        {
+            controller.Roll(true);
+            qualities.UnionWith(itemShop.items.Select(Quality));
+        }
+        Assert.Equal(new[] { 1, 2 }, qualities.OrderBy(q => q));
+        controller.Upgrade();
+        controller.Upgrade();
+        Assert.Equal((3, 5, 3f, 0f), (itemShop.level, itemShop.quantity, itemShop.rollCost, itemShop.upgradeCost));
+        qualities.Clear();
+        for (int i = 0; i < 100; i++)
+        {
+            controller.Roll(true);
+            qualities.UnionWith(itemShop.items.Select(Quality));
+        }
+        Assert.Contains(3, qualities);
+
+        // Cheap reroll (grid [2, 1]) takes its discount off the roll cost.
+        var grid = session.team.mutations.upgradableMutations;
+        grid[5].controller.Upgrade(true);
+        UnityPlayer.Frame();
+        Assert.Equal(2f, itemShop.rollCost);
+        gold = session.gold;
+        controller.Roll();
+        Assert.Equal(gold - 2f, session.gold);
+
+        // Item discount (grid [1, 1]): each roll marks one offer down by its percent, at least 1.
+        grid[4].controller.Upgrade(true);
+        UnityPlayer.RunFrames(6);
+        controller.Roll(true);
+        var discounted = Assert.Single(itemShop.items, i => i.discount);
+        float cost = items.templates[discounted.name].Value<float>("Cost");
+        Assert.Equal(Mathf.Round(cost - Mathf.Max(cost * 0.2f, 1f)), discounted.cost);
+
+        // Greed (grid [1, 0]) adds its percent to the gold earned.
+        grid[1].controller.Upgrade(true);
+        gold = session.gold;
+        session.goldUpdater.Update(50f, true);
+        Assert.Equal(gold + 55f, session.gold, 3);
+        UnityPlayer.Quit();
+    }
+
+    // Hunger: the moves run down through the stages of Game.json's "moves", each stage with its
+    // damage and armour penalties (also on units joining later); at none left the team cannot
+    // move; feeding needs a food per unit.
+    [Fact]
+    public void HungerRules()
+    {
+        NewGame(100f);
+        var units = session.team.units;
+        Assert.Equal((8, 8, 0), (food.maxMoves, food.movesLeft, food.hungerLevel));
+        var stages = new System.Collections.Generic.List<int>();
+        for (int i = 0; i < 8; i++)
+        {
+            Services.Food.Move();
+            stages.Add(food.hungerLevel);
+        }
+        Assert.Equal(new[] { 0, 0, 1, 1, 1, 2, 2, 2 }, stages);
+        Assert.Equal((30f, 30f), (food.damagePenalty, food.armorPenalty));
+        Assert.All(units, u => Assert.Equal((0.7f, 0.7f), (u.damageMult, u.armorMult)));
+        Assert.False(Services.Food.CanMove());
+
+        // No move through an open door without moves left.
+        var start = session.rooms.current;
+        Services.Rooms.InstantMove(start.doors.Keys.First()).Forget();
+        UnityPlayer.RunFrames(30);
+        Assert.Same(start, session.rooms.current);
+        Assert.Equal(0, food.movesLeft);
+
+        // A recruit joins hungry.
+        Assert.True(Done(((C_ItemShop)itemShop.controller).BuyHuman()));
+        Assert.Equal(5, units.Count);
+        Assert.All(units, u => Assert.Equal(0.7f, u.damageMult, 3));
+
+        // Six food for five units feeds them; then one food is not enough for the next meal.
+        Assert.Equal(6f, food.amount);
+        Services.Food.Feed();
+        Assert.Equal((1f, 8, 0), (food.amount, food.movesLeft, food.hungerLevel));
+        Assert.All(units, u => Assert.Equal((1f, 1f), (u.damageMult, u.armorMult)));
+        Services.Food.Move();
+        Services.Food.Feed();
+        Assert.Equal((1f, 7), (food.amount, food.movesLeft));
+        UnityPlayer.Quit();
+    }
+
+    // An item's bonuses grow by their per-level percent, compounded from level 1: a level-2 novice
+    // given a sword gets the novice's level-2 stats plus the sword's damage and health times 1.1.
+    [Fact]
+    public void ItemBonusRules()
+    {
+        NewGame(100f);
+        var novice = session.team.units.First(u => u.classValue == Class.Novice);
+        CS_Units.LevelUp(novice);
+        Assert.Equal(2, novice.level);
+        var template = session.data.units.templates[Class.Novice][2];
+        var sword = session.data.items.templates["Sword"];
+        Services.Items.AddItem("Sword");
+        UnityPlayer.RunFrames(2);
+        Assert.True(Services.Items.GiveItem(session.items.items[0], novice));
+        Assert.True(UnityPlayer.RunUntil(() => Upgraded(novice), 600), "no upgrade");
+        var warrior = session.team.units.Single(u => u.item?.name == "Sword" && u.level == 2);
+        Assert.Equal(Class.Warrior, warrior.classValue);
+        Assert.Equal(template.Value<float>("Damage") + sword.Value<float>("Damage") * 1.1f, warrior.damage, 3);
+        Assert.Equal(template.Value<float>("Health") + sword.Value<float>("Health") * 1.1f, warrior.totalMaxHealth, 3);
         UnityPlayer.Quit();
     }
 }
