@@ -151,7 +151,20 @@ public class ShopTests
         var recruit = session.team.units.Single(u => u.classValue == Class.Novice);
         Assert.True(session.rooms.current.unitLayout.controller.TryGetCellByUnit(recruit, out _));
 
+        // A slot dragged onto the recruit (its selector takes the drop): bought and given to it.
+        offer = itemShop.items[2];
+        gold = session.gold;
+        name = recruit.name;
+        MouseInput.state.captured = Panel(shop).Find("Item 2").GetComponent<V_ShopItem>();
+        Assert.True(recruit.view.GetComponentInChildren<V_UnitSelector>().OnLeftDrop(MouseInput.state));
+        MouseInput.state.captured = null;
+        Assert.Equal(gold - offer.cost, session.gold);
+        Assert.True(UnityPlayer.RunUntil(() => Upgraded(recruit), 600), "the dropped item was not given");
+        Assert.Contains(session.team.units, u => u.name == name && u.item?.name == offer.name && u.classValue == offer.classValue);
+        Assert.Equal(count + 1, session.team.units.Count);
+
         // Without enough gold nothing is bought, rerolled or recruited.
+        Click(shop, "Reroll");
         session.Set(M_Session._gold, 1f);
         var offers = Offers();
         ClickSlot(shop, "Item 2");
@@ -372,6 +385,9 @@ public class ShopTests
         }
         Assert.Equal(new[] { 0, 0, 1, 1, 1, 2, 2, 2 }, stages);
         Assert.Equal((30f, 30f), (food.damagePenalty, food.armorPenalty));
+        UnityPlayer.Frame();   // tooltips are rebuilt at the end of the frame
+        Assert.Equal("Hunger 2: damage -30%, armor -30%", food.tooltip.text);
+        Assert.Equal("Sacrifice a unit for 3 food", food.sacrificeTooltip.text);
         Assert.All(units, u => Assert.Equal((0.7f, 0.7f), (u.damageMult, u.armorMult)));
         Assert.False(Services.Food.CanMove());
 
