@@ -386,8 +386,10 @@ public class ShopTests
         Assert.Equal(new[] { 0, 0, 1, 1, 1, 2, 2, 2 }, stages);
         Assert.Equal((30f, 30f), (food.damagePenalty, food.armorPenalty));
         UnityPlayer.Frame();   // tooltips are rebuilt at the end of the frame
-        Assert.Equal("Hunger 2: damage -30%, armor -30%", food.tooltip.text);
-        Assert.Equal("Sacrifice a unit for 3 food", food.sacrificeTooltip.text);
+        Assert.Equal((2, 30f, 30f), ((int)food.tooltip.parameters["hungerLevel"], (float)food.tooltip.parameters["damagePenalty"], (float)food.tooltip.parameters["armorPenalty"]));
+        Assert.Contains("2", food.tooltip.text);
+        Assert.Contains("-30%", food.tooltip.text);   // in the settings' language
+        Assert.Contains("3", food.sacrificeTooltip.text);
         Assert.All(units, u => Assert.Equal((0.7f, 0.7f), (u.damageMult, u.armorMult)));
         Assert.False(Services.Food.CanMove());
 
