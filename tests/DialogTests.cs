@@ -23,7 +23,12 @@ public class DialogTests
     static M_Dialogs dialogs => session.data.dialogs;
     static M_DialogScreen screen => (M_DialogScreen)Global.Root.uiScreens["dialog"];
 
-    static void NewGame() => Assert.True(GameHost.StartNewGame(), "no session; ui state " + Global.Root?.uiState);
+    // A new game, in English (the settings are kept for the whole test run).
+    static void NewGame()
+    {
+        Assert.True(GameHost.StartNewGame(), "no session; ui state " + Global.Root?.uiState);
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+    }
 
     static void Tap(Key key)
     {
