@@ -14,11 +14,6 @@ using Xunit;
 // checks, and the dialog data (weights, links) that the dialogs rest on.
 public class DialogTests
 {
-    static DialogTests()
-    {
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-dialog-tests-" + Guid.NewGuid().ToString("N")));
-    }
-
     static M_Session session => Global.Root.session;
     static M_Dialogs dialogs => session.data.dialogs;
     static M_DialogScreen screen => (M_DialogScreen)Global.Root.uiScreens["dialog"];

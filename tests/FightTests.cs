@@ -10,11 +10,6 @@ using Xunit;
 // Then the damage, status and knockback rules on the new game's units.
 public class FightTests
 {
-    static FightTests()
-    {
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-fight-tests-" + Guid.NewGuid().ToString("N")));
-    }
-
     static M_Session session => Global.Root.session;
 
     static void NewGame() => Assert.True(GameHost.StartNewGame(), "no session; ui state " + Global.Root?.uiState);

@@ -12,12 +12,6 @@ using Xunit;
 // starts (GameHost.Start maps the game's fixed addresses to them).
 public class KothServerTests
 {
-    static KothServerTests()
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "game-koth-tests-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
-    }
-
     static void StartToMainMenu()
     {
         GameHost.Start();

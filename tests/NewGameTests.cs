@@ -9,12 +9,6 @@ using Xunit;
 // A new game as the host starts it (GameHost.Start, the main menu's New Game), up to a began session.
 public class NewGameTests
 {
-    static NewGameTests()
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "game-newgame-tests-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
-    }
-
     static JToken GameData(string file) => JToken.Parse(File.ReadAllText(Path.Combine(GameHost.FindAssets(), "GameData", file)));
 
     // The began session of a new game in mode (null: the main menu's New Game button).

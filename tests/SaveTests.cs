@@ -14,12 +14,6 @@ using Xunit;
 // broken file.
 public class SaveTests
 {
-    static SaveTests()
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "game-save-tests-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
-    }
-
     static M_Session session => Global.Root.session;
 
     // The file Savegame writes: fixed at its first use in the process (persistentDataPath/<steamID>/savegame/savegame.bin).

@@ -12,11 +12,6 @@ using Xunit;
 // mutation screen's grid. Then the price, reroll, hunger and item-bonus rules.
 public class ShopTests
 {
-    static ShopTests()
-    {
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-shop-tests-" + Guid.NewGuid().ToString("N")));
-    }
-
     static M_Session session => Global.Root.session;
     static M_ItemShop itemShop => session.itemShop;
     static M_Food food => session.food;

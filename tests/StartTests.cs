@@ -8,13 +8,6 @@ using Xunit;
 // The start as the host does it (GameHost.Start, then frames), up to the main menu.
 public class StartTests
 {
-    static StartTests()
-    {
-        // Settings are kept under the persistent data folder: a fresh one for these tests.
-        var folder = Path.Combine(Path.GetTempPath(), "game-start-tests-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
-    }
-
     static void StartToMainMenu()
     {
         GameHost.Start();
@@ -72,8 +65,10 @@ public class StartTests
     [Fact]
     public void LanguageAndSettingsAreKeptAcrossRestart()
     {
+        // In English (the settings are kept for the whole test run).
         StartToMainMenu();
-        Assert.Equal("en", Global.Root.settings.twoLetterISOLanguageName);
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+        UnityPlayer.Frame();
 
         // On the settings screen: Enter on the language control (the next language), move the
         // music slider, then click Apply.
@@ -97,6 +92,10 @@ public class StartTests
         Assert.Equal(0.5f, Global.Root.settings.musicVolume);
         Assert.True(Global.Root.settings.hpBars);
         Assert.False(Global.Root.settings.firstLaunch);
+
+        // Back in English for the tests that follow.
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+        UnityPlayer.Frame();
         UnityPlayer.Quit();
     }
 }

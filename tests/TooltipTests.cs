@@ -11,12 +11,6 @@ using Xunit;
 // and the tooltip screen shows the text in each language.
 public class TooltipTests
 {
-    static TooltipTests()
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "game-tooltip-tests-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
-    }
-
     static M_Session StartNewGame()
     {
         UnityEngine.Random.InitState(0);

@@ -13,12 +13,6 @@ using Xunit;
 // by a click or cancel, moved on by a shop purchase and a fight, their progress kept for the next game.
 public class TutorialTests
 {
-    static TutorialTests()
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "game-tutorial-tests-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", folder);
-    }
-
     static M_Tutorial Tutorial => Global.Root.session.tutorial;
 
     // The key of the tip shown, or None.
@@ -60,12 +54,13 @@ public class TutorialTests
     [Fact]
     public void PrologueTutorialStepsInOrder()
     {
-        // As a new process: Unity's random numbers from seed 0; in English (the settings are kept
-        // for the whole test run), a new Prologue game.
+        // As a new process: Unity's random numbers from seed 0; in English and with no tip seen
+        // yet (the settings are kept for the whole test run), a new Prologue game.
         UnityEngine.Random.InitState(0);
         GameHost.Start();
         Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached");
         Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+        Services.Settings.Set(M_Settings._tutorialProgress, new System.Collections.Generic.Dictionary<TutorialKey, bool>());
         GameHost.NewGame(GameMode.Prologue);
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no began session; ui state: " + Global.Root.uiState);
         var session = Global.Root.session;
