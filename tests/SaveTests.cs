@@ -50,6 +50,21 @@ public class SaveTests
         UnityPlayer.Frame();
     }
 
+    // Frames until the condition holds, giving the loopback server real time to answer (frames alone
+    // can outrun it, the more so on the process's first request).
+    static bool RunUntilAnswered(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(20);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > deadline)
+                return false;
+            UnityPlayer.Frame();
+            System.Threading.Thread.Sleep(1);
+        }
+        return true;
+    }
+
     static M_Room EnterRoomWithEnemies()
     {
         var start = session.rooms.current;
@@ -289,7 +304,7 @@ public class SaveTests
             Services.Dialogs.Choose(0);
             Assert.True(UnityPlayer.RunUntil(() => session.kothStage == KOTHStage.PlacingUnits && session.stage == SessionStage.Dungeon, 600), "stage " + session.stage);
             Tap(Key.F);
-            Assert.True(UnityPlayer.RunUntil(() => !Global.Root.kingOfTheHill.loading && session.kothStage >= KOTHStage.RequestedGuid, 600), "no answer; koth stage " + session.kothStage);
+            Assert.True(RunUntilAnswered(() => !Global.Root.kingOfTheHill.loading && session.kothStage >= KOTHStage.RequestedGuid), "no answer; koth stage " + session.kothStage);
             UnityPlayer.RunFrames(2);
             if (Global.Root.kingOfTheHill.firstEntry)
             {

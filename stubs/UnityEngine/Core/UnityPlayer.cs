@@ -121,7 +121,8 @@ namespace UnityEngine
             return condition();
         }
 
-        // Destroys every object, empties the scenes, disables the input actions, sets time to 0; event subscribers stay.
+        // Destroys every object, empties the scenes, disables the input actions, drops the web requests in flight,
+        // sets time to 0; event subscribers stay.
         public static void Reset()
         {
             InstallContext();
@@ -132,6 +133,7 @@ namespace UnityEngine
             context.Clear();
             Time.Reset();
             PlayerPrefs.Unload();
+            Networking.UnityWebRequest.Reset();
             foreach (var action in UnityEngine.InputSystem.InputSystem.enabledActions.ToArray())
             {
                 action.Disable();

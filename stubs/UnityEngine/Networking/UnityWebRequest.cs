@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient on a background task; the result and `completed` reach the main thread from UnityPlayer.OnUpdate.
+// Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient on a background task; the result and `completed` reach the main thread from UnityPlayer.OnUpdate (never for a request sent before a UnityPlayer.Reset()).
 // Only loopback is ever contacted. The environment variable GAME_SERVER_MAP (read once) maps the host:port of a URL to a
 // loopback host:port, e.g. "listener.logz.io:8071=127.0.0.1:5081;koth.game-server.example=127.0.0.1:5080" (no port: the
 // scheme's default); a mapped https URL is sent as plain http to that listener. A URL to any other non-loopback host
@@ -31,6 +31,8 @@ namespace UnityEngine.Networking
 
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         static readonly ConcurrentQueue<Action> finished = new ConcurrentQueue<Action>();
+        // Counts UnityPlayer.Reset()s: a request sent before a reset never finishes (its process is gone).
+        static int run;
 
         static readonly Dictionary<string, string> serverMap = ReadServerMap(Environment.GetEnvironmentVariable("GAME_SERVER_MAP"));
 
@@ -123,10 +125,11 @@ namespace UnityEngine.Networking
             if (operation != null)
                 throw new InvalidOperationException("UnityWebRequest has already been sent");
             operation = new UnityWebRequestAsyncOperation(this);
+            int sentRun = run;
             var target = Redirect(url);
             if (target == null)
             {
-                finished.Enqueue(() => Finish(0, null, null, "Cannot connect to destination host"));
+                finished.Enqueue(() => Finish(sentRun, 0, null, null, "Cannot connect to destination host"));
                 return operation;
             }
             var message = new HttpRequestMessage(new HttpMethod(method), target);
@@ -174,14 +177,21 @@ namespace UnityEngine.Networking
                     cancel.Dispose();
                     message.Dispose();
                 }
-                finished.Enqueue(() => Finish(code, reason, body, failure));
+                finished.Enqueue(() => Finish(sentRun, code, reason, body, failure));
             });
             return operation;
         }
 
-        // On the main thread.
-        void Finish(long code, string reason, byte[] body, string failure)
+        internal static void Reset()
         {
+            run++;
+        }
+
+        // On the main thread.
+        void Finish(int sentRun, long code, string reason, byte[] body, string failure)
+        {
+            if (sentRun != run)
+                return;
             responseCode = code;
             if (failure != null)
             {
