@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Animator: keeps parameters and, per layer, the state last played with its
 // normalized time advancing each frame (Time.deltaTime * speed over the clip length, 1 s without a clip);
-// calls the states' StateMachineBehaviours (its own copies of them, as Unity makes per Animator) on enter, update and exit. Transitions are not run here.
+// calls the states' StateMachineBehaviours (its own copies of them, as Unity makes per Animator) on enter, update and exit;
+// before its first update it reports the default state. Transitions are not run here.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -267,7 +268,12 @@ namespace UnityEngine
             Init();
             if (layerIndex < 0 || layerIndex >= m_Layers.Count)
                 return default;
-            return StateInfo(m_Layers[layerIndex]);
+            var ls = m_Layers[layerIndex];
+            // Before its first update the animator already stands in its default state, as Unity's does once enabled.
+            var def = ls.hasState ? null : LayerData(layerIndex)?.DefaultState;
+            if (def != null)
+                return StateInfo(new LayerState { index = ls.index, name = ls.name, hasState = true, shortNameHash = def.nameHash, data = def });
+            return StateInfo(ls);
         }
 
         float StateLength(LayerState ls)
