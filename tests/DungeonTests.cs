@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 using Xunit;
@@ -51,6 +53,8 @@ public class DungeonTests
         UnityPlayer.Frame();
     }
 
+    static string Describe(M_Team team) => string.Join(", ", team.units.Where(u => !u.disposed).Select(u => $"{u.classValue} L{u.level} {u.health:0}/{u.totalMaxHealth:0}"));
+
     static V_UnitLayout layout => current.unitLayout.view;
 
     static Vector2Int CellOf(M_Unit unit) => current.unitLayout.controller.GetCellByUnit(unit);
@@ -61,19 +65,26 @@ public class DungeonTests
     // there, Fight (F) until the room is won and the team is back on its layout.
     static M_Room Enter(Direction dir)
     {
+        var prev = current;
         var next = current.controller.GetNeighbor(dir);
         int moves = session.food.movesLeft;
         Click(current.doors[dir].view.transform.position);
-        Assert.True(UnityPlayer.RunUntil(() => current == next && Settled(), 60 * 30), $"room {next.position} not entered; stage {session.stage}, current {current.position}");
+        Assert.True(UnityPlayer.RunUntil(() => current == next && Settled(), 60 * 30), $"room {next.position} not entered; stage {session.stage}, current {current.position}, moves left {session.food.movesLeft}");
         Assert.Equal(moves - 1, session.food.movesLeft);
         if (next.fightResult == 0)
         {
             Tap(Key.F);
             Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight in {next.position}; stage {session.stage}");
+            // Harmless enemies, so that every fight on the way is won.
+            foreach (var enemy in session.fight.team2.units)
+                enemy.damage = 0f;
+            Debug.Log($"[dungeon] fight in {next.position} ({next.type}): {Describe(session.fight.team1)} against {Describe(session.fight.team2)}");
             Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 120), "fight not over");
             Assert.Equal(1, next.fightResult);
             Assert.True(UnityPlayer.RunUntil(Settled, 60 * 30), $"not back in formation; stage {session.stage}");
         }
+        // The doors behind close, and the room left behind is put away.
+        Assert.True(UnityPlayer.RunUntil(() => prev.doors[dir].view.isClosed && !prev.view.gameObject.activeSelf, 300), "the doors behind did not close");
         return next;
     }
 
@@ -98,6 +109,25 @@ public class DungeonTests
         return way;
     }
 
+    static int Distance(M_Room from, M_Room to)
+    {
+        var saved = session.rooms.current;
+        session.rooms.current = from;
+        int distance = Way(to).Count;
+        session.rooms.current = saved;
+        return distance;
+    }
+
+    // The minimap's cell of a room: the shown cell at the room's grid position.
+    static GameObject MinimapCell(M_Room room)
+    {
+        var map = GameObject.Find("Minimap/Map").transform;
+        foreach (Transform child in map)
+            if (child.gameObject.activeSelf && ((RectTransform)child).anchoredPosition == new Vector2(room.position.x * 10f, -room.position.y * 6f))
+                return child.gameObject;
+        throw new Exception("no minimap cell at " + room.position);
+    }
+
     static void WalkTo(M_Room target)
     {
         foreach (var dir in Way(target))
@@ -113,13 +143,6 @@ public class DungeonTests
     public void FromTheStartThroughTheFirstLevelIntoTheSecond()
     {
         NewGame();
-        // Stronger units, so that the fights on the way are won.
-        foreach (var unit in session.team.units)
-        {
-            unit.damage *= 5f;
-            unit.maxHealth *= 5f;
-            unit.health = unit.totalMaxHealth;
-        }
 
         // Arranging: a click on a unit selects it, a right click on a free cell sends it there.
         var team = session.team.units.ToList();
@@ -140,6 +163,69 @@ public class DungeonTests
         var first = Enter(dir);
         Assert.Equal(RoomState.Explored, start.state);
         Assert.Equal(RoomState.Current, first.state);
-        Assert.True(UnityPlayer.RunUntil(() => start.doors[dir].view.isClosed && !start.view.gameObject.activeSelf, 300), "the doors behind did not close");
+
+        // The pit: a unit selected and sent there (a right click on the pit) is sacrificed for food.
+        var victim = session.team.units.Last();
+        float food = session.food.amount;
+        Click(layout.CellToWorldCoords(CellOf(victim)));
+        Assert.Same(victim, session.player.selected);
+        Click(layout.SacrificialPit.transform.position, MouseButton.Right);
+        Assert.True(victim.toBeSacrificed);
+        Assert.True(UnityPlayer.RunUntil(() => victim.disposed || victim.corpse, 600), "the unit sent to the pit was not sacrificed");
+        Assert.Equal(food + session.food.foodPerSacrifice, session.food.amount);
+        Assert.DoesNotContain(victim, session.team.units);
+        Assert.True(UnityPlayer.RunUntil(Settled, 600));
+
+        // The shrine: its room won, the shrine opens; a click takes its mutation.
+        var shrineRoom = session.rooms.rooms.Values.Single(r => r.type.Has(RoomType.Shrine));
+        WalkTo(shrineRoom);
+        var shrine = shrineRoom.view.shrine;
+        var mutation = shrineRoom.shrine.mutation;
+        Assert.NotNull(mutation);
+        Assert.True(UnityPlayer.RunUntil(() => shrine.CanNavigateTo(), 600), "the shrine did not open");
+        Click(shrine.transform.position);
+        Assert.True(shrineRoom.shrine.isClicked);
+        Assert.Contains(mutation, session.team.mutations.simpleMutations);
+        Assert.False(shrineRoom.type.Has(RoomType.Shrine));
+
+        // Portals: two portal rooms visited; with the minimap held open (Tab), a click on the first
+        // one's cell teleports the team back there.
+        var portals = session.rooms.rooms.Values.Where(r => r.type.Has(RoomType.Portal)).ToList();
+        var (portalA, portalB) = portals.SelectMany(a => portals.Where(b => b != a).Select(b => (a, b)))
+            .OrderBy(p => Way(p.a).Count + Distance(p.a, p.b)).First();
+        WalkTo(portalA);
+        WalkTo(portalB);
+        Assert.True(portalA.controller.CanBeTeleportedTo());
+        int movesLeft = session.food.movesLeft;
+        Keyboard.current.Press(Key.Tab);
+        Assert.True(UnityPlayer.RunUntil(() => V_Minimap.isMaximized, 60), "the minimap did not open");
+        var cell = MinimapCell(portalA);
+        Assert.True(cell.GetComponent<Button>().interactable);
+        ExecuteEvents.Execute(cell, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Assert.True(UnityPlayer.RunUntil(() => current == portalA && Settled(), 600), $"not teleported; stage {session.stage}, current {current.position}");
+        Assert.False(V_Minimap.isMaximized);
+        Keyboard.current.Release(Key.Tab);
+        UnityPlayer.Frame();
+        Assert.Equal(movesLeft, session.food.movesLeft);
+        Assert.All(session.team.units, u => Assert.True(portalA.view.walkableBounds.Contains(new Vector3(u.view.tr.position.x, u.view.tr.position.y, portalA.view.walkableBounds.center.z))));
+
+        // The boss: its room won, the level is won and the pipes open; a click on them takes the
+        // team into the next level.
+        var boss = session.rooms.rooms.Values.Single(r => r.type.Has(RoomType.Boss));
+        WalkTo(boss);
+        Assert.True(session.levels.levelWon);
+        var pipes = boss.view.pipes;
+        Assert.True(UnityPlayer.RunUntil(() => pipes.isOpen, 600), "the pipes did not open");
+        var level1 = session.rooms;
+        var survivors = session.team.units.ToList();
+        Click(pipes.transform.position);
+        Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.LevelChange, 60), $"no level change; stage {session.stage}");
+        Assert.True(UnityPlayer.RunUntil(() => session.levels.currentLevel == 2 && session.stage == SessionStage.Dungeon, 60 * 30), $"not in level 2; stage {session.stage}");
+        Assert.True(level1.disposed);
+        Assert.Equal(Biom.Veganite, session.levels.biom);
+        Assert.True(current.type.Has(RoomType.Start));
+        Assert.Equal(survivors, session.team.units);
+        Assert.All(survivors, u => Assert.True(current.unitLayout.controller.TryGetCellByUnit(u, out _)));
+        Assert.NotNull(session.data.dialogs.current);
     }
 }

@@ -61,8 +61,8 @@ public class InputActions
         public CommonActions(InputActionMap map) : base(map)
         {
             Menu = Button("Menu", "<Keyboard>/escape");
-            // Held: the minimap shows while the key is down.
-            ToggleMinimap = Button("ToggleMinimap", "<Keyboard>/tab");
+            // Held: the minimap shows while the key is down (opened on the press, closed on the release).
+            ToggleMinimap = map.AddAction("ToggleMinimap", InputActionType.Button, "<Keyboard>/tab", "Press(behavior=1)");
         }
     }
 

@@ -62,7 +62,8 @@ namespace Tutorial {
 
         protected override void OnDoorClick(ref bool confirm)
         {
-            base.OnDoorClick(ref confirm);
+            // The click is refused only when the tip is to show.
+            if (ShouldActivate) base.OnDoorClick(ref confirm);
 
             // Progress 2 means the tip was already activated, so later door clicks do nothing
             // more.

@@ -18,6 +18,8 @@ namespace UnityEngine.AddressableAssets
     // - a label L (LoadAssetsAsync, LoadResourceLocationsAsync): every prefab file under <AssetsPath>/Prefabs/L/,
     //   with primary key its path under Prefabs/ without ".json" (none: an empty list).
     // - IList<AnimationClip> under key K: the clips of the data file Assets/K.json (stubs/UnityEngine/Animation/AnimationData.cs).
+    // - IList<Sprite> under key K (a sprite sheet): a blank placeholder sprite for each name that the data file
+    //   Assets/K.json lists ({ "sprites": [ "name", ... ] }; none: an empty list).
     // - any other type: a blank placeholder of that type named K; a list type: an empty list.
     // Loaded assets are cached per key and type.
     public static class Addressables
@@ -139,6 +141,8 @@ namespace UnityEngine.AddressableAssets
                 return typeof(NodeCanvas.Framework.Graph).GetMethod("LoadAll").MakeGenericMethod(type.GetGenericArguments()[0]).Invoke(null, new object[] { key });
             if (type == typeof(IList<AnimationClip>))
                 return AnimationData.LoadClips(key);
+            if (type == typeof(IList<Sprite>))
+                return LoadSpriteSheet(key);
             if (type.IsArray)
                 return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericArguments().Length == 1 && type.IsAssignableFrom(typeof(List<>).MakeGenericType(type.GetGenericArguments())))
@@ -152,6 +156,16 @@ namespace UnityEngine.AddressableAssets
             if (!File.Exists(path))
                 throw new InvalidKeyException($"no file {path} for the TextAsset key {key}");
             return new TextAsset(File.ReadAllText(path)) { name = Path.GetFileNameWithoutExtension(key) };
+        }
+
+        static IList<Sprite> LoadSpriteSheet(string key)
+        {
+            var sprites = new List<Sprite>();
+            string path = FilePath(key + ".json");
+            if (File.Exists(path))
+                foreach (var name in Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path))["sprites"] ?? new Newtonsoft.Json.Linq.JArray())
+                    sprites.Add((Sprite)Placeholder((string)name, typeof(Sprite)));
+            return sprites;
         }
 
         static GameObject LoadGameObject(string key)

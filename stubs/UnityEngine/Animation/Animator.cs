@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Animator: keeps parameters and, per layer, the state last played with its
 // normalized time advancing each frame (Time.deltaTime * speed over the clip length, 1 s without a clip);
 // calls the states' StateMachineBehaviours (its own copies of them, as Unity makes per Animator) on enter, update and exit;
-// before its first update it reports the default state. Transitions are not run here.
+// before its first update it reports the default state, and after it was disabled it starts again from it.
+// Transitions are not run here.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -36,6 +37,7 @@ namespace UnityEngine
         readonly Dictionary<StateMachineBehaviour, StateMachineBehaviour> m_Behaviours = new Dictionary<StateMachineBehaviour, StateMachineBehaviour>();
         [NonSerialized] bool m_Declared;
         [NonSerialized] bool m_Initialized;
+        [NonSerialized] int m_LastUpdateFrame = -1;
 
         public float speed = 1f;
         public bool keepAnimatorStateOnDisable;
@@ -327,6 +329,12 @@ namespace UnityEngine
         public void Update(float deltaTime)
         {
             Init();
+            // Missed frames mean the animator was disabled meanwhile: as in Unity (unless told to keep its state), it
+            // starts again from its default state; a Play asked since it came back still applies.
+            if (m_LastUpdateFrame >= 0 && m_LastUpdateFrame < Time.frameCount - 1 && !keepAnimatorStateOnDisable)
+                foreach (var layer in m_Layers)
+                    layer.hasState = false;
+            m_LastUpdateFrame = Time.frameCount;
             for (int i = 0; i < m_Layers.Count; i++)
             {
                 var ls = m_Layers[i];
