@@ -12,7 +12,7 @@ using Xunit;
 // The dungeon through the host's setup: a new game's team arranges itself on its layout, walks
 // through doors (a mouse click on the door), fights, uses the shrine and the pit, teleports from the
 // minimap, and changes level through the pipes.
-public class DungeonTests
+public class DungeonTests : IDisposable
 {
     static DungeonTests()
     {
@@ -22,16 +22,37 @@ public class DungeonTests
     static M_Session session => Global.Root.session;
     static M_Room current => session.rooms.current;
 
-    // A new game of a player who has been through the tutorial: its tips marked done in the settings.
-    static void NewGame()
+    static Dictionary<Tutorial.TutorialKey, bool> keptProgress;
+    static bool keptTutorial;
+
+    // A new game of a player who has been through the tutorial: its tips marked done in the
+    // settings (which the whole test run shares: Dispose puts them back).
+    static void NewGame(GameMode? mode = null)
     {
         GameHost.Start();
         Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");
-        Global.Root.settings.tutorial = false;
+        var settings = Global.Root.settings;
+        keptProgress = new Dictionary<Tutorial.TutorialKey, bool>(settings.tutorialProgress);
+        keptTutorial = settings.tutorial;
+        settings.tutorial = false;
         foreach (Tutorial.TutorialKey key in Enum.GetValues(typeof(Tutorial.TutorialKey)))
-            Global.Root.settings.tutorialProgress[key] = true;
-        GameHost.NewGame();
+            settings.tutorialProgress[key] = true;
+        GameHost.NewGame(mode);
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session; ui state " + Global.Root?.uiState);
+    }
+
+    public void Dispose()
+    {
+        if (keptProgress == null)
+            return;
+        var settings = Global.Root.settings;
+        settings.tutorialProgress.Clear();
+        foreach (var pair in keptProgress)
+            settings.tutorialProgress[pair.Key] = pair.Value;
+        settings.tutorial = keptTutorial;
+        keptProgress = null;
+        settings.controller.Save();
+        UnityPlayer.Frame();
     }
 
     // A mouse click at a world point, as MouseInput reads it: the pointer moved there, pressed, released.
@@ -55,6 +76,13 @@ public class DungeonTests
 
     static string Describe(M_Team team) => string.Join(", ", team.units.Where(u => !u.disposed).Select(u => $"{u.classValue} L{u.level} {u.health:0}/{u.totalMaxHealth:0}"));
 
+    static string Diagnose()
+    {
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        return $"block {typeof(C_Rooms).GetField("blockMove", flags).GetValue(Services.Rooms)} delay {typeof(C_Rooms).GetField("delayMove", flags).GetValue(Services.Rooms)} nav {Services.Navigator.currentState} dialog {session.data.dialogs.current?.title} tip {session.tutorial.activeTip?.controller} modal {Global.Root.gameTime.modal} timeScale {Time.timeScale} queue {string.Join("/", session.rooms.queue.Select(r => r.position))} "
+            + string.Join(", ", session.team.units.Select(u => $"{u.classValue}@{u.view.tr.position}->{u.target}"));
+    }
+
     static V_UnitLayout layout => current.unitLayout.view;
 
     static Vector2Int CellOf(M_Unit unit) => current.unitLayout.controller.GetCellByUnit(unit);
@@ -69,23 +97,32 @@ public class DungeonTests
         var next = current.controller.GetNeighbor(dir);
         int moves = session.food.movesLeft;
         Click(current.doors[dir].view.transform.position);
-        Assert.True(UnityPlayer.RunUntil(() => current == next && Settled(), 60 * 30), $"room {next.position} not entered; stage {session.stage}, current {current.position}, moves left {session.food.movesLeft}");
+        Assert.True(UnityPlayer.RunUntil(() => current == next && Settled(), 60 * 30), $"room {next.position} not entered; stage {session.stage}, current {current.position}, moves left {session.food.movesLeft}; " + Diagnose());
         Assert.Equal(moves - 1, session.food.movesLeft);
         if (next.fightResult == 0)
         {
-            Tap(Key.F);
-            Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight in {next.position}; stage {session.stage}");
-            // Harmless enemies, so that every fight on the way is won.
-            foreach (var enemy in session.fight.team2.units)
-                enemy.damage = 0f;
-            Debug.Log($"[dungeon] fight in {next.position} ({next.type}): {Describe(session.fight.team1)} against {Describe(session.fight.team2)}");
-            Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 120), "fight not over");
-            Assert.Equal(1, next.fightResult);
+            Fight();
+            // The last level's win opens the hill's start dialog at once: the team waits under it.
+            if (session.result == SessionResult.Win)
+                return next;
             Assert.True(UnityPlayer.RunUntil(Settled, 60 * 30), $"not back in formation; stage {session.stage}");
         }
         // The doors behind close, and the room left behind is put away.
         Assert.True(UnityPlayer.RunUntil(() => prev.doors[dir].view.isClosed && !prev.view.gameObject.activeSelf, 300), "the doors behind did not close");
         return next;
+    }
+
+    // Fight (F) in the current room until it is won.
+    static void Fight()
+    {
+        Tap(Key.F);
+        Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight in {current.position}; stage {session.stage}");
+        // Harmless enemies, so that every fight on the way is won.
+        foreach (var enemy in session.fight.team2.units)
+            enemy.damage = 0f;
+        Debug.Log($"[dungeon] fight in {current.position} ({current.type}): {Describe(session.fight.team1)} against {Describe(session.fight.team2)}");
+        Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 120), "fight not over");
+        Assert.Equal(1, current.fightResult);
     }
 
     // The doors of a shortest way through the level's rooms from the current room to the target.
@@ -97,7 +134,7 @@ public class DungeonTests
         {
             var room = queue.Dequeue();
             foreach (var pair in room.neighbors)
-                if (!from.ContainsKey(pair.Value))
+                if (!from.ContainsKey(pair.Value) && !pair.Value.type.HasAny(RoomType.Quest | RoomType.QuestExtra))
                 {
                     from[pair.Value] = (room, pair.Key);
                     queue.Enqueue(pair.Value);
@@ -107,6 +144,23 @@ public class DungeonTests
         for (var room = target; room != current; room = from[room].room)
             way.Insert(0, from[room].dir);
         return way;
+    }
+
+    // Each open dialog answered with its first choice (key 1), and a fight it brings fought.
+    static void AnswerDialogs()
+    {
+        var dialogs = session.data.dialogs;
+        for (int i = 0; dialogs.current != null; i++)
+        {
+            Assert.True(i < 10, "the dialogs do not end");
+            Debug.Log($"[dungeon] dialog {dialogs.current.title}: first choice");
+            Tap(Key.Digit1);
+            UnityPlayer.RunFrames(10);
+        }
+        // An ambush: the room is to be won again.
+        if (current.fightResult == 0)
+            Fight();
+        Assert.True(UnityPlayer.RunUntil(Settled, 60 * 30), $"not back in the dungeon; stage {session.stage}");
     }
 
     static int Distance(M_Room from, M_Room to)
@@ -227,5 +281,22 @@ public class DungeonTests
         Assert.Equal(survivors, session.team.units);
         Assert.All(survivors, u => Assert.True(current.unitLayout.controller.TryGetCellByUnit(u, out _)));
         Assert.NotNull(session.data.dialogs.current);
+        AnswerDialogs();
+    }
+
+    // The last level's boss won (the Prologue is one level): the session is won, saved, and the
+    // hill's start dialog opens.
+    [Fact]
+    public void TheLastLevelsWinStartsTheHill()
+    {
+        NewGame(GameMode.Prologue);
+        AnswerDialogs();
+        Assert.True(session.levels.controller.IsLastLevel());
+        var boss = session.rooms.rooms.Values.Single(r => r.type.Has(RoomType.Boss));
+        WalkTo(boss);
+        Assert.Equal(SessionResult.Win, session.result);
+        Assert.Equal(KOTHStage.Starting, session.kothStage);
+        Assert.Equal("Dialog.KingOfTheHill_Start.Title", session.data.dialogs.current?.title);
+        Assert.True(UnityPlayer.RunUntil(() => Savegame.IsSavegameAvailable(), 120), "not saved");
     }
 }
