@@ -91,15 +91,16 @@ public class DungeonTests : IDisposable
 
     // Through the door on that side (a click on it) into the next room; then, if enemies wait
     // there, Fight (F) until the room is won and the team is back on its layout.
-    static M_Room Enter(Direction dir)
+    static M_Room Enter(Direction dir, bool fight = true)
     {
         var prev = current;
         var next = current.controller.GetNeighbor(dir);
         int moves = session.food.movesLeft;
         Click(current.doors[dir].view.transform.position);
+        Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Move, 60), $"no move to {next.position}; stage {session.stage}; " + Diagnose());
         Assert.True(UnityPlayer.RunUntil(() => current == next && Settled(), 60 * 30), $"room {next.position} not entered; stage {session.stage}, current {current.position}, moves left {session.food.movesLeft}; " + Diagnose());
         Assert.Equal(moves - 1, session.food.movesLeft);
-        if (next.fightResult == 0)
+        if (next.fightResult == 0 && fight)
         {
             Fight();
             // The last level's win opens the hill's start dialog at once: the team waits under it.
@@ -298,5 +299,135 @@ public class DungeonTests : IDisposable
         Assert.Equal(KOTHStage.Starting, session.kothStage);
         Assert.Equal("Dialog.KingOfTheHill_Start.Title", session.data.dialogs.current?.title);
         Assert.True(UnityPlayer.RunUntil(() => Savegame.IsSavegameAvailable(), 120), "not saved");
+    }
+
+    // Arranging with the mouse: a right click on another unit's cell swaps the two, with shift
+    // held it moves no one out of the way; a cell outside the team's cells takes no one; a lasso
+    // drag selects the units it spans, and they move together, keeping their shape.
+    [Fact]
+    public void ArrangingTheTeamOnItsLayout()
+    {
+        NewGame();
+        var units = session.team.units.ToList();
+        var (a, b) = (units[0], units[1]);
+        var (cellA, cellB) = (CellOf(a), CellOf(b));
+        Click(layout.CellToWorldCoords(cellA));
+        Click(layout.CellToWorldCoords(cellB), MouseButton.Right);
+        Assert.Equal(cellB, CellOf(a));
+        Assert.Equal(cellA, CellOf(b));
+        Assert.True(UnityPlayer.RunUntil(Settled, 600), "the units did not swap places");
+
+        Keyboard.current.Press(Key.RightShift);
+        Click(layout.CellToWorldCoords(cellB), MouseButton.Right);
+        Keyboard.current.Release(Key.RightShift);
+        UnityPlayer.Frame();
+        Assert.Equal(cellB, CellOf(a));
+        Assert.Equal(cellA, CellOf(b));
+
+        var outside = Enumerable.Range(0, layout.Width).Select(x => new Vector2Int(x, 0))
+            .First(c => !current.unitLayout.controller.IsCellValid(c) && c != layout.SacrificialPit.position);
+        Click(layout.CellToWorldCoords(outside), MouseButton.Right);
+        Assert.Equal(cellB, CellOf(a));
+
+        // The lasso: over the two upper units of the leftmost column, from the corner before the
+        // first one's cell to the corner after the second's.
+        var cells = units.ToDictionary(u => u, CellOf);
+        int column = cells.Values.Min(c => c.x), top = cells.Values.Where(c => c.x == column).Min(c => c.y);
+        var spanned = units.Where(u => cells[u].x == column).OrderBy(u => cells[u].y).Take(2).ToList();
+        var from = layout.CellToWorldCoords(new Vector2Int(column, top)) + new Vector2(-11f, 11f);
+        var to = layout.CellToWorldCoords(new Vector2Int(column, spanned.Max(u => cells[u].y))) + new Vector2(11f, -11f);
+        var screen = MainCamera.Instance.camera;
+        Mouse.current.MoveTo(screen.WorldToScreenPoint(from));
+        UnityPlayer.Frame();
+        Mouse.current.Press(MouseButton.Left);
+        UnityPlayer.Frame();
+        for (int i = 1; i <= 5; i++)
+        {
+            Mouse.current.MoveTo(screen.WorldToScreenPoint(Vector2.Lerp(from, to, i / 5f)));
+            UnityPlayer.Frame();
+        }
+        Mouse.current.Release(MouseButton.Left);
+        UnityPlayer.Frame();
+        Assert.Equal(spanned.OrderBy(u => cells[u].y), layout.selectedUnits.OrderBy(u => cells[u].y));
+        var target = Enumerable.Range(0, layout.Width).Select(x => new Vector2Int(x, top))
+            .First(c => c.x != column && spanned.All(u => current.unitLayout.controller.IsCellEmpty(cells[u].x + c.x - column, cells[u].y, 1)));
+        var offset = target - new Vector2Int(column, top);
+        Click(layout.CellToWorldCoords(target), MouseButton.Right);
+        Assert.All(spanned, u => Assert.Equal(cells[u] + offset, CellOf(u)));
+        Assert.True(UnityPlayer.RunUntil(Settled, 600), "the selected units did not move");
+    }
+
+    // A door lets the team through only from a won room and with moves left: before the room's
+    // fight the door behind is shut, and with the moves used up a click on a door only warns of
+    // hunger; fed, the team walks on.
+    [Fact]
+    public void DoorsLetTheTeamThroughFromAWonRoomWithMovesLeft()
+    {
+        NewGame();
+        var start = current;
+        var dir = start.doors.Keys.First(d => start.controller.GetNeighbor(d).fightResult == 0);
+        session.food.movesLeft = 1;
+        var room = Enter(dir, fight: false);
+        Assert.Equal(0, session.food.movesLeft);
+        Assert.False(session.food.canMove);
+
+        var back = dir.Reverse();
+        Assert.Equal(DoorState.Closed, room.doors[back].state);
+        Click(room.doors[back].view.transform.position);
+        UnityPlayer.RunFrames(60);
+        Assert.Same(room, current);
+        Assert.Equal(SessionStage.Dungeon, session.stage);
+
+        Fight();
+        Assert.True(UnityPlayer.RunUntil(Settled, 60 * 30), "not back in formation");
+        Assert.Equal(DoorState.Open, room.doors[back].state);
+        bool warned = false;
+        var warning = Global.Root.triggers.Get(M_RootTriggers._foodWarning).Subscribe(_ => warned = true);
+        Click(room.doors[back].view.transform.position);
+        UnityPlayer.RunFrames(60);
+        warning.Unsubscribe();
+        Assert.True(warned);
+        Assert.Same(room, current);
+
+        UnityEngine.Object.FindObjectOfType<UIInput>().Feed();
+        Assert.Equal(session.food.maxMoves, session.food.movesLeft);
+        Enter(back);
+        Assert.Same(start, current);
+    }
+
+    // Held open, the minimap offers (makes clickable) only the visited portal rooms, and only
+    // while the team stands in a won portal room.
+    [Fact]
+    public void TheMinimapOffersVisitedPortalRoomsFromAWonPortalRoom()
+    {
+        NewGame();
+        var portals = session.rooms.rooms.Values.Where(r => r.type.Has(RoomType.Portal) && !r.type.Has(RoomType.Start)).ToList();
+        var (portalA, portalB) = portals.SelectMany(a => portals.Where(b => b != a).Select(b => (a, b)))
+            .OrderBy(p => Way(p.a).Count + Distance(p.a, p.b)).First();
+        WalkTo(portalA);
+        var way = Way(portalB);
+        foreach (var dir in way.Take(way.Count - 1))
+            Enter(dir);
+        Enter(way.Last(), fight: false);
+        Assert.Same(portalB, current);
+        var explored = session.rooms.rooms.Values.First(r => r.state == RoomState.Explored && !r.type.Has(RoomType.Portal));
+
+        bool Offered(M_Room room)
+        {
+            Keyboard.current.Press(Key.Tab);
+            Assert.True(UnityPlayer.RunUntil(() => V_Minimap.isMaximized, 60), "the minimap did not open");
+            bool offered = MinimapCell(room).GetComponent<Button>().interactable;
+            Keyboard.current.Release(Key.Tab);
+            Assert.True(UnityPlayer.RunUntil(() => !V_Minimap.isMaximized, 60), "the minimap did not close");
+            return offered;
+        }
+
+        Assert.False(Offered(portalA));
+        Fight();
+        Assert.True(UnityPlayer.RunUntil(Settled, 60 * 30), "not back in formation");
+        Assert.True(Offered(portalA));
+        Assert.False(Offered(explored));
+        Assert.False(Offered(portalB));
+        Assert.DoesNotContain(portals, p => p.state == RoomState.Unexplored && p.controller.CanBeTeleportedTo());
     }
 }
