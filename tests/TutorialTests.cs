@@ -82,6 +82,7 @@ public class TutorialTests
         Assert.Equal("Dialog", Global.Root.uiState);
         AssertShown(TutorialKey.Intro2, "Beat every room to reach the boss.");
         Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "de");
+        UnityPlayer.Frame();   // the text setter writes at the end of the frame
         Assert.Equal("Besiegt jeden Raum bis zum Boss.", TipText);
         Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
 
@@ -124,6 +125,7 @@ public class TutorialTests
         Assert.True(layout.controller.TryGetCellByUnit(session.team.units[0], out var cell));
         layout.view.SelectUnitAtCell(cell);
         layout.view.MoveUnitsToCell(layout.controller.GetEmptyCell(1).Value, false);
+        UnityPlayer.Frame();   // the text setter writes at the end of the frame
         AssertShown(TutorialKey.PressFight, "Press Fight when ready.");
         Assert.False(Tutorial.blockFight);
 
@@ -133,6 +135,7 @@ public class TutorialTests
         Assert.True(progress[TutorialKey.PressFight] && progress[TutorialKey.MoveUnit]);
         Assert.Equal(TutorialKey.None, Shown);
         Assert.True(UnityPlayer.RunUntil(() => Shown == TutorialKey.Win, 60 * 120), "no Win tip; stage " + session.stage + ", result " + room.fightResult + "; " + Describe(session.fight?.team1) + " against " + Describe(session.fight?.team2));
+        UnityPlayer.Frame();   // the text setter writes at the end of the frame
         Assert.Equal("Victory! Pick a door to go on.", TipText);
         Cancel();
         Assert.Equal(TutorialKey.None, Shown);
