@@ -1,0 +1,185 @@
+using System;
+using System.IO;
+using System.Linq;
+using Cysharp.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+// King of the Hill through the host's setup: a normal game won on its last level, the team placed
+// and sent to the stand-in server (GameHost.KothServer), the leaderboard on the koth screen, the
+// ladder fight and its end dialog; the no-connection dialog when the server is down.
+public class KothTests
+{
+    static KothTests()
+    {
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-koth-tests-" + Guid.NewGuid().ToString("N")));
+    }
+
+    static M_Session session => Global.Root.session;
+    static M_KingOfTheHill koth => Global.Root.kingOfTheHill;
+
+    static string State() => $"stage {session?.stage}, result {session?.result}, mode {session?.mode}, level {session?.levels.currentLevel}, "
+        + $"room {session?.rooms.current?.type}, ui {Global.Root.uiState}, dialog {session?.data.dialogs.current?.title}, koth stage {session?.kothStage}, "
+        + $"loading {koth.loading}, first entry {koth.firstEntry}, place {koth.place}, leaderboard {koth.leaderboard?.entries.Count}";
+
+    // Frames until the condition holds, in real time: the stand-in servers answer from their own threads.
+    static bool RunUntil(Func<bool> condition, int seconds = 30)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > deadline)
+                return false;
+            UnityPlayer.Frame();
+        }
+        return true;
+    }
+
+    static void Tap(Key key)
+    {
+        Keyboard.current.Press(key);
+        UnityPlayer.Frame();
+        Keyboard.current.Release(key);
+        UnityPlayer.Frame();
+    }
+
+    static bool DialogOpen(string name) => session != null && session.data.dialogs.current == session.data.dialogs.dialogDictionary[name];
+
+    // The level's boss room (reached through C_Rooms.TeleportTo) won by the team made strong enough to
+    // win at once: F, the HUD's Fight.
+    static void WinBoss()
+    {
+        var boss = session.rooms.rooms.Values.Single(r => r.type.Has(RoomType.Boss));
+        Services.Rooms.TeleportTo(boss).Forget();
+        Assert.True(RunUntil(() => session.rooms.current == boss && session.stage == SessionStage.Dungeon), "boss room not reached; " + State());
+        foreach (var unit in session.team.units)
+            unit.damage = 500f;
+        Tap(Key.F);
+        Assert.True(RunUntil(() => session.stage == SessionStage.Fight), "no boss fight; " + State());
+        Assert.True(RunUntil(() => session.stage != SessionStage.Fight, 60), "boss fight not over; " + State());
+        Assert.Equal(1, session.rooms.current.fightResult);
+    }
+
+    // A won normal game: the first level's boss, its pipes to the last level (whose opening dialogs
+    // are answered with their first choice), the last level's boss; KingOfTheHill_Start opens.
+    static void WinNormalGame()
+    {
+        WinBoss();
+        var pipes = session.rooms.current.view.pipes;
+        Assert.True(RunUntil(() => pipes.isOpen), "pipes not open; " + State());
+        pipes.OnLeftClick(new InputState());
+        Assert.True(RunUntil(() => session.levels.currentLevel == 2 && session.stage == SessionStage.Dungeon, 60), "last level not reached; " + State());
+        Assert.True(session.levels.controller.IsLastLevel());
+        for (int i = 0; i < 5 && RunUntil(() => session.data.dialogs.current != null, 1); i++)
+            Tap(Key.Digit1);
+        WinBoss();
+        Assert.Equal(SessionResult.Win, session.result);
+        Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_Start")), "no King of the Hill dialog; " + State());
+        Assert.Equal(KOTHStage.Starting, session.kothStage);
+    }
+
+    // KingOfTheHill_Start's Go (C_KingOfTheHill.Init), then KingOfTheHill_PlaceUnits' Done.
+    static void PlaceUnits()
+    {
+        Tap(Key.Digit1);
+        Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_PlaceUnits")), "no place-units dialog; " + State());
+        Assert.True(koth.inProgress);
+        Tap(Key.Digit1);
+        Assert.True(RunUntil(() => session.kothStage == KOTHStage.PlacingUnits && session.data.dialogs.current == null && session.stage == SessionStage.Dungeon), "not placing units; " + State());
+    }
+
+    [Fact]
+    public void WonGameEntersTheLadderFightsTheKingAndEnds()
+    {
+        // The first team of the game's season is its king at once (this is the only test that
+        // enters a team in the game's own season): the end dialog, no fight.
+        Assert.True(GameHost.StartNewGame(), "no session; " + Global.Root?.uiState);
+        WinNormalGame();
+        PlaceUnits();
+        var kingClasses = session.team.units.Select(u => u.classValue).OrderBy(c => c).ToList();
+        Tap(Key.F);
+        Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_End")), "no end dialog; " + State());
+        Assert.True(koth.firstEntry);
+        Assert.Null(koth.leaderboard);
+
+        // The end dialog's New Game: a second game, won and placed; Fight sends it to the ladder,
+        // where it meets the king: the koth screen shows both, the king first and marked as the enemy.
+        Tap(Key.Digit1);
+        Assert.True(RunUntil(() => GameHost.SessionBegan && session.kothStage == KOTHStage.None), "no new game; " + State());
+        WinNormalGame();
+        PlaceUnits();
+        Tap(Key.F);
+        Assert.True(RunUntil(() => Global.Root.uiState == "KOTH" && koth.leaderboard != null && !koth.loading), "no leaderboard; " + State());
+        Assert.False(koth.firstEntry);
+        Assert.Equal(KOTHStage.GotGuid, session.kothStage);
+        Assert.Equal(koth.guid, session.kothGuid);
+        var entries = koth.leaderboard.entries;
+        Assert.Equal(2, entries.Count);
+        Assert.Same(entries[0], koth.enemy);
+        Assert.Equal(koth.guid, entries[1].guid);
+        Assert.Equal(Global.Root.steamUser.nickname, entries[1].user.nickname);
+
+        UnityPlayer.RunFrames(2);   // the rows just shown start their texts
+        var screen = Services.Navigator.navDictionary["koth"].transform;
+        Assert.True(Global.Root.uiScreens["koth"].active);
+        Transform Row(int i) => screen.Find($"Inner/Leaderboard/Row {i}");
+        Assert.True(Row(0).gameObject.activeSelf && Row(1).gameObject.activeSelf);
+        Assert.False(Row(2).gameObject.activeSelf);
+        Assert.Equal(entries[0].user.nickname, Row(0).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.True(Row(0).Find("Enemy").gameObject.activeSelf);
+        Assert.False(Row(0).Find("Team").gameObject.activeSelf);
+        Assert.True(Row(1).Find("Team").gameObject.activeSelf);
+        Assert.False(Row(1).Find("Enemy").gameObject.activeSelf);
+
+        // The screen's Fight: a King of the Hill game against the king's team as the server sent it.
+        screen.Find("Inner/Fight").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        Assert.True(RunUntil(() => session?.mode == GameMode.KingOfTheHill && session.fight != null), "no ladder fight; " + State());
+        Assert.Equal(kingClasses, session.fight.team2.units.Select(u => u.classValue).OrderBy(c => c));
+        Assert.Equal(GameMode.Default, koth.lastMode);
+
+        // An error in the ladder fight reaches the log service with the two teams' guids.
+        var message = "koth test error " + Guid.NewGuid().ToString("N");
+        Debug.LogError(message);
+        GameServer.LogListener.Report Report() => GameHost.LogListener.Received.FirstOrDefault(r => JObject.Parse(r.Body).Value<string>("entry") == message);
+        Assert.True(RunUntil(() => Report() != null), "error not reported");
+        var body = JObject.Parse(Report().Body);
+        Assert.Equal("KingOfTheHill", body.Value<string>("mode"));
+        Assert.Equal(koth.guid, body.Value<string>("teamID"));
+        Assert.Equal(koth.enemy.guid, body.Value<string>("enemyID"));
+
+        // The result goes to the server (NextFight): a win over the king takes the top, a loss ends second.
+        Assert.True(RunUntil(() => session.result != SessionResult.None, 120), "ladder fight not over; " + State());
+        Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_End")), "no end dialog; " + State());
+        Assert.Equal(session.result == SessionResult.Win ? 1 : 2, koth.place);
+        var old = session;
+        Tap(Key.Digit1);
+        Assert.True(RunUntil(() => GameHost.SessionBegan && session != old), "no new game after the ladder; " + State());
+        Assert.Equal(GameMode.Default, session.mode);
+        UnityPlayer.Quit();
+    }
+
+    [Fact]
+    public void StoppedServerGivesTheNoConnectionDialog()
+    {
+        Assert.True(GameHost.StartNewGame(), "no session; " + Global.Root?.uiState);
+        WinNormalGame();
+        PlaceUnits();
+        GameHost.KothServer.Stop();
+        try
+        {
+            // The last level's pipes send the team as Fight does; every retry fails.
+            session.rooms.current.view.pipes.OnLeftClick(new InputState());
+            Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_NoConnection"), 60), "no no-connection dialog; " + State());
+            Assert.False(koth.loading);
+            Assert.Null(koth.leaderboard);
+            Assert.Equal(KOTHStage.RequestedGuid, session.kothStage);
+        }
+        finally
+        {
+            GameHost.KothServer.Start(GameHost.KothServer.Port);
+        }
+        UnityPlayer.Quit();
+    }
+}
