@@ -90,23 +90,39 @@ public class KothTests
         Assert.True(RunUntil(() => session.kothStage == KOTHStage.PlacingUnits && session.data.dialogs.current == null && session.stage == SessionStage.Dungeon), "not placing units; " + State());
     }
 
-    [Fact]
-    public void WonGameEntersTheLadderFightsTheKingAndEnds()
+    // The koth screen's Fight: a King of the Hill game against the enemy's team, run to its result.
+    static void LadderFight(Transform screen)
     {
-        // The first team of the game's season is its king at once (this is the only test that
-        // enters a team in the game's own season): the end dialog, no fight.
+        var ladderSession = session;
+        screen.Find("Inner/Fight").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        Assert.True(RunUntil(() => session != ladderSession && session?.mode == GameMode.KingOfTheHill && session.fight != null), "no ladder fight; " + State());
+    }
+
+    [Fact]
+    public void WonGamesEnterTheLadderAndFightUpToTheEnd()
+    {
+        // Game A enters its season's ladder: as its king when the season has no team yet (the end
+        // dialog at once, whose New Game starts game B), else at the bottom, facing the team above.
         Assert.True(GameHost.StartNewGame(), "no session; " + Global.Root?.uiState);
         WinNormalGame();
         PlaceUnits();
-        var kingClasses = session.team.units.Select(u => u.classValue).OrderBy(c => c).ToList();
+        var teamA = session.team.units.Select(u => u.classValue).OrderBy(c => c).ToList();
         Tap(Key.F);
-        Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_End")), "no end dialog; " + State());
-        Assert.True(koth.firstEntry);
-        Assert.Null(koth.leaderboard);
+        Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_End") || koth.leaderboard != null && !koth.loading), "no answer; " + State());
+        var guidA = koth.guid;
+        if (koth.firstEntry)
+        {
+            Assert.Null(koth.leaderboard);
+            Assert.True(DialogOpen("KingOfTheHill_End"));
+            Tap(Key.Digit1);
+        }
+        else
+        {
+            Loader.NewGame();
+        }
 
-        // The end dialog's New Game: a second game, won and placed; Fight sends it to the ladder,
-        // where it meets the king: the koth screen shows both, the king first and marked as the enemy.
-        Tap(Key.Digit1);
+        // Game B enters below A and meets it: the koth screen lists the season's teams in place
+        // order, B last, A just above it and marked as the enemy.
         Assert.True(RunUntil(() => GameHost.SessionBegan && session.kothStage == KOTHStage.None), "no new game; " + State());
         WinNormalGame();
         PlaceUnits();
@@ -116,27 +132,26 @@ public class KothTests
         Assert.Equal(KOTHStage.GotGuid, session.kothStage);
         Assert.Equal(koth.guid, session.kothGuid);
         var entries = koth.leaderboard.entries;
-        Assert.Equal(2, entries.Count);
-        Assert.Same(entries[0], koth.enemy);
-        Assert.Equal(koth.guid, entries[1].guid);
-        Assert.Equal(Global.Root.steamUser.nickname, entries[1].user.nickname);
+        int b = entries.Count - 1;
+        Assert.Equal(koth.guid, entries[b].guid);
+        Assert.Same(entries[b - 1], koth.enemy);
+        if (guidA != null)
+            Assert.Equal(guidA, koth.enemy.guid);
+        Assert.Equal(Global.Root.steamUser.nickname, entries[b].user.nickname);
 
         UnityPlayer.RunFrames(2);   // the rows just shown start their texts
         var screen = Services.Navigator.navDictionary["koth"].transform;
         Assert.True(Global.Root.uiScreens["koth"].active);
         Transform Row(int i) => screen.Find($"Inner/Leaderboard/Row {i}");
-        Assert.True(Row(0).gameObject.activeSelf && Row(1).gameObject.activeSelf);
-        Assert.False(Row(2).gameObject.activeSelf);
-        Assert.Equal(entries[0].user.nickname, Row(0).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
-        Assert.True(Row(0).Find("Enemy").gameObject.activeSelf);
-        Assert.False(Row(0).Find("Team").gameObject.activeSelf);
-        Assert.True(Row(1).Find("Team").gameObject.activeSelf);
-        Assert.False(Row(1).Find("Enemy").gameObject.activeSelf);
+        Assert.True(Row(b - 1).gameObject.activeSelf && Row(b).gameObject.activeSelf);
+        Assert.False(Row(b + 1).gameObject.activeSelf);
+        Assert.Equal(entries[b - 1].user.nickname, Row(b - 1).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.True(Row(b - 1).Find("Enemy").gameObject.activeSelf);
+        Assert.False(Row(b).Find("Enemy").gameObject.activeSelf);
 
-        // The screen's Fight: a King of the Hill game against the king's team as the server sent it.
-        screen.Find("Inner/Fight").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
-        Assert.True(RunUntil(() => session?.mode == GameMode.KingOfTheHill && session.fight != null), "no ladder fight; " + State());
-        Assert.Equal(kingClasses, session.fight.team2.units.Select(u => u.classValue).OrderBy(c => c));
+        // The screen's Fight: a King of the Hill game against A's team as the server sent it.
+        LadderFight(screen);
+        Assert.Equal(teamA, session.fight.team2.units.Select(u => u.classValue).OrderBy(c => c));
         Assert.Equal(GameMode.Default, koth.lastMode);
 
         // An error in the ladder fight reaches the log service with the two teams' guids.
@@ -149,14 +164,28 @@ public class KothTests
         Assert.Equal(koth.guid, body.Value<string>("teamID"));
         Assert.Equal(koth.enemy.guid, body.Value<string>("enemyID"));
 
-        // The result goes to the server (NextFight): a win over the king takes the top, a loss ends second.
-        Assert.True(RunUntil(() => session.result != SessionResult.None, 120), "ladder fight not over; " + State());
-        Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_End")), "no end dialog; " + State());
-        Assert.Equal(session.result == SessionResult.Win ? 1 : 2, koth.place);
-        var old = session;
+        // Each result goes to the server (NextFight): a win below the top shows the next enemy on
+        // the koth screen, whose Fight goes on; a win at the top ends first, a loss just below its enemy.
+        while (true)
+        {
+            var enemy = koth.enemy;
+            int enemyPlace = koth.leaderboard.entries.IndexOf(enemy) + 1;
+            Assert.True(RunUntil(() => session.result != SessionResult.None, 120), "ladder fight not over; " + State());
+            var result = session.result;
+            Assert.True(RunUntil(() => DialogOpen("KingOfTheHill_End") || koth.enemy != enemy && !koth.loading && Global.Root.uiState == "KOTH"), "no answer; " + State());
+            if (DialogOpen("KingOfTheHill_End"))
+            {
+                Assert.Equal(result == SessionResult.Win ? 1 : enemyPlace + 1, koth.place);
+                break;
+            }
+            Assert.Equal(SessionResult.Win, result);
+            Assert.Same(enemy, koth.prevEnemy);
+            LadderFight(screen);
+        }
+
+        // The end dialog's New Game: a normal game again.
         Tap(Key.Digit1);
-        Assert.True(RunUntil(() => GameHost.SessionBegan && session != old), "no new game after the ladder; " + State());
-        Assert.Equal(GameMode.Default, session.mode);
+        Assert.True(RunUntil(() => GameHost.SessionBegan && session.mode == GameMode.Default), "no new game after the ladder; " + State());
         UnityPlayer.Quit();
     }
 
@@ -182,4 +211,5 @@ public class KothTests
         }
         UnityPlayer.Quit();
     }
+
 }
