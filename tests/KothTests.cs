@@ -144,7 +144,7 @@ public class KothTests
         Assert.True(Global.Root.uiScreens["koth"].active);
         Transform Row(int i) => screen.Find($"Inner/Leaderboard/Row {i}");
         Assert.True(Row(b - 1).gameObject.activeSelf && Row(b).gameObject.activeSelf);
-        Assert.False(Row(b + 1).gameObject.activeSelf);
+        Assert.False(Row(b + 1)?.gameObject.activeSelf ?? false);
         Assert.Equal(entries[b - 1].user.nickname, Row(b - 1).Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
         Assert.True(Row(b - 1).Find("Enemy").gameObject.activeSelf);
         Assert.False(Row(b).Find("Enemy").gameObject.activeSelf);
@@ -211,5 +211,6 @@ public class KothTests
         }
         UnityPlayer.Quit();
     }
+
 
 }

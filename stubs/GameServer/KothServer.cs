@@ -15,15 +15,12 @@
 // leaderboard is every team of the season in place order, each { guid, nickname, steamID, place }.
 // currentSeason is the newest season any request has named (its "season", or its version's or
 // appVersion's major.minor); it can be set. Errors are answered as { currentSeason, error, message }.
-// Each answer leaves after Latency milliseconds (100 by default), as a remote server's would: the game
-// opens its koth screen on the frame after a request and expects the answer later than that.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -49,7 +46,6 @@ namespace GameServer
 
         public int Port { get; private set; }
         public string CurrentSeason { get; set; }
-        public int Latency { get; set; } = 100;
 
         // Listens on 127.0.0.1:port (0: a free port); returns the port.
         public int Start(int port = 0)
@@ -99,7 +95,6 @@ namespace GameServer
                     default: response = null; break;
                 }
             }
-            Thread.Sleep(Latency);
             if (response == null)
                 Loopback.Answer(context, 404, null);
             else

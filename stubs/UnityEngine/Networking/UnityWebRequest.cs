@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient on a background task; the result and `completed` reach the main thread from UnityPlayer.OnUpdate.
+// Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient on a background task; the result and `completed` reach the main thread from UnityPlayer.OnUpdate,
+// on the second frame after the request was sent at the earliest (a round trip to a server takes longer than a frame, even when the server is on loopback).
 // Only loopback is ever contacted. The environment variable GAME_SERVER_MAP (read once) maps the host:port of a URL to a
 // loopback host:port, e.g. "listener.logz.io:8071=127.0.0.1:5081;koth.game-server.example=127.0.0.1:5080" (no port: the
 // scheme's default); a mapped https URL is sent as plain http to that listener. A URL to any other non-loopback host
@@ -30,7 +31,7 @@ namespace UnityEngine.Networking
         public const string kHttpVerbPOST = "POST";
 
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
-        static readonly ConcurrentQueue<Action> finished = new ConcurrentQueue<Action>();
+        static readonly ConcurrentQueue<(int sent, Action finish)> finished = new ConcurrentQueue<(int, Action)>();
 
         static readonly Dictionary<string, string> serverMap = ReadServerMap(Environment.GetEnvironmentVariable("GAME_SERVER_MAP"));
 
@@ -123,10 +124,11 @@ namespace UnityEngine.Networking
             if (operation != null)
                 throw new InvalidOperationException("UnityWebRequest has already been sent");
             operation = new UnityWebRequestAsyncOperation(this);
+            int sent = Time.frameCount;
             var target = Redirect(url);
             if (target == null)
             {
-                finished.Enqueue(() => Finish(0, null, null, "Cannot connect to destination host"));
+                finished.Enqueue((sent, () => Finish(0, null, null, "Cannot connect to destination host")));
                 return operation;
             }
             var message = new HttpRequestMessage(new HttpMethod(method), target);
@@ -174,7 +176,7 @@ namespace UnityEngine.Networking
                     cancel.Dispose();
                     message.Dispose();
                 }
-                finished.Enqueue(() => Finish(code, reason, body, failure));
+                finished.Enqueue((sent, () => Finish(code, reason, body, failure)));
             });
             return operation;
         }
@@ -202,17 +204,25 @@ namespace UnityEngine.Networking
 
         static void DeliverFinished()
         {
-            while (finished.TryDequeue(out var finish))
+            var later = new List<(int, Action)>();
+            while (finished.TryDequeue(out var entry))
             {
+                if (entry.sent >= Time.frameCount - 1)
+                {
+                    later.Add(entry);
+                    continue;
+                }
                 try
                 {
-                    finish();
+                    entry.finish();
                 }
                 catch (Exception e)
                 {
                     Debug.LogException(e);
                 }
             }
+            foreach (var entry in later)
+                finished.Enqueue(entry);
         }
 
         public void Dispose()
