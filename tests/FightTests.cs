@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -187,5 +188,41 @@ public class FightTests
         controller.ApplyKnockBack(M_Knockback.Get(KnockbackType.Fly, 8f, -60f, Vector2.zero, Vector2.right, M_Damage.Get(DamageType.Direct, 10f, null, unit)));
         Assert.Null(unit.knockback);
         Assert.Equal(80f, unit.health);
+    }
+
+    [Fact]
+    public void MagesLightningStrikeDamagesItsTarget()
+    {
+        // A team of three mages and a warrior: novices given their items (the new game's team data
+        // changed before it is read).
+        GameHost.Start();
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");
+        Loader.NewGame(null, () =>
+        {
+            var game = (JObject)Loader.data["Game"].DeepClone();
+            game["Team"]["Items"] = new JObject { ["Staff"] = 2, ["Wand"] = 1, ["Sword"] = 1 };
+            Loader.data["Game"] = game;
+        });
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
+        StartFirstFight();
+
+        // The strike's damage is applied by its effect's animation event, while the effect still plays.
+        M_LightningStrikeEffect strike = null;
+        M_Unit target = null;
+        float before = 0f;
+        Assert.True(UnityPlayer.RunUntil(() =>
+        {
+            if (strike == null)
+                strike = session.effects.OfType<M_LightningStrikeEffect>().FirstOrDefault(e => e.damage != null);
+            else if (strike.damage == null)
+                return true;
+            target = strike?.damage.target;
+            before = target?.health ?? 0f;
+            return session.stage != SessionStage.Fight;
+        }, 60 * 120), "no lightning strike");
+        Assert.True(target != null, $"no strike; stage {session.stage} after {C_Fight.time:0.0}s, result {session.result}");
+        Debug.Log($"[fight] lightning strike on {target.classValue}: {before:0} -> {target.health:0} hp");
+        Assert.False(strike.disposed, "the strike's damage was dropped unused");
+        Assert.True(target.health < before || target.dead, "the strike dealt no damage");
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for Unity's UnityEngine.Animator: keeps parameters and, per layer, the state last played with its
 // normalized time advancing each frame (Time.deltaTime * speed over the clip length, 1 s without a clip);
-// calls the states' StateMachineBehaviours (its own copies of them, as Unity makes per Animator) on enter, update and exit. Transitions are not run here.
+// calls the states' StateMachineBehaviours (its own copies of them, as Unity makes per Animator) on enter, update and exit;
+// fires the events of a state's clip whose time the advance passes (each loop of a looping clip) on the MonoBehaviours of
+// the animator's object, by function name with the event's parameter. Transitions are not run here.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -317,6 +319,35 @@ namespace UnityEngine
             }
         }
 
+        // Events at normalized times in [from, to): once for a clip that does not loop, each loop for one that does.
+        void FireEvents(LayerState ls, float from, float to)
+        {
+            var clip = ls.data != null ? m_Controller?.ResolveClip(ls.data.clip) : null;
+            if (clip == null || to <= from)
+                return;
+            foreach (var e in clip.events)
+            {
+                float at = e.time / StateLength(ls);
+                for (float loop = Mathf.Floor(from); loop < to && (loop < 1f || clip.isLooping); loop++)
+                    if (loop + at >= from && loop + at < to)
+                        SendEvent(e);
+            }
+        }
+
+        void SendEvent(AnimationEvent e)
+        {
+            foreach (var behaviour in GetComponents<MonoBehaviour>())
+            {
+                var method = behaviour.GetType().GetMethod(e.functionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (method == null)
+                    continue;
+                var ps = method.GetParameters();
+                object arg = ps.Length == 0 ? null : ps[0].ParameterType == typeof(int) ? e.intParameter : ps[0].ParameterType == typeof(float) ? e.floatParameter
+                    : ps[0].ParameterType == typeof(string) ? e.stringParameter : ps[0].ParameterType == typeof(AnimationEvent) ? e : (object)e.objectReferenceParameter;
+                method.Invoke(behaviour, ps.Length == 0 ? null : new[] { arg });
+            }
+        }
+
         // Advances every layer by deltaTime: pending Play first, else the default state on the first update.
         public void Update(float deltaTime)
         {
@@ -347,7 +378,9 @@ namespace UnityEngine
                 else
                 {
                     float stateSpeed = ls.data != null ? ls.data.speed : 1f;
+                    float from = ls.normalizedTime;
                     ls.normalizedTime += deltaTime * speed * stateSpeed / StateLength(ls);
+                    FireEvents(ls, from, ls.normalizedTime);
                 }
                 if (ls.hasState && ls.data != null && ls.data.behaviours.Count > 0)
                 {
