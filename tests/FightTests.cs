@@ -68,6 +68,14 @@ public class FightTests
         Click(Services.Navigator.resume);
         UnityPlayer.RunFrames(30);
         Assert.True(C_Fight.time > paused, "fight not resumed");
+        // Space pauses, Space again resumes.
+        Tap(Key.Space);
+        paused = C_Fight.time;
+        UnityPlayer.RunFrames(30);
+        Assert.Equal(paused, C_Fight.time);
+        Tap(Key.Space);
+        UnityPlayer.RunFrames(30);
+        Assert.True(C_Fight.time > paused, "fight not resumed by Space");
 
         Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 120), "fight not over");
         var survivors = team.Where(u => !u.disposed && !u.dead).ToList();
