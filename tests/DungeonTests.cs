@@ -91,12 +91,19 @@ public class DungeonTests : IDisposable
 
     // Through the door on that side (a click on it) into the next room; then, if enemies wait
     // there, Fight (F) until the room is won and the team is back on its layout.
-    static M_Room Enter(Direction dir, bool fight = true)
+    // A door's key (I, K, J, L), as the navigator's door actions read it.
+    static readonly Dictionary<Direction, Key> doorKeys = new Dictionary<Direction, Key>
+        { [Direction.Up] = Key.I, [Direction.Down] = Key.K, [Direction.Left] = Key.J, [Direction.Right] = Key.L };
+
+    static M_Room Enter(Direction dir, bool fight = true, bool byKey = false)
     {
         var prev = current;
         var next = current.controller.GetNeighbor(dir);
         int moves = session.food.movesLeft;
-        Click(current.doors[dir].view.transform.position);
+        if (byKey)
+            Tap(doorKeys[dir]);
+        else
+            Click(current.doors[dir].view.transform.position);
         Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Move, 60), $"no move to {next.position}; stage {session.stage}; " + Diagnose());
         Assert.True(UnityPlayer.RunUntil(() => current == next && Settled(), 60 * 30), $"room {next.position} not entered; stage {session.stage}, current {current.position}, moves left {session.food.movesLeft}; " + Diagnose());
         Assert.Equal(moves - 1, session.food.movesLeft);
@@ -359,7 +366,7 @@ public class DungeonTests : IDisposable
 
     // A door lets the team through only from a won room and with moves left: before the room's
     // fight the door behind is shut, and with the moves used up a click on a door only warns of
-    // hunger; fed, the team walks on.
+    // hunger; fed, the team walks on (through the door's key this time).
     [Fact]
     public void DoorsLetTheTeamThroughFromAWonRoomWithMovesLeft()
     {
@@ -391,7 +398,7 @@ public class DungeonTests : IDisposable
 
         UnityEngine.Object.FindObjectOfType<UIInput>().Feed();
         Assert.Equal(session.food.maxMoves, session.food.movesLeft);
-        Enter(back);
+        Enter(back, byKey: true);
         Assert.Same(start, current);
     }
 
