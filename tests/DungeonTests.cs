@@ -14,11 +14,6 @@ using Xunit;
 // minimap, and changes level through the pipes.
 public class DungeonTests : IDisposable
 {
-    static DungeonTests()
-    {
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-dungeon-tests-" + Guid.NewGuid().ToString("N")));
-    }
-
     static M_Session session => Global.Root.session;
     static M_Room current => session.rooms.current;
 

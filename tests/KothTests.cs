@@ -12,11 +12,6 @@ using Xunit;
 // ladder fight and its end dialog; the no-connection dialog when the server is down.
 public class KothTests
 {
-    static KothTests()
-    {
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-koth-tests-" + Guid.NewGuid().ToString("N")));
-    }
-
     static M_Session session => Global.Root.session;
     static M_KingOfTheHill koth => Global.Root.kingOfTheHill;
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient on a background task; the result and `completed` reach the main thread from UnityPlayer.OnUpdate,
-// on the second frame after the request was sent at the earliest (a round trip to a server takes longer than a frame, even when the server is on loopback).
+// on the second frame after the request was sent at the earliest (a round trip to a server takes longer than a frame, even when the server is on loopback), never for a request sent before a UnityPlayer.Reset().
 // Only loopback is ever contacted. The environment variable GAME_SERVER_MAP (read once) maps the host:port of a URL to a
 // loopback host:port, e.g. "listener.logz.io:8071=127.0.0.1:5081;koth.game-server.example=127.0.0.1:5080" (no port: the
 // scheme's default); a mapped https URL is sent as plain http to that listener. A URL to any other non-loopback host
@@ -32,6 +32,8 @@ namespace UnityEngine.Networking
 
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         static readonly ConcurrentQueue<(int sent, Action finish)> finished = new ConcurrentQueue<(int, Action)>();
+        // Counts UnityPlayer.Reset()s: a request sent before a reset never finishes (its process is gone).
+        static int run;
 
         static readonly Dictionary<string, string> serverMap = ReadServerMap(Environment.GetEnvironmentVariable("GAME_SERVER_MAP"));
 
@@ -125,10 +127,11 @@ namespace UnityEngine.Networking
                 throw new InvalidOperationException("UnityWebRequest has already been sent");
             operation = new UnityWebRequestAsyncOperation(this);
             int sent = Time.frameCount;
+            int sentRun = run;
             var target = Redirect(url);
             if (target == null)
             {
-                finished.Enqueue((sent, () => Finish(0, null, null, "Cannot connect to destination host")));
+                finished.Enqueue((sent, () => Finish(sentRun, 0, null, null, "Cannot connect to destination host")));
                 return operation;
             }
             var message = new HttpRequestMessage(new HttpMethod(method), target);
@@ -176,14 +179,21 @@ namespace UnityEngine.Networking
                     cancel.Dispose();
                     message.Dispose();
                 }
-                finished.Enqueue((sent, () => Finish(code, reason, body, failure)));
+                finished.Enqueue((sent, () => Finish(sentRun, code, reason, body, failure)));
             });
             return operation;
         }
 
-        // On the main thread.
-        void Finish(long code, string reason, byte[] body, string failure)
+        internal static void Reset()
         {
+            run++;
+        }
+
+        // On the main thread.
+        void Finish(int sentRun, long code, string reason, byte[] body, string failure)
+        {
+            if (sentRun != run)
+                return;
             responseCode = code;
             if (failure != null)
             {
