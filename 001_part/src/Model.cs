@@ -111,7 +111,6 @@ public class Model : IModel
     }
 
     public Observable<T> Get<T>(BaseReactiveProperty<T> prop) => prop.GetObservable(this);
-    public ListObservable<T> Get<T>(ReactivePropertyList<T> prop) => (ListObservable<T>)prop.GetObservable(this);
     public Observable<T> Get<T>(string key) => ((BaseReactiveProperty<T>) _properties[_indexesByName[key]]).GetObservable(this);
 
     private Model GetModel(string key) => (Model)_storages[_indexesByName[key]].valueAsObject;
