@@ -29,9 +29,5 @@ public enum Easing {
 	InOutQuint,
 	InOutSine,
 	InOutExpo,
-	InOutCirc,
-
-	// Other names of the same curves
-	CircularOut = OutCirc,
-	CircularInOut = InOutCirc
+	InOutCirc
 }

@@ -63,7 +63,7 @@ public class MainCamera : MonoBehaviour
         if (moving) {
             // Clamped so the last step lands exactly on the target and ends the move.
             moveTime = Mathf.Min(moveTime + Time.deltaTime, moveDuration);
-            transform.position = EasingUtils.Apply(Easing.CircularInOut, moveTime, positionBefore, targetPosition - positionBefore, moveDuration);
+            transform.position = EasingUtils.Apply(Easing.InOutCirc, moveTime, positionBefore, targetPosition - positionBefore, moveDuration);
             
             // Called every frame of the move, including the final one, before it is cleared.
             if (onMoveAction != null)
@@ -80,7 +80,7 @@ public class MainCamera : MonoBehaviour
 
         if (zooming) {
             zoomTime = Mathf.Min(zoomTime + Time.deltaTime, zoomDuration);
-            Vector3 result = EasingUtils.Apply(Easing.CircularInOut, zoomTime, resolutionBefore, targetResolution - resolutionBefore, zoomDuration);
+            Vector3 result = EasingUtils.Apply(Easing.InOutCirc, zoomTime, resolutionBefore, targetResolution - resolutionBefore, zoomDuration);
             // The pixel-perfect camera needs whole-pixel resolutions; the eased value is rounded
             // each frame.
             Vector2Int rounded = new Vector2Int((int)Mathf.RoundToInt(result.x), (int)Mathf.RoundToInt(result.y));
