@@ -359,6 +359,27 @@ public class DungeonTests : IDisposable
         Assert.True(UnityPlayer.RunUntil(Settled, 600), "the selected units did not move");
     }
 
+    // Arranging from the keyboard, in a room the team has just walked into: an arrow picks the next
+    // unit that way, W/A/S/D move the layout's cursor, and Enter sends the picked unit there.
+    [Fact]
+    public void ArrangingFromTheKeyboardInTheNextRoom()
+    {
+        NewGame();
+        var room = Enter(current.doors.Keys.First(), fight: false);
+        var first = session.player.selected;
+        Tap(Key.DownArrow);
+        var picked = session.player.selected;
+        var cell = CellOf(picked);
+        Assert.True(picked != first && cell.y > CellOf(first).y, "the arrow picked no unit below");
+        Tap(Key.D);
+        Tap(Key.D);
+        Assert.Equal(cell + new Vector2Int(2, 0), layout.selectedPosition);
+        Tap(Key.Enter);
+        Assert.Equal(cell + new Vector2Int(2, 0), CellOf(picked));
+        Assert.True(UnityPlayer.RunUntil(Settled, 600), "the unit did not walk to its cell");
+        Assert.Same(room, current);
+    }
+
     // A door lets the team through only from a won room and with moves left: before the room's
     // fight the door behind is shut, and with the moves used up a click on a door only warns of
     // hunger; fed, the team walks on (through the door's key this time).

@@ -537,6 +537,8 @@ public partial class C_Rooms
         room.view.ActivateTeleportCorners(room.controller.CanBeTeleportedFrom());
 
         model.Commit();
+        // The keys of the default state go to the new room's layout, as a return to that state gives it.
+        Services.Navigator.Command("force-default", "Default");
     }
 
     public async UniTask TeleportTo(M_Room next)

@@ -44,8 +44,6 @@ public class SessionLoader {
 
         HideMainMenu();
 
-        Services.Navigator.Command("force-default");
-
         if (!fromSave)
             session.controller.Begin().Forget();
         else
@@ -53,6 +51,8 @@ public class SessionLoader {
 
         session.Get(M_Session._began).Subscribe(OnSessionBegan);
         session.Get(M_Session._result).Subscribe(OnSessionResult);
+
+        Services.Navigator.Command("force-default");
 
         if (session.mode == GameMode.KingOfTheHill) session.controller.StartFight().Forget();
     }
