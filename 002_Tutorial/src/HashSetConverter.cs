@@ -1,30 +1,10 @@
-using System;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 
 /// <summary>
-/// Saves a hash set as a JSON array of its items, each through the calling serializer. Reading
-/// fills the existing set, emptied first, or a new one.
+/// Saves a hash set as a JSON array of its items (CollectionConverter).
 /// </summary>
-public class HashSetConverter<T> : JsonConverter<HashSet<T>>
+public class HashSetConverter<T> : CollectionConverter<HashSet<T>, T>
 {
-    public override void WriteJson(JsonWriter writer, HashSet<T> value, JsonSerializer serializer)
-    {
-        writer.WriteStartArray();
-        foreach (var item in value)
-            serializer.Serialize(writer, item, typeof(T));
-        writer.WriteEndArray();
-    }
-
-    public override HashSet<T> ReadJson(JsonReader reader, Type objectType, HashSet<T> existingValue, bool hasExistingValue, JsonSerializer serializer)
-    {
-        if (reader.TokenType == JsonToken.Null)
-            return null;
-
-        var set = existingValue ?? new HashSet<T>();
-        set.Clear();
-        while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            set.Add(serializer.Deserialize<T>(reader));
-        return set;
-    }
+    protected override void Clear(HashSet<T> set) => set.Clear();
+    protected override void Add(HashSet<T> set, T item) => set.Add(item);
 }
