@@ -43,4 +43,24 @@ public class TextSetter : MonoBehaviour {
         }
         return PrefWidthFinder.Instance.SetText(tmp, layout, text, maxWidth, afterSetTextCoroutine);
     }
+
+    /// <summary>
+    /// Sets the main text and each optional one, which shows only when set; the handle ends once
+    /// every shown text is laid out.
+    /// </summary>
+    public static MEC.CoroutineHandle SetTexts(TextSetter main, string text, params (TextSetter setter, string text)[] optional) {
+        var handles = new List<MEC.CoroutineHandle> { main.SetText(text) };
+        foreach (var (setter, value) in optional) {
+            var shown = !string.IsNullOrEmpty(value);
+            setter.gameObject.SetActive(shown);
+            if (shown)
+                handles.Add(setter.SetText(value));
+        }
+        return handles.Count == 1 ? handles[0] : MEC.Timing.RunCoroutine(_WaitAll(handles));
+    }
+
+    static IEnumerator<float> _WaitAll(List<MEC.CoroutineHandle> handles) {
+        for (var i = 0; i < handles.Count; i++)
+            yield return MEC.Timing.WaitUntilDone(handles[i]);
+    }
 }

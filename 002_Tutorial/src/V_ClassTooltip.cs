@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using MEC;
 using UnityEngine;
 
@@ -24,17 +23,7 @@ public class V_ClassTooltip : MonoBehaviour
     /// </summary>
     public CoroutineHandle Render(M_ClassTooltip tooltip)
     {
-        var textHandle = text.SetText(tooltip.text);
-        var hasDescription = !string.IsNullOrEmpty(tooltip.description);
-        description.gameObject.SetActive(hasDescription);
-        if (!hasDescription)
-            return textHandle;
-        return Timing.RunCoroutine(_WaitAll(textHandle, description.SetText(tooltip.description)));
-    }
-
-    private static IEnumerator<float> _WaitAll(CoroutineHandle first, CoroutineHandle second)
-    {
-        yield return Timing.WaitUntilDone(first);
-        yield return Timing.WaitUntilDone(second);
+        return TextSetter.SetTexts(text, tooltip.text, (description, tooltip.description));
     }
 }
+

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using MEC;
 using TMPro;
 using UnityEngine;
@@ -59,12 +58,7 @@ public class V_ItemTooltip : MonoBehaviour
         SetLine(mana, tooltip.manaText);
         SetLine(resistance, tooltip.resistanceText);
 
-        var textHandle = text.SetText(tooltip.text);
-        var hasWarning = !string.IsNullOrEmpty(tooltip.warningText);
-        warning.gameObject.SetActive(hasWarning);
-        if (!hasWarning)
-            return textHandle;
-        return Timing.RunCoroutine(_WaitAll(textHandle, warning.SetText(tooltip.warningText)));
+        return TextSetter.SetTexts(text, tooltip.text, (warning, tooltip.warningText));
     }
 
     private static void SetLine(TMP_Text line, string value)
@@ -73,11 +67,5 @@ public class V_ItemTooltip : MonoBehaviour
         line.gameObject.SetActive(shown);
         if (shown)
             line.text = value;
-    }
-
-    private static IEnumerator<float> _WaitAll(CoroutineHandle first, CoroutineHandle second)
-    {
-        yield return Timing.WaitUntilDone(first);
-        yield return Timing.WaitUntilDone(second);
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using MEC;
 using UnityEngine;
@@ -43,12 +42,7 @@ public class V_MutationTooltip : MonoBehaviour
         renderedText = tooltip.text;
         renderedDescription = tooltip.description;
 
-        var textHandle = text.SetText(tooltip.text);
-        var hasDescription = !string.IsNullOrEmpty(tooltip.description);
-        description.gameObject.SetActive(hasDescription);
-        if (!hasDescription)
-            return textHandle;
-        return Timing.RunCoroutine(_WaitAll(textHandle, description.SetText(tooltip.description)));
+        return TextSetter.SetTexts(text, tooltip.text, (description, tooltip.description));
     }
 
     private async UniTaskVoid RenderClass(Class classValue)
@@ -63,11 +57,5 @@ public class V_MutationTooltip : MonoBehaviour
         if (this == null || classValue != renderedClass)
             return;
         classIcon.sprite = icons.Find(classValue.ToLowerCaseString());
-    }
-
-    private static IEnumerator<float> _WaitAll(CoroutineHandle first, CoroutineHandle second)
-    {
-        yield return Timing.WaitUntilDone(first);
-        yield return Timing.WaitUntilDone(second);
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using MEC;
 using UnityEngine;
 
@@ -26,24 +25,6 @@ public class V_SkillTooltip : MonoBehaviour
     /// </summary>
     public CoroutineHandle Render(M_SkillTooltip tooltip)
     {
-        var handles = new List<CoroutineHandle> { text.SetText(tooltip.text) };
-        if (SetShown(description, tooltip.description))
-            handles.Add(description.SetText(tooltip.description));
-        if (SetShown(warning, tooltip.warning))
-            handles.Add(warning.SetText(tooltip.warning));
-        return handles.Count == 1 ? handles[0] : Timing.RunCoroutine(_WaitAll(handles));
-    }
-
-    private static bool SetShown(TextSetter setter, string value)
-    {
-        var shown = !string.IsNullOrEmpty(value);
-        setter.gameObject.SetActive(shown);
-        return shown;
-    }
-
-    private static IEnumerator<float> _WaitAll(List<CoroutineHandle> handles)
-    {
-        for (var i = 0; i < handles.Count; i++)
-            yield return Timing.WaitUntilDone(handles[i]);
+        return TextSetter.SetTexts(text, tooltip.text, (description, tooltip.description), (warning, tooltip.warning));
     }
 }
