@@ -125,19 +125,27 @@ namespace NodeCanvas.BehaviourTrees
         }
     }
 
-    // Succeeds with the first child that succeeds. Resumes a running child; when dynamic, re-evaluates the children
-    // before it each tick and resets (interrupts) a lower-priority running child once a higher one runs or succeeds.
-    public class Selector : BTComposite
+    // Runs its children in order until one runs or returns the deciding status, and returns that; when none does,
+    // the other status. Resumes a running child; when dynamic, re-evaluates the children before it each tick and
+    // resets (interrupts) a lower-priority running child once a higher one runs or decides.
+    public abstract class OrderedComposite : BTComposite
     {
         public bool dynamic;
         int lastRunningNodeIndex;
+        readonly Status deciding, otherwise;
+
+        protected OrderedComposite(Status deciding, Status otherwise)
+        {
+            this.deciding = deciding;
+            this.otherwise = otherwise;
+        }
 
         protected override Status OnExecute(Component agent, IBlackboard blackboard)
         {
             for (var i = dynamic ? 0 : lastRunningNodeIndex; i < children.Count; i++)
             {
                 var childStatus = children[i].Execute(agent, blackboard);
-                if (childStatus == Status.Running || childStatus == Status.Success)
+                if (childStatus == Status.Running || childStatus == deciding)
                 {
                     if (dynamic && i < lastRunningNodeIndex)
                         for (var j = i + 1; j < children.Count; j++)
@@ -147,7 +155,7 @@ namespace NodeCanvas.BehaviourTrees
                     return childStatus;
                 }
             }
-            return Status.Failure;
+            return otherwise;
         }
 
         protected override void OnReset()
@@ -156,34 +164,16 @@ namespace NodeCanvas.BehaviourTrees
         }
     }
 
-    // Fails with the first child that fails; otherwise as the Selector.
-    public class Sequencer : BTComposite
+    // Succeeds with the first child that succeeds.
+    public class Selector : OrderedComposite
     {
-        public bool dynamic;
-        int lastRunningNodeIndex;
+        public Selector() : base(Status.Success, Status.Failure) { }
+    }
 
-        protected override Status OnExecute(Component agent, IBlackboard blackboard)
-        {
-            for (var i = dynamic ? 0 : lastRunningNodeIndex; i < children.Count; i++)
-            {
-                var childStatus = children[i].Execute(agent, blackboard);
-                if (childStatus == Status.Running || childStatus == Status.Failure)
-                {
-                    if (dynamic && i < lastRunningNodeIndex)
-                        for (var j = i + 1; j < children.Count; j++)
-                            children[j].Reset();
-                    if (childStatus == Status.Running)
-                        lastRunningNodeIndex = i;
-                    return childStatus;
-                }
-            }
-            return Status.Success;
-        }
-
-        protected override void OnReset()
-        {
-            lastRunningNodeIndex = 0;
-        }
+    // Fails with the first child that fails.
+    public class Sequencer : OrderedComposite
+    {
+        public Sequencer() : base(Status.Failure, Status.Success) { }
     }
 
     public enum ParallelPolicy
