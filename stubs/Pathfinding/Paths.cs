@@ -238,17 +238,9 @@ namespace Pathfinding
 
         protected override void Calculate(AstarPath astar)
         {
-            startNode = Nearest(astar, originalStartPoint);
-            if (startNode == null)
-            {
-                FailWithError("Couldn't find a node close to the start point");
+            if (!FindStartNode(astar))
                 return;
-            }
-            startPoint = (Vector3)startNode.position;
-            var saved = nnConstraint.graphMask;
-            nnConstraint.graphMask = GraphMask.FromGraph(startNode.Graph);
-            endNode = Nearest(astar, originalEndPoint);
-            nnConstraint.graphMask = saved;
+            endNode = NearestInStartGraph(astar, originalEndPoint);
             if (endNode == null)
             {
                 FailWithError("Couldn't find a node close to the end point");
@@ -271,6 +263,29 @@ namespace Pathfinding
             // within their nodes.
             vectorPath[0] = ClosestOnNode(startNode, originalStartPoint);
             vectorPath[vectorPath.Count - 1] = ClosestOnNode(endNode, originalEndPoint);
+        }
+
+        // The node nearest the start point (a failure when there is none), and the start point moved onto it.
+        protected bool FindStartNode(AstarPath astar)
+        {
+            startNode = Nearest(astar, originalStartPoint);
+            if (startNode == null)
+            {
+                FailWithError("Couldn't find a node close to the start point");
+                return false;
+            }
+            startPoint = (Vector3)startNode.position;
+            return true;
+        }
+
+        // The node nearest the point in the start node's graph.
+        protected GraphNode NearestInStartGraph(AstarPath astar, Vector3 point)
+        {
+            var saved = nnConstraint.graphMask;
+            nnConstraint.graphMask = GraphMask.FromGraph(startNode.Graph);
+            var node = Nearest(astar, point);
+            nnConstraint.graphMask = saved;
+            return node;
         }
 
         static Vector3 ClosestOnNode(GraphNode node, Vector3 point)
@@ -318,26 +333,18 @@ namespace Pathfinding
             targetsFound = new bool[count];
             nodePaths = new List<GraphNode>[count];
             vectorPaths = new List<Vector3>[count];
-            startNode = Nearest(astar, originalStartPoint);
-            if (startNode == null)
-            {
-                FailWithError("Couldn't find a node close to the start point");
+            if (!FindStartNode(astar))
                 return;
-            }
-            startPoint = (Vector3)startNode.position;
-            var saved = nnConstraint.graphMask;
-            nnConstraint.graphMask = GraphMask.FromGraph(startNode.Graph);
             var remaining = 0;
             for (var i = 0; i < count; i++)
             {
-                targetNodes[i] = Nearest(astar, originalTargetPoints[i]);
+                targetNodes[i] = NearestInStartGraph(astar, originalTargetPoints[i]);
                 if (targetNodes[i] == null)
                     continue;
                 targetPoints[i] = (Vector3)targetNodes[i].position;
                 if (targetNodes[i].Area == startNode.Area)
                     remaining++;
             }
-            nnConstraint.graphMask = saved;
             if (remaining == 0)
             {
                 FailWithError("No target is reachable");
