@@ -27,7 +27,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public class KothServer
+    public class KothServer : LoopbackServer
     {
         class Entry
         {
@@ -42,32 +42,15 @@ namespace GameServer
         readonly object gate = new object();
         readonly Dictionary<string, List<Entry>> ladders = new Dictionary<string, List<Entry>>();
         readonly Dictionary<string, Entry> entries = new Dictionary<string, Entry>();
-        HttpListener listener;
 
-        public int Port { get; private set; }
         public string CurrentSeason { get; set; }
 
-        // Listens on 127.0.0.1:port (0: a free port); returns the port.
-        public int Start(int port = 0)
-        {
-            listener = Loopback.Listen(port, out var bound);
-            Port = bound;
-            Loopback.Serve(listener, Handle);
-            return Port;
-        }
-
-        public void Stop()
-        {
-            listener?.Close();
-            listener = null;
-        }
-
-        void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             var path = context.Request.Url.AbsolutePath;
             if (context.Request.HttpMethod != "POST")
             {
-                Loopback.Answer(context, 405, null);
+                Answer(context, 405, null);
                 return;
             }
             JObject request;
@@ -77,7 +60,7 @@ namespace GameServer
             }
             catch (Exception e)
             {
-                Loopback.Answer(context, 400, Encoding.UTF8.GetBytes(e.Message));
+                Answer(context, 400, Encoding.UTF8.GetBytes(e.Message));
                 return;
             }
             JObject response;
@@ -96,12 +79,12 @@ namespace GameServer
                 }
             }
             if (response == null)
-                Loopback.Answer(context, 404, null);
+                Answer(context, 404, null);
             else
             {
                 context.Response.ContentType = "application/json";
                 context.Response.AddHeader("Content-Encoding", "gzip");
-                Loopback.Answer(context, 200, GZip(response.ToString(Formatting.None)));
+                Answer(context, 200, GZip(response.ToString(Formatting.None)));
             }
         }
 
@@ -256,10 +239,32 @@ namespace GameServer
         }
     }
 
-    // The HTTP part both stand-in servers share: a listener on 127.0.0.1 and its request loop.
-    static class Loopback
+    // The HTTP part both stand-in servers share: a listener on 127.0.0.1 and its request loop, each
+    // request handed to Handle on a pool thread.
+    public abstract class LoopbackServer
     {
-        public static HttpListener Listen(int port, out int bound)
+        HttpListener listener;
+
+        public int Port { get; private set; }
+
+        // Listens on 127.0.0.1:port (0: a free port); returns the port.
+        public int Start(int port = 0)
+        {
+            listener = Listen(port, out var bound);
+            Port = bound;
+            Serve(listener, Handle);
+            return Port;
+        }
+
+        public void Stop()
+        {
+            listener?.Close();
+            listener = null;
+        }
+
+        protected abstract void Handle(HttpListenerContext context);
+
+        static HttpListener Listen(int port, out int bound)
         {
             for (int attempt = 0; ; attempt++)
             {
@@ -285,7 +290,7 @@ namespace GameServer
             }
         }
 
-        public static void Serve(HttpListener listener, Action<HttpListenerContext> handle)
+        static void Serve(HttpListener listener, Action<HttpListenerContext> handle)
         {
             Task.Run(async () =>
             {
@@ -316,7 +321,7 @@ namespace GameServer
             });
         }
 
-        public static void Answer(HttpListenerContext context, int status, byte[] body)
+        protected static void Answer(HttpListenerContext context, int status, byte[] body)
         {
             context.Response.StatusCode = status;
             body ??= new byte[0];

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public class LogListener
+    public class LogListener : LoopbackServer
     {
         public class Report
         {
@@ -19,9 +19,6 @@ namespace GameServer
         }
 
         readonly List<Report> received = new List<Report>();
-        HttpListener listener;
-
-        public int Port { get; private set; }
 
         // The reports so far, oldest first (a copy: the listener adds from its own thread).
         public IReadOnlyList<Report> Received
@@ -29,22 +26,7 @@ namespace GameServer
             get { lock (received) return received.ToArray(); }
         }
 
-        // Listens on 127.0.0.1:port (0: a free port); returns the port.
-        public int Start(int port = 0)
-        {
-            listener = Loopback.Listen(port, out var bound);
-            Port = bound;
-            Loopback.Serve(listener, Handle);
-            return Port;
-        }
-
-        public void Stop()
-        {
-            listener?.Close();
-            listener = null;
-        }
-
-        void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             string body;
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
@@ -62,7 +44,7 @@ namespace GameServer
             }
             var line = text.Split('\n')[0];
             Console.WriteLine($"[log service] {report.Type}: {(line.Length > 200 ? line.Substring(0, 200) + "..." : line)}");
-            Loopback.Answer(context, 200, null);
+            Answer(context, 200, null);
         }
     }
 }
