@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static TestRun;
 
 // Dialogs and quests through the host's setup: a level change opens a dialog on the dialog screen,
 // its choices are taken with the number keys or a click on their rows; the level's quest runs from
@@ -23,14 +24,6 @@ public class DialogTests
     {
         Assert.True(GameHost.StartNewGame(), "no session; ui state " + Global.Root?.uiState);
         Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
-    }
-
-    static void Tap(Key key)
-    {
-        Keyboard.current.Press(key);
-        UnityPlayer.Frame();
-        Keyboard.current.Release(key);
-        UnityPlayer.Frame();
     }
 
     // The number key of a visible row (1 is the first).

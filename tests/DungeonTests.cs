@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 using Xunit;
+using static TestRun;
 
 // The dungeon through the host's setup: a new game's team arranges itself on its layout, walks
 // through doors (a mouse click on the door), fights, uses the shrine and the pit, teleports from the
@@ -58,14 +59,6 @@ public class DungeonTests : IDisposable
         Mouse.current.Press(button);
         UnityPlayer.Frame();
         Mouse.current.Release(button);
-        UnityPlayer.Frame();
-    }
-
-    static void Tap(Key key)
-    {
-        Keyboard.current.Press(key);
-        UnityPlayer.Frame();
-        Keyboard.current.Release(key);
         UnityPlayer.Frame();
     }
 

@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static TestRun;
 
 // Fights through the host's setup: a new game, the team moved into the first room with enemies,
 // F (the Fight button the navigator's "fight" navigable replays), then frames until it is over.
@@ -27,14 +28,6 @@ public class FightTests
         Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight; stage {session.stage}");
         Debug.Log($"[fight] room {room.position}: {Describe(session.fight.team1)} against {Describe(session.fight.team2)}");
         return session.fight;
-    }
-
-    static void Tap(Key key)
-    {
-        Keyboard.current.Press(key);
-        UnityPlayer.Frame();
-        Keyboard.current.Release(key);
-        UnityPlayer.Frame();
     }
 
     static void Click(Navigable button) => button.GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);

@@ -7,35 +7,16 @@ using Cysharp.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static TestRun;
 
 // The game's own reports and King of the Hill requests, through the stand-in servers the host
 // starts (GameHost.Start maps the game's fixed addresses to them).
 public class KothServerTests
 {
-    static void StartToMainMenu()
-    {
-        GameHost.Start();
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached; ui state: " + Global.Root?.uiState);
-    }
-
-    // Frames until the condition holds, giving the loopback servers real time to answer.
-    static bool RunUntil(Func<bool> condition)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > deadline)
-                return false;
-            UnityPlayer.Frame();
-            Thread.Sleep(1);
-        }
-        return true;
-    }
-
     static T Wait<T>(UniTask<T> task)
     {
         var awaiter = task.GetAwaiter();
-        Assert.True(RunUntil(() => awaiter.IsCompleted), "no answer");
+        Assert.True(RunUntilAnswered(() => awaiter.IsCompleted), "no answer");
         return awaiter.GetResult();
     }
 
@@ -58,7 +39,7 @@ public class KothServerTests
 
         GameServer.LogListener.Report Find(string entry) =>
             GameHost.LogListener.Received.FirstOrDefault(r => JObject.Parse(r.Body).Value<string>("entry") == entry);
-        Assert.True(RunUntil(() => Find(message) != null && Find(message + " (warning)") != null), "reports not received");
+        Assert.True(RunUntilAnswered(() => Find(message) != null && Find(message + " (warning)") != null), "reports not received");
         var error = Find(message);
         Assert.Equal("Error", error.Type);
         var body = JObject.Parse(error.Body);

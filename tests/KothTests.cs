@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static TestRun;
 
 // King of the Hill through the host's setup: a normal game won on its last level, the team placed
 // and sent to the stand-in server (GameHost.KothServer), the leaderboard on the koth screen, the
@@ -30,14 +31,6 @@ public class KothTests
             UnityPlayer.Frame();
         }
         return true;
-    }
-
-    static void Tap(Key key)
-    {
-        Keyboard.current.Press(key);
-        UnityPlayer.Frame();
-        Keyboard.current.Release(key);
-        UnityPlayer.Frame();
     }
 
     static bool DialogOpen(string name) => session != null && session.data.dialogs.current == session.data.dialogs.dialogDictionary[name];

@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static TestRun;
 
 // Saving and continuing as the host runs it: play, quit (Loader.OnApplicationQuit saves), start the
 // host again (GameHost.Start in the same process, the persistent data folder kept), the main menu's
@@ -18,12 +19,6 @@ public class SaveTests
 
     // The file Savegame writes: fixed at its first use in the process (persistentDataPath/<steamID>/savegame/savegame.bin).
     static string SaveFile => (string)typeof(Savegame).GetProperty("FILEPATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-    static void StartToMainMenu()
-    {
-        GameHost.Start();
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached; ui state: " + Global.Root?.uiState);
-    }
 
     static void NewGame(GameMode? mode = null) => Assert.True(GameHost.StartNewGame(mode), "no session; ui state " + Global.Root?.uiState);
 
@@ -48,21 +43,6 @@ public class SaveTests
         UnityPlayer.Frame();
         Keyboard.current.Release(key);
         UnityPlayer.Frame();
-    }
-
-    // Frames until the condition holds, giving the loopback server real time to answer (frames alone
-    // can outrun it, the more so on the process's first request).
-    static bool RunUntilAnswered(Func<bool> condition)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > deadline)
-                return false;
-            UnityPlayer.Frame();
-            System.Threading.Thread.Sleep(1);
-        }
-        return true;
     }
 
     static M_Room EnterRoomWithEnemies()

@@ -4,16 +4,11 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using static TestRun;
 
 // The start as the host does it (GameHost.Start, then frames), up to the main menu.
 public class StartTests
 {
-    static void StartToMainMenu()
-    {
-        GameHost.Start();
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached; ui state: " + Global.Root?.uiState);
-    }
-
     [Fact]
     public void StartEndsInMainMenu()
     {

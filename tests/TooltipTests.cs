@@ -13,7 +13,6 @@ public class TooltipTests
 {
     static M_Session StartNewGame()
     {
-        UnityEngine.Random.InitState(0);
         Assert.True(GameHost.StartNewGame(), "no began session; ui state " + Global.Root?.uiState);
         return Global.Root.session;
     }

@@ -54,9 +54,8 @@ public class TutorialTests
     [Fact]
     public void PrologueTutorialStepsInOrder()
     {
-        // As a new process: Unity's random numbers from seed 0; in English and with no tip seen
-        // yet (the settings are kept for the whole test run), a new Prologue game.
-        UnityEngine.Random.InitState(0);
+        // As a new process (GameHost.Start seeds Unity's random numbers with 0); in English and with
+        // no tip seen yet (the settings are kept for the whole test run), a new Prologue game.
         GameHost.Start();
         Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached");
         Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
