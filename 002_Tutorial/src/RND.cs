@@ -34,8 +34,6 @@ public class RND
 
     public int NextInclusive(int min, int max) => random.Next(min, max + 1);
 
-    public T Element<T>(List<T> list) => list[random.Next(list.Count)];
-
     public T Element<T>(IList<T> list) => list[random.Next(list.Count)];
 
     public T Element<T>(IEnumerable<T> items)
