@@ -29,10 +29,8 @@ namespace UnityEngine
         {
             if (s_ScannedFrame != Time.frameCount)
             {
-                // Once a frame: drop destroyed colliders, and pick up any made without their constructor.
+                // Once a frame: drop destroyed colliders (every collider adds itself when it is made).
                 s_ScannedFrame = Time.frameCount;
-                foreach (var c in Object.FindObjectsOfType<Collider2D>())
-                    Collider2D.s_Changed |= Collider2D.s_All.Add(c);
                 Collider2D.s_Changed |= Collider2D.s_All.RemoveWhere(c => c == null) > 0;
             }
             if (Collider2D.s_Changed)
