@@ -15,7 +15,6 @@ namespace DarkTonic.MasterAudio
 
         static readonly List<ICustomEventReceiver> receivers = new List<ICustomEventReceiver>();
         static readonly List<Playlist> playlists = new List<Playlist>();
-        static readonly HashSet<string> pausedBuses = new HashSet<string>();
 
         public static bool LogOutOfVoices { get; set; } = true;
 
@@ -55,8 +54,9 @@ namespace DarkTonic.MasterAudio
             return playlist;
         }
 
-        public static void PauseBus(string busName) => pausedBuses.Add(busName);
+        // Nothing plays, so a bus has nothing to pause.
+        public static void PauseBus(string busName) { }
 
-        public static void UnpauseBus(string busName) => pausedBuses.Remove(busName);
+        public static void UnpauseBus(string busName) { }
     }
 }

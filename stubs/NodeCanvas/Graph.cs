@@ -124,16 +124,6 @@ namespace NodeCanvas.Framework
             return list;
         }
 
-        public List<T> GetAllTasksOfType<T>() where T : Task
-        {
-            var list = new List<T>();
-            foreach (var node in allNodes)
-                foreach (var task in node.GetTasks())
-                    if (task is T typed)
-                        list.Add(typed);
-            return list;
-        }
-
         public void StartGraph(Component newAgent, IBlackboard parentBlackboard, UpdateMode mode, Action<bool> callback = null)
         {
             if (isRunning)

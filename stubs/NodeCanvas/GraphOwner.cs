@@ -44,7 +44,6 @@ namespace NodeCanvas.Framework
         IBlackboard _blackboard;
         // Runtime state, not copied by Instantiate.
         [NonSerialized] Graph instance;
-        [NonSerialized] bool startCalled;
         [NonSerialized] bool enableCalled;
 
         public abstract Graph graph { get; set; }
@@ -140,7 +139,6 @@ namespace NodeCanvas.Framework
 
         protected virtual void Start()
         {
-            startCalled = true;
             if (firstActivation == FirstActivation.OnStart && !isRunning)
                 StartBehaviour();
         }

@@ -132,7 +132,6 @@ namespace UnityEngine
             CoroutineRunner.Clear();
             context.Clear();
             Time.Reset();
-            PlayerPrefs.Unload();
             Networking.UnityWebRequest.Reset();
             foreach (var action in UnityEngine.InputSystem.InputSystem.enabledActions.ToArray())
             {
