@@ -97,12 +97,7 @@ namespace NodeCanvas.StateMachines
 
         protected override void OnGraphStoped()
         {
-            if (currentState != null)
-            {
-                currentState.Exit(agent, taskBlackboard);
-                previousState = currentState;
-            }
-            currentState = null;
+            EnterState(null);
         }
     }
 

@@ -61,7 +61,7 @@ namespace ParadoxNotion
             throw new ArgumentException($"Type name '{name}' is ambiguous ({string.Join(", ", candidates.Select(t => t.FullName))}): give the full name");
         }
 
-        static IEnumerable<Type> SafeTypes(System.Reflection.Assembly assembly)
+        internal static IEnumerable<Type> SafeTypes(System.Reflection.Assembly assembly)
         {
             try
             {

@@ -32,8 +32,7 @@ public class AstarPath : MonoBehaviour
         active = this;
         if (data.graphs.Length == 0 && !string.IsNullOrEmpty(graphsFile))
         {
-            var path = System.IO.Path.Combine(UnityPlayer.AssetsPath ?? "", graphsFile);
-            data.DeserializeGraphs(System.IO.File.ReadAllText(path.EndsWith(".json") ? path : path + ".json"));
+            data.DeserializeGraphs(System.IO.File.ReadAllText(UnityPlayer.AssetFile(graphsFile)));
         }
         Hook();
     }
@@ -76,32 +75,6 @@ public class AstarPath : MonoBehaviour
         foreach (var bounds in updates)
             foreach (var graph in data.graphs)
                 graph?.UpdateArea(bounds);
-    }
-
-    public NNInfo GetNearest(Vector3 position) => GetNearest(position, NNConstraint.Default);
-
-    // The nearest suitable node over the graphs the constraint accepts.
-    public NNInfo GetNearest(Vector3 position, NNConstraint constraint)
-    {
-        constraint ??= NNConstraint.None;
-        var best = new NNInfo(null);
-        var bestDistance = float.PositiveInfinity;
-        for (var i = 0; i < data.graphs.Length; i++)
-        {
-            var graph = data.graphs[i];
-            if (graph == null || !constraint.SuitableGraph(i, graph))
-                continue;
-            var info = graph.GetNearestForce(position, constraint);
-            if (info.node == null)
-                continue;
-            var d = (info.position - position).sqrMagnitude;
-            if (d < bestDistance)
-            {
-                bestDistance = d;
-                best = info;
-            }
-        }
-        return best;
     }
 
     public static void StartPath(Path path, bool pushToFront = false)
@@ -161,8 +134,6 @@ namespace Pathfinding
     {
         public NavGraph[] graphs = new NavGraph[0];
 
-        public GridGraph gridGraph => (GridGraph)FindGraphOfType(typeof(GridGraph));
-
         public NavGraph AddGraph(Type type)
         {
             var graph = (NavGraph)Activator.CreateInstance(type);
@@ -179,10 +150,6 @@ namespace Pathfinding
                     return graph;
             return null;
         }
-
-        public NavGraph FindGraphOfType(Type type) => FindGraph(type.IsInstanceOfType);
-
-        public int GetGraphIndex(NavGraph graph) => Array.IndexOf(graphs, graph);
 
         // Adds the graphs of the JSON form described in AstarPath.cs.
         public void DeserializeGraphs(string json)

@@ -41,11 +41,17 @@ namespace Pathfinding
         // The nearest node that the constraint accepts (no distance limit).
         public virtual NNInfo GetNearestForce(Vector3 position, NNConstraint constraint)
         {
+            return new NNInfo(NearestNode(position, constraint == null ? null : constraint.Suitable, out _));
+        }
+
+        // The nearest node that accept takes (any node when null), and its squared distance (infinity when none).
+        internal GraphNode NearestNode(Vector3 position, Func<GraphNode, bool> accept, out float sqrDistance)
+        {
             GraphNode best = null;
             var bestDistance = float.PositiveInfinity;
             GetNodes(node =>
             {
-                if (constraint != null && !constraint.Suitable(node))
+                if (accept != null && !accept(node))
                     return;
                 var d = ((Vector3)node.position - position).sqrMagnitude;
                 if (d < bestDistance)
@@ -54,7 +60,8 @@ namespace Pathfinding
                     best = node;
                 }
             });
-            return new NNInfo(best);
+            sqrDistance = bestDistance;
+            return best;
         }
     }
 
@@ -193,18 +200,6 @@ namespace Pathfinding
                 for (var x = rect.xmin; x <= rect.xmax; x++)
                     buffer[count++] = nodes[z * width + x];
             return count;
-        }
-
-        public List<GraphNode> GetNodesInRegion(Bounds bounds)
-        {
-            var rect = GetRectFromBounds(bounds);
-            var list = new List<GraphNode>();
-            if (nodes == null || !rect.IsValid())
-                return list;
-            for (var z = rect.ymin; z <= rect.ymax; z++)
-                for (var x = rect.xmin; x <= rect.xmax; x++)
-                    list.Add(nodes[z * width + x]);
-            return list;
         }
 
         public override NNInfo GetNearestForce(Vector3 position, NNConstraint constraint)

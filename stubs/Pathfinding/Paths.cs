@@ -145,17 +145,12 @@ namespace Pathfinding
             {
                 if (graphs[i] == null || !nnConstraint.SuitableGraph(i, graphs[i]))
                     continue;
-                graphs[i].GetNodes(node =>
+                var node = graphs[i].NearestNode(point, n => nnConstraint.Suitable(n) && CanTraverse(n), out var d);
+                if (d < bestDistance)
                 {
-                    if (!nnConstraint.Suitable(node) || !CanTraverse(node))
-                        return;
-                    var d = ((Vector3)node.position - point).sqrMagnitude;
-                    if (d < bestDistance)
-                    {
-                        bestDistance = d;
-                        best = node;
-                    }
-                });
+                    bestDistance = d;
+                    best = node;
+                }
             }
             return best;
         }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine.ResourceManagement;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.ResourceManagement.ResourceLocations;
@@ -184,10 +183,8 @@ namespace UnityEngine.AddressableAssets
             object asset;
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 asset = ScriptableObject.CreateInstance(type);
-            else if (type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                asset = Activator.CreateInstance(type, true);
             else
-                asset = RuntimeHelpers.GetUninitializedObject(type);
+                asset = ObjectCloner.New(type);
             if (asset is Object obj)
                 obj.name = key;
             return asset;

@@ -27,7 +27,7 @@ namespace UnityEngine
     {
         static readonly HashSet<RuntimeAnimatorController> filled = new HashSet<RuntimeAnimatorController>();
 
-        static string FilePath(string key) => Path.Combine(UnityPlayer.AssetsPath ?? "", key.EndsWith(".json") ? key : key + ".json");
+        static string FilePath(string key) => UnityPlayer.AssetFile(key);
 
         public static IList<AnimationClip> LoadClips(string key)
         {

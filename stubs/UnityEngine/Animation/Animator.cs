@@ -149,14 +149,11 @@ namespace UnityEngine
             foreach (var b in state.behaviours)
             {
                 if (!m_Behaviours.TryGetValue(b, out var own))
-                    m_Behaviours[b] = own = (StateMachineBehaviour)s_MemberwiseClone.Invoke(b, null);
+                    m_Behaviours[b] = own = (StateMachineBehaviour)ObjectCloner.MemberwiseCloneMethod.Invoke(b, null);
                 list.Add(own);
             }
             return list;
         }
-
-        static readonly System.Reflection.MethodInfo s_MemberwiseClone =
-            typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
         AnimatorControllerLayer LayerData(int layer)
         {

@@ -84,7 +84,7 @@ namespace UnityEngine
             return copy;
         }
 
-        static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+        internal static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
         static GameObject CloneHierarchy(GameObject src, Dictionary<Object, Object> map)
         {
@@ -265,7 +265,7 @@ namespace UnityEngine
             return stub ? value : Skip;
         }
 
-        static object New(Type type)
+        internal static object New(Type type)
         {
             return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(type, true)
