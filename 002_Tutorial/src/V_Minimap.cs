@@ -144,15 +144,18 @@ public class V_Minimap : MonoBehaviour, IRootLoaded, ISessionStart, ISessionEnd
         map.anchoredPosition = -center * map.localScale.x;
     }
 
+    // The current room or one the team has been in.
+    private bool Visited(M_Room room) => room == rooms.current || room.state == RoomState.Explored || room.state == RoomState.Current;
+
     private bool IsShown(M_Room room)
     {
-        if (room == rooms.current || room.state == RoomState.Explored || room.state == RoomState.Current)
+        if (Visited(room))
             return true;
         if (room.state != RoomState.Unexplored || room.type.Has(RoomType.QuestExtra) || room.neighbors == null)
             return false;
         foreach (var neighbor in room.neighbors.Values)
         {
-            if (neighbor != null && (neighbor == rooms.current || neighbor.state == RoomState.Explored || neighbor.state == RoomState.Current))
+            if (neighbor != null && Visited(neighbor))
                 return true;
         }
         return false;
