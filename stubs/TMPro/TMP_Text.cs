@@ -38,7 +38,9 @@ namespace TMPro
         public Vector4 margin { get; set; }
 
         // Visible characters: the text without rich-text tags.
-        private string VisibleText => richText ? RichTextTag.Replace(m_text, string.Empty) : m_text;
+        private string VisibleText => Visible(m_text);
+
+        private string Visible(string text) => richText ? RichTextTag.Replace(text ?? string.Empty, string.Empty) : text ?? string.Empty;
 
         private float CharWidth => fontSize * 0.5f;
 
@@ -93,8 +95,7 @@ namespace TMPro
 
         public Vector2 GetPreferredValues(string text)
         {
-            var visible = richText ? RichTextTag.Replace(text ?? string.Empty, string.Empty) : text ?? string.Empty;
-            return Measure(visible, WrapWidth);
+            return Measure(Visible(text), WrapWidth);
         }
 
         // The size the text takes inside its rect, wrapped at the rect's width.
