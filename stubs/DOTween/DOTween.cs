@@ -34,11 +34,19 @@ namespace DG.Tweening
     public static class DOTween
     {
         internal static readonly List<Tween> Active = new List<Tween>();
-        private static int _lastFrame;
 
         static DOTween()
         {
             UnityPlayer.OnUpdate += Update;
+            UnityPlayer.OnReset += EndAll;
+        }
+
+        // UnityPlayer.Reset(): the old run's tweens end without completing.
+        private static void EndAll()
+        {
+            foreach (Tween tween in Active)
+                tween.active = false;
+            Active.Clear();
         }
 
         public static void Init()
@@ -96,14 +104,6 @@ namespace DG.Tweening
 
         private static void Update()
         {
-            // UnityPlayer.Reset() set the frame count back: the old run's tweens end without completing.
-            if (Time.frameCount < _lastFrame)
-            {
-                foreach (Tween tween in Active)
-                    tween.active = false;
-                Active.Clear();
-            }
-            _lastFrame = Time.frameCount;
             foreach (Tween tween in Active.ToArray())
             {
                 if (!tween.active || !tween.isPlaying)

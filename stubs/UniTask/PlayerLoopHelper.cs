@@ -25,13 +25,13 @@ namespace Cysharp.Threading.Tasks
         // Phases: 0 = UnityPlayer.OnUpdate, 1 = OnLateUpdate, 2 = OnEndOfFrame.
         private static readonly List<Item>[] _queues = { new List<Item>(), new List<Item>(), new List<Item>() };
         private static readonly int[] _lastRunFrame = { -1, -1, -1 };
-        private static int _lastSeenFrame;
 
         static PlayerLoopHelper()
         {
             UnityPlayer.OnUpdate += () => Run(0);
             UnityPlayer.OnLateUpdate += () => Run(1);
             UnityPlayer.OnEndOfFrame += () => Run(2);
+            UnityPlayer.OnReset += DropAll;
         }
 
         private static int Phase(PlayerLoopTiming timing)
@@ -54,28 +54,22 @@ namespace Cysharp.Threading.Tasks
         {
             int phase = Phase(timing);
             int frame = Time.frameCount;
-            DropIfReset(frame);
             int due = phase == 0 || _lastRunFrame[phase] == frame ? frame + 1 : frame;
             _queues[phase].Add(new Item { DueFrame = due, KeepWaiting = keepWaiting });
         }
 
-        // UnityPlayer.Reset() set the frame count back: waits of the old run never resume.
-        private static void DropIfReset(int frame)
+        // UnityPlayer.Reset(): waits of the old run never resume.
+        private static void DropAll()
         {
-            if (frame < _lastSeenFrame)
-            {
-                foreach (List<Item> queue in _queues)
-                    queue.Clear();
-                for (int i = 0; i < _lastRunFrame.Length; i++)
-                    _lastRunFrame[i] = -1;
-            }
-            _lastSeenFrame = frame;
+            foreach (List<Item> queue in _queues)
+                queue.Clear();
+            for (int i = 0; i < _lastRunFrame.Length; i++)
+                _lastRunFrame[i] = -1;
         }
 
         private static void Run(int phase)
         {
             int frame = Time.frameCount;
-            DropIfReset(frame);
             List<Item> queue = _queues[phase];
             _lastRunFrame[phase] = frame;
             int count = queue.Count;

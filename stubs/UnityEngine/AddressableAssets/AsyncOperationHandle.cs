@@ -140,6 +140,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         static ResourceOperationQueue()
         {
             UnityPlayer.OnUpdate += Tick;
+            // UnityPlayer.Reset(): the old run's requests are dropped, as its web requests are.
+            UnityPlayer.OnReset += pending.Clear;
         }
 
         public static void Add(ResourceOperation op)

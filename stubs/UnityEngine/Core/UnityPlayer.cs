@@ -20,6 +20,8 @@ namespace UnityEngine
         public static event Action OnLateUpdate;
         // End of frame, before pending Destroy()s run.
         public static event Action OnEndOfFrame;
+        // At the end of Reset(): the stand-ins drop what the old run left waiting.
+        public static event Action OnReset;
 
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
@@ -122,7 +124,7 @@ namespace UnityEngine
         }
 
         // Destroys every object, empties the scenes, disables the input actions, drops the web requests in flight,
-        // sets time to 0; event subscribers stay.
+        // sets time to 0, then raises OnReset; event subscribers stay.
         public static void Reset()
         {
             InstallContext();
@@ -139,6 +141,7 @@ namespace UnityEngine
             }
             QuitRequested = false;
             quitCalled = false;
+            Invoke(OnReset);
         }
 
         // Application.Quit() and the end of the host: OnApplicationQuit on every live MonoBehaviour, once.
