@@ -6,6 +6,7 @@ using Dialogs.Events;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
 using Xunit;
 using static TestRun;
 
@@ -167,47 +168,62 @@ public class DialogTests
         Assert.True(quest.room.type.Has(RoomType.Quest) && quest.extraRoom.type.Has(RoomType.QuestExtra));
         Assert.Equal(QuestStatus.Uninitialized, quest.status);
 
-        // Entering the quest room launches its quest: the scientist asks, the choices follow.
-        Services.Rooms.TeleportTo(quest.room).Forget();
-        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == quest.room && quest.room.view.quest != null, 600), "quest room not entered");
+        // The extra room is locked until the quest is accepted: beside it, the door to it is hidden.
+        Assert.Equal(RoomState.Locked, quest.extraRoom.state);
+        var (side, beside) = quest.extraRoom.neighbors.First(n => !n.Value.type.Has(RoomType.Quest));
+        var toExtra = side.Reverse();
+        DungeonTests.WalkTo(beside);
+        Assert.False(beside.doors[toExtra].view.gameObject.activeSelf);
+
+        // Walked in through a door, the quest room launches its quest: the scientist asks, the choices follow.
+        DungeonTests.WalkTo(quest.room);
         var view = quest.room.view.quest;
         Assert.Equal("Help! My experiment escaped!", BubbleText(WaitBubble(view, "Greeting")));
         Assert.True(view.transform.Find("Choices/Accept").gameObject.activeSelf && view.transform.Find("Choices/Decline").gameObject.activeSelf);
         ClickChoice(view, "Accept");
         Assert.Equal(QuestStatus.Accepted, quest.status);
+        Assert.Equal(RoomState.Unexplored, quest.extraRoom.state);
         Assert.Null(ShownBubble(view));
 
-        // The extra room's fight won, its quest (the two-units prefab) turns the weakest unit into a zombie.
-        Services.Rooms.TeleportTo(quest.extraRoom).Forget();
-        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == quest.extraRoom && session.stage == SessionStage.Dungeon, 600), "extra room not entered");
-        foreach (var unit in session.team.units)
-            unit.damage = 500f;
-        Tap(Key.F);
-        Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight; stage {session.stage}");
-        Assert.Equal(new[] { Class.Necromancer, Class.Zombie, Class.Zombie }, session.fight.team2.units.Select(u => u.classValue).OrderBy(c => c.ToString()));
-        Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 60), "fight not over");
+        // The camera back, the team arranges itself there: a click on a unit, a right click on a free cell.
+        Assert.True(UnityPlayer.RunUntil(() => !Global.Root.disableUI, 120), "the quest did not close");
+        var unit = session.team.units[0];
+        var layout = DungeonTests.layout;
+        DungeonTests.Click(layout.CellToWorldCoords(DungeonTests.CellOf(unit)));
+        Assert.Same(unit, session.player.selected);
+        var free = Enumerable.Range(0, layout.Width * layout.Height).Select(i => new Vector2Int(i % layout.Width, i / layout.Width))
+            .First(c => quest.room.unitLayout.controller.IsCellEmpty(c.x, c.y, unit.cellSize));
+        DungeonTests.Click(layout.CellToWorldCoords(free), MouseButton.Right);
+        Assert.Equal(free, DungeonTests.CellOf(unit));
+
+        // Back beside the extra room, its door shows; through it (its key), the extra room's pack is fought
+        // and won, and its quest (the two-units prefab) turns the weakest unit into a zombie.
+        DungeonTests.WalkTo(beside);
+        Assert.True(beside.doors[toExtra].view.gameObject.activeSelf);
+        DungeonTests.Enter(toExtra, byKey: true);
         V_Quest extra = null;
         Assert.True(UnityPlayer.RunUntil(() => (extra = quest.extraRoom.view.GetComponentInChildren<V_Quest>()) != null && ShownBubble(extra) != null, 60 * 30), $"no extra quest; stage {session.stage}");
         Assert.Equal("two-units(Clone)", extra.name);
         var bitten = quest.actors[0];
         Assert.Equal(Class.Novice, bitten.classValue);
         Assert.Equal("There it is: the experiment!", BubbleText(WaitBubble(extra, "Found")));
-        extra.OnLeftClick(null);
+        DungeonTests.Click(extra.transform.position);
         WaitBubble(extra, "Bitten");
         var zombie = quest.actors[0];
         Assert.True(bitten.disposed && zombie.classValue == Class.Zombie && zombie.questUnit && session.team.units.Contains(zombie));
-        extra.OnLeftClick(null);
+        DungeonTests.Click(extra.transform.position);
         Assert.Equal(QuestStatus.Acquired, quest.status);
         Assert.All(quest.extraRoom.doors.Values, d => Assert.Equal(DoorState.Open, d.state));
 
         // Back in the quest room with the zombie: giving it back pays the first outcome (25 gold).
-        Services.Rooms.TeleportTo(quest.room).Forget();
-        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current == quest.room && ShownBubble(view)?.name == "Zombie", 600), "no bubble on return");
+        Assert.True(UnityPlayer.RunUntil(() => !Global.Root.disableUI, 120), "the extra quest did not close");
+        DungeonTests.WalkTo(quest.room);
+        Assert.True(UnityPlayer.RunUntil(() => ShownBubble(view)?.name == "Zombie", 600), "no bubble on return");
         Assert.Equal($"{Services.Language.Get(zombie.name)} does not look well...", BubbleText(ShownBubble(view)));
         float gold = session.gold;
         ClickChoice(view, "GiveZombie");
         WaitBubble(view, "Thanks");
-        view.OnLeftClick(null);
+        DungeonTests.Click(view.transform.position);
         Assert.Equal(QuestStatus.Finished, quest.status);
         Assert.Equal(gold + 25, session.gold);
         Assert.True(UnityPlayer.RunUntil(() => !session.team.units.Contains(zombie), 600), "the zombie stayed");

@@ -52,7 +52,7 @@ public class DungeonTests : IDisposable
     }
 
     // A mouse click at a world point, as MouseInput reads it: the pointer moved there, pressed, released.
-    static void Click(Vector3 world, MouseButton button = MouseButton.Left)
+    internal static void Click(Vector3 world, MouseButton button = MouseButton.Left)
     {
         Mouse.current.MoveTo(MainCamera.Instance.camera.WorldToScreenPoint(world));
         UnityPlayer.Frame();
@@ -71,9 +71,9 @@ public class DungeonTests : IDisposable
             + string.Join(", ", session.team.units.Select(u => $"{u.classValue}@{u.view.tr.position}->{u.target}"));
     }
 
-    static V_UnitLayout layout => current.unitLayout.view;
+    internal static V_UnitLayout layout => current.unitLayout.view;
 
-    static Vector2Int CellOf(M_Unit unit) => current.unitLayout.controller.GetCellByUnit(unit);
+    internal static Vector2Int CellOf(M_Unit unit) => current.unitLayout.controller.GetCellByUnit(unit);
 
     static bool Settled() => session.stage == SessionStage.Dungeon && !C_UnitDungeon.HasMovingUnits();
 
@@ -83,7 +83,7 @@ public class DungeonTests : IDisposable
     static readonly Dictionary<Direction, Key> doorKeys = new Dictionary<Direction, Key>
         { [Direction.Up] = Key.I, [Direction.Down] = Key.K, [Direction.Left] = Key.J, [Direction.Right] = Key.L };
 
-    static M_Room Enter(Direction dir, bool fight = true, bool byKey = false)
+    internal static M_Room Enter(Direction dir, bool fight = true, bool byKey = false)
     {
         var prev = current;
         var next = current.controller.GetNeighbor(dir);
@@ -121,7 +121,8 @@ public class DungeonTests : IDisposable
         Assert.Equal(1, current.fightResult);
     }
 
-    // The doors of a shortest way through the level's rooms from the current room to the target.
+    // The doors of a shortest way through the level's rooms from the current room to the target,
+    // through no quest room on the way.
     static List<Direction> Way(M_Room target)
     {
         var from = new Dictionary<M_Room, (M_Room room, Direction dir)> { [current] = (null, default) };
@@ -130,7 +131,7 @@ public class DungeonTests : IDisposable
         {
             var room = queue.Dequeue();
             foreach (var pair in room.neighbors)
-                if (!from.ContainsKey(pair.Value) && !pair.Value.type.HasAny(RoomType.Quest | RoomType.QuestExtra))
+                if (!from.ContainsKey(pair.Value) && (pair.Value == target || !pair.Value.type.HasAny(RoomType.Quest | RoomType.QuestExtra)))
                 {
                     from[pair.Value] = (room, pair.Key);
                     queue.Enqueue(pair.Value);
@@ -178,7 +179,7 @@ public class DungeonTests : IDisposable
         throw new Exception("no minimap cell at " + room.position);
     }
 
-    static void WalkTo(M_Room target)
+    internal static void WalkTo(M_Room target)
     {
         foreach (var dir in Way(target))
         {

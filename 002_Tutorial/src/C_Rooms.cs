@@ -408,6 +408,8 @@ public partial class C_Rooms
             } else if (room.type.Has(RoomType.QuestExtra))
             {
                 model.extraRoom = room;
+                // Locked until the quest is accepted: its doors stay hidden (V_Door) till then.
+                room.state = RoomState.Locked;
             }
         }
         // Populate runs after the room lookup, so it must not overwrite room or extraRoom.

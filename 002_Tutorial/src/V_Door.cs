@@ -108,7 +108,7 @@ public class V_Door : MonoBehaviour
         // The neighbour must be an M_Room; the cast yields null otherwise and the next line would
         // throw.
         var from = room.neighbors[direction] as M_Room;
-        if (from.type.Has(RoomType.QuestExtra) && from.state == RoomState.Unexplored)
+        if (from.type.Has(RoomType.QuestExtra) && from.state == RoomState.Locked)
         {
             SetVisible(false);
             // The door appears only once the room turns Unexplored. No other state from this
