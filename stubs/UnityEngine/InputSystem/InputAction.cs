@@ -324,19 +324,27 @@ namespace UnityEngine.InputSystem
                 performedUpdate = InputSystem.updateCount;
             phase = newPhase;
             var context = new CallbackContext(this, control, newPhase, now, startTime);
-            switch (newPhase)
+            // As the Input System does, a callback's exception is logged and the input goes on.
+            try
             {
-                case InputActionPhase.Started:
-                    started?.Invoke(context);
-                    break;
-                case InputActionPhase.Performed:
-                    performed?.Invoke(context);
-                    break;
-                case InputActionPhase.Canceled:
-                    canceled?.Invoke(context);
-                    break;
+                switch (newPhase)
+                {
+                    case InputActionPhase.Started:
+                        started?.Invoke(context);
+                        break;
+                    case InputActionPhase.Performed:
+                        performed?.Invoke(context);
+                        break;
+                    case InputActionPhase.Canceled:
+                        canceled?.Invoke(context);
+                        break;
+                }
+                actionMap?.OnActionTriggered(context);
             }
-            actionMap?.OnActionTriggered(context);
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             if ((backToWaiting || newPhase == InputActionPhase.Canceled) && phase == newPhase && enabled)
                 phase = InputActionPhase.Waiting;
         }
