@@ -7,11 +7,13 @@ namespace Cysharp.Threading.Tasks
 {
     internal static class StateMachineRunner
     {
-        // The first suspension boxes the state machine once; the promise (shared by the stack copy
-        // and the box) keeps the box's MoveNext for every later await.
-        public static Action Get<TStateMachine>(UniTaskPromise promise, ref TStateMachine stateMachine)
-            where TStateMachine : IAsyncStateMachine
+        // The first suspension makes the builder's promise and boxes the state machine once; the
+        // promise (shared by the stack copy and the box) keeps the box's MoveNext for every later await.
+        public static Action Get<TPromise, TStateMachine>(ref TPromise promise, ref TStateMachine stateMachine)
+            where TPromise : UniTaskPromise, new() where TStateMachine : IAsyncStateMachine
         {
+            if (promise == null)
+                promise = new TPromise();
             if (promise.MoveNext == null)
             {
                 IAsyncStateMachine box = stateMachine;
@@ -54,17 +56,13 @@ namespace Cysharp.Threading.Tasks
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (_promise == null)
-                _promise = new UniTaskPromise();
-            awaiter.OnCompleted(StateMachineRunner.Get(_promise, ref stateMachine));
+            awaiter.OnCompleted(StateMachineRunner.Get(ref _promise, ref stateMachine));
         }
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (_promise == null)
-                _promise = new UniTaskPromise();
-            awaiter.UnsafeOnCompleted(StateMachineRunner.Get(_promise, ref stateMachine));
+            awaiter.UnsafeOnCompleted(StateMachineRunner.Get(ref _promise, ref stateMachine));
         }
     }
 
@@ -104,17 +102,13 @@ namespace Cysharp.Threading.Tasks
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (_promise == null)
-                _promise = new UniTaskPromise<T>();
-            awaiter.OnCompleted(StateMachineRunner.Get(_promise, ref stateMachine));
+            awaiter.OnCompleted(StateMachineRunner.Get(ref _promise, ref stateMachine));
         }
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (_promise == null)
-                _promise = new UniTaskPromise<T>();
-            awaiter.UnsafeOnCompleted(StateMachineRunner.Get(_promise, ref stateMachine));
+            awaiter.UnsafeOnCompleted(StateMachineRunner.Get(ref _promise, ref stateMachine));
         }
     }
 
@@ -149,17 +143,13 @@ namespace Cysharp.Threading.Tasks
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (_runner == null)
-                _runner = new UniTaskPromise();
-            awaiter.OnCompleted(StateMachineRunner.Get(_runner, ref stateMachine));
+            awaiter.OnCompleted(StateMachineRunner.Get(ref _runner, ref stateMachine));
         }
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (_runner == null)
-                _runner = new UniTaskPromise();
-            awaiter.UnsafeOnCompleted(StateMachineRunner.Get(_runner, ref stateMachine));
+            awaiter.UnsafeOnCompleted(StateMachineRunner.Get(ref _runner, ref stateMachine));
         }
     }
 }

@@ -228,18 +228,18 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             }
         }
 
+        // The typeless handle's Completed.
         public event Action<AsyncOperationHandle> CompletedTypeless
         {
             add
             {
-                if (op.IsDone)
-                    value(this);
-                else
-                    op.completedTypeless += value;
+                AsyncOperationHandle handle = this;
+                handle.Completed += value;
             }
             remove
             {
-                op.completedTypeless -= value;
+                AsyncOperationHandle handle = this;
+                handle.Completed -= value;
             }
         }
 
