@@ -19,13 +19,6 @@ public class DialogTests
     static M_Dialogs dialogs => session.data.dialogs;
     static M_DialogScreen screen => (M_DialogScreen)Global.Root.uiScreens["dialog"];
 
-    // A new game, in English (the settings are kept for the whole test run).
-    static void NewGame()
-    {
-        Assert.True(GameHost.StartNewGame(), "no session; ui state " + Global.Root?.uiState);
-        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
-    }
-
     // The number key of a visible row (1 is the first).
     static void Press(int row) => Tap(Key.Digit1 + row - 1);
 
@@ -127,11 +120,7 @@ public class DialogTests
         WaitShown("Dialog.Gamble.Raised");
 
         // Quitting saves the session; the main menu's Continue loads it.
-        UnityPlayer.Quit();
-        GameHost.Start();
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");
-        GameObject.Find("Screen mainmenu/Inner/Continue").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no loaded session");
+        QuitAndContinue();
         WaitShown("Dialog.Gamble.Raised");
         Assert.Equal(2, session.levels.currentLevel);
         Assert.Equal(new[] { "1. Play (5 gold)", "2. Back to the table", "3. Leave" }, Rows());

@@ -23,19 +23,15 @@ public class DungeonTests : IDisposable
 
     // A new game of a player who has been through the tutorial: its tips marked done in the
     // settings (which the whole test run shares: Dispose puts them back).
-    static void NewGame(GameMode? mode = null)
+    static M_Session NewGame(GameMode? mode = null) => TestRun.NewGame(mode, () =>
     {
-        GameHost.Start();
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");
         var settings = Global.Root.settings;
         keptProgress = new Dictionary<Tutorial.TutorialKey, bool>(settings.tutorialProgress);
         keptTutorial = settings.tutorial;
         settings.tutorial = false;
         foreach (Tutorial.TutorialKey key in Enum.GetValues(typeof(Tutorial.TutorialKey)))
             settings.tutorialProgress[key] = true;
-        GameHost.NewGame(mode);
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session; ui state " + Global.Root?.uiState);
-    }
+    });
 
     public void Dispose()
     {
@@ -281,7 +277,7 @@ public class DungeonTests : IDisposable
     }
 
     // The last level's boss won (the Prologue is one level): the session is won, saved, and the
-    // hill's start dialog opens.
+    // hill's start dialog opens, and again after a quit and Continue.
     [Fact]
     public void TheLastLevelsWinStartsTheHill()
     {
@@ -294,6 +290,9 @@ public class DungeonTests : IDisposable
         Assert.Equal(KOTHStage.Starting, session.kothStage);
         Assert.Equal("Dialog.KingOfTheHill_Start.Title", session.data.dialogs.current?.title);
         Assert.True(UnityPlayer.RunUntil(() => Savegame.IsSavegameAvailable(), 120), "not saved");
+        var restored = QuitAndContinue();
+        Assert.Equal((SessionResult.Win, KOTHStage.Starting), (restored.result, restored.kothStage));
+        Assert.Equal("Dialog.KingOfTheHill_Start.Title", restored.data.dialogs.current?.title);
     }
 
     // Arranging with the mouse: a right click on another unit's cell swaps the two, with shift

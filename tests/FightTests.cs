@@ -14,8 +14,6 @@ public class FightTests
 {
     static M_Session session => Global.Root.session;
 
-    static void NewGame() => Assert.True(GameHost.StartNewGame(), "no session; ui state " + Global.Root?.uiState);
-
     // From the start room into its first neighbour with enemies, then Fight.
     static M_Fight StartFirstFight()
     {
@@ -191,8 +189,7 @@ public class FightTests
     {
         // A team of three mages and a warrior: novices given their items (the new game's team data
         // changed before it is read).
-        GameHost.Start();
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");
+        StartToMainMenu();
         Loader.NewGame(null, () =>
         {
             var game = (JObject)Loader.data["Game"].DeepClone();
@@ -200,12 +197,12 @@ public class FightTests
             Loader.data["Game"] = game;
         });
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
-        StartFirstFight();
+        var fight = StartFirstFight();
+        var health = fight.team1.units.Concat(fight.team2.units).ToDictionary(u => u, u => u.health);
 
         // The strike's damage is applied by its effect's animation event, while the effect still plays.
         M_LightningStrikeEffect strike = null;
         M_Unit target = null;
-        float before = 0f;
         Assert.True(UnityPlayer.RunUntil(() =>
         {
             if (strike == null)
@@ -213,10 +210,10 @@ public class FightTests
             else if (strike.damage == null)
                 return true;
             target = strike?.damage.target;
-            before = target?.health ?? 0f;
             return session.stage != SessionStage.Fight;
         }, 60 * 120), "no lightning strike");
         Assert.True(target != null, $"no strike; stage {session.stage} after {C_Fight.time:0.0}s, result {session.result}");
+        float before = health[target];
         Debug.Log($"[fight] lightning strike on {target.classValue}: {before:0} -> {target.health:0} hp");
         Assert.False(strike.disposed, "the strike's damage was dropped unused");
         Assert.True(target.health < before || target.dead, "the strike dealt no damage");

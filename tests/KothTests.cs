@@ -9,7 +9,7 @@ using Xunit;
 using static TestRun;
 
 // King of the Hill through the host's setup: a normal game won on its last level, the team placed
-// and sent to the stand-in server (GameHost.KothServer), the leaderboard on the koth screen, the
+// and sent to the stand-in server (GameHost.KothServer), the save resumed after a quit, the leaderboard on the koth screen, the
 // ladder fight and its end dialog; the no-connection dialog when the server is down.
 public class KothTests
 {
@@ -91,7 +91,7 @@ public class KothTests
     {
         // Game A enters its season's ladder: as its king when the season has no team yet (the end
         // dialog at once, whose New Game starts game B), else at the bottom, facing the team above.
-        Assert.True(GameHost.StartNewGame(), "no session; " + Global.Root?.uiState);
+        NewGame();
         WinNormalGame();
         PlaceUnits();
         var teamA = session.team.units.Select(u => u.classValue).OrderBy(c => c).ToList();
@@ -100,8 +100,10 @@ public class KothTests
         var guidA = koth.guid;
         if (koth.firstEntry)
         {
+            // The run ends at the top: its end dialog deletes the save.
             Assert.Null(koth.leaderboard);
             Assert.True(DialogOpen("KingOfTheHill_End"));
+            Assert.True(RunUntil(() => !Savegame.IsSavegameAvailable(), 1), "save kept after the end");
             Tap(Key.Digit1);
         }
         else
@@ -119,6 +121,16 @@ public class KothTests
         Assert.False(koth.firstEntry);
         Assert.Equal(KOTHStage.GotGuid, session.kothStage);
         Assert.Equal(koth.guid, session.kothGuid);
+
+        // FirstFight's save holds the server's guid (written into it after the answer): a quit and
+        // Continue resume the hill with it, back on the koth screen.
+        var guidB = koth.guid;
+        var save = JObject.Parse(Savegame.Load());
+        Assert.Equal(("GotGuid", guidB), (save.Value<string>("kothStage"), save.Value<string>("kothGuid")));
+        QuitAndContinue();
+        Assert.True(RunUntil(() => Global.Root.uiState == "KOTH" && koth.leaderboard != null && !koth.loading), "hill not resumed; " + State());
+        Assert.True(koth.inProgress);
+        Assert.Equal((KOTHStage.GotGuid, guidB, guidB), (session.kothStage, session.kothGuid, koth.guid));
         var entries = koth.leaderboard.entries;
         int b = entries.Count - 1;
         Assert.Equal(koth.guid, entries[b].guid);
@@ -180,7 +192,7 @@ public class KothTests
     [Fact]
     public void StoppedServerGivesTheNoConnectionDialog()
     {
-        Assert.True(GameHost.StartNewGame(), "no session; " + Global.Root?.uiState);
+        NewGame();
         WinNormalGame();
         PlaceUnits();
         GameHost.KothServer.Stop();

@@ -104,14 +104,4 @@ public class LibraryTests
         Assert.True(ok);
         Assert.Equal("<color=#d99e6a>Sword</color> x1.2, 1.25 times", text);
     }
-
-    [Fact]
-    public void SavegameRoundTripsThroughZipAndCipher()
-    {
-        var json = "{\"level\":3,\"units\":[\"warrior\",\"mage\"]}";
-        var saved = StringCipher.Encrypt(FS.Zip(json), "passphrase");
-        // Salt and IV (32 bytes each), then whole 256-bit blocks.
-        Assert.Equal(0, (saved.Length - 64) % 32);
-        Assert.Equal(json, FS.Unzip(StringCipher.Decrypt(saved, "passphrase")));
-    }
 }

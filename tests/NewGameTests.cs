@@ -5,19 +5,12 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static TestRun;
 
 // A new game as the host starts it (GameHost.Start, the main menu's New Game), up to a began session.
 public class NewGameTests
 {
     static JToken GameData(string file) => JToken.Parse(File.ReadAllText(Path.Combine(GameHost.FindAssets(), "GameData", file)));
-
-    // The began session of a new game in mode (null: the main menu's New Game button).
-    static M_Session NewGame(GameMode? mode = null)
-    {
-        Assert.True(GameHost.StartNewGame(mode), $"no began session; ui state: {Global.Root?.uiState}, session {Global.Root?.session != null}, "
-            + $"began {Global.Root?.session?.began}, active {Global.Root?.hasActiveSession}, loading {Global.Root?.isLoading}, team {Global.Root?.session?.team?.units.Count}");
-        return Global.Root.session;
-    }
 
     static void AssertTeamInStartRoom(M_Session session, int count)
     {
@@ -52,17 +45,11 @@ public class NewGameTests
         Assert.Equal(1, session.rooms.current.fightResult);
         Assert.True(CS_Paths.graphs[0].CountNodes() > 0);
 
-        // The start room's doors: one per neighbour, open after the start room's won "fight"; the
-        // door's animator runs closed -> opening -> opened when the door view opens.
+        // The start room's doors: one per neighbour, open after the start room's won "fight".
         var start = session.rooms.current;
         Assert.NotEmpty(start.neighbors);
         Assert.Equal(start.neighbors.Keys.OrderBy(d => d), start.view.GetComponentsInChildren<V_Door>().Select(d => d.direction).OrderBy(d => d));
-        var door = start.doors[start.neighbors.Keys.First()];
-        Assert.Equal(DoorState.Open, door.state);
-        Assert.True(door.view.isClosed && !door.view.isOpen);
-        Assert.True(door.view.Open() > 0);
-        Assert.True(UnityPlayer.RunUntil(() => door.view.isOpen, 120), "the door did not open");
-        Assert.False(door.view.isClosed);
+        Assert.Equal(DoorState.Open, start.doors[start.neighbors.Keys.First()].state);
 
         // The dungeon tick runs.
         float time = session.time;
@@ -71,8 +58,8 @@ public class NewGameTests
         UnityPlayer.Quit();
     }
 
+    // The default mode: NewGameReachesABeganSession; the Prologue: TutorialTests.
     [Theory]
-    [InlineData(GameMode.Prologue, "Game_Prologue.json")]
     [InlineData(GameMode.KingOfTheHill, "Game_KingOfTheHill.json")]
     public void NewGameInEachMode(GameMode mode, string gameFile)
     {

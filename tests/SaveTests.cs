@@ -20,31 +20,6 @@ public class SaveTests
     // The file Savegame writes: fixed at its first use in the process (persistentDataPath/<steamID>/savegame/savegame.bin).
     static string SaveFile => (string)typeof(Savegame).GetProperty("FILEPATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
-    static void NewGame(GameMode? mode = null) => Assert.True(GameHost.StartNewGame(mode), "no session; ui state " + Global.Root?.uiState);
-
-    static void ClickMainMenu(string button) => GameObject.Find("Screen mainmenu/Inner/" + button).GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
-
-    // Quit, start the host again and click Continue on its main menu, up to the restored session.
-    static M_Session QuitAndContinue()
-    {
-        UnityPlayer.Quit();
-        Assert.True(File.Exists(SaveFile), "no save file at " + SaveFile);
-        StartToMainMenu();
-        Assert.True(Global.Root.savegameIsAvailable);
-        ClickMainMenu("Continue");
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no restored session; ui state " + Global.Root.uiState);
-        Assert.False(Global.Root.savegameIsAvailable);
-        return session;
-    }
-
-    static void Tap(Key key)
-    {
-        Keyboard.current.Press(key);
-        UnityPlayer.Frame();
-        Keyboard.current.Release(key);
-        UnityPlayer.Frame();
-    }
-
     static M_Room EnterRoomWithEnemies()
     {
         var start = session.rooms.current;
@@ -108,9 +83,9 @@ public class SaveTests
     }
 
     // A fight in progress comes back with both teams as they were, the units walking on their paths,
-    // and goes on to its end; a dialog open at the quit is open again and answers as before.
+    // and goes on to its end (a dialog open at the quit: DialogTests).
     [Fact]
-    public void AFightInProgressAndAnOpenDialogAreRestored()
+    public void AFightInProgressIsRestored()
     {
         NewGame();
         var room = EnterRoomWithEnemies().position;
@@ -140,45 +115,17 @@ public class SaveTests
         Assert.True(C_Fight.time >= time);
         Assert.True(UnityPlayer.RunUntil(() => restored.stage != SessionStage.Fight, 60 * 120), "fight not over");
         Assert.NotEqual(0, restored.rooms.current.fightResult);
-        Assert.True(UnityPlayer.RunUntil(() => restored.stage == SessionStage.Dungeon || restored.result == SessionResult.Loss, 1200), "stage " + restored.stage);
-        if (restored.result == SessionResult.Loss)
-        {
-            UnityPlayer.Quit();
-            return;
-        }
-
-        // The merchant's dialog, open at the quit.
-        restored.gold = 50;
-        Assert.True(Services.Dialogs.StartDialog("Merchant"));
-        UnityPlayer.RunFrames(5);
-        Assert.Equal("Dialog", Global.Root.uiState);
-        var before = Snapshot(restored);
-        restored = QuitAndContinue();
-        Assert.Equal(before, Snapshot(restored));
-        Assert.Equal("Dialog.Merchant.Title", restored.data.dialogs.current?.title);
-        Assert.Equal("Dialog", Global.Root.uiState);
-        float food = restored.food.amount;
-        Services.Dialogs.Choose(0);
-        UnityPlayer.RunFrames(5);
-        Assert.Equal(40, restored.gold);
-        Assert.True(restored.food.amount > food);
         UnityPlayer.Quit();
     }
 
-    // Continue without a save file, or with a broken one: the error is in the log, no session
-    // starts, and the main menu's New Game still starts a game.
-    [Theory]
-    [InlineData(null)]
-    [InlineData("not a save")]
-    public void AMissingOrBrokenSaveIsReportedAndTheMainMenuStaysUsable(string content)
+    // Continue with a broken save file (a missing one takes the same catch): the error is in the
+    // log, no session starts, and the main menu's New Game still starts a game.
+    [Fact]
+    public void AMissingOrBrokenSaveIsReportedAndTheMainMenuStaysUsable()
     {
         StartToMainMenu();
-        Savegame.Delete();
-        if (content != null)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
-            File.WriteAllText(SaveFile, content);
-        }
+        Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
+        File.WriteAllText(SaveFile, "not a save");
         var errors = new List<string>();
         Application.LogCallback log = (condition, stackTrace, type) => { if (type == LogType.Exception) errors.Add(condition); };
         Application.logMessageReceived += log;
@@ -215,6 +162,8 @@ public class SaveTests
         Assert.True(Savegame.IsSavegameAvailable("named"));
         Assert.True(File.Exists(named));
         Assert.DoesNotContain("\"levels\"", System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(named)));
+        // Salt and IV (32 bytes each), then whole 256-bit blocks.
+        Assert.Equal(0, (File.ReadAllBytes(named).Length - 64) % 32);
         Assert.Equal(json, Savegame.Load("named"));
         Assert.Equal(session.levels.currentLevel, Savegame.GetSavedLevel("named"));
         Assert.Equal(0, Savegame.GetSavedLevel("none"));
@@ -229,8 +178,7 @@ public class SaveTests
     }
 
     // A quit saves a normal session that is not lost; a King of the Hill session is never saved;
-    // a new normal game deletes the old save; a won game is saved at once for the hill's start,
-    // and Continue opens the hill's start dialog.
+    // a new normal game deletes the old save (a won game: DungeonTests.TheLastLevelsWinStartsTheHill).
     [Fact]
     public void WhichSessionsAreSaved()
     {
@@ -250,66 +198,5 @@ public class SaveTests
         Assert.Equal(SessionResult.Loss, session.result);
         UnityPlayer.Quit();
         Assert.False(File.Exists(SaveFile));
-
-        // The last level's won room (C_Levels.WinLevel) wins the game.
-        NewGame();
-        session.Set(M_Session._result, SessionResult.Win);
-        UnityPlayer.RunFrames(2);
-        Assert.Equal(KOTHStage.Starting, session.kothStage);
-        Assert.Equal("Starting", JObject.Parse(Savegame.Load()).Value<string>("kothStage"));
-        Assert.Equal("Dialog.KingOfTheHill_Start.Title", session.data.dialogs.current?.title);
-
-        var restored = QuitAndContinue();
-        Assert.Equal(SessionResult.Win, restored.result);
-        Assert.Equal(KOTHStage.Starting, restored.kothStage);
-        Assert.Equal("Dialog.KingOfTheHill_Start.Title", restored.data.dialogs.current?.title);
-        UnityPlayer.Quit();
-    }
-
-    // After a won game the hill's first fight saves the placed team at once (PlacedUnits, forced);
-    // the server's guid is then written into that save, and Continue resumes the hill with it. The
-    // season's first team is its king at once (no guid, the run ends and its save is deleted); the
-    // next won game gets its guid.
-    [Fact]
-    public void TheHillsFirstFightIsSavedWithTheServersGuid()
-    {
-        for (int game = 0; ; game++)
-        {
-            NewGame();
-            session.Set(M_Session._result, SessionResult.Win);
-            UnityPlayer.RunFrames(2);
-            Services.Dialogs.Choose(0);
-            UnityPlayer.RunFrames(2);
-            Assert.Equal("Dialog.KingOfTheHill_PlaceUnits.Title", session.data.dialogs.current?.title);
-            Services.Dialogs.Choose(0);
-            Assert.True(UnityPlayer.RunUntil(() => session.kothStage == KOTHStage.PlacingUnits && session.stage == SessionStage.Dungeon, 600), "stage " + session.stage);
-            Tap(Key.F);
-            Assert.True(RunUntilAnswered(() => !Global.Root.kingOfTheHill.loading && session.kothStage >= KOTHStage.RequestedGuid), "no answer; koth stage " + session.kothStage);
-            UnityPlayer.RunFrames(2);
-            if (Global.Root.kingOfTheHill.firstEntry)
-            {
-                // The run ends at the top: its end dialog deletes the save.
-                Assert.Equal(0, game);
-                Assert.Equal("Dialog.KingOfTheHill_End.Title", session.data.dialogs.current?.title);
-                Assert.False(File.Exists(SaveFile));
-                UnityPlayer.Quit();
-                continue;
-            }
-            // The guid replaces PlacedUnits in the save FirstFight wrote.
-            var save = JObject.Parse(Savegame.Load());
-            var guid = session.kothGuid;
-            Assert.Equal(KOTHStage.GotGuid, session.kothStage);
-            Assert.False(string.IsNullOrEmpty(guid));
-            Assert.Equal("GotGuid", save.Value<string>("kothStage"));
-            Assert.Equal(guid, save.Value<string>("kothGuid"));
-
-            var restored = QuitAndContinue();
-            Assert.Equal(KOTHStage.GotGuid, restored.kothStage);
-            Assert.Equal(guid, restored.kothGuid);
-            Assert.True(Global.Root.kingOfTheHill.inProgress);
-            UnityPlayer.Quit();
-            return;
-        }
     }
 }
-

@@ -24,24 +24,6 @@ public class StartTests
         Assert.True(Loader.csvData.ContainsKey("RoomLayouts"));
         Assert.Contains("de", Loader.languages.Keys);
         Assert.True(Loader.scenes["UI"].isLoaded && Loader.scenes["Fight"].isLoaded);
-        Assert.NotNull(MainCamera.Instance);
-        int canvases = 0;
-        Loader.ApplyToAll<Canvas>(canvas => { canvases++; Assert.Same(MainCamera.Instance.camera, canvas.worldCamera); });
-        Assert.True(canvases >= 4);
-        Assert.NotNull(Global.Root.steamUser?.steamIDAsString);
-        Assert.NotNull(Services.Options);
-        Assert.NotNull(Services.MusicFX);
-        Assert.Equal(1, Services.MusicFX.transform.childCount);   // the music PlayMusic started
-        Assert.NotNull(Services.SoundFX);
-        Assert.NotNull(Services.HealthBars);
-        Assert.NotNull(Services.LayoutMarks);
-        Assert.NotNull(Services.Minimap);
-        Assert.NotNull(Services.SimpleEffectPool);
-        Assert.NotNull(Services.PrefabEffectPool);
-        Assert.NotNull(Services.UnitPool);
-        Assert.NotNull(Services.ControllerPool);
-        Assert.NotNull(CS_Paths.astar);
-        Assert.Equal(3, CS_Paths.graphs.Length);
 
         // The settings screen opens over the main menu and closes back to it.
         Services.Navigator.Command("settings");

@@ -25,6 +25,35 @@ static class TestRun
         Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached; ui state: " + Global.Root?.uiState);
     }
 
+    // A new game from the host's start up to its began session (mode null: the main menu's New Game
+    // button, else Loader.NewGame(mode)), in English; onMainMenu changes the settings first.
+    internal static M_Session NewGame(GameMode? mode = null, Action onMainMenu = null)
+    {
+        StartToMainMenu();
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+        onMainMenu?.Invoke();
+        GameHost.NewGame(mode);
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), $"no began session; ui state: {Global.Root?.uiState}, session {Global.Root?.session != null}, "
+            + $"began {Global.Root?.session?.began}, active {Global.Root?.hasActiveSession}, loading {Global.Root?.isLoading}, team {Global.Root?.session?.team?.units.Count}");
+        return Global.Root.session;
+    }
+
+    internal static void ClickMainMenu(string button) => GameObject.Find("Screen mainmenu/Inner/" + button).GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+
+    // Quit (Loader.OnApplicationQuit saves), start the host again and click Continue on its main
+    // menu, up to the restored session.
+    internal static M_Session QuitAndContinue()
+    {
+        UnityPlayer.Quit();
+        Assert.True(Savegame.IsSavegameAvailable(), "no save file");
+        StartToMainMenu();
+        Assert.True(Global.Root.savegameIsAvailable);
+        ClickMainMenu("Continue");
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no restored session; ui state " + Global.Root.uiState);
+        Assert.False(Global.Root.savegameIsAvailable);
+        return Global.Root.session;
+    }
+
     // A key pressed for a frame and released.
     internal static void Tap(Key key)
     {

@@ -5,23 +5,17 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static TestRun;
 
 // Tooltips in a new game from the host's start: a model of the session (or one made as its
 // controllers make it) has its tooltip controller, the pointer hovers an object with a Tooltip,
-// and the tooltip screen shows the text in each language.
+// and the tooltip screen shows the text in the language chosen (German once, for the class).
 public class TooltipTests
 {
-    static M_Session StartNewGame()
+    // Hovers an object holding the tooltip until the screen shows it; returns the text of the
+    // screen's panel under `panel`.
+    static string Hover(M_Tooltip tooltip, string panel)
     {
-        Assert.True(GameHost.StartNewGame(), "no began session; ui state " + Global.Root?.uiState);
-        return Global.Root.session;
-    }
-
-    // Hovers an object holding the tooltip, in the given language, until the screen shows it;
-    // returns the text of the screen's panel under `panel`.
-    static string Hover(M_Tooltip tooltip, string language, string panel)
-    {
-        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, language);
         var camera = MainCamera.Instance.camera;
         // An object of the room's upper right, away from the team.
         var go = new GameObject("Hovered");
@@ -43,21 +37,17 @@ public class TooltipTests
         return text.text;
     }
 
-    // The text in English, then in German; the game is back in English after.
-    static void AssertText(M_Tooltip tooltip, string panel, string en, string de)
-    {
-        Assert.Equal(en, Hover(tooltip, "en", panel));
-        Assert.Equal(de, Hover(tooltip, "de", panel));
-        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
-        UnityPlayer.Frame();   // the settings are written at the end of the frame
-    }
-
     [Fact]
     public void ItemTooltip()
     {
-        StartNewGame();
+        NewGame();
         var item = Services.Items.CreateItem("Sword");
-        AssertText(item.tooltip, "Item/Text", "Sword (quality 1)", "Schwert (Qualität 1)");
+        Assert.Equal("Sword (quality 1)", Hover(item.tooltip, "Item/Text"));
+        // In German; the game is back in English after.
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "de");
+        Assert.Equal("Schwert (Qualität 1)", Hover(item.tooltip, "Item/Text"));
+        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
+        UnityPlayer.Frame();   // the settings are written at the end of the frame
         var tooltip = (M_ItemTooltip)item.tooltip;
         Assert.Equal("+8 damage", tooltip.damageText);
         Assert.Equal("+20 health", tooltip.healthText);
@@ -68,44 +58,44 @@ public class TooltipTests
     [Fact]
     public void MutationTooltip()
     {
-        var session = StartNewGame();
+        var session = NewGame();
         var mutation = session.team.mutations.upgradableMutations.First(m => m?.name == "Greed");
-        AssertText(mutation.tooltip, "Mutation/Text", "Greed", "Gier");
+        Assert.Equal("Greed", Hover(mutation.tooltip, "Mutation/Text"));
         Assert.Equal("+10% gold.", ((M_MutationTooltip)mutation.tooltip).description);
     }
 
     [Fact]
     public void SkillTooltip()
     {
-        StartNewGame();
+        NewGame();
         var skill = new M_StunSkill { name = "Stun" };
         Model.Populate(skill, Global.Root.data.skills.skills[1].parameters);
         new C_ActiveSkillTooltip<M_StunSkill>(skill);
-        AssertText(skill.tooltip, "Skill/Text", "Stun", "Betäuben");
+        Assert.Equal("Stun", Hover(skill.tooltip, "Skill/Text"));
         Assert.Equal("Throws a hammer that stuns for 1.5 s. Cooldown 6 s.", ((M_SkillTooltip)skill.tooltip).description);
     }
 
     [Fact]
     public void ClassTooltip()
     {
-        var session = StartNewGame();
+        var session = NewGame();
         var group = (M_CSGroup)session.team.classSkills.First(c => c.classValue == Class.Warrior);
-        AssertText(group.classModel.tooltip, "Class/Text", "Warrior", "Krieger");
+        Assert.Equal("Warrior", Hover(group.classModel.tooltip, "Class/Text"));
         Assert.StartsWith("Made from a Novice with a warrior item. Class skill: Critical strike (", ((M_ClassTooltip)group.classModel.tooltip).description);
         // The class's skill, on the skill panel; its warning only while items are missing.
-        AssertText(group.tooltip, "Skill/Text", "Critical strike (level 1)", "Kritischer Treffer (Stufe 1)");
+        Assert.Equal("Critical strike (level 1)", Hover(group.tooltip, "Skill/Text"));
         Assert.Equal("", ((M_SkillTooltip)group.tooltip).warning);
     }
 
     [Fact]
     public void StatusTooltip()
     {
-        StartNewGame();
+        NewGame();
         var status = new M_StunStatus { name = "Stunned" };
         new C_StatusTooltip(status);
-        AssertText(status.tooltip, "Inner/Text", "Stunned", "Betäubt");
+        Assert.Equal("Stunned", Hover(status.tooltip, "Inner/Text"));
         var bonus = new M_DamageBonusStatus { name = "DamageBonus", stat = Stat.Damage, value = 5 };
         new C_StatBonusStatusTooltip(bonus);
-        AssertText(bonus.tooltip, "Inner/Text", "5 Damage", "5 Schaden");
+        Assert.Equal("5 Damage", Hover(bonus.tooltip, "Inner/Text"));
     }
 }

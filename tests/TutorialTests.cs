@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 using Xunit;
+using static TestRun;
 
 // The Prologue's tutorial from the host's start: its tips in order on the tutorial screen, closed
 // by a click or cancel, moved on by a shop purchase and a fight, their progress kept for the next game.
@@ -56,13 +57,7 @@ public class TutorialTests
     {
         // As a new process (GameHost.Start seeds Unity's random numbers with 0); in English and with
         // no tip seen yet (the settings are kept for the whole test run), a new Prologue game.
-        GameHost.Start();
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 600), "main menu not reached");
-        Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
-        Services.Settings.Set(M_Settings._tutorialProgress, new System.Collections.Generic.Dictionary<TutorialKey, bool>());
-        GameHost.NewGame(GameMode.Prologue);
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no began session; ui state: " + Global.Root.uiState);
-        var session = Global.Root.session;
+        var session = NewGame(GameMode.Prologue, () => Services.Settings.Set(M_Settings._tutorialProgress, new System.Collections.Generic.Dictionary<TutorialKey, bool>()));
         var progress = Global.Root.settings.tutorialProgress;
         Assert.Equal(31, Tutorial.tips.Count);
         AssertShown(TutorialKey.Intro1, "This is your team.");
@@ -137,7 +132,7 @@ public class TutorialTests
         UnityPlayer.Frame();
 
         // Progress is kept: the next game, after a restart, shows none of these tips.
-        Assert.True(GameHost.StartNewGame(GameMode.Prologue), "no began session after restart");
+        NewGame(GameMode.Prologue);
         Assert.True(Global.Root.settings.tutorialProgress[TutorialKey.Intro1]);
         Assert.Equal(TutorialKey.None, Shown);
         Assert.True(Tutorial.tips[TutorialKey.Intro1].finished);
