@@ -17,8 +17,8 @@ namespace UnityEngine.AddressableAssets
     // - a label L (LoadAssetsAsync, LoadResourceLocationsAsync): every prefab file under <AssetsPath>/Prefabs/L/,
     //   with primary key its path under Prefabs/ without ".json" (none: an empty list).
     // - IList<AnimationClip> under key K: the clips of the data file Assets/K.json (stubs/UnityEngine/Animation/AnimationData.cs).
-    // - IList<Sprite> under key K (a sprite sheet): a blank placeholder sprite for each name that the data file
-    //   Assets/K.json lists ({ "sprites": [ "name", ... ] }; none: an empty list).
+    // - IList<Sprite> under key K (a sprite sheet), or the sprites of a folder K (LoadAssetsAsync<Sprite>): a blank
+    //   placeholder sprite for each name that the data file Assets/K.json lists ({ "sprites": [ "name", ... ] }; none: an empty list).
     // - any other type: a blank placeholder of that type named K; a list type: an empty list.
     // Loaded assets are cached per key and type.
     public static class Addressables
@@ -86,7 +86,7 @@ namespace UnityEngine.AddressableAssets
         static string PrefabPath(string key) => Path.Combine(UnityPlayer.AssetsPath ?? "", "Prefabs", key + ".json");
         static string FilePath(string key) => Path.Combine(UnityPlayer.AssetsPath ?? "", key);
 
-        // The locations of a key: its own prefab or text file, and every prefab file under Prefabs/<key>/.
+        // The locations of a key: its own prefab or text file, the sprites its data file lists, and every prefab file under Prefabs/<key>/.
         static IList<IResourceLocation> Locate(string key, Type type)
         {
             var result = new List<IResourceLocation>();
@@ -96,6 +96,9 @@ namespace UnityEngine.AddressableAssets
                 result.Add(new ResourceLocationBase(key, PrefabPath(key), "PrefabProvider", typeof(GameObject)));
             else if (wantsText && File.Exists(FilePath(key)))
                 result.Add(new ResourceLocationBase(key, FilePath(key), "TextDataProvider", typeof(TextAsset)));
+            if (type == typeof(Sprite))
+                foreach (var sprite in LoadSpriteSheet(key))
+                    result.Add(new ResourceLocationBase(sprite.name, FilePath(key + ".json"), "SpriteProvider", typeof(Sprite)));
             string prefabs = Path.Combine(UnityPlayer.AssetsPath ?? "", "Prefabs");
             string folder = Path.Combine(prefabs, key);
             if (wantsPrefab && Directory.Exists(folder))
