@@ -68,4 +68,18 @@ public class UnitPanelTests
         Tap(Key.Backspace);
         Assert.Equal(RootNavigator.STATES.DEFAULT_STATE, Global.Root.uiState);
     }
+
+    // The loading screen (the first scene's LoadScreen): shown with its text while the game loads,
+    // hidden two frames after; the main menu's New Game loads again.
+    [Fact]
+    public void LoadScreenShowsWhileLoading()
+    {
+        StartToMainMenu();
+        var screen = GameObject.Find("LoadScreen");
+        Assert.Equal("Loading...", screen.GetComponentInChildren<TextMeshProUGUI>(true).text);
+        Assert.True(UnityPlayer.RunUntil(() => !screen.activeSelf, 10));
+        GameHost.NewGame();
+        Assert.True(UnityPlayer.RunUntil(() => screen.activeSelf, 60));
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && !screen.activeSelf, 1200));
+    }
 }
