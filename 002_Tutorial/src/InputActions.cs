@@ -83,7 +83,8 @@ public class InputActions
             NavigateLeft = Button("NavigateLeft", "<Keyboard>/leftArrow");
             NavigateRight = Button("NavigateRight", "<Keyboard>/rightArrow");
             Interact = Button("Interact", "<Keyboard>/enter");
-            Cancel = Button("Cancel", "<Keyboard>/backspace");
+            // Performed on the release, so its duration tells a tap (cancel) from a 0.4 s hold (force-default).
+            Cancel = map.AddAction("Cancel", InputActionType.Button, "<Keyboard>/backspace", "Press(behavior=1)");
             Help = Button("Help", "<Keyboard>/h");
         }
     }
@@ -138,7 +139,8 @@ public class InputActions
             UnitInfo = Button("UnitInfo", "<Keyboard>/c");
             TopPanel = Button("TopPanel", "<Keyboard>/t");
             StartFight = Button("StartFight", "<Keyboard>/f");
-            Speed = Button("Speed", "<Keyboard>/equals");
+            // Performed once held for 0.4 s.
+            Speed = map.AddAction("Speed", InputActionType.Button, "<Keyboard>/equals", "Hold(duration=0.4)");
             Pause = Button("Pause", "<Keyboard>/space");
             // Held: health bars show while alt is down.
             ToggleHealthBars = Button("ToggleHealthBars", "<Keyboard>/leftAlt");
