@@ -23,7 +23,7 @@ public class DungeonTests : IDisposable
 
     // A new game of a player who has been through the tutorial: its tips marked done in the
     // settings (which the whole test run shares: Dispose puts them back).
-    static void NewGame(GameMode? mode = null)
+    static void NewGame(GameMode? mode = GameMode.Default)
     {
         GameHost.Start();
         Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");

@@ -193,7 +193,7 @@ public class FightTests
         // changed before it is read).
         GameHost.Start();
         Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");
-        Loader.NewGame(null, () =>
+        Loader.NewGame(GameMode.Default, () =>
         {
             var game = (JObject)Loader.data["Game"].DeepClone();
             game["Team"]["Items"] = new JObject { ["Staff"] = 2, ["Wand"] = 1, ["Sword"] = 1 };

@@ -147,6 +147,10 @@ public class MenuTests
         Assert.Equal("Default", Global.Root.uiState);
         Tap(Key.E);
         Assert.Equal("Top Panel", Global.Root.uiState);
+        // H: the item's tooltip as its help tooltip.
+        Tap(Key.H);
+        UnityPlayer.RunFrames(3);
+        Assert.Same(Global.Root.session.items.items[0].tooltip, ((M_TooltipScreen)Global.Root.uiScreens["tooltip"]).tooltip);
         Tap(Key.Backspace);
         Assert.Equal("Default", Global.Root.uiState);
         UnityPlayer.Quit();
@@ -165,6 +169,23 @@ public class MenuTests
         Assert.Equal(2f, Time.timeScale);
         Hold(Key.Equals, 0.5f);
         Assert.Equal(1f, gameTime.timeScale);
+        UnityPlayer.Quit();
+    }
+
+    [Fact]
+    public void NewGameStartsThePrologueWhoseIntroductionCanStartTheDefaultGame()
+    {
+        StartToMainMenu();
+        Click("Screen mainmenu/Inner/New Game");
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && Global.Root.uiState == "Dialog", 1200), "no prologue; ui state " + Global.Root.uiState);
+        var prologue = Global.Root.session;
+        Assert.Equal(GameMode.Prologue, prologue.mode);
+
+        // The introduction's third choice: Skip the prologue.
+        Tap(Key.Digit3);
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && Global.Root.session != prologue, 1200), "no default game; ui state " + Global.Root.uiState);
+        Assert.Equal(GameMode.Default, Global.Root.session.mode);
+        Assert.Equal("Default", Global.Root.uiState);
         UnityPlayer.Quit();
     }
 

@@ -12,7 +12,7 @@ public class NewGameTests
     static JToken GameData(string file) => JToken.Parse(File.ReadAllText(Path.Combine(GameHost.FindAssets(), "GameData", file)));
 
     // The began session of a new game in mode (null: the main menu's New Game button).
-    static M_Session NewGame(GameMode? mode = null)
+    static M_Session NewGame(GameMode? mode = GameMode.Default)
     {
         Assert.True(GameHost.StartNewGame(mode), $"no began session; ui state: {Global.Root?.uiState}, session {Global.Root?.session != null}, "
             + $"began {Global.Root?.session?.began}, active {Global.Root?.hasActiveSession}, loading {Global.Root?.isLoading}, team {Global.Root?.session?.team?.units.Count}");

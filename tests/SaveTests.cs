@@ -20,7 +20,7 @@ public class SaveTests
     // The file Savegame writes: fixed at its first use in the process (persistentDataPath/<steamID>/savegame/savegame.bin).
     static string SaveFile => (string)typeof(Savegame).GetProperty("FILEPATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
-    static void NewGame(GameMode? mode = null) => Assert.True(GameHost.StartNewGame(mode), "no session; ui state " + Global.Root?.uiState);
+    static void NewGame(GameMode? mode = GameMode.Default) => Assert.True(GameHost.StartNewGame(mode), "no session; ui state " + Global.Root?.uiState);
 
     static void ClickMainMenu(string button) => GameObject.Find("Screen mainmenu/Inner/" + button).GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
 
@@ -165,20 +165,19 @@ public class SaveTests
         UnityPlayer.Quit();
     }
 
-    // Continue without a save file, or with a broken one: the error is in the log, no session
-    // starts, and the main menu's New Game still starts a game.
+    // Continue without a save file (there at the start, gone since), or with a broken one: the error
+    // is in the log, no session starts, and the main menu's New Game still starts a game.
     [Theory]
     [InlineData(null)]
     [InlineData("not a save")]
     public void AMissingOrBrokenSaveIsReportedAndTheMainMenuStaysUsable(string content)
     {
         StartToMainMenu();
-        Savegame.Delete();
-        if (content != null)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
-            File.WriteAllText(SaveFile, content);
-        }
+        Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
+        File.WriteAllText(SaveFile, content ?? "");
+        StartToMainMenu();
+        if (content == null)
+            Savegame.Delete();
         var errors = new List<string>();
         Application.LogCallback log = (condition, stackTrace, type) => { if (type == LogType.Exception) errors.Add(condition); };
         Application.logMessageReceived += log;
