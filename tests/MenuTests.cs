@@ -153,6 +153,13 @@ public class MenuTests
         Assert.Same(Global.Root.session.items.items[0].tooltip, ((M_TooltipScreen)Global.Root.uiScreens["tooltip"]).tooltip);
         Tap(Key.Backspace);
         Assert.Equal("Default", Global.Root.uiState);
+
+        // Enter on the item: giving it to a unit (the Give Item state), left too.
+        Tap(Key.E);
+        Tap(Key.Enter);
+        Assert.Equal("Give Item", Global.Root.uiState);
+        Tap(Key.Backspace);
+        Assert.Equal("Default", Global.Root.uiState);
         UnityPlayer.Quit();
     }
 
