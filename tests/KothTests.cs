@@ -106,7 +106,7 @@ public class KothTests
         }
         else
         {
-            Loader.NewGame();
+            Loader.Restart(GameMode.Default);   // (Loader.NewGame restarts in ModeOnLaunch, the Prologue)
         }
 
         // Game B enters below A and meets it: the koth screen lists the season's teams in place
