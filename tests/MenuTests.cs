@@ -53,11 +53,15 @@ public class MenuTests
     [Fact]
     public void ContinueIsClickableOnlyWithASave()
     {
-        // The first start, with no save: Continue takes no click.
+        // A start with no save: Continue takes no click.
+        StartToMainMenu();
         Savegame.Delete();
         StartToMainMenu();
         Assert.False(Button("Screen mainmenu/Inner/Continue").interactable);
-        Click("Screen mainmenu/Inner/Settings");
+        // The arrows pass it by: down from New Game is Settings.
+        Tap(Key.DownArrow);
+        Tap(Key.Enter);
+        Assert.Equal("Main Menu Settings", Global.Root.uiState);
         Tap(Key.Backspace);
         Assert.True(Global.Root.uiScreens["mainmenu"].enabled);
         Assert.False(Button("Screen mainmenu/Inner/Continue").interactable);
@@ -208,10 +212,10 @@ public class MenuTests
         Assert.False(Global.Root.uiScreens["help"].active);
         Assert.True(Global.Root.uiScreens["mainmenu"].enabled);
 
-        // On the Help button, H shows its help tooltip.
-        // (Down from New Game: Continue, when it takes a click, then Settings and Help.)
-        for (int i = Button("Screen mainmenu/Inner/Continue").interactable ? 3 : 2; i > 0; i--)
+        // On the Help button (down to Quit, the last, and up once), H shows its help tooltip.
+        for (int i = 0; i < 5; i++)
             Tap(Key.DownArrow);
+        Tap(Key.UpArrow);
         Tap(Key.H);
         UnityPlayer.RunFrames(3);
         Assert.True(Global.Root.uiScreens["tooltip"].active);

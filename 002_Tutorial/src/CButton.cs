@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// Button that restyles its text for each selection state and can be driven by keyboard or gamepad
 /// through IInteractor, which replays pointer events on it.
 /// </summary>
-public class CButton : Button, IRootLoaded, IInteractor, IInteractable, IInteractableProvider {
+public class CButton : Button, IRootLoaded, IInteractor, IInteractable, IInteractableProvider, INavigable {
     //UI Specific
     public TextMeshProUGUI tmpText;
     public Color defaultTextColor = Color.white;
