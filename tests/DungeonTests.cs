@@ -23,7 +23,7 @@ public class DungeonTests : IDisposable
 
     // A new game of a player who has been through the tutorial: its tips marked done in the
     // settings (which the whole test run shares: Dispose puts them back).
-    static M_Session NewGame(GameMode? mode = null) => TestRun.NewGame(mode, () =>
+    static M_Session NewGame(GameMode? mode = GameMode.Default) => TestRun.NewGame(mode, () =>
     {
         var settings = Global.Root.settings;
         keptProgress = new Dictionary<Tutorial.TutorialKey, bool>(settings.tutorialProgress);

@@ -190,7 +190,7 @@ public class FightTests
         // A team of three mages and a warrior: novices given their items (the new game's team data
         // changed before it is read).
         StartToMainMenu();
-        Loader.NewGame(null, () =>
+        Loader.NewGame(GameMode.Default, () =>
         {
             var game = (JObject)Loader.data["Game"].DeepClone();
             game["Team"]["Items"] = new JObject { ["Staff"] = 2, ["Wand"] = 1, ["Sword"] = 1 };

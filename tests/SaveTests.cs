@@ -126,6 +126,7 @@ public class SaveTests
         StartToMainMenu();
         Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
         File.WriteAllText(SaveFile, "not a save");
+        StartToMainMenu();
         var errors = new List<string>();
         Application.LogCallback log = (condition, stackTrace, type) => { if (type == LogType.Exception) errors.Add(condition); };
         Application.logMessageReceived += log;

@@ -26,8 +26,9 @@ static class TestRun
     }
 
     // A new game from the host's start up to its began session (mode null: the main menu's New Game
-    // button, else Loader.NewGame(mode)), in English; onMainMenu changes the settings first.
-    internal static M_Session NewGame(GameMode? mode = null, Action onMainMenu = null)
+    // button, which starts the Prologue, else Loader.NewGame(mode)), in English; onMainMenu changes
+    // the settings first.
+    internal static M_Session NewGame(GameMode? mode = GameMode.Default, Action onMainMenu = null)
     {
         StartToMainMenu();
         Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
