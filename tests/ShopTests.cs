@@ -274,7 +274,7 @@ public class ShopTests
         Assert.False(mutations.upgradableMutations[1].available);
         var maxHealth = session.team.units.ToDictionary(u => u, u => u.totalMaxHealth);
         gold = session.gold;
-        Click(cells[0].transform);
+        Click(cells[0].transform.Find("Button"));
         Assert.Equal(1, health.level);
         Assert.Equal(gold - 10f, session.gold);
         Assert.Equal(20f, health.cost);
@@ -283,7 +283,7 @@ public class ShopTests
 
         // Without enough gold the next level is not bought.
         session.Set(M_Session._gold, 5f);
-        Click(cells[0].transform);
+        Click(cells[0].transform.Find("Button"));
         Assert.Equal((1, 5f), (health.level, session.gold));
         Click(Services.Navigator.transform.Find("Mutations"));
         Assert.False(Global.Root.uiScreens["mutations"].active);

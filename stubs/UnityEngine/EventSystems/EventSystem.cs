@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.EventSystems.EventSystem: the current system, the selected object and RaycastAll
-// over the enabled raycasters. No input module polls the pointer; a host or test delivers events with ExecuteEvents.
+// over the enabled raycasters; each frame the current system's input module processes the pointer.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -75,6 +75,14 @@ namespace UnityEngine.EventSystems
                 }
                 return a.distance.CompareTo(b.distance);
             });
+        }
+
+        protected virtual void Update()
+        {
+            if (current == this)
+            {
+                GetComponent<BaseInputModule>()?.Process();
+            }
         }
 
         public bool IsPointerOverGameObject()

@@ -1,5 +1,7 @@
 // Stand-in for Unity's Canvas, CanvasGroup, RenderMode, TextAnchor, RectOffset (UnityEngine) and UnityEngine.UI's
-// CanvasScaler, GraphicRaycaster, RectMask2D: keep the values set on them; nothing is drawn.
+// CanvasScaler, GraphicRaycaster, RectMask2D: keep the values set on them; nothing is drawn. A root canvas is
+// placed on screen as Unity places it (Screen Space - Camera in front of its camera, Overlay in screen pixels),
+// and the raycaster finds the graphics whose rect holds the pointer.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -34,6 +36,48 @@ namespace UnityEngine
         public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public float planeDistance { get; set; } = 100f;
+
+        static readonly List<Canvas> canvases = new List<Canvas>();
+
+        // Canvases follow their cameras after LateUpdate, as Unity lays them out before rendering (a
+        // disabled one too: the colliders of its objects stay where it put them).
+        static Canvas()
+        {
+            UnityPlayer.OnLateUpdate += () =>
+            {
+                canvases.RemoveAll(c => c == null);
+                foreach (var canvas in canvases.ToArray())
+                {
+                    if (canvas.gameObject.activeInHierarchy)
+                    {
+                        canvas.Place();
+                    }
+                }
+            };
+        }
+
+        public Canvas()
+        {
+            canvases.Add(this);
+        }
+
+        // A root canvas on screen: in Screen Space - Camera planeDistance in front of its camera, one
+        // canvas unit a screen pixel over scaleFactor; in Overlay the world is the screen in pixels.
+        internal void Place()
+        {
+            if (!isRootCanvas || renderMode == RenderMode.WorldSpace)
+            {
+                return;
+            }
+            var camera = renderMode == RenderMode.ScreenSpaceCamera ? worldCamera : null;
+            float scale = scaleFactor * (camera != null && camera.pixelHeight > 0 ? 2f * camera.orthographicSize / camera.pixelHeight : 1f);
+            transform.position = camera != null ? camera.transform.position + camera.transform.forward * planeDistance : new Vector3(Screen.width / 2f, Screen.height / 2f);
+            transform.localScale = new Vector3(scale, scale, scale);
+            if (transform is RectTransform rect)
+            {
+                rect.sizeDelta = new Vector2(Screen.width, Screen.height) / scaleFactor;
+            }
+        }
 
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
 
@@ -141,10 +185,37 @@ namespace UnityEngine.UI
 
         public override int sortOrderPriority => canvas != null && canvas.renderMode == RenderMode.ScreenSpaceOverlay ? canvas.sortingOrder : base.sortOrderPriority;
 
-        // The UI is not laid out or drawn, so no graphic is found under the pointer.
+        // Every active raycast-target graphic of the canvas (and of its enabled sub-canvases) whose rect
+        // holds the pointer; a later one in the hierarchy is drawn over an earlier one, so it is deeper.
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
+            var c = canvas;
+            if (c == null || !c.isActiveAndEnabled)
+            {
+                return;
+            }
+            c.Place();
+            var camera = eventCamera;
+            var graphics = GetComponentsInChildren<Graphic>();
+            for (int i = 0; i < graphics.Length; i++)
+            {
+                var graphic = graphics[i];
+                var rect = graphic.rectTransform;
+                if (!graphic.raycastTarget || !graphic.isActiveAndEnabled || rect == null || !graphic.canvas.isActiveAndEnabled)
+                {
+                    continue;
+                }
+                var r = rect.rect;
+                Vector2 min = ToScreen(rect.TransformPoint(new Vector3(r.xMin, r.yMin)), camera), max = ToScreen(rect.TransformPoint(new Vector3(r.xMax, r.yMax)), camera);
+                var p = eventData.position;
+                if (p.x >= Mathf.Min(min.x, max.x) && p.x <= Mathf.Max(min.x, max.x) && p.y >= Mathf.Min(min.y, max.y) && p.y <= Mathf.Max(min.y, max.y))
+                {
+                    resultAppendList.Add(new RaycastResult { gameObject = graphic.gameObject, module = this, depth = i, sortingOrder = c.sortingOrder, worldPosition = rect.position, screenPosition = p });
+                }
+            }
         }
+
+        static Vector2 ToScreen(Vector3 world, Camera camera) => camera != null ? (Vector2)camera.WorldToScreenPoint(world) : (Vector2)world;
     }
 
     public class RectMask2D : UIBehaviour

@@ -1,5 +1,7 @@
 // Stand-in for Unity's UnityEngine.UI layout components (LayoutElement, the layout groups, ContentSizeFitter,
-// LayoutRebuilder): keep their settings; no layout pass runs.
+// LayoutRebuilder): keep their settings. No sizes are measured: after LateUpdate a layout group only places its
+// active children one after another from its top left by their own sizes, so that each has its own place for
+// the mouse's hit test.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -30,6 +32,26 @@ namespace UnityEngine.UI
 
         public RectOffset padding { get => m_Padding; set => m_Padding = value; }
         public TextAnchor childAlignment { get => m_ChildAlignment; set => m_ChildAlignment = value; }
+
+        // A child's place from the group's top left (padding aside); next: where the following child goes.
+        protected abstract Vector2 Offset(RectTransform child, int index, ref Vector2 next);
+
+        protected virtual void LateUpdate()
+        {
+            var area = ((RectTransform)transform).rect;
+            var next = Vector2.zero;
+            int index = 0;
+            foreach (Transform child in transform)
+            {
+                if (!(child is RectTransform rect) || !child.gameObject.activeSelf || child.GetComponent<LayoutElement>()?.ignoreLayout == true)
+                {
+                    continue;
+                }
+                var at = Offset(rect, index++, ref next);
+                var size = rect.sizeDelta;
+                rect.localPosition = new Vector3(area.xMin + padding.left + at.x + size.x * rect.pivot.x, area.yMax - padding.top - at.y - size.y * (1 - rect.pivot.y), rect.localPosition.z);
+            }
+        }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -49,10 +71,22 @@ namespace UnityEngine.UI
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
+        protected override Vector2 Offset(RectTransform child, int index, ref Vector2 next)
+        {
+            var at = next;
+            next.x += child.sizeDelta.x + spacing;
+            return at;
+        }
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
+        protected override Vector2 Offset(RectTransform child, int index, ref Vector2 next)
+        {
+            var at = next;
+            next.y += child.sizeDelta.y + spacing;
+            return at;
+        }
     }
 
     public class GridLayoutGroup : LayoutGroup
@@ -73,6 +107,14 @@ namespace UnityEngine.UI
         public Vector2 spacing { get => m_Spacing; set => m_Spacing = value; }
         public Constraint constraint { get => m_Constraint; set => m_Constraint = value; }
         public int constraintCount { get => m_ConstraintCount; set => m_ConstraintCount = value; }
+
+        // Cells of cellSize in rows (of constraintCount columns when that is fixed).
+        protected override Vector2 Offset(RectTransform child, int index, ref Vector2 next)
+        {
+            int columns = constraint == Constraint.FixedColumnCount ? constraintCount : int.MaxValue;
+            child.sizeDelta = cellSize;
+            return new Vector2(index % columns * (cellSize.x + spacing.x), index / columns * (cellSize.y + spacing.y));
+        }
     }
 
     public class ContentSizeFitter : UIBehaviour
