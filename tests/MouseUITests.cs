@@ -199,7 +199,7 @@ public class MouseUITests
     }
 
     [Fact]
-    public void MutationIconPlaysNewWhenAMutationIsBought()
+    public void MutationIconPlaysNewWhenAMutationIsBoughtAndItsTooltipShows()
     {
         NewGame();
         WinRoom(RoomType.MutationShop);
@@ -209,5 +209,12 @@ public class MouseUITests
         Click(Slot(Services.Navigator.mutationShopNavigator, "Mutation 0"));
         Assert.Single(session.team.mutations.simpleMutations);
         Assert.True(UnityPlayer.RunUntil(() => icon.GetCurrentAnimatorStateInfo(0).IsName("new"), 3));
+
+        // On the mutation screen, the bought mutation shows its tooltip on hover.
+        Click(Hud("Mutations"));
+        UnityPlayer.Frame();
+        var mutation = session.team.mutations.simpleMutations[0];
+        var view = Services.Navigator.navDictionary["mutations"].transform.Find("Groups").GetComponentsInChildren<V_Mutation>().Single();
+        Assert.Same(mutation.tooltip, Hover(view.transform));
     }
 }
