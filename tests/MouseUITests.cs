@@ -73,9 +73,16 @@ public class MouseUITests
     static M_Unit Novice(int n = 0) => session.team.units.Where(u => u.classValue == Class.Novice).ElementAt(n);
 
     [Fact]
-    public void MainMenuAndHudButtonsAreClickedAndTheHudKeepsItsClicks()
+    public void MenuAndHudButtonsAreClickedAndTheHudKeepsItsClicks()
     {
         StartToMainMenu();
+        // Settings opens over the main menu, its Cancel goes back.
+        Click(GameObject.Find("Screen mainmenu/Inner/Settings").transform);
+        Assert.Equal("Main Menu Settings", Global.Root.uiState);
+        Assert.True(UnityPlayer.RunUntil(() => Global.Root.uiScreens["settings"].shown, 60));
+        UnityPlayer.Frame();   // the screen's scaler applies its scale in its first Update
+        Click(GameObject.Find("Screen settings/Inner/Cancel").transform);
+        Assert.Equal("Main Menu", Global.Root.uiState);
         Click(GameObject.Find("Screen mainmenu/Inner/New Game").transform);
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "New Game's click began no session");
 
