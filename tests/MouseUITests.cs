@@ -145,7 +145,7 @@ public class MouseUITests
         UnityPlayer.RunUntil(() => !C_UnitDungeon.HasChangingUnits(), 600);
         novice = Novice();
         Drag(stashed.view.transform, novice.view.tr);
-        Assert.True(UnityPlayer.RunUntil(() => novice.disposed && session.team.units.Any(u => u.item == stashed), 600), "the stash item was not given");
+        Assert.True(UnityPlayer.RunUntil(() => novice.disposed && session.team.units.Any(u => u.item == stashed && u.classValue == stashed.classValue), 600), "the stash item was not given");
         Assert.Empty(session.items.items);
     }
 
