@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.UI layout components (LayoutElement, the layout groups, ContentSizeFitter,
-// LayoutRebuilder): keep their settings. No sizes are measured: after LateUpdate a layout group only places its
+// LayoutRebuilder): keep their settings. No sizes are measured: in its LateUpdate a layout group only places its
 // active children one after another from its top left by their own sizes, so that each has its own place for
 // the mouse's hit test.
 using UnityEngine.EventSystems;
