@@ -293,8 +293,6 @@ namespace MEC
             Key = key;
         }
 
-        public bool IsValid => Key != 0;
-
         // Setting it to false kills the coroutine.
         public bool IsRunning
         {

@@ -29,7 +29,6 @@ namespace NodeCanvas.StateMachines
         public FSMState currentState { get; private set; }
         public FSMState previousState { get; private set; }
         public string currentStateName => currentState?.name;
-        public string previousStateName => previousState?.name;
 
         public FSMState GetStateWithName(string stateName)
         {
@@ -37,19 +36,6 @@ namespace NodeCanvas.StateMachines
                 if (state.name == stateName)
                     return state;
             return null;
-        }
-
-        public IState TriggerState(string stateName)
-        {
-            var state = GetStateWithName(stateName);
-            if (state == null)
-            {
-                Debug.LogError($"FSM '{name}': no state named '{stateName}'");
-                return null;
-            }
-            if (isRunning)
-                EnterState(state);
-            return state;
         }
 
         public void EnterState(FSMState state)

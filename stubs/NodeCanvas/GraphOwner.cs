@@ -61,7 +61,6 @@ namespace NodeCanvas.Framework
         }
 
         public bool isRunning => graph != null && graph.isRunning;
-        public bool isPaused => graph != null && graph.isPaused;
 
         // Replaces the assigned graph asset by its runtime copy bound to this owner's blackboard.
         public void Initialize()
@@ -85,8 +84,6 @@ namespace NodeCanvas.Framework
         }
 
         public void StartBehaviour() => StartBehaviour(updateMode, null);
-
-        public void StartBehaviour(Action<bool> callback) => StartBehaviour(updateMode, callback);
 
         public void StartBehaviour(Graph.UpdateMode mode, Action<bool> callback = null)
         {
@@ -179,8 +176,6 @@ namespace NodeCanvas.BehaviourTrees
         public bool repeat = true;
         public float updateInterval;
 
-        public Status rootStatus => behaviour != null ? behaviour.rootStatus : Status.Resting;
-
         protected override void OnBeforeStart()
         {
             behaviour.repeat = repeat;
@@ -205,10 +200,7 @@ namespace NodeCanvas.StateMachines
     public class FSMOwner : GraphOwner<FSM>
     {
         public string currentStateName => behaviour?.currentStateName;
-        public string previousStateName => behaviour?.previousStateName;
 
         public IState GetCurrentState(bool includeSubFSMs = true) => behaviour?.currentState;
-
-        public IState TriggerState(string stateName) => behaviour?.TriggerState(stateName);
     }
 }

@@ -25,8 +25,6 @@ namespace NodeCanvas.Framework
         }
 
         public Graph ownerSystem { get; internal set; }
-        public Component ownerSystemAgent => ownerSystem?.agent;
-        public IBlackboard ownerSystemBlackboard => ownerSystem?.blackboard;
 
         // The component type the agent is taken as (ActionTask<T>/ConditionTask<T> ask for T).
         public virtual Type agentType => typeof(Component);
@@ -93,7 +91,6 @@ namespace NodeCanvas.Framework
         public Status status { get; private set; } = Status.Resting;
         public bool isRunning => status == Status.Running;
         public bool isPaused { get; private set; }
-        public float elapsedTime => isRunning ? Time.time - timeStarted : 0f;
 
         // One tick: starts the action (OnExecute, then OnUpdate) or, while it runs, calls OnUpdate.
         public Status Execute(Component agent, IBlackboard blackboard)
@@ -122,8 +119,6 @@ namespace NodeCanvas.Framework
                 OnUpdate();
             return status;
         }
-
-        public void EndAction() => EndAction(true);
 
         // true/false finish the action; null interrupts it (OnStop(true)).
         public void EndAction(bool? success)

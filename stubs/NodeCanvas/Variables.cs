@@ -22,9 +22,6 @@ namespace NodeCanvas.Framework
 
         protected abstract object boxedValue { get; set; }
 
-        public object GetValue() => value;
-        public void SetValue(object newValue) => value = newValue;
-
         public static Variable Create(string name, Type type, object value = null)
         {
             var variable = (Variable)Activator.CreateInstance(typeof(Variable<>).MakeGenericType(type));
@@ -68,15 +65,11 @@ namespace NodeCanvas.Framework
             get => _value;
             set => _value = value == null ? default : (T)Convert(value, typeof(T));
         }
-
-        public new T GetValue() => _value;
-        public void SetValue(T newValue) => _value = newValue;
     }
 
     // Separator rows of the blackboard inspector; carry no value.
     public class VariableSeperator
     {
-        public bool isEditingName;
     }
 
     public abstract class BBParameter
@@ -111,7 +104,6 @@ namespace NodeCanvas.Framework
 
         public bool isNone => _name == string.Empty;
         public bool isDefined => !string.IsNullOrEmpty(_name);
-        public bool isNull => objectValue == null;
         public abstract Type varType { get; }
 
         // The bound variable (searched up the blackboard's parents), or null.
@@ -168,11 +160,6 @@ namespace NodeCanvas.Framework
         {
         }
 
-        public BBParameter(T value)
-        {
-            _value = value;
-        }
-
         public new T value
         {
             get
@@ -198,8 +185,6 @@ namespace NodeCanvas.Framework
             get => _value;
             set => _value = value == null ? default : (T)value;
         }
-
-        public static implicit operator BBParameter<T>(T value) => new BBParameter<T>(value);
     }
 }
 
@@ -213,11 +198,6 @@ namespace NodeCanvas.Framework.Internal
 
         public BBObjectParameter()
         {
-        }
-
-        public BBObjectParameter(Type type)
-        {
-            SetType(type);
         }
 
         public void SetType(Type type)

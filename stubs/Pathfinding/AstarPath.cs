@@ -48,8 +48,6 @@ public class AstarPath : MonoBehaviour
 
     public void Scan() => Scan(data.graphs);
 
-    public void Scan(NavGraph graphToScan) => Scan(new[] { graphToScan });
-
     public void Scan(NavGraph[] graphsToScan)
     {
         isScanning = true;
@@ -86,15 +84,6 @@ public class AstarPath : MonoBehaviour
         else
             queue.Add(path);
         Hook();
-    }
-
-    public static void BlockUntilCalculated(Path path)
-    {
-        if (path.IsDone())
-            return;
-        active?.FlushGraphUpdates();
-        queue.Remove(path);
-        path.Process();
     }
 
     static void Hook()

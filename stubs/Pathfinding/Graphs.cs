@@ -9,7 +9,6 @@ namespace Pathfinding
     public abstract class NavGraph
     {
         public string name;
-        public bool drawGizmos;
         public uint graphIndex { get; internal set; }
         public AstarPath active => AstarPath.active;
 
@@ -20,15 +19,6 @@ namespace Pathfinding
             var count = 0;
             GetNodes(node => count++);
             return count;
-        }
-
-        // Rebuilds the nodes (NavGraph.Scan in A* goes through AstarPath, which scans this graph).
-        public void Scan()
-        {
-            if (AstarPath.active != null)
-                AstarPath.active.Scan(this);
-            else
-                ScanInternal();
         }
 
         protected internal abstract void ScanInternal();
@@ -84,7 +74,6 @@ namespace Pathfinding
     public class GraphCollision
     {
         public bool collisionCheck = true;
-        public bool use2D = true;
         public ColliderType type = ColliderType.Sphere;
         public float diameter = 1f;
         public LayerMask mask = 1;
@@ -284,7 +273,6 @@ namespace Pathfinding
         public bool walkable = true;
         public bool constrainTags = true;
         public int tags = -1;
-        public bool distanceXZ;
         public bool constrainDistance = true;
 
         public static NNConstraint Default => new NNConstraint();
@@ -321,9 +309,6 @@ namespace Pathfinding
             this.node = node;
             position = node != null ? (Vector3)node.position : Vector3.positiveInfinity;
         }
-
-        public static explicit operator Vector3(NNInfo info) => info.position;
-        public static explicit operator GraphNode(NNInfo info) => info.node;
     }
 
     // A set of graph indices, as bits.
@@ -348,12 +333,6 @@ namespace Pathfinding
             var graph = AstarPath.active?.data.FindGraph(g => g.name == graphName);
             return graph == null ? new GraphMask(0) : FromGraph(graph);
         }
-
-        public static implicit operator int(GraphMask mask) => mask.value;
-        public static implicit operator GraphMask(int mask) => new GraphMask(mask);
-        public static GraphMask operator &(GraphMask a, GraphMask b) => new GraphMask(a.value & b.value);
-        public static GraphMask operator |(GraphMask a, GraphMask b) => new GraphMask(a.value | b.value);
-        public static GraphMask operator ~(GraphMask a) => new GraphMask(~a.value);
 
         public override string ToString() => value.ToString();
     }

@@ -6,7 +6,6 @@ namespace Pathfinding
 {
     public struct Int3 : IEquatable<Int3>
     {
-        public const int Precision = 1000;
         public const float FloatPrecision = 1000f;
         public const float PrecisionFactor = 0.001f;
 
@@ -28,19 +27,12 @@ namespace Pathfinding
             z = (int)Math.Round(position.z * FloatPrecision);
         }
 
-        public static Int3 zero => new Int3(0, 0, 0);
-
         public float magnitude => (float)Math.Sqrt((double)x * x + (double)y * y + (double)z * z);
         public int costMagnitude => (int)Math.Round(magnitude);
-        public long sqrMagnitudeLong => (long)x * x + (long)y * y + (long)z * z;
 
         public static explicit operator Int3(Vector3 position) => new Int3(position);
         public static explicit operator Vector3(Int3 p) => new Vector3(p.x * PrecisionFactor, p.y * PrecisionFactor, p.z * PrecisionFactor);
-
-        public static Int3 operator +(Int3 a, Int3 b) => new Int3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Int3 operator -(Int3 a, Int3 b) => new Int3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Int3 operator -(Int3 a) => new Int3(-a.x, -a.y, -a.z);
-        public static Int3 operator *(Int3 a, int s) => new Int3(a.x * s, a.y * s, a.z * s);
         public static bool operator ==(Int3 a, Int3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
         public static bool operator !=(Int3 a, Int3 b) => !(a == b);
 
@@ -70,7 +62,6 @@ namespace Pathfinding
         public int Area => IsValid() ? Width * Height : 0;
 
         public bool IsValid() => xmin <= xmax && ymin <= ymax;
-        public bool Contains(int x, int y) => x >= xmin && y >= ymin && x <= xmax && y <= ymax;
 
         public static IntRect Intersection(IntRect a, IntRect b)
         {

@@ -21,7 +21,6 @@ namespace Pathfinding
         public bool Walkable { get; set; }
         public uint Tag { get; set; }
         public uint Penalty { get; set; }
-        public uint GraphIndex => Graph.graphIndex;
         // The connected component of walkable nodes this node belongs to (0: unwalkable).
         public uint Area { get; internal set; }
         public bool Destroyed { get; internal set; }
@@ -42,7 +41,6 @@ namespace Pathfinding
         public int NodeInGridIndex { get; }
         public int XCoordinateInGrid => NodeInGridIndex % ((GridGraph)Graph).width;
         public int ZCoordinateInGrid => NodeInGridIndex / ((GridGraph)Graph).width;
-        public Int3 CoordinatesInGrid => new Int3(XCoordinateInGrid, 0, ZCoordinateInGrid);
     }
 
     public class GridNode : GridNodeBase

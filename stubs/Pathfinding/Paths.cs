@@ -50,8 +50,6 @@ namespace Pathfinding
     [JsonObject(MemberSerialization.OptIn)]
     public abstract class Path
     {
-        static ushort nextPathID;
-
         [JsonProperty] public List<Vector3> vectorPath;
         public List<GraphNode> path;
         public OnPathDelegate callback;
@@ -59,7 +57,6 @@ namespace Pathfinding
         public NNConstraint nnConstraint = NNConstraint.Default;
         public int enabledTags = -1;
         public float heuristicScale = 1f;
-        public readonly ushort pathID = ++nextPathID;
 
         [JsonProperty] public PathCompleteState CompleteState { get; protected set; }
         public PathState PipelineState { get; internal set; }
@@ -88,20 +85,6 @@ namespace Pathfinding
         // Paths are not pooled here; claiming only keeps the calls of the game valid.
         public void Claim(object o)
         {
-        }
-
-        public void Release(object o, bool releaseWithoutPooling = false)
-        {
-        }
-
-        public void BlockUntilCalculated() => AstarPath.BlockUntilCalculated(this);
-
-        public float GetTotalLength()
-        {
-            var length = 0f;
-            for (var i = 1; vectorPath != null && i < vectorPath.Count; i++)
-                length += Vector3.Distance(vectorPath[i - 1], vectorPath[i]);
-            return length;
         }
 
         public bool CanTraverse(GraphNode node)

@@ -9,13 +9,7 @@ namespace Pathfinding.RVO
         public float radius = 0.5f;
         public float height = 2f;
         public float center;
-        public float agentTimeHorizon = 2f;
-        public float obstacleTimeHorizon = 2f;
-        public int maxNeighbours = 10;
-        public float priority = 0.5f;
         public bool locked;
-        public bool lockWhenNotMoving;
-        public bool debug;
 
         // Runtime state, not copied by Instantiate.
         [System.NonSerialized] Vector3 target;
@@ -35,14 +29,6 @@ namespace Pathfinding.RVO
             hasTarget = true;
         }
 
-        public void ForceSetVelocity(Vector3 newVelocity)
-        {
-            forcedVelocity = newVelocity;
-            velocityForced = true;
-        }
-
-        public Vector3 CalculateMovementDelta(float deltaTime) => CalculateMovementDelta(position, deltaTime);
-
         // The step to take this frame from position: toward the target, never past it.
         public Vector3 CalculateMovementDelta(Vector3 position, float deltaTime)
         {
@@ -60,12 +46,6 @@ namespace Pathfinding.RVO
                 delta = Vector3.MoveTowards(position, target, desiredSpeed * deltaTime) - position;
             velocity = deltaTime > 0f ? delta / deltaTime : Vector3.zero;
             return delta;
-        }
-
-        // Moves at this velocity (world units per second) until told otherwise.
-        public void Move(Vector3 vel)
-        {
-            SetTarget(position + vel * 1000f, vel.magnitude, vel.magnitude);
         }
     }
 }

@@ -9,14 +9,11 @@ namespace Pathfinding
     public class Seeker : MonoBehaviour
     {
         public OnPathDelegate pathCallback;
-        public GraphMask graphMask = GraphMask.everything;
         [NonSerialized] public ITraversalProvider traversalProvider;
         public int traversableTags = -1;
 
         [NonSerialized] Path path;
         [NonSerialized] OnPathDelegate tmpPathCallback;
-
-        public Path GetCurrentPath() => path;
 
         public bool IsDone() => path == null || path.IsDone();
 
@@ -25,17 +22,6 @@ namespace Pathfinding
             if (!IsDone())
                 path.FailWithError("Canceled by script (Seeker.CancelCurrentPathRequest)");
         }
-
-        public ABPath StartPath(Vector3 start, Vector3 end) => (ABPath)StartPath(ABPath.Construct(start, end), null);
-
-        public ABPath StartPath(Vector3 start, Vector3 end, OnPathDelegate callback) => (ABPath)StartPath(ABPath.Construct(start, end), callback);
-
-        public ABPath StartPath(Vector3 start, Vector3 end, OnPathDelegate callback, GraphMask mask)
-        {
-            return (ABPath)StartPath(ABPath.Construct(start, end), callback, mask);
-        }
-
-        public Path StartPath(Path p, OnPathDelegate callback = null) => StartPath(p, callback, graphMask);
 
         public Path StartPath(Path p, OnPathDelegate callback, GraphMask mask)
         {
@@ -49,25 +35,6 @@ namespace Pathfinding
             path = p;
             tmpPathCallback = callback;
             AstarPath.StartPath(p);
-            return p;
-        }
-
-        public MultiTargetPath StartMultiTargetPath(Vector3 start, Vector3[] endPoints, bool pathsForAll, OnPathDelegate callback = null)
-        {
-            return StartMultiTargetPath(start, endPoints, pathsForAll, callback, graphMask);
-        }
-
-        public MultiTargetPath StartMultiTargetPath(Vector3 start, Vector3[] endPoints, bool pathsForAll, OnPathDelegate callback, GraphMask mask)
-        {
-            var p = MultiTargetPath.Construct(start, endPoints, null);
-            p.pathsForAll = pathsForAll;
-            StartPath(p, callback, mask);
-            return p;
-        }
-
-        public MultiTargetPath StartMultiTargetPath(MultiTargetPath p, OnPathDelegate callback = null)
-        {
-            StartPath(p, callback, graphMask);
             return p;
         }
 

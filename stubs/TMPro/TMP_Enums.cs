@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro's enums (TMPro.TextAlignmentOptions, TextOverflowModes, FontStyles).
+// Stand-in for TextMesh Pro's enums (TMPro.TextAlignmentOptions).
 using System;
 
 namespace TMPro
@@ -42,32 +42,5 @@ namespace TMPro
         CaplineFlush = 8208,
         CaplineGeoAligned = 8224,
         Converted = 65535
-    }
-
-    public enum TextOverflowModes
-    {
-        Overflow = 0,
-        Ellipsis = 1,
-        Masking = 2,
-        Truncate = 3,
-        ScrollRect = 4,
-        Page = 5,
-        Linked = 6
-    }
-
-    [Flags]
-    public enum FontStyles
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4,
-        LowerCase = 8,
-        UpperCase = 16,
-        SmallCaps = 32,
-        Strikethrough = 64,
-        Superscript = 128,
-        Subscript = 256,
-        Highlight = 512
     }
 }

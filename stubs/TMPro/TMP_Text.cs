@@ -25,16 +25,13 @@ namespace TMPro
 
         public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;
-        public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public bool enableWordWrapping { get; set; } = true;
-        public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
         public bool richText { get; set; } = true;
         public float characterSpacing { get; set; }
         public float lineSpacing { get; set; }
         public float wordSpacing { get; set; }
         public float paragraphSpacing { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
         public Vector4 margin { get; set; }
 
         // Visible characters: the text without rich-text tags.
@@ -73,44 +70,10 @@ namespace TMPro
             return new Vector2(widest * CharWidth, lines * fontSize);
         }
 
-        public float preferredWidth => Measure(VisibleText, float.PositiveInfinity).x;
-
-        public float preferredHeight => Measure(VisibleText, WrapWidth).y;
-
-        public int characterCount => VisibleText.Length;
-
-        public bool isTextOverflowing
-        {
-            get
-            {
-                var rt = rectTransform;
-                return rt != null && rt.rect.height > 0f && preferredHeight > rt.rect.height;
-            }
-        }
-
-        public Vector2 GetPreferredValues()
-        {
-            return new Vector2(preferredWidth, preferredHeight);
-        }
-
-        public Vector2 GetPreferredValues(string text)
-        {
-            return Measure(Visible(text), WrapWidth);
-        }
-
         // The size the text takes inside its rect, wrapped at the rect's width.
         public Vector2 GetRenderedValues()
         {
             return Measure(VisibleText, WrapWidth);
-        }
-
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
-
-        public void ForceMeshUpdate()
-        {
         }
     }
 

@@ -19,21 +19,6 @@ namespace Cysharp.Threading.Tasks
             return new UniTask<T>(promise);
         }
 
-        public static UniTask ToUniTask(this AsyncOperationHandle handle)
-        {
-            var promise = new UniTaskPromise();
-            handle.Completed += h =>
-            {
-                if (h.Status == AsyncOperationStatus.Failed)
-                    promise.TrySetException(h.OperationException ?? new System.Exception("Addressables operation failed: " + h.DebugName));
-                else
-                    promise.TrySetResult();
-            };
-            return new UniTask(promise);
-        }
-
         public static UniTask<T>.Awaiter GetAwaiter<T>(this AsyncOperationHandle<T> handle) => handle.ToUniTask().GetAwaiter();
-
-        public static UniTask.Awaiter GetAwaiter(this AsyncOperationHandle handle) => handle.ToUniTask().GetAwaiter();
     }
 }
