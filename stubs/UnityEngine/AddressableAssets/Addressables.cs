@@ -24,9 +24,6 @@ namespace UnityEngine.AddressableAssets
     public static class Addressables
     {
         static readonly Dictionary<(string, Type), object> cache = new Dictionary<(string, Type), object>();
-        static readonly ResourceManager resourceManager = new ResourceManager();
-
-        public static ResourceManager ResourceManager => resourceManager;
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {

@@ -19,20 +19,10 @@ namespace UnityEngine.AddressableAssets
         {
         }
 
-        public AssetReference(string guid)
-        {
-            m_AssetGUID = guid;
-        }
-
         public virtual object RuntimeKey => string.IsNullOrEmpty(m_SubObjectName) ? m_AssetGUID : $"{m_AssetGUID}[{m_SubObjectName}]";
         public virtual string AssetGUID => m_AssetGUID;
-        public string SubObjectName { get => m_SubObjectName; set => m_SubObjectName = value; }
-        public AsyncOperationHandle OperationHandle => m_Operation;
         public virtual object Asset => m_Operation.IsValid() ? m_Operation.Result : null;
         public bool IsDone => m_Operation.IsDone;
-
-        public bool IsValid() => m_Operation.IsValid();
-        public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
 
         // A second load while one is under way or done gives back the same handle.
         public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
@@ -42,11 +32,6 @@ namespace UnityEngine.AddressableAssets
             var handle = Addressables.LoadAssetAsync<TObject>(RuntimeKey);
             m_Operation = handle;
             return handle;
-        }
-
-        public virtual void ReleaseAsset()
-        {
-            m_Operation = default;
         }
 
         public override string ToString() => $"[{m_AssetGUID}]";
@@ -59,10 +44,6 @@ namespace UnityEngine.AddressableAssets
         {
         }
 
-        public AssetReferenceT(string guid) : base(guid)
-        {
-        }
-
         public virtual AsyncOperationHandle<TObject> LoadAssetAsync() => LoadAssetAsync<TObject>();
     }
 
@@ -70,10 +51,6 @@ namespace UnityEngine.AddressableAssets
     public class AssetReferenceGameObject : AssetReferenceT<GameObject>
     {
         public AssetReferenceGameObject()
-        {
-        }
-
-        public AssetReferenceGameObject(string guid) : base(guid)
         {
         }
     }

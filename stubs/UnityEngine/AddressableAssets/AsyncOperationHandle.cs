@@ -202,13 +202,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             op.Complete(result, true, null);
             return new AsyncOperationHandle<TObject>(op);
         }
-
-        public bool IsValid() => op != null;
-        public bool IsDone => op != null && op.IsDone;
         public AsyncOperationStatus Status => op?.Status ?? AsyncOperationStatus.None;
         public TObject Result => op != null ? op.Result : default;
         public Exception OperationException => op?.OperationException;
-        public float PercentComplete => IsDone ? 1f : 0f;
         public string DebugName => op?.DebugName;
         public Task<TObject> Task => op.Task;
 
@@ -226,27 +222,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             {
                 op.completed -= value;
             }
-        }
-
-        // The typeless handle's Completed.
-        public event Action<AsyncOperationHandle> CompletedTypeless
-        {
-            add
-            {
-                AsyncOperationHandle handle = this;
-                handle.Completed += value;
-            }
-            remove
-            {
-                AsyncOperationHandle handle = this;
-                handle.Completed -= value;
-            }
-        }
-
-        public TObject WaitForCompletion()
-        {
-            op.WaitForCompletion();
-            return op.Result;
         }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle(handle.op);
@@ -267,35 +242,11 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public bool IsValid() => op != null;
         public bool IsDone => op != null && op.IsDone;
-        public AsyncOperationStatus Status => op?.Status ?? AsyncOperationStatus.None;
         public object Result => op?.ResultObject;
         public Exception OperationException => op?.OperationException;
-        public float PercentComplete => IsDone ? 1f : 0f;
-        public string DebugName => op?.DebugName;
         public Task<object> Task => op.TypelessTask;
 
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add
-            {
-                if (op.IsDone)
-                    value(this);
-                else
-                    op.completedTypeless += value;
-            }
-            remove
-            {
-                op.completedTypeless -= value;
-            }
-        }
-
         public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>((ResourceOperation<T>)op);
-
-        public object WaitForCompletion()
-        {
-            op.WaitForCompletion();
-            return op.ResultObject;
-        }
 
         public bool Equals(AsyncOperationHandle other) => op == other.op;
         public override bool Equals(object obj) => obj is AsyncOperationHandle other && Equals(other);

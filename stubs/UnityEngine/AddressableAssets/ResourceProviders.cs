@@ -49,13 +49,7 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
 
     public abstract class ResourceProviderBase
     {
-        public virtual string ProviderId => GetType().FullName;
-
         public abstract void Provide(ProvideHandle provideHandle);
-
-        public virtual void Release(IResourceLocation location, object asset)
-        {
-        }
     }
 
     public interface IAssetBundleResource
@@ -69,11 +63,6 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
 
         public AssetBundleResource()
         {
-        }
-
-        public AssetBundleResource(AssetBundle bundle)
-        {
-            this.bundle = bundle;
         }
 
         public AssetBundle GetAssetBundle() => bundle;
@@ -93,21 +82,17 @@ namespace UnityEngine.ResourceManagement
     }
 }
 
+// Only here so that the namespaces exist for the callers' using directives.
 namespace UnityEngine.ResourceManagement.Exceptions
 {
     public class OperationException : Exception
     {
-        public OperationException(string message, Exception innerException = null) : base(message, innerException)
-        {
-        }
     }
 }
 
 namespace UnityEngine.ResourceManagement.Util
 {
-    // Only here so that the namespace exists for the callers' using directives.
     public static class ResourceManagerConfig
     {
-        public static bool IsPathRemote(string path) => path != null && path.StartsWith("http", StringComparison.Ordinal);
     }
 }

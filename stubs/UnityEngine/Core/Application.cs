@@ -37,11 +37,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-
-        public static string dataPath { get { return UnityPlayer.AssetsPath; } }
 
         public static string streamingAssetsPath { get { return Path.Combine(UnityPlayer.AssetsPath ?? "Assets", "StreamingAssets"); } }
 

@@ -25,8 +25,6 @@ namespace UnityEngine
 
         public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
 
-        public TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
-
         public string text
         {
             get

@@ -1,4 +1,4 @@
-// Stand-in for the Unity attributes the game's files use (SerializeField, ExecuteInEditMode, RuntimeInitializeOnLoadMethod, FormerlySerializedAs, Preserve) and UnityEngine.Assertions.
+// Stand-in for the Unity attributes the game's files use (SerializeField, ExecuteInEditMode, RuntimeInitializeOnLoadMethod, FormerlySerializedAs) and the UnityEngine.Assertions namespace.
 using System;
 
 namespace UnityEngine
@@ -44,29 +44,10 @@ namespace UnityEngine.Serialization
     }
 }
 
-namespace UnityEngine.Scripting
-{
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class PreserveAttribute : Attribute
-    {
-    }
-}
-
+// Only here so that the namespace exists for the callers' using directives.
 namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition)
-            {
-                Debug.LogError("Assertion failed. " + message);
-            }
-        }
-
-        public static void IsNotNull(object value, string message = null)
-        {
-            IsTrue(value != null && !(value is Object o && !o), message);
-        }
     }
 }

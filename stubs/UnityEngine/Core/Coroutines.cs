@@ -30,8 +30,6 @@ namespace UnityEngine
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float seconds;
-
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
@@ -55,8 +53,6 @@ namespace UnityEngine
 
         public float waitTime { get; set; }
 
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-
         public override bool keepWaiting
         {
             get
@@ -79,16 +75,12 @@ namespace UnityEngine
     {
         readonly Func<bool> predicate;
 
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-
         public override bool keepWaiting { get { return !predicate(); } }
     }
 
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
 
         public override bool keepWaiting { get { return predicate(); } }
     }
@@ -100,8 +92,6 @@ namespace UnityEngine
 
         public bool isDone { get; private set; }
         public float progress { get; protected set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed
         {

@@ -48,8 +48,6 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)components[0]; } }
 
-        public GameObject gameObject { get { return this; } }
-
         public bool activeSelf { get { return active; } }
 
         public bool activeInHierarchy
@@ -99,8 +97,6 @@ namespace UnityEngine
         // Sets activeSelf without lifecycle calls (cloning, prefab reading).
         internal void SetActiveRaw(bool value) { active = value; }
 
-        public bool CompareTag(string tag) { return this.tag == tag; }
-
         // ---- components ----
 
         public T AddComponent<T>() where T : Component
@@ -143,30 +139,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (var c in components)
-            {
-                if (c.GetType().Name == type && !c.destroyed)
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -186,19 +158,6 @@ namespace UnityEngine
             }
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in components)
-            {
-                if (type.IsInstanceOfType(c) && !c.destroyed)
-                {
-                    list.Add(c);
-                }
-            }
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>()
         {
             return GetComponentInChildren<T>(false);
@@ -207,11 +166,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
         }
 
         // The object itself is always searched, its children only when active (or includeInactive).
@@ -248,11 +202,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
-        }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
@@ -278,18 +227,6 @@ namespace UnityEngine
             }
         }
 
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            CollectInChildren(this, includeInactive, list);
-            return list.FindAll(type.IsInstanceOfType).ToArray();
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            return GetComponentInParent<T>(false);
-        }
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInParent(typeof(T), includeInactive);
@@ -309,25 +246,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.parentTransform)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    foreach (var c in t.gameObject.components)
-                    {
-                        if (c is T x && !c.destroyed)
-                        {
-                            list.Add(x);
-                        }
-                    }
-                }
-            }
-            return list.ToArray();
         }
 
         // ---- find ----
@@ -380,16 +298,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var root in SceneManager.AllRootObjects())
-            {
-                CollectActive(root, go => go.tag == tag, list);
-            }
-            return list.ToArray();
         }
 
         static GameObject FindActive(GameObject go, Predicate<GameObject> match)

@@ -22,7 +22,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi { get { return 96f; } }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
         public static bool fullScreen
@@ -36,36 +35,16 @@ namespace UnityEngine
             get { return new Resolution { width = 1920, height = 1080, refreshRate = 60 }; }
         }
 
-        public static Resolution[] resolutions
-        {
-            get { return new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, currentResolution }; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
             Screen.fullScreen = fullscreen;
         }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreenMode = fullscreenMode;
-        }
-    }
-
-    public enum CursorLockMode
-    {
-        None = 0,
-        Locked = 1,
-        Confined = 2
     }
 
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 }

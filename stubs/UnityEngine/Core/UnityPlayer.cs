@@ -34,9 +34,6 @@ namespace UnityEngine
             InstallContext();
         }
 
-        // The context whose posted callbacks run inside Frame().
-        public static SynchronizationContext MainContext { get { return context; } }
-
         static void InstallContext()
         {
             if (SynchronizationContext.Current != context)

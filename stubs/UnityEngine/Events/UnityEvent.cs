@@ -24,14 +24,6 @@ namespace UnityEngine.Events
         // or AddPersistentListener; copied by Instantiate. Called before the runtime listeners, as Unity does.
         [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        // Stand-in only: wires a call as the editor would.
-        public void AddPersistentListener(Object target, string methodName)
-        {
-            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
-        }
-
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-
         protected void InvokePersistent(object[] args)
         {
             foreach (var call in m_PersistentCalls.ToArray())
@@ -76,10 +68,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-
-        public void RemoveAllListeners() => listeners.Clear();
-
         public void Invoke()
         {
             InvokePersistent(Array.Empty<object>());
@@ -96,10 +84,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-
-        public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke(T0 arg0)
         {

@@ -28,7 +28,6 @@ namespace UnityEngine.Networking
         }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
 
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         static readonly ConcurrentQueue<(int sent, Action finish)> finished = new ConcurrentQueue<(int, Action)>();
@@ -84,10 +83,6 @@ namespace UnityEngine.Networking
         {
         }
 
-        public UnityWebRequest(string url) : this(url, kHttpVerbGET)
-        {
-        }
-
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
@@ -118,8 +113,6 @@ namespace UnityEngine.Networking
         {
             headers[name] = value;
         }
-
-        public string GetRequestHeader(string name) => headers.TryGetValue(name, out var value) ? value : null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -273,14 +266,12 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     public class UploadHandler : IDisposable
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; } = "application/octet-stream";
-        public float progress => 1f;
 
         public void Dispose()
         {

@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public Vector2 size = Vector2.one;
         public float edgeRadius;
-        public bool autoTiling;
 
         internal override Vector2 HalfExtents()
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public bool isTrigger;
         public Vector2 offset;
-        public bool usedByEffector;
 
         protected Collider2D()
         {

@@ -8,11 +8,9 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         public static bool queriesStartInColliders = true;
         public static bool queriesHitTriggers = true;
-        public static bool autoSyncTransforms;
 
         static readonly List<Collider2D> s_Candidates = new List<Collider2D>();
         static readonly List<Collider2D> s_Ordered = new List<Collider2D>();
@@ -52,38 +50,12 @@ namespace UnityEngine
             return s_Candidates;
         }
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            foreach (var c in Candidates(layerMask))
-                if (c.OverlapPoint(point))
-                    return c;
-            return null;
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            var result = new List<Collider2D>();
-            foreach (var c in Candidates(layerMask))
-                if (c.OverlapPoint(point))
-                    result.Add(c);
-            return result.ToArray();
-        }
-
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
         {
             foreach (var c in Candidates(layerMask))
                 if (c.OverlapCircle(point, radius))
                     return c;
             return null;
-        }
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            var result = new List<Collider2D>();
-            foreach (var c in Candidates(layerMask))
-                if (c.OverlapCircle(point, radius))
-                    result.Add(c);
-            return result.ToArray();
         }
 
         public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers)
@@ -134,11 +106,6 @@ namespace UnityEngine
         {
             var hits = CastRay(origin, direction, distance, layerMask);
             return hits.Count > 0 ? hits[0] : default;
-        }
-
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return CastRay(origin, direction, distance, layerMask).ToArray();
         }
 
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

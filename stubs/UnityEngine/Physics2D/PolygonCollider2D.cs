@@ -47,26 +47,8 @@ namespace UnityEngine
             }
         }
 
-        public Vector2[] points
-        {
-            get => Paths.Count > 0 ? (Vector2[])Paths[0].Clone() : new Vector2[0];
-            set
-            {
-                pathCount = Math.Max(1, pathCount);
-                Paths[0] = (Vector2[])value.Clone();
-            }
-        }
-
         public Vector2[] GetPath(int index) => (Vector2[])Paths[index].Clone();
         public void SetPath(int index, Vector2[] points) => Paths[index] = (Vector2[])points.Clone();
-
-        public int GetTotalPointCount()
-        {
-            int n = 0;
-            foreach (var p in Paths)
-                n += p.Length;
-            return n;
-        }
 
         Vector2 ToWorld(Vector2 local)
         {

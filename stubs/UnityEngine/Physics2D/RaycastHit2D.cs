@@ -11,7 +11,5 @@ namespace UnityEngine
         public float fraction { get; set; }
 
         public Transform transform => collider != null ? collider.transform : null;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 }

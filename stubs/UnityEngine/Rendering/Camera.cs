@@ -1,25 +1,11 @@
 // Stand-in for Unity's UnityEngine.Camera: an orthographic 2D camera looking along +z; the screen/viewport/world conversions are real.
 namespace UnityEngine
 {
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4,
-    }
-
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
-        public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public float depth;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
-        public int cullingMask = -1;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
         // The enabled camera tagged "MainCamera".
@@ -37,7 +23,6 @@ namespace UnityEngine
         public int pixelWidth => Mathf.RoundToInt(Screen.width * rect.width);
         public int pixelHeight => Mathf.RoundToInt(Screen.height * rect.height);
         public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
-        public float aspect => pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
 
         float UnitsPerPixel => pixelHeight > 0 ? 2f * orthographicSize / pixelHeight : 0f;
 
@@ -88,7 +73,5 @@ namespace UnityEngine
             Vector3 origin = ScreenToWorldPoint(new Vector3(pos.x, pos.y, nearClipPlane));
             return new Ray(origin, Vector3.forward);
         }
-
-        public Ray ViewportPointToRay(Vector3 pos) => ScreenPointToRay(ViewportToScreenPoint(pos));
     }
 }

@@ -3,7 +3,5 @@ namespace UnityEngine
 {
     public class Grid : Behaviour
     {
-        public Vector3 cellSize = Vector3.one;
-        public Vector3 cellGap = Vector3.zero;
     }
 }

@@ -7,11 +7,6 @@ namespace UnityEngine.Experimental.Rendering.Universal
         public int assetsPPU = 1;
         public int refResolutionX = 320;
         public int refResolutionY = 180;
-        public bool upscaleRT;
-        public bool pixelSnapping;
-        public bool cropFrameX;
-        public bool cropFrameY;
-        public bool stretchFill;
 
         void LateUpdate()
         {

@@ -10,13 +10,6 @@ namespace UnityEngine
         Tiled = 2,
     }
 
-    public enum SpriteMaskInteraction
-    {
-        None = 0,
-        VisibleInsideMask = 1,
-        VisibleOutsideMask = 2,
-    }
-
     public class Renderer : Component
     {
         static Material s_DefaultMaterial;
@@ -27,9 +20,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
 
         static Material DefaultMaterial => s_DefaultMaterial ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
 
@@ -67,25 +58,10 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                _ = material;
-                return (Material[])sharedMaterials.Clone();
-            }
-            set
-            {
-                sharedMaterials = value;
-                m_Instanced = true;
-            }
-        }
-
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => m_Block.CopyFrom(properties);
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(m_Block);
-        public bool HasPropertyBlock() => !m_Block.isEmpty;
     }
 
     public class SpriteRenderer : Renderer
@@ -97,7 +73,6 @@ namespace UnityEngine
         public bool flipX { get; set; }
         public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
 
         public Sprite sprite
         {

@@ -1,10 +1,7 @@
-// Stand-in for Unity's UnityEngine.Rendering.SortingGroup: keeps its sorting layer and order; sorts nothing.
+// Stand-in for Unity's UnityEngine.Rendering.SortingGroup: the game imports the namespace but calls nothing in it, so only the type stands here.
 namespace UnityEngine.Rendering
 {
     public sealed class SortingGroup : Behaviour
     {
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
     }
 }

@@ -1,20 +1,7 @@
-// Stand-in for Unity's UnityEngine.U2D.SpriteAtlas: a named set of sprites looked up by name.
-using System.Collections.Generic;
-
+// Stand-in for Unity's UnityEngine.U2D.SpriteAtlas: the game imports the namespace but calls nothing in it, so only the type stands here.
 namespace UnityEngine.U2D
 {
     public class SpriteAtlas : Object
     {
-        public readonly List<Sprite> sprites = new List<Sprite>();
-
-        public int spriteCount => sprites.Count;
-
-        public Sprite GetSprite(string name)
-        {
-            foreach (var sprite in sprites)
-                if (sprite != null && sprite.name == name)
-                    return sprite;
-            return null;
-        }
     }
 }

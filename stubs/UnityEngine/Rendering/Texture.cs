@@ -10,14 +10,6 @@ namespace UnityEngine
         Trilinear = 2,
     }
 
-    public enum TextureWrapMode
-    {
-        Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3,
-    }
-
     public enum TextureFormat
     {
         Alpha8 = 1,
@@ -32,7 +24,6 @@ namespace UnityEngine
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
     }
 
     public class Texture2D : Texture
@@ -49,11 +40,6 @@ namespace UnityEngine
 
         public Texture2D(int width, int height)
             : this(width, height, TextureFormat.RGBA32, true, false)
-        {
-        }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-            : this(width, height, textureFormat, mipChain, false)
         {
         }
 
@@ -82,8 +68,6 @@ namespace UnityEngine
             m_Pixels[y * width + x] = color;
         }
 
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             var result = new Color[Math.Max(0, blockWidth * blockHeight)];
@@ -92,8 +76,6 @@ namespace UnityEngine
                     result[j * blockWidth + i] = GetPixel(x + i, y + j);
             return result;
         }
-
-        public void SetPixels(Color[] colors) => Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length));
 
         public void Apply()
         {

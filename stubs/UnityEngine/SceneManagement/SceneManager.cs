@@ -29,23 +29,12 @@ namespace UnityEngine.SceneManagement
         public int handle { get { return sceneHandle; } }
         public string name { get { return Data?.name; } }
         public bool isLoaded { get { return Data?.isLoaded ?? false; } }
-        public int rootCount { get { return Data?.roots.Count ?? 0; } }
-        public int buildIndex { get { return -1; } }
 
         public bool IsValid() { return Data != null; }
 
         public GameObject[] GetRootGameObjects()
         {
             return Data?.roots.ToArray() ?? new GameObject[0];
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            if (Data != null)
-            {
-                rootGameObjects.AddRange(Data.roots);
-            }
         }
 
         public bool Equals(Scene other) { return sceneHandle == other.sceneHandle; }
@@ -107,10 +96,6 @@ namespace UnityEngine.SceneManagement
             return dontDestroy != null && dontDestroy.handle == handle ? dontDestroy : null;
         }
 
-        public static int sceneCount { get { return scenes.Count; } }
-
-        public static Scene GetSceneAt(int index) { return new Scene(scenes[index].handle); }
-
         public static Scene GetActiveScene() { return new Scene(active.handle); }
 
         public static bool SetActiveScene(Scene scene)
@@ -135,11 +120,6 @@ namespace UnityEngine.SceneManagement
                 }
             }
             return default(Scene);
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            return new Scene(NewScene(sceneName, true).handle);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
