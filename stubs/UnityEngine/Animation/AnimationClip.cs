@@ -8,7 +8,6 @@ namespace UnityEngine
         AnimationEvent[] m_Events = new AnimationEvent[0];
 
         public float length { get; set; } = 1f;
-        public float frameRate { get; set; } = 60f;
         public bool isLooping { get; set; }
         public bool empty => length <= 0f;
 

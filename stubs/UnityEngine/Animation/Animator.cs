@@ -42,7 +42,6 @@ namespace UnityEngine
 
         public float speed = 1f;
         public bool keepAnimatorStateOnDisable;
-        public bool applyRootMotion;
 
         static Animator()
         {
@@ -81,8 +80,6 @@ namespace UnityEngine
             }
         }
 
-        public bool hasBoundPlayables => m_Controller != null;
-
         public int layerCount
         {
             get
@@ -100,8 +97,6 @@ namespace UnityEngine
                 return m_Parameters.ToArray();
             }
         }
-
-        public int parameterCount => parameters.Length;
 
         // Back to the controller's defaults: parameters reset, layers without a state until the next update.
         public void Rebind()
@@ -190,50 +185,13 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => Set(StringToHash(name), AnimatorControllerParameterType.Float, value);
-        public void SetFloat(int id, float value) => Set(id, AnimatorControllerParameterType.Float, value);
         public float GetFloat(string name) => Get(StringToHash(name));
-        public float GetFloat(int id) => Get(id);
         public void SetInteger(string name, int value) => Set(StringToHash(name), AnimatorControllerParameterType.Int, value);
-        public void SetInteger(int id, int value) => Set(id, AnimatorControllerParameterType.Int, value);
         public int GetInteger(string name) => (int)Get(StringToHash(name));
-        public int GetInteger(int id) => (int)Get(id);
         public void SetBool(string name, bool value) => Set(StringToHash(name), AnimatorControllerParameterType.Bool, value ? 1f : 0f);
-        public void SetBool(int id, bool value) => Set(id, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
         public bool GetBool(string name) => Get(StringToHash(name)) != 0f;
-        public bool GetBool(int id) => Get(id) != 0f;
         public void SetTrigger(string name) => Set(StringToHash(name), AnimatorControllerParameterType.Trigger, 1f);
-        public void SetTrigger(int id) => Set(id, AnimatorControllerParameterType.Trigger, 1f);
         public void ResetTrigger(string name) => Set(StringToHash(name), AnimatorControllerParameterType.Trigger, 0f);
-        public void ResetTrigger(int id) => Set(id, AnimatorControllerParameterType.Trigger, 0f);
-
-        // ---- layers ----
-
-        public string GetLayerName(int layerIndex)
-        {
-            Init();
-            return layerIndex >= 0 && layerIndex < m_Layers.Count ? m_Layers[layerIndex].name : null;
-        }
-
-        public int GetLayerIndex(string layerName)
-        {
-            Init();
-            foreach (var ls in m_Layers)
-                if (ls.name == layerName)
-                    return ls.index;
-            return -1;
-        }
-
-        public float GetLayerWeight(int layerIndex)
-        {
-            Init();
-            return m_Layers[layerIndex].weight;
-        }
-
-        public void SetLayerWeight(int layerIndex, float weight)
-        {
-            Init();
-            m_Layers[layerIndex].weight = weight;
-        }
 
         // ---- states ----
 
@@ -260,8 +218,6 @@ namespace UnityEngine
             ls.pendingHash = stateNameHash;
             ls.pendingTime = normalizedTime;
         }
-
-        public bool HasState(int layerIndex, int stateID) => LayerData(layerIndex)?.FindState(stateID) != null;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {

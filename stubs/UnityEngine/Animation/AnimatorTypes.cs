@@ -32,21 +32,9 @@ namespace UnityEngine
         internal bool m_Loop;
 
         public int shortNameHash => m_ShortNameHash;
-        public int fullPathHash => m_FullPathHash;
-        public int nameHash => m_FullPathHash;
-        public int tagHash => m_TagHash;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
         public float speed => m_Speed;
-        public float speedMultiplier => m_SpeedMultiplier;
         public bool loop => m_Loop;
-
-        public bool IsName(string name)
-        {
-            int hash = Animator.StringToHash(name);
-            return hash == m_ShortNameHash || hash == m_FullPathHash;
-        }
-
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == m_TagHash;
     }
 }

@@ -76,8 +76,6 @@ namespace UnityEngine.Playables
     public struct PlayableHandle
     {
         internal PlayableNode node;
-
-        public bool IsValid() => node != null && node.graph != null;
     }
 
     public interface IPlayable
@@ -102,8 +100,6 @@ namespace UnityEngine.Playables
     public static class PlayableExtensions
     {
         static PlayableNode Node<U>(U playable) where U : struct, IPlayable => playable.GetHandle().node;
-
-        public static bool IsValid<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().IsValid();
         public static double GetTime<U>(this U playable) where U : struct, IPlayable => Node(playable)?.time ?? 0.0;
 
         public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable
@@ -113,16 +109,12 @@ namespace UnityEngine.Playables
                 node.time = value;
         }
 
-        public static double GetSpeed<U>(this U playable) where U : struct, IPlayable => Node(playable)?.speed ?? 0.0;
-
         public static void SetSpeed<U>(this U playable, double value) where U : struct, IPlayable
         {
             var node = Node(playable);
             if (node != null)
                 node.speed = value;
         }
-
-        public static PlayState GetPlayState<U>(this U playable) where U : struct, IPlayable => Node(playable)?.state ?? PlayState.Paused;
 
         public static void Play<U>(this U playable) where U : struct, IPlayable
         {
@@ -137,12 +129,6 @@ namespace UnityEngine.Playables
             if (node != null)
                 node.state = PlayState.Paused;
         }
-
-        public static int GetInputCount<U>(this U playable) where U : struct, IPlayable => Node(playable)?.inputs.Length ?? 0;
-
-        public static void SetInputCount<U>(this U playable, int value) where U : struct, IPlayable => Node(playable)?.SetInputCount(value);
-
-        public static float GetInputWeight<U>(this U playable, int inputIndex) where U : struct, IPlayable => Node(playable).inputWeights[inputIndex];
 
         public static void SetInputWeight<U>(this U playable, int inputIndex, float weight) where U : struct, IPlayable
         {
@@ -172,12 +158,10 @@ namespace UnityEngine.Playables
         }
 
         public bool IsValid() => data != null;
-        public bool IsPlaying() => data != null && data.playing;
         public void Play() => data.playing = true;
         public void Stop() => data.playing = false;
         public void Evaluate(float deltaTime = 0f) => data.Evaluate(deltaTime);
         public void SetTimeUpdateMode(DirectorUpdateMode value) => data.mode = value;
-        public DirectorUpdateMode GetTimeUpdateMode() => data.mode;
 
         public void Destroy()
         {
@@ -213,9 +197,6 @@ namespace UnityEngine.Animations
         }
 
         public PlayableHandle GetHandle() => m_Handle;
-        public AnimationClip GetAnimationClip() => m_Handle.node?.clip;
-
-        public static implicit operator Playable(AnimationClipPlayable playable) => new Playable(playable.m_Handle);
     }
 
     public struct AnimationMixerPlayable : IPlayable
@@ -228,8 +209,6 @@ namespace UnityEngine.Animations
         }
 
         public PlayableHandle GetHandle() => m_Handle;
-
-        public static implicit operator Playable(AnimationMixerPlayable playable) => new Playable(playable.m_Handle);
     }
 
     public struct AnimationPlayableOutput
@@ -241,8 +220,6 @@ namespace UnityEngine.Animations
         {
             return new AnimationPlayableOutput { m_Target = target };
         }
-
-        public Animator GetTarget() => m_Target;
         public void SetTarget(Animator value) => m_Target = value;
         public void SetSourcePlayable<V>(V value) where V : struct, IPlayable => m_Source = value.GetHandle();
     }

@@ -98,11 +98,5 @@ namespace UnityEngine
             get => m_Overrides.TryGetValue(name, out var clip) ? clip : null;
             set => m_Overrides[name] = value;
         }
-
-        public AnimationClip this[AnimationClip clip]
-        {
-            get => this[clip.name];
-            set => this[clip.name] = value;
-        }
     }
 }
