@@ -12,7 +12,6 @@ namespace UnityEngine.InputSystem
         }
 
         public string name { get; }
-        public string displayName => name;
         public InputDevice device { get; internal set; }
         public string path => device == null || device == this ? "/" + name : $"/{device.name}/{name}";
 

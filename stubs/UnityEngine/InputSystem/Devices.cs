@@ -19,7 +19,6 @@ namespace UnityEngine.InputSystem
         public bool enabled { get; internal set; } = true;
         public int deviceId { get; internal set; }
         public string layout => GetType().Name;
-        public IReadOnlyList<InputControl> allControls => controlList;
 
         public override object ReadValueAsObject() => null;
         internal override float magnitude => 0;
@@ -74,21 +73,7 @@ namespace UnityEngine.InputSystem
         public ButtonControl shiftKey { get; }
         public ButtonControl ctrlKey { get; }
         public ButtonControl altKey { get; }
-        public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
-        public KeyControl tabKey => this[Key.Tab];
-        public KeyControl upArrowKey => this[Key.UpArrow];
-        public KeyControl downArrowKey => this[Key.DownArrow];
-        public KeyControl leftArrowKey => this[Key.LeftArrow];
-        public KeyControl rightArrowKey => this[Key.RightArrow];
         public KeyControl fKey => this[Key.F];
-        public KeyControl digit1Key => this[Key.Digit1];
-        public KeyControl digit2Key => this[Key.Digit2];
-        public KeyControl digit3Key => this[Key.Digit3];
-        public KeyControl digit4Key => this[Key.Digit4];
-        public KeyControl digit5Key => this[Key.Digit5];
-        public KeyControl digit6Key => this[Key.Digit6];
 
         // The control names of binding paths: "<Keyboard>/escape", "<Keyboard>/1", "<Keyboard>/leftCtrl" ...
         static string ControlName(Key key)
@@ -199,10 +184,6 @@ namespace UnityEngine.InputSystem
         public static Gamepad current { get; internal set; }
 
         public void SetMotorSpeeds(float lowFrequency, float highFrequency)
-        {
-        }
-
-        public void ResetHaptics()
         {
         }
     }

@@ -86,32 +86,13 @@ namespace UnityEngine.InputSystem
         public string expectedControlType { get; set; }
         public Guid id { get; internal set; } = Guid.NewGuid();
         public InputActionMap actionMap { get; internal set; }
-        public IReadOnlyList<InputBinding> bindings => bindingList;
         public bool enabled { get; private set; }
         public InputActionPhase phase { get; private set; }
         public InputControl activeControl { get; private set; }
-        public bool triggered => performedUpdate == InputSystem.updateCount;
-
-        public IReadOnlyList<InputControl> controls
-        {
-            get
-            {
-                var result = new List<InputControl>();
-                foreach (var group in Groups)
-                    foreach (var part in group.parts)
-                        result.Add(part.control);
-                return result;
-            }
-        }
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
-
-        public bool IsPressed() => actuated;
-        public bool WasPressedThisFrame() => pressedUpdate == InputSystem.updateCount;
-        public bool WasReleasedThisFrame() => releasedUpdate == InputSystem.updateCount;
-        public bool WasPerformedThisFrame() => performedUpdate == InputSystem.updateCount;
 
         public void Enable()
         {
@@ -149,8 +130,6 @@ namespace UnityEngine.InputSystem
                 return (TValue)(object)magnitude;
             throw new InvalidOperationException($"Cannot read value of type '{typeof(TValue).Name}' from action '{name}' (value type {value.GetType().Name})");
         }
-
-        public object ReadValueAsObject() => Evaluate(out _, out _);
 
         public override string ToString() => actionMap != null ? $"{actionMap.name}/{name}" : name;
 
@@ -434,12 +413,8 @@ namespace UnityEngine.InputSystem
             public double startTime { get; }
             public double duration => time - startTime;
             public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
 
             public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
-            public object ReadValueAsObject() => action.ReadValueAsObject();
-            public bool ReadValueAsButton() => action.ReadValue<bool>();
 
             public override string ToString() => $"{{ action={action} phase={phase} time={time} control={control} }}";
         }

@@ -12,8 +12,6 @@ namespace UnityEngine.UI
         {
         }
 
-        public Graphic graphic;
-
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         [SerializeField] private bool m_IsOn;
@@ -22,11 +20,6 @@ namespace UnityEngine.UI
         {
             get => m_IsOn;
             set => Set(value, true);
-        }
-
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
         }
 
         private void Set(bool value, bool sendCallback)
