@@ -39,8 +39,6 @@ namespace UnityEngine
             return mask;
         }
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : "";
-
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < 32; i++)

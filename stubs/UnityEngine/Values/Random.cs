@@ -56,26 +56,5 @@ namespace UnityEngine
                 return (int)(minInclusive + NextUInt() % (uint)((long)maxExclusive - minInclusive));
             return (int)(minInclusive - NextUInt() % (uint)((long)minInclusive - maxExclusive));
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = Range(0f, 2f * MathF.PI);
-                float r = MathF.Sqrt(value);
-                return new Vector2(MathF.Cos(angle) * r, MathF.Sin(angle) * r);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float angle = Range(0f, 2f * MathF.PI);
-                float r = MathF.Sqrt(1f - z * z);
-                return new Vector3(MathF.Cos(angle) * r, MathF.Sin(angle) * r, z);
-            }
-        }
     }
 }

@@ -22,11 +22,6 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public RectInt(Vector2Int position, Vector2Int size)
-            : this(position.x, position.y, size.x, size.y)
-        {
-        }
-
         public int x { get => m_XMin; set => m_XMin = value; }
         public int y { get => m_YMin; set => m_YMin = value; }
         public int width { get => m_Width; set => m_Width = value; }
