@@ -92,11 +92,11 @@ public class SaveTests
         Tap(Key.F);
         Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight; stage {session.stage}");
         // Quit while the units walk towards each other.
-        Assert.True(UnityPlayer.RunUntil(() => session.team.units.Any(u => !u.view.pathfinder.reachedEndOfPath), 600), "nobody walks");
+        Assert.True(UnityPlayer.RunUntil(() => session.team.units.Any(u => u.isRunning), 600), "nobody walks");
         UnityPlayer.RunFrames(10);
         var fight = session.fight;
         var teams = new[] { fight.team1, fight.team2 }.Select(t => string.Join("; ", t.units.Select(Describe))).ToArray();
-        var walking = fight.team1.units.Concat(fight.team2.units).Where(u => u.path != null && !u.view.pathfinder.reachedEndOfPath).ToDictionary(u => u.ID, u => u.path.vectorPath.Last());
+        var walking = fight.team1.units.Concat(fight.team2.units).Where(u => u.path != null && u.isRunning).ToDictionary(u => u.ID, u => u.path.vectorPath.Last());
         Assert.NotEmpty(walking);
         float time = C_Fight.time;
 
@@ -107,11 +107,14 @@ public class SaveTests
         Assert.Equal(room, restored.rooms.current.position);
         Assert.Equal(teams, new[] { fight.team1, fight.team2 }.Select(t => string.Join("; ", t.units.Select(Describe))).ToArray());
         Assert.Same(restored.team, fight.team1);
+        var positions = fight.team1.units.Concat(fight.team2.units).Where(u => walking.ContainsKey(u.ID)).ToDictionary(u => u.ID, u => u.view.tr.position);
         foreach (var unit in fight.team1.units.Concat(fight.team2.units).Where(u => walking.ContainsKey(u.ID)))
         {
-            Assert.False(unit.view.pathfinder.reachedEndOfPath, unit.classValue + " stands still");
+            Assert.True(unit.isRunning, unit.classValue + " stands still");
             Assert.Equal(walking[unit.ID], unit.path.vectorPath.Last());
         }
+        UnityPlayer.RunFrames(2);
+        Assert.Contains(fight.team1.units.Concat(fight.team2.units), u => positions.TryGetValue(u.ID, out var p) && u.view.tr.position != p);
         Assert.True(C_Fight.time >= time);
         Assert.True(UnityPlayer.RunUntil(() => restored.stage != SessionStage.Fight, 60 * 120), "fight not over");
         Assert.NotEqual(0, restored.rooms.current.fightResult);

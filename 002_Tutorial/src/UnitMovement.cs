@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Moves a unit along the path found for it, one step each frame at speed, turning its animator
-/// toward the step; reachedEndOfPath turns true once the last point is reached. Searches go
+/// toward the step, until the last point is reached. Searches go
 /// through the Seeker on the same object; with the RVOController enabled the step comes from it.
 /// </summary>
 public class UnitMovement : MonoBehaviour
@@ -18,11 +18,10 @@ public class UnitMovement : MonoBehaviour
 
     public float radius = 0.5f;
     public float speed;
-    public bool constrainInsideGraph = true;
     /// <summary>
     /// A waypoint closer than this counts as passed, and the path's last point as reached.
     /// </summary>
-    public float pickNextWaypointDist = 1f;
+    private const float pickNextWaypointDist = 1f;
 
     private Transform tr;
     private Seeker seeker;
@@ -38,7 +37,7 @@ public class UnitMovement : MonoBehaviour
     private Path pending;
     private Action<CS_Paths.Request> pendingCancel;
 
-    public bool reachedEndOfPath { get; private set; } = true;
+    private bool reachedEndOfPath = true;
 
     private void Awake()
     {
@@ -153,7 +152,7 @@ public class UnitMovement : MonoBehaviour
             return;
 
         var next = pos + delta;
-        if (constrainInsideGraph && constrainInsideGraphGlobal && !IsWalkable(next))
+        if (constrainInsideGraphGlobal && !IsWalkable(next))
         {
             // Slides along a blocked edge on one axis when the other is free.
             next = pos + new Vector3(delta.x, 0f, 0f);
