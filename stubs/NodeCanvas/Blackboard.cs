@@ -20,14 +20,9 @@ namespace NodeCanvas.Framework
         Dictionary<string, Variable> variables { get; set; }
 
         Variable GetVariable(string varName, Type ofType = null);
-        Variable<T> GetVariable<T>(string varName);
         T GetVariableValue<T>(string varName);
-        Variable SetVariableValue(string varName, object value);
         Variable AddVariable(string varName, Type type, object value = null);
-        Variable<T> AddVariable<T>(string varName, T value = default);
-        bool RemoveVariable(string varName);
         string Serialize(List<UnityEngine.Object> references, bool pretty = false);
-        bool Deserialize(string json, List<UnityEngine.Object> references, bool removeMissingVariables = true);
     }
 
     // A blackboard that is not a component: the variables a graph file declares.
@@ -46,12 +41,6 @@ namespace NodeCanvas.Framework
             return parent?.GetVariable(varName, ofType);
         }
 
-        public Variable<T> GetVariable<T>(string varName)
-        {
-            var variable = GetVariable(varName, typeof(T));
-            return variable as Variable<T>;
-        }
-
         public T GetVariableValue<T>(string varName)
         {
             var variable = GetVariable(varName, typeof(T));
@@ -59,15 +48,6 @@ namespace NodeCanvas.Framework
                 return default;
             var value = Variable.Convert(variable.value, typeof(T));
             return value == null ? default : (T)value;
-        }
-
-        public Variable SetVariableValue(string varName, object value)
-        {
-            var variable = GetVariable(varName);
-            if (variable == null)
-                return AddVariable(varName, value?.GetType() ?? typeof(object), value);
-            variable.value = value;
-            return variable;
         }
 
         public Variable AddVariable(string varName, Type type, object value = null)
@@ -82,13 +62,6 @@ namespace NodeCanvas.Framework
             variables[varName] = variable;
             return variable;
         }
-
-        public Variable<T> AddVariable<T>(string varName, T value = default)
-        {
-            return (Variable<T>)AddVariable(varName, typeof(T), value);
-        }
-
-        public bool RemoveVariable(string varName) => variables.Remove(varName);
 
         public string Serialize(List<UnityEngine.Object> references, bool pretty = false)
         {
@@ -237,12 +210,8 @@ namespace NodeCanvas.Framework
         }
 
         public Variable GetVariable(string varName, Type ofType = null) => source.GetVariable(varName, ofType);
-        public Variable<T> GetVariable<T>(string varName) => source.GetVariable<T>(varName);
         public T GetVariableValue<T>(string varName) => source.GetVariableValue<T>(varName);
-        public Variable SetVariableValue(string varName, object value) => source.SetVariableValue(varName, value);
         public Variable AddVariable(string varName, Type type, object value = null) => source.AddVariable(varName, type, value);
-        public Variable<T> AddVariable<T>(string varName, T value = default) => source.AddVariable(varName, value);
-        public bool RemoveVariable(string varName) => source.RemoveVariable(varName);
 
         public string Serialize(List<UnityEngine.Object> references, bool pretty = false) => source.Serialize(references, pretty);
 

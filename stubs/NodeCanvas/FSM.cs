@@ -15,7 +15,6 @@ namespace NodeCanvas.StateMachines
     {
         string name { get; }
         string tag { get; }
-        float elapsedTime { get; }
     }
 
     public class FSM : Graph
@@ -94,10 +93,6 @@ namespace NodeCanvas.StateMachines
         public List<ActionTask> onExit = new List<ActionTask>();
         public List<FSMTransition> transitions = new List<FSMTransition>();
 
-        float enterTime;
-
-        public float elapsedTime => status == Status.Running ? Time.time - enterTime : 0f;
-
         // True once every enter action has ended.
         public bool finished
         {
@@ -113,7 +108,6 @@ namespace NodeCanvas.StateMachines
         internal void Enter(Component agent, IBlackboard blackboard)
         {
             status = Status.Running;
-            enterTime = Time.time;
             foreach (var task in onEnter)
                 Run(task, agent, blackboard);
         }

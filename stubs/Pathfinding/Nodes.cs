@@ -25,9 +25,6 @@ namespace Pathfinding
         public uint Area { get; internal set; }
         public bool Destroyed { get; internal set; }
 
-        // Calls action for every node this one connects to.
-        public abstract void GetConnections(Action<GraphNode> action);
-
         public override string ToString() => $"{GetType().Name} {NodeIndex} {(UnityEngine.Vector3)position}";
     }
 
@@ -47,11 +44,6 @@ namespace Pathfinding
     {
         public GridNode(GridGraph graph, int indexInGrid) : base(graph, indexInGrid)
         {
-        }
-
-        public override void GetConnections(Action<GraphNode> action)
-        {
-            ((GridGraph)Graph).GetNeighbours(this, (node, cost) => action(node));
         }
     }
 }

@@ -7,10 +7,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
     public interface IResourceLocation
     {
         string InternalId { get; }
-        string ProviderId { get; }
-        IList<IResourceLocation> Dependencies { get; }
-        bool HasDependencies { get; }
-        object Data { get; }
         string PrimaryKey { get; }
         Type ResourceType { get; }
     }
@@ -29,8 +25,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
         public string InternalId { get; }
         public string ProviderId { get; }
         public IList<IResourceLocation> Dependencies { get; }
-        public bool HasDependencies => Dependencies.Count > 0;
-        public object Data { get; set; }
         public string PrimaryKey { get; set; }
         public Type ResourceType { get; }
 

@@ -58,8 +58,6 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
 
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
         public void SetPropertyBlock(MaterialPropertyBlock properties) => m_Block.CopyFrom(properties);
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(m_Block);
     }
@@ -71,7 +69,6 @@ namespace UnityEngine
 
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
 
         public Sprite sprite
@@ -90,25 +87,6 @@ namespace UnityEngine
         {
             get => m_Size;
             set => m_Size = value;
-        }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 scale = transform.lossyScale;
-                if (m_Sprite == null)
-                    return new Bounds(transform.position, Vector3.zero);
-                Bounds local = drawMode == SpriteDrawMode.Simple ? m_Sprite.bounds : new Bounds(Vector3.zero, m_Size);
-                Vector3 c = local.center;
-                if (flipX)
-                    c.x = -c.x;
-                if (flipY)
-                    c.y = -c.y;
-                Vector3 center = transform.position + Vector3.Scale(c, scale);
-                Vector3 size = Vector3.Scale(local.size, new Vector3(MathF.Abs(scale.x), MathF.Abs(scale.y), MathF.Abs(scale.z)));
-                return new Bounds(center, size);
-            }
         }
     }
 
