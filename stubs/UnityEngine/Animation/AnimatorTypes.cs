@@ -36,5 +36,11 @@ namespace UnityEngine
         public float length => m_Length;
         public float speed => m_Speed;
         public bool loop => m_Loop;
+
+        public bool IsName(string name)
+        {
+            int hash = Animator.StringToHash(name);
+            return hash == m_ShortNameHash || hash == m_FullPathHash;
+        }
     }
 }

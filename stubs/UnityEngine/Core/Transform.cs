@@ -59,6 +59,8 @@ namespace UnityEngine
 
         public Vector3 up { get { return rotation * Vector3.up; } }
 
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
+
         public Vector3 TransformPoint(Vector3 point)
         {
             var p = localPos + localRot * Vector3.Scale(localScl, point);
