@@ -15,7 +15,6 @@ namespace NodeCanvas.StateMachines
     {
         string name { get; }
         string tag { get; }
-        float elapsedTime { get; }
     }
 
     public class FSM : Graph
@@ -29,7 +28,6 @@ namespace NodeCanvas.StateMachines
         public FSMState currentState { get; private set; }
         public FSMState previousState { get; private set; }
         public string currentStateName => currentState?.name;
-        public string previousStateName => previousState?.name;
 
         public FSMState GetStateWithName(string stateName)
         {
@@ -37,19 +35,6 @@ namespace NodeCanvas.StateMachines
                 if (state.name == stateName)
                     return state;
             return null;
-        }
-
-        public IState TriggerState(string stateName)
-        {
-            var state = GetStateWithName(stateName);
-            if (state == null)
-            {
-                Debug.LogError($"FSM '{name}': no state named '{stateName}'");
-                return null;
-            }
-            if (isRunning)
-                EnterState(state);
-            return state;
         }
 
         public void EnterState(FSMState state)
@@ -108,10 +93,6 @@ namespace NodeCanvas.StateMachines
         public List<ActionTask> onExit = new List<ActionTask>();
         public List<FSMTransition> transitions = new List<FSMTransition>();
 
-        float enterTime;
-
-        public float elapsedTime => status == Status.Running ? Time.time - enterTime : 0f;
-
         // True once every enter action has ended.
         public bool finished
         {
@@ -127,7 +108,6 @@ namespace NodeCanvas.StateMachines
         internal void Enter(Component agent, IBlackboard blackboard)
         {
             status = Status.Running;
-            enterTime = Time.time;
             foreach (var task in onEnter)
                 Run(task, agent, blackboard);
         }

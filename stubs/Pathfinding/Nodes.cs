@@ -21,13 +21,9 @@ namespace Pathfinding
         public bool Walkable { get; set; }
         public uint Tag { get; set; }
         public uint Penalty { get; set; }
-        public uint GraphIndex => Graph.graphIndex;
         // The connected component of walkable nodes this node belongs to (0: unwalkable).
         public uint Area { get; internal set; }
         public bool Destroyed { get; internal set; }
-
-        // Calls action for every node this one connects to.
-        public abstract void GetConnections(Action<GraphNode> action);
 
         public override string ToString() => $"{GetType().Name} {NodeIndex} {(UnityEngine.Vector3)position}";
     }
@@ -42,18 +38,12 @@ namespace Pathfinding
         public int NodeInGridIndex { get; }
         public int XCoordinateInGrid => NodeInGridIndex % ((GridGraph)Graph).width;
         public int ZCoordinateInGrid => NodeInGridIndex / ((GridGraph)Graph).width;
-        public Int3 CoordinatesInGrid => new Int3(XCoordinateInGrid, 0, ZCoordinateInGrid);
     }
 
     public class GridNode : GridNodeBase
     {
         public GridNode(GridGraph graph, int indexInGrid) : base(graph, indexInGrid)
         {
-        }
-
-        public override void GetConnections(Action<GraphNode> action)
-        {
-            ((GridGraph)Graph).GetNeighbours(this, (node, cost) => action(node));
         }
     }
 }

@@ -10,13 +10,6 @@ namespace UnityEngine
         Tiled = 2,
     }
 
-    public enum SpriteMaskInteraction
-    {
-        None = 0,
-        VisibleInsideMask = 1,
-        VisibleOutsideMask = 2,
-    }
-
     public class Renderer : Component
     {
         static Material s_DefaultMaterial;
@@ -27,9 +20,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
 
         static Material DefaultMaterial => s_DefaultMaterial ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
 
@@ -67,25 +58,8 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                _ = material;
-                return (Material[])sharedMaterials.Clone();
-            }
-            set
-            {
-                sharedMaterials = value;
-                m_Instanced = true;
-            }
-        }
-
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
         public void SetPropertyBlock(MaterialPropertyBlock properties) => m_Block.CopyFrom(properties);
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(m_Block);
-        public bool HasPropertyBlock() => !m_Block.isEmpty;
     }
 
     public class SpriteRenderer : Renderer
@@ -95,9 +69,7 @@ namespace UnityEngine
 
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
 
         public Sprite sprite
         {
@@ -115,25 +87,6 @@ namespace UnityEngine
         {
             get => m_Size;
             set => m_Size = value;
-        }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 scale = transform.lossyScale;
-                if (m_Sprite == null)
-                    return new Bounds(transform.position, Vector3.zero);
-                Bounds local = drawMode == SpriteDrawMode.Simple ? m_Sprite.bounds : new Bounds(Vector3.zero, m_Size);
-                Vector3 c = local.center;
-                if (flipX)
-                    c.x = -c.x;
-                if (flipY)
-                    c.y = -c.y;
-                Vector3 center = transform.position + Vector3.Scale(c, scale);
-                Vector3 size = Vector3.Scale(local.size, new Vector3(MathF.Abs(scale.x), MathF.Abs(scale.y), MathF.Abs(scale.z)));
-                return new Bounds(center, size);
-            }
         }
     }
 
