@@ -18,33 +18,15 @@ public class DungeonTests : IDisposable
     static M_Session session => Global.Root.session;
     static M_Room current => session.rooms.current;
 
-    static Dictionary<Tutorial.TutorialKey, bool> keptProgress;
-    static bool keptTutorial;
+    static IDisposable tutorialDone;
 
-    // A new game of a player who has been through the tutorial: its tips marked done in the
-    // settings (which the whole test run shares: Dispose puts them back).
-    static M_Session NewGame(GameMode? mode = GameMode.Default) => TestRun.NewGame(mode, () =>
-    {
-        var settings = Global.Root.settings;
-        keptProgress = new Dictionary<Tutorial.TutorialKey, bool>(settings.tutorialProgress);
-        keptTutorial = settings.tutorial;
-        settings.tutorial = false;
-        foreach (Tutorial.TutorialKey key in Enum.GetValues(typeof(Tutorial.TutorialKey)))
-            settings.tutorialProgress[key] = true;
-    });
+    // A new game of a player who has been through the tutorial (TestRun.TutorialDone until Dispose).
+    static M_Session NewGame(GameMode? mode = GameMode.Default) => TestRun.NewGame(mode, () => tutorialDone = TutorialDone());
 
     public void Dispose()
     {
-        if (keptProgress == null)
-            return;
-        var settings = Global.Root.settings;
-        settings.tutorialProgress.Clear();
-        foreach (var pair in keptProgress)
-            settings.tutorialProgress[pair.Key] = pair.Value;
-        settings.tutorial = keptTutorial;
-        keptProgress = null;
-        settings.controller.Save();
-        UnityPlayer.Frame();
+        tutorialDone?.Dispose();
+        tutorialDone = null;
     }
 
     // A mouse click at a world point, as MouseInput reads it: the pointer moved there, pressed, released.

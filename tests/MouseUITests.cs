@@ -83,8 +83,16 @@ public class MouseUITests
         UnityPlayer.Frame();   // the screen's scaler applies its scale in its first Update
         Click(GameObject.Find("Screen settings/Inner/Cancel").transform);
         Assert.Equal("Main Menu", Global.Root.uiState);
+        using var tutorialDone = TutorialDone();
         Click(GameObject.Find("Screen mainmenu/Inner/New Game").transform);
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "New Game's click began no session");
+        // The Prologue's introduction: its "Skip the prologue" row clicked restarts into the Default game.
+        Assert.True(UnityPlayer.RunUntil(() => Global.Root.uiScreens["dialog"].shown, 300), "no introduction");
+        UnityPlayer.RunFrames(2);
+        Click(GameObject.Find("Screen dialog/Inner/Choices").GetComponentsInChildren<V_DialogChoice>().Last().transform);
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && session.mode == GameMode.Default, 1200), "the skip began no Default game");
+        var at = new Vector3(float.NaN, 0);
+        Assert.True(UnityPlayer.RunUntil(() => at == (at = camera.transform.position), 600), "the camera did not settle");
 
         // A unit clicked is selected; a press on Pause over the room, dragged over the team, selects
         // nobody (no lasso) and pauses nothing (released off the button).

@@ -39,6 +39,35 @@ static class TestRun
         return Global.Root.session;
     }
 
+    // A player who has been through the tutorial: its tips marked done in the settings (which the
+    // whole test run shares) until the returned scope ends, which puts them back.
+    internal static IDisposable TutorialDone()
+    {
+        var settings = Global.Root.settings;
+        var keptProgress = new System.Collections.Generic.Dictionary<Tutorial.TutorialKey, bool>(settings.tutorialProgress);
+        var keptTutorial = settings.tutorial;
+        settings.tutorial = false;
+        foreach (Tutorial.TutorialKey key in Enum.GetValues(typeof(Tutorial.TutorialKey)))
+            settings.tutorialProgress[key] = true;
+        return new Scope(() =>
+        {
+            settings = Global.Root.settings;
+            settings.tutorialProgress.Clear();
+            foreach (var pair in keptProgress)
+                settings.tutorialProgress[pair.Key] = pair.Value;
+            settings.tutorial = keptTutorial;
+            settings.controller.Save();
+            UnityPlayer.Frame();
+        });
+    }
+
+    sealed class Scope : IDisposable
+    {
+        readonly Action end;
+        public Scope(Action end) => this.end = end;
+        public void Dispose() => end();
+    }
+
     internal static void ClickMainMenu(string button) => GameObject.Find("Screen mainmenu/Inner/" + button).GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
 
     // Quit (Loader.OnApplicationQuit saves), start the host again and click Continue on its main
