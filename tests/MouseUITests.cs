@@ -84,7 +84,14 @@ public class MouseUITests
         Click(GameObject.Find("Screen settings/Inner/Cancel").transform);
         Assert.Equal("Main Menu", Global.Root.uiState);
         Click(GameObject.Find("Screen mainmenu/Inner/New Game").transform);
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "New Game's click began no session");
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && Global.Root.uiState == "Dialog", 1200), "New Game's click began no Prologue");
+        // The Prologue's introduction: its third row, Skip the prologue, starts the Default game.
+        var prologue = session;
+        UnityPlayer.RunFrames(2);
+        Click(GameObject.Find("Screen dialog/Inner/Choices").GetComponentsInChildren<V_DialogChoice>()[2].transform);
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && session != prologue, 1200), "Skip the prologue began no game");
+        var at = new Vector3(float.NaN, 0);
+        Assert.True(UnityPlayer.RunUntil(() => at == (at = camera.transform.position), 600), "the camera did not settle");
 
         // A unit clicked is selected; a press on Pause over the room, dragged over the team, selects
         // nobody (no lasso) and pauses nothing (released off the button).

@@ -6,7 +6,7 @@ namespace Tutorial {
     /// Scene view for one tip; shows through the tutorial screen while its model is active and
     /// reverts every visual change on hide.
     /// </summary>
-    public class V_Tip : MonoBehaviour, ISessionStart, IRootLoaded {
+    public class V_Tip : MonoBehaviour, ISessionStart, ISessionEnd, IRootLoaded {
         [SerializeField]
         private TutorialKey tutorialKey;
         [SerializeField]
@@ -84,6 +84,14 @@ namespace Tutorial {
                     OnActiveStateChanged(true);
                 }];
             }
+        }
+
+        // A tip shown when its session ends (a dialog's restart) hides, so that its screen's collider
+        // takes no clicks of the next session.
+        public void OnSessionEnd(M_Session session)
+        {
+            if (gameObject.activeSelf)
+                OnActiveStateChanged(false);
         }
 
         public void OnActiveStateChanged(bool value)
