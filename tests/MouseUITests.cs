@@ -13,13 +13,6 @@ public class MouseUITests
 {
     static M_Session session => Global.Root.session;
     static Camera camera => MainCamera.Instance.camera;
-    static M_TooltipScreen tooltipScreen => (M_TooltipScreen)Global.Root.uiScreens["tooltip"];
-
-    static void MoveTo(Vector3 world)
-    {
-        Mouse.current.MoveTo(camera.WorldToScreenPoint(world));
-        UnityPlayer.Frame();
-    }
 
     // Pressed over from, moved to `to` (the same object: a click), released.
     static void Drag(Transform from, Transform to)
@@ -47,18 +40,6 @@ public class MouseUITests
     static Transform Hud(string name) => Services.Navigator.transform.Find(name);
 
     static Transform Slot(Navigator shop, string name) => shop.transform.Find(name);
-
-    // The tooltip that the tooltip screen shows while the pointer rests on the target.
-    static M_Tooltip Hover(Transform target)
-    {
-        MoveTo(target.position);
-        Assert.True(UnityPlayer.RunUntil(() => tooltipScreen.active, 120), "no tooltip over " + target.name);
-        var shown = tooltipScreen.tooltip;
-        Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height - 1));
-        UnityPlayer.Frame();
-        Assert.True(UnityPlayer.RunUntil(() => !tooltipScreen.active, 10), "the tooltip stayed after leaving " + target.name);
-        return shown;
-    }
 
     // Into a room of that kind through the portal's path (C_Rooms.TeleportTo), then won as a won fight ends it.
     static M_Room WinRoom(RoomType type)

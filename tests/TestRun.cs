@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
@@ -62,6 +63,31 @@ static class TestRun
         UnityPlayer.Frame();
         Keyboard.current.Release(key);
         UnityPlayer.Frame();
+    }
+
+    // The pointer moved onto a world point (where the camera shows it), for a frame.
+    internal static void MoveTo(Vector3 world)
+    {
+        Mouse.current.MoveTo(MainCamera.Instance.camera.WorldToScreenPoint(world));
+        UnityPlayer.Frame();
+    }
+
+    internal static M_Tooltip Hover(Transform target) => Hover(target, out _);
+
+    // The tooltip that the tooltip screen shows while the pointer rests on the target, and the texts
+    // the screen shows then; the pointer leaves and the screen closes.
+    internal static M_Tooltip Hover(Transform target, out string[] texts)
+    {
+        var screen = (M_TooltipScreen)Global.Root.uiScreens["tooltip"];
+        MoveTo(target.position);
+        Assert.True(UnityPlayer.RunUntil(() => screen.active, 120), "no tooltip over " + target.name);
+        UnityPlayer.Frame();
+        var shown = screen.tooltip;
+        texts = GameObject.Find("Screen tooltip").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Where(t => t != "").ToArray();
+        Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height - 1));
+        UnityPlayer.Frame();
+        Assert.True(UnityPlayer.RunUntil(() => !screen.active, 10), "the tooltip stayed after leaving " + target.name);
+        return shown;
     }
 
     // Frames until the condition holds, giving the loopback servers real time to answer (frames alone

@@ -69,6 +69,22 @@ public class UnitPanelTests
         Assert.Equal(RootNavigator.STATES.DEFAULT_STATE, Global.Root.uiState);
     }
 
+    // The mouse over the panel's class skill, a passive skill and a status shows each one's tooltip.
+    [Fact]
+    public void ShowsTheTooltipsOfTheSkillsAndStatusesOnHover()
+    {
+        var session = NewGame();
+        var warrior = session.team.units.Single(u => u.classValue == Class.Warrior);
+        session.team.mutations.controller.AddSimpleMutation(JObject.FromObject(new { Name = "Vampirism", Class = "Warrior", Percent = 15 }));
+        ClickOn(warrior);
+        Hover(panel.Find("Skills/ClassSkill"), out var texts);
+        Assert.Equal("Critical strike (level 1)", texts[0]);
+        Hover(panel.Find("Skills/PassiveSkills/PassiveSkill(Clone)"), out texts);
+        Assert.Equal(new[] { "Vampirism", "Heals for 15% of physical damage dealt." }, texts);
+        Hover(panel.Find("Statuses").GetComponentInChildren<V_Status>().transform, out texts);
+        Assert.Equal(new[] { "15 Attack speed" }, texts);
+    }
+
     // The loading screen (the first scene's LoadScreen): shown with its text while the game loads,
     // hidden two frames after; the main menu's New Game loads again.
     [Fact]
