@@ -99,6 +99,17 @@ public class MenuTests
         Click("Screen settings/Inner/Cancel");
         Assert.Equal("Kämpfen", Text("Navigator/Fight"));
         Assert.Equal("Schneller", Text("Navigator/Speed Up"));
+        // In a game, the start room's item shop: Reroll and Upgrade, and H on Upgrade (B, right to the row's end).
+        GameHost.NewGame(GameMode.Default);
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200));
+        UnityPlayer.Frame();   // the shop shows itself, its labels start
+        Assert.Equal(("Neu würfeln", "Verbessern"), (Text("UI/HUD/Item Shop(Clone)/Reroll/Label"), Text("UI/HUD/Item Shop(Clone)/Upgrade/Label")));
+        Tap(Key.B);
+        for (int i = 0; i < 8; i++)
+            Tap(Key.RightArrow);
+        Tap(Key.H);
+        UnityPlayer.RunFrames(3);
+        Assert.Equal($"Laden verbessern für {Global.Root.session.itemShop.upgradeCost} Gold", ((M_TooltipScreen)Global.Root.uiScreens["tooltip"]).tooltip.text);
 
         Services.Settings.Set(M_Settings._twoLetterISOLanguageName, "en");
         UnityPlayer.Frame();
