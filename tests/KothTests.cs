@@ -82,7 +82,7 @@ public class KothTests
     static void LadderFight(Transform screen)
     {
         var ladderSession = session;
-        screen.Find("Inner/Fight").GetComponent<CButton>().OnPointerClick(CButton.dummyEvent);
+        DungeonTests.Click(screen.Find("Inner/Fight").position);
         Assert.True(RunUntil(() => session != ladderSession && session?.mode == GameMode.KingOfTheHill && session.fight != null), "no ladder fight; " + State());
     }
 
