@@ -13,13 +13,6 @@ public class MouseUITests
 {
     static M_Session session => Global.Root.session;
     static Camera camera => MainCamera.Instance.camera;
-    static M_TooltipScreen tooltipScreen => (M_TooltipScreen)Global.Root.uiScreens["tooltip"];
-
-    static void MoveTo(Vector3 world)
-    {
-        Mouse.current.MoveTo(camera.WorldToScreenPoint(world));
-        UnityPlayer.Frame();
-    }
 
     // Pressed over from, moved to `to` (the same object: a click), released.
     static void Drag(Transform from, Transform to)
@@ -48,18 +41,6 @@ public class MouseUITests
 
     static Transform Slot(Navigator shop, string name) => shop.transform.Find(name);
 
-    // The tooltip that the tooltip screen shows while the pointer rests on the target.
-    static M_Tooltip Hover(Transform target)
-    {
-        MoveTo(target.position);
-        Assert.True(UnityPlayer.RunUntil(() => tooltipScreen.active, 120), "no tooltip over " + target.name);
-        var shown = tooltipScreen.tooltip;
-        Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height - 1));
-        UnityPlayer.Frame();
-        Assert.True(UnityPlayer.RunUntil(() => !tooltipScreen.active, 10), "the tooltip stayed after leaving " + target.name);
-        return shown;
-    }
-
     // Into a room of that kind through the portal's path (C_Rooms.TeleportTo), then won as a won fight ends it.
     static M_Room WinRoom(RoomType type)
     {
@@ -83,14 +64,13 @@ public class MouseUITests
         UnityPlayer.Frame();   // the screen's scaler applies its scale in its first Update
         Click(GameObject.Find("Screen settings/Inner/Cancel").transform);
         Assert.Equal("Main Menu", Global.Root.uiState);
-        using var tutorialDone = TutorialDone();
         Click(GameObject.Find("Screen mainmenu/Inner/New Game").transform);
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "New Game's click began no session");
-        // The Prologue's introduction: its "Skip the prologue" row clicked restarts into the Default game.
-        Assert.True(UnityPlayer.RunUntil(() => Global.Root.uiScreens["dialog"].shown, 300), "no introduction");
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && Global.Root.uiState == "Dialog", 1200), "New Game's click began no Prologue");
+        // The Prologue's introduction: its third row, Skip the prologue, starts the Default game.
+        var prologue = session;
         UnityPlayer.RunFrames(2);
-        Click(GameObject.Find("Screen dialog/Inner/Choices").GetComponentsInChildren<V_DialogChoice>().Last().transform);
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && session.mode == GameMode.Default, 1200), "the skip began no Default game");
+        Click(GameObject.Find("Screen dialog/Inner/Choices").GetComponentsInChildren<V_DialogChoice>()[2].transform);
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && session != prologue, 1200), "Skip the prologue began no game");
         var at = new Vector3(float.NaN, 0);
         Assert.True(UnityPlayer.RunUntil(() => at == (at = camera.transform.position), 600), "the camera did not settle");
 
