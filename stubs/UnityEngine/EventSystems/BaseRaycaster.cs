@@ -7,8 +7,6 @@ namespace UnityEngine.EventSystems
     {
         internal static readonly List<BaseRaycaster> s_Raycasters = new List<BaseRaycaster>();
 
-        public abstract Camera eventCamera { get; }
-
         public virtual int sortOrderPriority => int.MinValue;
 
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);

@@ -14,17 +14,6 @@ namespace UnityEngine.EventSystems
 
         public bool used { get; private set; }
 
-        public GameObject selectedObject
-        {
-            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-            set => m_EventSystem?.SetSelectedGameObject(value, this);
-        }
-
-        public void Use()
-        {
-            used = true;
-        }
-
         public void Reset()
         {
             used = false;
@@ -49,9 +38,6 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool dragging { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
@@ -67,7 +53,5 @@ namespace UnityEngine.EventSystems
         public int sortingOrder;
         public Vector3 worldPosition;
         public Vector2 screenPosition;
-
-        public bool isValid => gameObject != null;
     }
 }

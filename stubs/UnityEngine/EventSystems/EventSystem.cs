@@ -31,8 +31,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject => m_CurrentSelected;
 
-        public bool alreadySelecting => m_SelectionGuard;
-
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, new BaseEventData(this));
@@ -83,11 +81,6 @@ namespace UnityEngine.EventSystems
             {
                 GetComponent<BaseInputModule>()?.Process();
             }
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return false;
         }
 
         protected override void OnEnable()

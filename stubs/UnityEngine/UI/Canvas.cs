@@ -1,4 +1,4 @@
-// Stand-in for Unity's Canvas, CanvasGroup, RenderMode, TextAnchor, RectOffset (UnityEngine) and UnityEngine.UI's
+// Stand-in for Unity's Canvas, RenderMode, TextAnchor, RectOffset (UnityEngine) and UnityEngine.UI's
 // CanvasScaler, GraphicRaycaster, RectMask2D: keep the values set on them; nothing is drawn. A root canvas is
 // placed on screen as Unity places it (Screen Space - Camera in front of its camera, Overlay in screen pixels),
 // and the raycaster finds the graphics whose rect holds the pointer.
@@ -33,7 +33,6 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public float planeDistance { get; set; } = 100f;
 
@@ -99,14 +98,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-    }
-
     [System.Serializable]
     public class RectOffset
     {
@@ -115,20 +106,6 @@ namespace UnityEngine
         public int top;
         public int bottom;
 
-        public RectOffset()
-        {
-        }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
-        }
-
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
     }
 }
 
@@ -136,21 +113,7 @@ namespace UnityEngine.UI
 {
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode
-        {
-            ConstantPixelSize,
-            ScaleWithScreenSize,
-            ConstantPhysicalSize
-        }
-
-        [SerializeField] private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
         [SerializeField] protected float m_ScaleFactor = 1f;
-        [SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
-        [SerializeField] protected float m_ReferencePixelsPerUnit = 100f;
-
-        public ScaleMode uiScaleMode { get => m_UiScaleMode; set => m_UiScaleMode = value; }
-        public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
-        public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
 
         // With a constant pixel size Unity hands the factor to the canvas.
         public float scaleFactor
@@ -170,11 +133,9 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : BaseRaycaster
     {
-        public bool ignoreReversedGraphics { get; set; } = true;
-
         private Canvas canvas => GetComponent<Canvas>();
 
-        public override Camera eventCamera
+        private Camera eventCamera
         {
             get
             {
@@ -220,8 +181,5 @@ namespace UnityEngine.UI
 
     public class RectMask2D : UIBehaviour
     {
-        [SerializeField] private Vector4 m_Padding;
-
-        public Vector4 padding { get => m_Padding; set => m_Padding = value; }
     }
 }

@@ -37,20 +37,9 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => GetComponent<RectTransform>();
 
         public Canvas canvas => GetComponentInParent<Canvas>();
-
-        public virtual void SetNativeSize()
-        {
-        }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] private bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get => m_Maskable;
-            set => m_Maskable = value;
-        }
     }
 }

@@ -86,22 +86,6 @@ namespace UnityEngine.UI
         private bool isPointerDown;
         private bool hasSelection;
 
-        public Navigation navigation
-        {
-            get => m_Navigation;
-            set => m_Navigation = value;
-        }
-
-        public Transition transition
-        {
-            get => m_Transition;
-            set
-            {
-                m_Transition = value;
-                OnSetProperty();
-            }
-        }
-
         public ColorBlock colors
         {
             get => m_Colors;
@@ -118,16 +102,6 @@ namespace UnityEngine.UI
             set
             {
                 m_SpriteState = value;
-                OnSetProperty();
-            }
-        }
-
-        public Graphic targetGraphic
-        {
-            get => m_TargetGraphic;
-            set
-            {
-                m_TargetGraphic = value;
                 OnSetProperty();
             }
         }
@@ -260,15 +234,6 @@ namespace UnityEngine.UI
                 return;
             }
             DoStateTransition(currentSelectionState, false);
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting)
-            {
-                return;
-            }
-            EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
         public virtual void OnPointerDown(PointerEventData eventData)
