@@ -223,7 +223,7 @@ public abstract class C_Status<TStatusModel> : StatusAdapter<TStatusModel> where
 
 		// Order matters: non-permanent statuses are disposed, timed ones deactivate, and
 		// fight-only visuals are removed.
-		if (!_model.scope.Has(StatusScope.Permanent))
+		if (!_model.scope.HasAny(StatusScope.Permanent | StatusScope.AfterFight))
 		{
 			Dispose();
 			return;
