@@ -431,8 +431,9 @@ public class C_Unit {
                 // Controllers are found by name ("C_" + csClass + "Skill"); the model falls back
                 // to the base active or passive skill type.
                 var res = session.data.skills.skills[model.skillIds[i]];
-                var Model = Type.GetType("M_" + res.csClass + "Skill");
                 var Controller = Type.GetType("C_" + res.csClass + "Skill");
+                // A controller whose model is named otherwise (C_ExplodeOnDeathSkill's M_ExplodeSkill) takes its own.
+                var Model = Type.GetType("M_" + res.csClass + "Skill") ?? Controller.GetConstructors()[0].GetParameters()[0].ParameterType;
                 if (!res.passive) {
                     if (Model == null) Model = typeof(M_ActiveSkill);
 
