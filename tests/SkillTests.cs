@@ -1,30 +1,68 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 using Xunit;
 using static TestRun;
 
-// Skills and attacks in fights that the data fields, started as a player does (F).
+// Skills and attacks in fights that the data fields, reached as a player does: a click on a door, F.
 public class SkillTests
 {
     static M_Session session => Global.Root.session;
+    static M_Room current => session.rooms.current;
 
-    // Through the door (a click on it) into the first neighbour of the current room with enemies,
-    // then F.
-    static M_Fight NextFight()
+    static void Click(Vector3 world)
     {
-        var from = session.rooms.current;
-        var dir = from.doors.Keys.First(d => from.controller.GetNeighbor(d).fightResult == 0);
-        Mouse.current.MoveTo(MainCamera.Instance.camera.WorldToScreenPoint(from.doors[dir].view.transform.position));
+        Mouse.current.MoveTo(MainCamera.Instance.camera.WorldToScreenPoint(world));
         UnityPlayer.Frame();
         Mouse.current.Press(MouseButton.Left);
         UnityPlayer.Frame();
         Mouse.current.Release(MouseButton.Left);
-        Assert.True(UnityPlayer.RunUntil(() => session.rooms.current != from && session.stage == SessionStage.Dungeon, 600), $"room not entered; stage {session.stage}");
+    }
+
+    // Through the door on that side into the next room; F there while enemies wait.
+    static void Enter(Direction dir)
+    {
+        var next = current.controller.GetNeighbor(dir);
+        if (!session.food.canMove)
+            UnityEngine.Object.FindObjectOfType<UIInput>().Feed();
+        Click(current.doors[dir].view.transform.position);
+        Assert.True(UnityPlayer.RunUntil(() => current == next && InDungeon(), 60 * 30), $"room {next.position} not entered; stage {session.stage}");
+        if (next.fightResult != 0)
+            return;
         Tap(Key.F);
         Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight; stage {session.stage}");
-        return session.fight;
+    }
+
+    static bool InDungeon() => session.stage == SessionStage.Dungeon && !C_UnitDungeon.HasMovingUnits();
+
+    // The doors of a shortest way through the level to the nearest room that the goal names (by
+    // default one not fought yet); null when there is none.
+    static List<Direction> WayTo(Func<M_Room, bool> goal = null)
+    {
+        goal ??= room => room.fightResult == 0 && room.unitLayout != null;
+        var from = new Dictionary<M_Room, (M_Room room, Direction dir)> { [current] = (null, default) };
+        var queue = new Queue<M_Room>(new[] { current });
+        while (queue.Count > 0)
+        {
+            var room = queue.Dequeue();
+            if (room != current && goal(room))
+            {
+                var way = new List<Direction>();
+                for (; room != current; room = from[room].room)
+                    way.Insert(0, from[room].dir);
+                return way;
+            }
+            foreach (var pair in room.neighbors.Where(p => !from.ContainsKey(p.Value) && !p.Value.type.HasAny(RoomType.Quest | RoomType.QuestExtra)))
+            {
+                from[pair.Value] = (room, pair.Key);
+                queue.Enqueue(pair.Value);
+            }
+        }
+        return null;
     }
 
     [Fact]
@@ -34,11 +72,105 @@ public class SkillTests
         var shooter = session.team.units.Single(u => u.classValue == Class.Shooter);
         for (int i = 1; i <= 3; i++)
         {
-            NextFight();
+            foreach (var dir in WayTo())
+                Enter(dir);
             Assert.True(shooter.asMult > 1.1f, $"fight {i}: the shooter's attack speed x{shooter.asMult}");
             foreach (var enemy in session.fight.team2.units)
                 enemy.damage = 0f;
-            Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Dungeon, 60 * 150), $"fight {i} not over; stage {session.stage}");
+            Assert.True(UnityPlayer.RunUntil(InDungeon, 60 * 150), $"fight {i} not over; stage {session.stage}");
         }
+    }
+
+    // What shows that a skill or attack acted: an effect it makes, a status it gives, a unit it
+    // raises, a knockback, a hidden (devoured) ally, a blink's jump, bonus damage.
+    static readonly Dictionary<string, string> evidence = new Dictionary<string, string>
+    {
+        ["Animate"] = "unit Zombie", ["BlinkAway"] = "jump|Effects/Prefabs/aoe-stun", ["Clap"] = "knockback", ["Charge"] = "knockback",
+        ["Devour"] = "hidden", ["Panic"] = "M_TauntedStatus|Effects/Prefabs/fear-taunt", ["SciCast"] = "Effects/Prefabs/sci-tower-cast",
+        ["Stun"] = "M_StunStatus", ["ReduceStatAround"] = "M_ArmorBonusStatus|M_ASBonusStatus", ["SuperPunch"] = "M_SuperPunchStatus",
+        ["AoeBurn"] = "M_BurningStatus", ["ExplodeOnDeath"] = "Effects/Prefabs/explode-on-death", ["ExplodeProjectile"] = "Effects/Prefabs/explode-attack",
+        ["ManaBreak"] = "Effects/Prefabs/mana-break", ["Splash"] = "Effects/Prefabs/splash", ["FearsomeAttack"] = "M_FearStatus",
+        ["FurySwipe"] = "bonus damage", ["Vampirism"] = "Effects/Prefabs/vampirism", ["Evasion"] = "Effects/Prefabs/MissBadge",
+        ["Knockback"] = "knockback", ["Channeling"] = "Effects/Prefabs/Projectiles/plasma-ray", ["Burn"] = "Effects/Prefabs/Projectiles/plasma-ray",
+    };
+
+    // One fight: the team made to last, and what its units show recorded until it is over.
+    static void Fight(Dictionary<string, string> fielded, HashSet<string> seen)
+    {
+        var enemies = session.fight.team2.units.ToList();
+        var team = session.fight.team1.units.ToList();
+        var positions = enemies.ToDictionary(e => e, e => e.view.tr.position);
+        foreach (var u in team)
+            u.health = u.totalMaxHealth = 10000f;
+        foreach (var enemy in enemies)
+            foreach (var name in enemy.actions.OfType<M_ActiveSkill>().Select(a => a.name).Concat(enemy.passiveSkills.Select(p => p.name)).Append(enemy.defaultAttack.controller.GetType().Name[2..^6]))
+                fielded[name] = enemy.classValue.ToString();
+        Debug.Log($"[skills] fight in {current.position}: {string.Join(", ", enemies.Select(e => e.classValue))}");
+        Assert.True(UnityPlayer.RunUntil(() =>
+        {
+            foreach (var u in team.Concat(session.fight?.team2.units ?? new CList<M_Unit>()).Where(u => !u.disposed))
+            {
+                seen.UnionWith(u.statuses.Select(s => s.GetType().Name));
+                seen.Add("unit " + u.classValue);
+                if (u.knockback != null) seen.Add("knockback");
+                if (u.hidden && u.teamIdentity == Team.Ally) seen.Add("hidden");
+                if (u.bonusDamage > 0) seen.Add("bonus damage");
+            }
+            seen.UnionWith(session.effects.Select(e => e.address));
+            foreach (var e in enemies.Where(e => !e.disposed))
+            {
+                if (Vector3.Distance(positions[e], e.view.tr.position) > 16f) seen.Add("jump");
+                positions[e] = e.view.tr.position;
+            }
+            return session.stage != SessionStage.Fight;
+        }, 60 * 150), "fight not over");
+        // The last level's last fight wins the session: the team waits under its dialog.
+        Assert.True(UnityPlayer.RunUntil(() => InDungeon() || session.result == SessionResult.Win, 60 * 150), $"not back in the dungeon; stage {session.stage}, tip {session.tutorial.activeTip?.controller}, dialog {session.data.dialogs.current?.title}; " + string.Join(", ", session.team.units.Select(u => $"{u.classValue} {u.traits} {u.view.tr.position}")));
+    }
+
+    [Fact]
+    public void SkillsAndAttacksOfTheFieldedEnemiesAct()
+    {
+        GameHost.Start();
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");
+        // Four humans with items (the new game's team data changed before it is read).
+        Loader.NewGame(null, () =>
+        {
+            var game = (JObject)Loader.data["Game"].DeepClone();
+            game["Team"]["Items"] = new JObject { ["Sword"] = 1, ["Bow"] = 1, ["Shield"] = 1, ["Medkit"] = 1 };
+            Loader.data["Game"] = game;
+        });
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
+        var fielded = new Dictionary<string, string>();
+        var seen = new HashSet<string>();
+        // Every room of both levels fought; the second level is reached through the boss room's pipes.
+        for (int level = 1; level <= 2; level++)
+        {
+            if (level == 2)
+            {
+                foreach (var dir in WayTo(room => room.type.Has(RoomType.Boss)) ?? new List<Direction>())
+                    Enter(dir);
+                Assert.True(UnityPlayer.RunUntil(() => current.view.pipes.isOpen, 600), "the pipes did not open");
+                Click(current.view.pipes.transform.position);
+                Assert.True(UnityPlayer.RunUntil(() => session.levels.currentLevel == 2 && session.stage == SessionStage.Dungeon, 60 * 30), $"not in level 2; stage {session.stage}");
+                for (int i = 0; session.data.dialogs.current != null && i < 10; i++)
+                {
+                    Tap(Key.Digit1);
+                    UnityPlayer.RunFrames(10);
+                }
+                if (session.stage == SessionStage.Fight)
+                    Fight(fielded, seen);
+            }
+            for (var way = WayTo(); way != null && session.result == SessionResult.None; way = WayTo())
+            {
+                foreach (var dir in way)
+                    Enter(dir);
+                Fight(fielded, seen);
+            }
+        }
+        Debug.Log($"[skills] fielded: {string.Join(", ", fielded.Select(p => p.Key + " (" + p.Value + ")"))}; seen: {string.Join(", ", seen)}");
+        foreach (var (skill, cls) in fielded)
+            if (evidence.TryGetValue(skill, out var token))
+                Assert.True(token.Split('|').Any(seen.Contains), $"{skill} of {cls} did not act ({token})");
     }
 }
