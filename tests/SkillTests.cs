@@ -30,7 +30,7 @@ public class SkillTests
         if (!session.food.canMove)
             UnityEngine.Object.FindObjectOfType<UIInput>().Feed();
         Click(current.doors[dir].view.transform.position);
-        Assert.True(UnityPlayer.RunUntil(() => current == next && InDungeon(), 60 * 30), $"room {next.position} not entered; stage {session.stage}");
+        Assert.True(UnityPlayer.RunUntil(() => current == next && InDungeon(), 60 * 30), $"room {next.position} not entered; stage {session.stage}, moves {session.food.movesLeft}, food {session.food.amount}, current {current.position}, dialog {session.data.dialogs.current?.title}, tip {session.tutorial.activeTip?.controller}");
         if (next.fightResult != 0)
             return;
         Tap(Key.F);
@@ -143,6 +143,8 @@ public class SkillTests
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
         var fielded = new Dictionary<string, string>();
         var seen = new HashSet<string>();
+        // Food for every room of both levels (the team feeds when its moves run out).
+        session.food.amount = 100;
         // Every room of both levels fought; the second level is reached through the boss room's pipes.
         for (int level = 1; level <= 2; level++)
         {
