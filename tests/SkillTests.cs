@@ -128,19 +128,39 @@ public class SkillTests
         Assert.True(UnityPlayer.RunUntil(() => InDungeon() || session.result == SessionResult.Win, 60 * 150), $"not back in the dungeon; stage {session.stage}, tip {session.tutorial.activeTip?.controller}, dialog {session.data.dialogs.current?.title}; " + string.Join(", ", session.team.units.Select(u => $"{u.classValue} {u.traits} {u.view.tr.position}")));
     }
 
-    [Fact]
-    public void SkillsAndAttacksOfTheFieldedEnemiesAct()
+    // A new game whose team holds these items (the game's team data changed before it is read).
+    static void NewGame(JObject items)
     {
         GameHost.Start();
         Assert.True(UnityPlayer.RunUntil(() => GameHost.InMainMenu, 1200), "no main menu");
-        // Four humans with items (the new game's team data changed before it is read).
         Loader.NewGame(null, () =>
         {
             var game = (JObject)Loader.data["Game"].DeepClone();
-            game["Team"]["Items"] = new JObject { ["Sword"] = 1, ["Bow"] = 1, ["Shield"] = 1, ["Medkit"] = 1 };
+            game["Team"]["Items"] = items;
             Loader.data["Game"] = game;
         });
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
+    }
+
+    // Three cultists (tomes) or scientists (flasks) gather in the first fight and summon their
+    // tentacle or tower into the team.
+    [Theory]
+    [InlineData("Tome", Class.Tentacle)]
+    [InlineData("Flask", Class.SciTower)]
+    public void ThreeOfAClassSummonTogether(string item, Class summon)
+    {
+        NewGame(new JObject { [item] = 3, ["Sword"] = 1 });
+        foreach (var dir in WayTo())
+            Enter(dir);
+        foreach (var u in session.fight.team1.units)
+            u.health = u.totalMaxHealth = 10000f;
+        Assert.True(UnityPlayer.RunUntil(() => session.fight.team1.units.Any(u => u.classValue == summon), 60 * 30), $"no {summon} summoned");
+    }
+
+    [Fact]
+    public void SkillsAndAttacksOfTheFieldedEnemiesAct()
+    {
+        NewGame(new JObject { ["Sword"] = 1, ["Bow"] = 1, ["Medkit"] = 1, ["PlagueMask"] = 1 });
         var fielded = new Dictionary<string, string>();
         var seen = new HashSet<string>();
         // Food for every room of both levels (the team feeds when its moves run out).
@@ -171,6 +191,8 @@ public class SkillTests
             }
         }
         Debug.Log($"[skills] fielded: {string.Join(", ", fielded.Select(p => p.Key + " (" + p.Value + ")"))}; seen: {string.Join(", ", seen)}");
+        // The plague medic's heal hurts the enemies.
+        Assert.Contains("Effects/Prefabs/anti-heal", seen);
         foreach (var (skill, cls) in fielded)
             if (evidence.TryGetValue(skill, out var token))
                 Assert.True(token.Split('|').Any(seen.Contains), $"{skill} of {cls} did not act ({token})");
