@@ -82,7 +82,7 @@ public class SkillTests
     }
 
     // What shows that a skill or attack acted: an effect it makes, a status it gives, a unit it
-    // raises, a knockback, a hidden (devoured) ally, a blink's jump, bonus damage.
+    // raises, a knockback, a hidden (devoured) ally, a blink's jump, bonus damage, a projectile's way.
     static readonly Dictionary<string, string> evidence = new Dictionary<string, string>
     {
         ["Animate"] = "unit Zombie", ["BlinkAway"] = "jump|Effects/Prefabs/aoe-stun", ["Clap"] = "knockback", ["Charge"] = "knockback",
@@ -92,6 +92,7 @@ public class SkillTests
         ["ManaBreak"] = "Effects/Prefabs/mana-break", ["Splash"] = "Effects/Prefabs/splash", ["FearsomeAttack"] = "M_FearStatus",
         ["FurySwipe"] = "bonus damage", ["Vampirism"] = "Effects/Prefabs/vampirism", ["Evasion"] = "Effects/Prefabs/MissBadge",
         ["Knockback"] = "knockback", ["Channeling"] = "Effects/Prefabs/Projectiles/plasma-ray", ["Burn"] = "Effects/Prefabs/Projectiles/plasma-ray",
+        ["RailProjectile"] = "ProjectileRailStrategy",
     };
 
     // One fight: the team made to last, and what its units show recorded until it is over.
@@ -117,6 +118,7 @@ public class SkillTests
                 if (u.bonusDamage > 0) seen.Add("bonus damage");
             }
             seen.UnionWith(session.effects.Select(e => e.address));
+            seen.UnionWith(session.effects.OfType<M_ProjectileEffect>().Select(p => p.strategyName));
             foreach (var e in enemies.Where(e => !e.disposed))
             {
                 if (Vector3.Distance(positions[e], e.view.tr.position) > 16f) seen.Add("jump");
