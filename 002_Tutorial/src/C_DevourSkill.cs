@@ -64,8 +64,8 @@ public class C_DevourSkill : C_ActiveSkill<M_DevourSkill>
         {
             _model.target.view.tr.position = C_Grid.Get("units", 6).GetFreePosition(_model.target, view.tr.position, unit.team.units, unit.team.enemy.units);
         }
-        // Releasing the target also drops the Invincible trait it held while inside.
-        _model.target.traits &= ~(Traits.Hidden | Traits.Disabled);
+        // Releasing the target also drops the traits it held while inside (DevourSkillExtensions.AfterGrabStart).
+        _model.target.traits &= ~(Traits.Invulnerable | Traits.Hidden | Traits.Disabled);
         _model.target.Commit(M_Unit._traits);
         _model.target = null;
     }
