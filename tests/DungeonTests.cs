@@ -113,9 +113,12 @@ public class DungeonTests : IDisposable
     {
         Tap(Key.F);
         Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight in {current.position}; stage {session.stage}");
-        // Harmless enemies, so that every fight on the way is won.
+        // Harmless enemies (no damage, and stunned: their skills hurt too), so that every fight on the way is won.
         foreach (var enemy in session.fight.team2.units)
+        {
             enemy.damage = 0f;
+            enemy.traits |= Traits.Stunned;
+        }
         Debug.Log($"[dungeon] fight in {current.position} ({current.type}): {Describe(session.fight.team1)} against {Describe(session.fight.team2)}");
         Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 120), "fight not over");
         Assert.Equal(1, current.fightResult);

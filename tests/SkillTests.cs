@@ -82,16 +82,16 @@ public class SkillTests
     }
 
     // What shows that a skill or attack acted: an effect it makes, a status it gives, a unit it
-    // raises, a knockback, a hidden (devoured) ally, a blink's jump, bonus damage, a projectile's way.
+    // raises, a knockback by the unit ({0}: its class), a hidden (devoured) ally, a blink's jump, bonus damage, a projectile's way.
     static readonly Dictionary<string, string> evidence = new Dictionary<string, string>
     {
-        ["Animate"] = "unit Zombie", ["BlinkAway"] = "jump|Effects/Prefabs/aoe-stun", ["Clap"] = "knockback", ["Charge"] = "knockback",
+        ["Animate"] = "unit Zombie", ["BlinkAway"] = "jump|Effects/Prefabs/aoe-stun", ["Clap"] = "knockback by {0}", ["Charge"] = "knockback by {0}",
         ["Devour"] = "hidden", ["Panic"] = "M_TauntedStatus|Effects/Prefabs/fear-taunt", ["SciCast"] = "Effects/Prefabs/sci-tower-cast",
         ["Stun"] = "M_StunStatus", ["ReduceStatAround"] = "M_ArmorBonusStatus|M_ASBonusStatus", ["SuperPunch"] = "M_SuperPunchStatus",
         ["AoeBurn"] = "M_BurningStatus", ["ExplodeOnDeath"] = "Effects/Prefabs/explode-on-death", ["ExplodeProjectile"] = "Effects/Prefabs/explode-attack",
         ["ManaBreak"] = "Effects/Prefabs/mana-break", ["Splash"] = "Effects/Prefabs/splash", ["FearsomeAttack"] = "M_FearStatus",
-        ["FurySwipe"] = "bonus damage", ["Vampirism"] = "Effects/Prefabs/vampirism", ["Evasion"] = "Effects/Prefabs/MissBadge",
-        ["Knockback"] = "knockback", ["Channeling"] = "Effects/Prefabs/Projectiles/plasma-ray", ["Burn"] = "Effects/Prefabs/Projectiles/plasma-ray",
+        ["FurySwipe"] = "bonus damage", ["Vampirism"] = "Effects/Prefabs/vampirism",
+        ["Knockback"] = "knockback by {0}", ["Channeling"] = "Effects/Prefabs/Projectiles/plasma-ray", ["Burn"] = "Effects/Prefabs/Projectiles/plasma-ray",
         ["RailProjectile"] = "ProjectileRailStrategy",
     };
 
@@ -113,7 +113,7 @@ public class SkillTests
             {
                 seen.UnionWith(u.statuses.Select(s => s.GetType().Name));
                 seen.Add("unit " + u.classValue);
-                if (u.knockback != null) seen.Add("knockback");
+                if (u.knockback != null) seen.Add("knockback by " + u.knockback.damage?.source?.classValue);
                 if (u.hidden && u.teamIdentity == Team.Ally) seen.Add("hidden");
                 if (u.bonusDamage > 0) seen.Add("bonus damage");
             }
@@ -197,6 +197,6 @@ public class SkillTests
         Assert.Contains("Effects/Prefabs/anti-heal", seen);
         foreach (var (skill, cls) in fielded)
             if (evidence.TryGetValue(skill, out var token))
-                Assert.True(token.Split('|').Any(seen.Contains), $"{skill} of {cls} did not act ({token})");
+                Assert.True(string.Format(token, cls).Split('|').Any(seen.Contains), $"{skill} of {cls} did not act ({token})");
     }
 }

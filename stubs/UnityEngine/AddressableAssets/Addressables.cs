@@ -10,7 +10,7 @@ using UnityEngine.ResourceManagement.ResourceLocations;
 
 namespace UnityEngine.AddressableAssets
 {
-    // Where assets come from (every handle completes on the next frame, but one of an asset loaded before at once):
+    // Where assets come from (every handle completes on the next frame, but an asset reference's asset loaded before at once):
     // - TextAsset under key K: the file <AssetsPath>/K; a missing file fails the handle.
     // - GameObject under key K: the prefab data file <AssetsPath>/Prefabs/K.json read by UnityPlayer.LoadPrefab;
     //   with no file, a blank template placeholder named K (in no scene, like a prefab) (a warning once per key).
@@ -31,10 +31,15 @@ namespace UnityEngine.AddressableAssets
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
             string k = KeyString(key);
-            // An asset loaded before is handed out at once, as Addressables gives back its completed operation.
-            if (cache.TryGetValue((k, typeof(TObject)), out var loaded) && !(loaded is Object obj && obj == null))
-                return AsyncOperationHandle<TObject>.FromResult((TObject)loaded);
             return AsyncOperationHandle<TObject>.Start($"LoadAssetAsync<{typeof(TObject).Name}>({k})", () => (TObject)Load(k, typeof(TObject)));
+        }
+
+        // An asset reference's asset loaded before is handed out at once, as Addressables gives back its completed operation.
+        internal static bool TryGetLoaded<TObject>(object key, out AsyncOperationHandle<TObject> handle)
+        {
+            bool loaded = cache.TryGetValue((KeyString(key), typeof(TObject)), out var asset) && !(asset is Object obj && obj == null);
+            handle = loaded ? AsyncOperationHandle<TObject>.FromResult((TObject)asset) : default;
+            return loaded;
         }
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location)

@@ -39,7 +39,7 @@ namespace UnityEngine.AddressableAssets
         {
             if (m_Operation.IsValid())
                 return m_Operation.Convert<TObject>();
-            var handle = Addressables.LoadAssetAsync<TObject>(RuntimeKey);
+            var handle = Addressables.TryGetLoaded<TObject>(RuntimeKey, out var loaded) ? loaded : Addressables.LoadAssetAsync<TObject>(RuntimeKey);
             m_Operation = handle;
             return handle;
         }
