@@ -157,12 +157,11 @@ public class DialogTests
         Assert.True(quest.room.type.Has(RoomType.Quest) && quest.extraRoom.type.Has(RoomType.QuestExtra));
         Assert.Equal(QuestStatus.Uninitialized, quest.status);
 
-        // The extra room is locked until the quest is accepted: beside it, the door to it is hidden.
+        // The extra room is locked until the quest is accepted (its doors hidden: V_Door). The level's
+        // start room leads only into the quest room, so the team meets the quest before it can reach them.
         Assert.Equal(RoomState.Locked, quest.extraRoom.state);
         var (side, beside) = quest.extraRoom.neighbors.First(n => !n.Value.type.Has(RoomType.Quest));
         var toExtra = side.Reverse();
-        DungeonTests.WalkTo(beside);
-        Assert.False(beside.doors[toExtra].view.gameObject.activeSelf);
 
         // Walked in through a door, the quest room launches its quest: the scientist asks, the choices follow.
         DungeonTests.WalkTo(quest.room);

@@ -91,17 +91,21 @@ public class DungeonTests : IDisposable
     {
         Tap(Key.F);
         Assert.True(UnityPlayer.RunUntil(() => session.stage == SessionStage.Fight, 600), $"no fight in {current.position}; stage {session.stage}");
-        // Harmless enemies, so that every fight on the way is won.
+        // Harmless enemies (no damage, and stunned: their skills hurt too), so that every fight on the way is won.
         foreach (var enemy in session.fight.team2.units)
+        {
             enemy.damage = 0f;
+            enemy.traits |= Traits.Stunned;
+        }
         Debug.Log($"[dungeon] fight in {current.position} ({current.type}): {Describe(session.fight.team1)} against {Describe(session.fight.team2)}");
         Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 120), "fight not over");
         Assert.Equal(1, current.fightResult);
     }
 
     // The doors of a shortest way through the level's rooms from the current room to the target,
-    // through no quest room on the way.
-    static List<Direction> Way(M_Room target)
+    // through no quest room on the way unless throughQuest (never through a quest's extra room);
+    // null: there is none.
+    internal static List<Direction> Way(M_Room target, bool throughQuest = false)
     {
         var from = new Dictionary<M_Room, (M_Room room, Direction dir)> { [current] = (null, default) };
         var queue = new Queue<M_Room>(new[] { current });
@@ -109,12 +113,14 @@ public class DungeonTests : IDisposable
         {
             var room = queue.Dequeue();
             foreach (var pair in room.neighbors)
-                if (!from.ContainsKey(pair.Value) && (pair.Value == target || !pair.Value.type.HasAny(RoomType.Quest | RoomType.QuestExtra)))
+                if (!from.ContainsKey(pair.Value) && (pair.Value == target || !pair.Value.type.HasAny(throughQuest ? RoomType.QuestExtra : RoomType.Quest | RoomType.QuestExtra)))
                 {
                     from[pair.Value] = (room, pair.Key);
                     queue.Enqueue(pair.Value);
                 }
         }
+        if (!from.ContainsKey(target))
+            return null;
         var way = new List<Direction>();
         for (var room = target; room != current; room = from[room].room)
             way.Insert(0, from[room].dir);
@@ -159,7 +165,7 @@ public class DungeonTests : IDisposable
 
     internal static void WalkTo(M_Room target)
     {
-        foreach (var dir in Way(target))
+        foreach (var dir in Way(target) ?? Way(target, throughQuest: true))
         {
             if (!session.food.canMove)
                 UnityEngine.Object.FindObjectOfType<UIInput>().Feed();
