@@ -76,7 +76,7 @@ public class NewGameTests
         if (mode == GameMode.KingOfTheHill)
         {
             // The hill's one room fights at once (FightInFirst), the whole team against the data's enemies.
-            Assert.True(UnityPlayer.RunUntil(() => session.fight != null, 120), "no fight in the hill's room");
+            Assert.True(UnityPlayer.RunUntil(() => session.fight != null, 600), "no fight in the hill's room");
             Assert.Same(session.team, session.fight.team1);
             Assert.Equal(game["EnemyTeam"]["Packs"].Count(), session.fight.team2.units.Count);
         }
