@@ -105,26 +105,32 @@ public class DungeonTests : IDisposable
     // The doors of a shortest way through the level's rooms from the current room to the target,
     // through no quest room on the way unless throughQuest (never through a quest's extra room);
     // null: there is none.
-    internal static List<Direction> Way(M_Room target, bool throughQuest = false)
+    internal static List<Direction> Way(M_Room target, bool throughQuest = false) =>
+        target == current ? new List<Direction>() : Way(room => room == target, throughQuest);
+
+    // The same to the nearest other room that the goal names.
+    internal static List<Direction> Way(Func<M_Room, bool> goal, bool throughQuest = false)
     {
         var from = new Dictionary<M_Room, (M_Room room, Direction dir)> { [current] = (null, default) };
         var queue = new Queue<M_Room>(new[] { current });
-        while (queue.Count > 0 && !from.ContainsKey(target))
+        while (queue.Count > 0)
         {
             var room = queue.Dequeue();
+            if (room != current && goal(room))
+            {
+                var way = new List<Direction>();
+                for (; room != current; room = from[room].room)
+                    way.Insert(0, from[room].dir);
+                return way;
+            }
             foreach (var pair in room.neighbors)
-                if (!from.ContainsKey(pair.Value) && (pair.Value == target || !pair.Value.type.HasAny(throughQuest ? RoomType.QuestExtra : RoomType.Quest | RoomType.QuestExtra)))
+                if (!from.ContainsKey(pair.Value) && (goal(pair.Value) || !pair.Value.type.HasAny(throughQuest ? RoomType.QuestExtra : RoomType.Quest | RoomType.QuestExtra)))
                 {
                     from[pair.Value] = (room, pair.Key);
                     queue.Enqueue(pair.Value);
                 }
         }
-        if (!from.ContainsKey(target))
-            return null;
-        var way = new List<Direction>();
-        for (var room = target; room != current; room = from[room].room)
-            way.Insert(0, from[room].dir);
-        return way;
+        return null;
     }
 
     // Each open dialog answered with its first choice (key 1), and a fight it brings fought.

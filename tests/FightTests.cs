@@ -189,14 +189,7 @@ public class FightTests
     {
         // A team of three mages and a warrior: novices given their items (the new game's team data
         // changed before it is read).
-        StartToMainMenu();
-        Loader.NewGame(GameMode.Default, () =>
-        {
-            var game = (JObject)Loader.data["Game"].DeepClone();
-            game["Team"]["Items"] = new JObject { ["Staff"] = 2, ["Wand"] = 1, ["Sword"] = 1 };
-            Loader.data["Game"] = game;
-        });
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
+        NewGameWithTeamItems(new JObject { ["Staff"] = 2, ["Wand"] = 1, ["Sword"] = 1 });
         var fight = StartFirstFight();
         var health = fight.team1.units.Concat(fight.team2.units).ToDictionary(u => u, u => u.health);
 

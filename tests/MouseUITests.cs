@@ -33,6 +33,11 @@ public class MouseUITests
     {
         Assert.True(GameHost.StartNewGame(), "no session; ui state " + Global.Root?.uiState);
         session.Set(M_Session._gold, gold);
+        CameraSettled();
+    }
+
+    static void CameraSettled()
+    {
         var at = new Vector3(float.NaN, 0);
         Assert.True(UnityPlayer.RunUntil(() => at == (at = camera.transform.position), 600), "the camera did not settle");
     }
@@ -71,8 +76,7 @@ public class MouseUITests
         UnityPlayer.RunFrames(2);
         Click(GameObject.Find("Screen dialog/Inner/Choices").GetComponentsInChildren<V_DialogChoice>()[2].transform);
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan && session != prologue, 1200), "Skip the prologue began no game");
-        var at = new Vector3(float.NaN, 0);
-        Assert.True(UnityPlayer.RunUntil(() => at == (at = camera.transform.position), 600), "the camera did not settle");
+        CameraSettled();
 
         // A unit clicked is selected; a press on Pause over the room, dragged over the team, selects
         // nobody (no lasso) and pauses nothing (released off the button).

@@ -14,22 +14,13 @@ public class SkillTests
     static M_Session session => Global.Root.session;
     static M_Room current => session.rooms.current;
 
-    static void Click(Vector3 world)
-    {
-        Mouse.current.MoveTo(MainCamera.Instance.camera.WorldToScreenPoint(world));
-        UnityPlayer.Frame();
-        Mouse.current.Press(MouseButton.Left);
-        UnityPlayer.Frame();
-        Mouse.current.Release(MouseButton.Left);
-    }
-
     // Through the door on that side into the next room; F there while enemies wait.
     static void Enter(Direction dir)
     {
         var next = current.controller.GetNeighbor(dir);
         if (!session.food.canMove)
             UnityEngine.Object.FindObjectOfType<UIInput>().Feed();
-        Click(current.doors[dir].view.transform.position);
+        DungeonTests.Click(current.doors[dir].view.transform.position);
         Assert.True(UnityPlayer.RunUntil(() => current == next && InDungeon(), 60 * 30), $"room {next.position} not entered; stage {session.stage}, moves {session.food.movesLeft}, food {session.food.amount}, current {current.position}, dialog {session.data.dialogs.current?.title}, tip {session.tutorial.activeTip?.controller}");
         if (next.fightResult != 0)
             return;
@@ -39,31 +30,8 @@ public class SkillTests
 
     static bool InDungeon() => session.stage == SessionStage.Dungeon && !C_UnitDungeon.HasMovingUnits();
 
-    // The doors of a shortest way through the level to the nearest room that the goal names (by
-    // default one not fought yet); null when there is none.
-    static List<Direction> WayTo(Func<M_Room, bool> goal = null)
-    {
-        goal ??= room => room.fightResult == 0 && room.unitLayout != null;
-        var from = new Dictionary<M_Room, (M_Room room, Direction dir)> { [current] = (null, default) };
-        var queue = new Queue<M_Room>(new[] { current });
-        while (queue.Count > 0)
-        {
-            var room = queue.Dequeue();
-            if (room != current && goal(room))
-            {
-                var way = new List<Direction>();
-                for (; room != current; room = from[room].room)
-                    way.Insert(0, from[room].dir);
-                return way;
-            }
-            foreach (var pair in room.neighbors.Where(p => !from.ContainsKey(p.Value) && !p.Value.type.HasAny(RoomType.Quest | RoomType.QuestExtra)))
-            {
-                from[pair.Value] = (room, pair.Key);
-                queue.Enqueue(pair.Value);
-            }
-        }
-        return null;
-    }
+    // The doors of a shortest way (DungeonTests.Way) to the nearest room not fought yet.
+    static List<Direction> WayTo() => DungeonTests.Way(room => room.fightResult == 0 && room.unitLayout != null && !room.type.HasAny(RoomType.Quest | RoomType.QuestExtra));
 
     [Fact]
     public void ShootersAttackSpeedAuraHoldsInEveryFight()
@@ -130,19 +98,6 @@ public class SkillTests
         Assert.True(UnityPlayer.RunUntil(() => InDungeon() || session.result == SessionResult.Win, 60 * 150), $"not back in the dungeon; stage {session.stage}, tip {session.tutorial.activeTip?.controller}, dialog {session.data.dialogs.current?.title}; " + string.Join(", ", session.team.units.Select(u => $"{u.classValue} {u.traits} {u.view.tr.position}")));
     }
 
-    // A new game whose team holds these items (the game's team data changed before it is read).
-    static void NewGame(JObject items)
-    {
-        StartToMainMenu();
-        Loader.NewGame(GameMode.Default, () =>
-        {
-            var game = (JObject)Loader.data["Game"].DeepClone();
-            game["Team"]["Items"] = items;
-            Loader.data["Game"] = game;
-        });
-        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
-    }
-
     // Three cultists (tomes) or scientists (flasks) gather in the first fight and summon their
     // tentacle or tower into the team.
     [Theory]
@@ -150,7 +105,7 @@ public class SkillTests
     [InlineData("Flask", Class.SciTower)]
     public void ThreeOfAClassSummonTogether(string item, Class summon)
     {
-        NewGame(new JObject { [item] = 3, ["Sword"] = 1 });
+        NewGameWithTeamItems(new JObject { [item] = 3, ["Sword"] = 1 });
         foreach (var dir in WayTo())
             Enter(dir);
         foreach (var u in session.fight.team1.units)
@@ -161,7 +116,7 @@ public class SkillTests
     [Fact]
     public void SkillsAndAttacksOfTheFieldedEnemiesAct()
     {
-        NewGame(new JObject { ["Sword"] = 1, ["Bow"] = 1, ["Medkit"] = 1, ["PlagueMask"] = 1 });
+        NewGameWithTeamItems(new JObject { ["Sword"] = 1, ["Bow"] = 1, ["Medkit"] = 1, ["PlagueMask"] = 1 });
         var fielded = new Dictionary<string, string>();
         var seen = new HashSet<string>();
         // Food for every room of both levels (the team feeds when its moves run out).
@@ -171,10 +126,10 @@ public class SkillTests
         {
             if (level == 2)
             {
-                foreach (var dir in WayTo(room => room.type.Has(RoomType.Boss)) ?? new List<Direction>())
+                foreach (var dir in DungeonTests.Way(room => room.type.Has(RoomType.Boss)) ?? new List<Direction>())
                     Enter(dir);
                 Assert.True(UnityPlayer.RunUntil(() => current.view.pipes.isOpen, 600), "the pipes did not open");
-                Click(current.view.pipes.transform.position);
+                DungeonTests.Click(current.view.pipes.transform.position);
                 Assert.True(UnityPlayer.RunUntil(() => session.levels.currentLevel == 2 && session.stage == SessionStage.Dungeon, 60 * 30), $"not in level 2; stage {session.stage}");
                 for (int i = 0; session.data.dialogs.current != null && i < 10; i++)
                 {

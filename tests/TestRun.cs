@@ -40,6 +40,19 @@ static class TestRun
         return Global.Root.session;
     }
 
+    // A new Default game whose team holds these items (the game's team data changed before it is read).
+    internal static void NewGameWithTeamItems(Newtonsoft.Json.Linq.JObject items)
+    {
+        StartToMainMenu();
+        Loader.NewGame(GameMode.Default, () =>
+        {
+            var game = (Newtonsoft.Json.Linq.JObject)Loader.data["Game"].DeepClone();
+            game["Team"]["Items"] = items;
+            Loader.data["Game"] = game;
+        });
+        Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
+    }
+
     // A player who has been through the tutorial: its tips marked done in the settings (which the
     // whole test run shares) until the returned scope ends, which puts them back.
     internal static IDisposable TutorialDone()
