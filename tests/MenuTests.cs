@@ -6,7 +6,7 @@ using Xunit;
 using static TestRun;
 
 // The menus, settings and keys as a player uses them, through the host's setup: Escape and the game
-// menu's Restart, Continue with and without a save, the labels in German, the window sizes, Backspace,
+// menu's Restart, Continue with and without a save or a running game, the labels in German, the window sizes, Backspace,
 // the speed key, the help screen and the help tooltips.
 public class MenuTests
 {
@@ -49,7 +49,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void ContinueIsClickableOnlyWithASave()
+    public void ContinueIsClickableOnlyWithASaveOrARunningGame()
     {
         // A start with no save: Continue takes no click.
         StartToMainMenu();
@@ -75,6 +75,16 @@ public class MenuTests
         Assert.True(Button("Screen mainmenu/Inner/Continue").interactable);
         Click("Screen mainmenu/Inner/Continue");
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no restored session");
+        UnityPlayer.Quit();
+
+        // A running game (no save left): by mouse, Game menu -> Main Menu -> Continue goes back to it.
+        var session = NewGame();
+        Tap(Key.Escape);
+        DungeonTests.Click(Find("Screen gamemenu/Inner/Main Menu").position);
+        Assert.True(GameHost.InMainMenu, "no main menu; ui state " + Global.Root.uiState);
+        DungeonTests.Click(Find("Screen mainmenu/Inner/Continue").position);
+        Assert.Equal("Default", Global.Root.uiState);
+        Assert.Same(session, Global.Root.session);
         UnityPlayer.Quit();
     }
 
