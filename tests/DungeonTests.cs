@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
@@ -242,7 +241,7 @@ public class DungeonTests : IDisposable
         Assert.True(UnityPlayer.RunUntil(() => V_Minimap.isMaximized, 60), "the minimap did not open");
         var cell = MinimapCell(portalA);
         Assert.True(cell.GetComponent<Button>().interactable);
-        ExecuteEvents.Execute(cell, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Click(cell.transform.position);
         Assert.True(UnityPlayer.RunUntil(() => current == portalA && Settled(), 600), $"not teleported; stage {session.stage}, current {current.position}");
         Assert.False(V_Minimap.isMaximized);
         Keyboard.current.Release(Key.Tab);

@@ -175,7 +175,20 @@ public class MouseUITests
         var shrineRoom = WinRoom(RoomType.Shrine);
         var shrine = shrineRoom.view.shrine;
         Assert.True(UnityPlayer.RunUntil(() => shrine.CanNavigateTo(), 600), "the shrine did not open");
+        // The mutation screen's class group shows its tooltip; closed, nothing of it takes the mouse there, and
+        // the shrine's tooltip shows and its click takes the mutation.
+        Click(Hud("Mutations"));
+        UnityPlayer.Frame();
+        var group = Services.Navigator.navDictionary["mutations"].transform.Find("Inner/Groups").GetChild(1).Find("mutation-class");
+        var spot = group.position;
+        Hover(group);
+        Click(Hud("Mutations"));
+        MoveTo(spot);
+        UnityPlayer.RunFrames(60);
+        Assert.False(Global.Root.uiScreens["tooltip"].active);
         Assert.Same(shrineRoom.shrine.mutation.tooltip, Hover(shrine.transform.Find("Tooltip")));
+        Click(shrine.transform);
+        Assert.True(shrineRoom.shrine.isClicked);
     }
 
     [Fact]
@@ -213,7 +226,7 @@ public class MouseUITests
         Click(Hud("Mutations"));
         UnityPlayer.Frame();
         var mutation = session.team.mutations.simpleMutations[0];
-        var view = Services.Navigator.navDictionary["mutations"].transform.Find("Groups").GetComponentsInChildren<V_Mutation>().Single();
+        var view = Services.Navigator.navDictionary["mutations"].transform.Find("Inner/Groups").GetComponentsInChildren<V_Mutation>().Single();
         Assert.Same(mutation.tooltip, Hover(view.transform));
     }
 }

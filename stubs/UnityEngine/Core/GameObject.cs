@@ -205,12 +205,13 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
-            CollectInChildren(this, includeInactive, results);
+            CollectInChildren(this, includeInactive, results, true);
         }
 
-        static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results)
+        // The object itself is always searched, its children only when active (or includeInactive).
+        static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results, bool self = false)
         {
-            if (!includeInactive && !go.activeInHierarchy)
+            if (!includeInactive && !self && !go.activeInHierarchy)
             {
                 return;
             }

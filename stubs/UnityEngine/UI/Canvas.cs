@@ -140,7 +140,8 @@ namespace UnityEngine.UI
             get
             {
                 var c = canvas;
-                return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
+                // A World Space canvas without an event camera is raycast through the main camera.
+                return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera ?? (c.renderMode == RenderMode.WorldSpace ? Camera.main : null);
             }
         }
 
