@@ -103,8 +103,8 @@ public class DungeonTests : IDisposable
     }
 
     // The doors of a shortest way through the level's rooms from the current room to the target,
-    // through no quest room on the way unless throughQuest (never through a quest's extra room);
-    // null: there is none.
+    // through no quest room on the way unless throughQuest (never through a quest's extra room, nor
+    // a boss room not won yet); null: there is none.
     internal static List<Direction> Way(M_Room target, bool throughQuest = false) =>
         target == current ? new List<Direction>() : Way(room => room == target, throughQuest);
 
@@ -124,7 +124,8 @@ public class DungeonTests : IDisposable
                 return way;
             }
             foreach (var pair in room.neighbors)
-                if (!from.ContainsKey(pair.Value) && (goal(pair.Value) || !pair.Value.type.HasAny(throughQuest ? RoomType.QuestExtra : RoomType.Quest | RoomType.QuestExtra)))
+                if (!from.ContainsKey(pair.Value) && (goal(pair.Value) || !pair.Value.type.HasAny(throughQuest ? RoomType.QuestExtra : RoomType.Quest | RoomType.QuestExtra)
+                    && !(pair.Value.type.Has(RoomType.Boss) && pair.Value.fightResult == 0)))
                 {
                     from[pair.Value] = (room, pair.Key);
                     queue.Enqueue(pair.Value);
@@ -134,7 +135,7 @@ public class DungeonTests : IDisposable
     }
 
     // Each open dialog answered with its first choice (key 1), and a fight it brings fought.
-    static void AnswerDialogs()
+    internal static void AnswerDialogs()
     {
         var dialogs = session.data.dialogs;
         for (int i = 0; dialogs.current != null; i++)

@@ -15,7 +15,7 @@ public class SkillTests
     static M_Room current => session.rooms.current;
 
     // Through the door on that side into the next room; F there while enemies wait.
-    static void Enter(Direction dir)
+    internal static void Enter(Direction dir)
     {
         var next = current.controller.GetNeighbor(dir);
         if (!session.food.canMove)
@@ -31,7 +31,7 @@ public class SkillTests
     static bool InDungeon() => session.stage == SessionStage.Dungeon && !C_UnitDungeon.HasMovingUnits();
 
     // The doors of a shortest way (DungeonTests.Way) to the nearest room not fought yet.
-    static List<Direction> WayTo() => DungeonTests.Way(room => room.fightResult == 0 && room.unitLayout != null && !room.type.HasAny(RoomType.Quest | RoomType.QuestExtra));
+    internal static List<Direction> WayTo() => DungeonTests.Way(room => room.fightResult == 0 && room.unitLayout != null && !room.type.HasAny(RoomType.Quest | RoomType.QuestExtra));
 
     [Fact]
     public void ShootersAttackSpeedAuraHoldsInEveryFight()
@@ -63,30 +63,49 @@ public class SkillTests
         ["RailProjectile"] = "ProjectileRailStrategy",
     };
 
-    // One fight: the team made to last, and what its units show recorded until it is over.
-    static void Fight(Dictionary<string, string> fielded, HashSet<string> seen)
+    // One fight: the team made to last (but for the frail, left at 1 health), and what its units show
+    // recorded until it is over; also by side (Ally, Enemy): the statuses on them, the effects at them,
+    // their evasions, their projectiles' ways and add-ons, the hits they deal (damage type, crit), a
+    // spawn's speed, a default attack's cooldown below the attack period; and their skills' chances.
+    internal static void Fight(Dictionary<string, string> fielded, HashSet<string> seen, Func<M_Unit, bool> frail = null)
     {
         var enemies = session.fight.team2.units.ToList();
         var team = session.fight.team1.units.ToList();
         var positions = enemies.ToDictionary(e => e, e => e.view.tr.position);
         foreach (var u in team)
-            u.health = u.totalMaxHealth = 10000f;
+            if (frail?.Invoke(u) == true) u.health = 1f;
+            else u.health = u.totalMaxHealth = 10000f;
+        var unhook = new Dictionary<M_Unit, Action>();
+        void Hook(M_Unit u)
+        {
+            var fc = u.fightController;
+            C_Unit.AfterArmorAppliedDelegate hit = (d, _) => seen.Add($"{d.type}{(d.crit ? " crit" : "")} hit by {d.source?.classValue} {d.source?.teamIdentity}");
+            C_Unit.AfterResistanceAppliedDelegate magicHit = hit.Invoke;
+            C_Unit.EvasionDelegate evade = (ref bool evaded) => { if (evaded) seen.Add("evaded by " + u.teamIdentity); };
+            fc.OnAfterArmorApplied += hit; fc.OnAfterResistanceApplied += magicHit; fc.OnTryToEvade += evade;
+            unhook[u] = () => { fc.OnAfterArmorApplied -= hit; fc.OnAfterResistanceApplied -= magicHit; fc.OnTryToEvade -= evade; };
+        }
         foreach (var enemy in enemies)
             foreach (var name in enemy.actions.OfType<M_ActiveSkill>().Select(a => a.name).Concat(enemy.passiveSkills.Select(p => p.name)).Append(enemy.defaultAttack.controller.GetType().Name[2..^6]))
                 fielded[name] = enemy.classValue.ToString();
         Debug.Log($"[skills] fight in {current.position}: {string.Join(", ", enemies.Select(e => e.classValue))}");
         Assert.True(UnityPlayer.RunUntil(() =>
         {
-            foreach (var u in team.Concat(session.fight?.team2.units ?? new CList<M_Unit>()).Where(u => !u.disposed))
+            foreach (var u in team.Union(session.fight?.team1.units ?? new CList<M_Unit>()).Concat(session.fight?.team2.units ?? new CList<M_Unit>()).Where(u => !u.disposed))
             {
-                seen.UnionWith(u.statuses.Select(s => s.GetType().Name));
+                seen.UnionWith(u.statuses.SelectMany(s => new[] { s.GetType().Name, $"{s.GetType().Name} on {u.teamIdentity}" }));
                 seen.Add("unit " + u.classValue);
                 if (u.knockback != null) seen.Add("knockback by " + u.knockback.damage?.source?.classValue);
                 if (u.hidden && u.teamIdentity == Team.Ally) seen.Add("hidden");
-                if (u.bonusDamage > 0) seen.Add("bonus damage");
+                if (u.bonusDamage > 0) seen.UnionWith(new[] { "bonus damage", "bonus damage " + u.teamIdentity });
+                if (u.view.animator.currentName == "spawn") seen.Add($"spawn x{u.view.animator.speed} {u.teamIdentity}");
+                if (u.defaultAttack?.cooldown < u.attackPeriod * 0.9f) seen.Add("shorter cooldown " + u.teamIdentity);
+                seen.UnionWith(u.passiveSkills.OfType<IProbable>().Select(p => $"{((M_PassiveSkill)p).name} chance {p.chance}"));
+                if (!unhook.ContainsKey(u))
+                    Hook(u);
             }
-            seen.UnionWith(session.effects.Select(e => e.address));
-            seen.UnionWith(session.effects.OfType<M_ProjectileEffect>().Select(p => p.strategyName));
+            seen.UnionWith(session.effects.SelectMany(e => new[] { e.address, $"{e.address} at {e.unit?.teamIdentity}" }));
+            seen.UnionWith(session.effects.OfType<M_ProjectileEffect>().SelectMany(p => p.addons.Select(a => a.GetType().Name).Append(p.strategyName).SelectMany(n => new[] { n, $"{n} by {p.Source?.teamIdentity}" })));
             foreach (var e in enemies.Where(e => !e.disposed))
             {
                 if (Vector3.Distance(positions[e], e.view.tr.position) > 16f) seen.Add("jump");
@@ -94,6 +113,8 @@ public class SkillTests
             }
             return session.stage != SessionStage.Fight;
         }, 60 * 150), "fight not over");
+        foreach (var end in unhook.Values)
+            end();
         // The last level's last fight wins the session: the team waits under its dialog.
         Assert.True(UnityPlayer.RunUntil(() => InDungeon() || session.result == SessionResult.Win, 60 * 150), $"not back in the dungeon; stage {session.stage}, tip {session.tutorial.activeTip?.controller}, dialog {session.data.dialogs.current?.title}; " + string.Join(", ", session.team.units.Select(u => $"{u.classValue} {u.traits} {u.view.tr.position}")));
     }

@@ -40,10 +40,12 @@ static class TestRun
         return Global.Root.session;
     }
 
-    // A new Default game whose team holds these items (the game's team data changed before it is read).
-    internal static void NewGameWithTeamItems(Newtonsoft.Json.Linq.JObject items)
+    // A new Default game whose team holds these items (the game's team data changed before it is read);
+    // onMainMenu changes the settings first.
+    internal static void NewGameWithTeamItems(Newtonsoft.Json.Linq.JObject items, Action onMainMenu = null)
     {
         StartToMainMenu();
+        onMainMenu?.Invoke();
         Loader.NewGame(GameMode.Default, () =>
         {
             var game = (Newtonsoft.Json.Linq.JObject)Loader.data["Game"].DeepClone();
