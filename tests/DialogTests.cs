@@ -134,7 +134,7 @@ public class DialogTests
 
     static V_Bubble ShownBubble(V_Quest quest) => quest.GetComponentsInChildren<V_Bubble>().FirstOrDefault(b => !(b is V_ChoiceBubble));
     static string BubbleText(V_Bubble bubble) => bubble.GetComponent<TMPro.TextMeshProUGUI>().text;
-    static void ClickChoice(V_Quest quest, string name) => DungeonTests.Click(quest.transform.Find("Choices/" + name).position);
+    internal static void ClickChoice(V_Quest quest, string name) => DungeonTests.Click(quest.transform.Find("Choices/" + name).position);
 
     static V_Bubble WaitBubble(V_Quest quest, string name)
     {

@@ -176,6 +176,13 @@ public class DungeonTests : IDisposable
             if (!session.food.canMove)
                 UnityEngine.Object.FindObjectOfType<UIInput>().Feed();
             Enter(dir);
+            // A quest room on the way: its quest declined (a click on its Decline bubble), as the team passes.
+            if (current != target && current.type.Has(RoomType.Quest) && session.rooms.quest.status == QuestStatus.Uninitialized)
+            {
+                Assert.True(UnityPlayer.RunUntil(() => current.view.quest.transform.Find("Choices/Decline").gameObject.activeInHierarchy, 600), "no quest choices");
+                DialogTests.ClickChoice(current.view.quest, "Decline");
+                Assert.True(UnityPlayer.RunUntil(() => !Global.Root.disableUI, 120), "the quest did not close");
+            }
         }
         Assert.Same(target, current);
     }

@@ -67,7 +67,7 @@ public class MutationTests
     // the fights after show (all of it: " & "; "stash X": X back in the stash), whether the units of
     // that class enter the fights at 1 health (so that they die there), and the team's item.
     [Theory]
-    [InlineData("GetItemBack", "Warrior", "stash Sword", true)]
+    [InlineData("GetItemBack", "Shooter", "stash Bow", true)]
     [InlineData("GlobalSilence", null, "M_SilentStatus on Ally & M_SilentStatus on Enemy", false)]
     [InlineData("CastSpeed", null, "spawn x1.2 Ally", false, "Tome")]
     [InlineData("CriticalStrike ChanceIncrease", "Shooter", "Physical crit hit by Shooter Ally & CriticalStrike chance 37.5", false)]
