@@ -120,7 +120,7 @@ public class SkillTests
     }
 
     // Three cultists (tomes) or scientists (flasks) gather in the first fight and summon their
-    // tentacle or tower into the team.
+    // tentacle or tower into the team; the fight ends, with no exception logged.
     [Theory]
     [InlineData("Tome", Class.Tentacle)]
     [InlineData("Flask", Class.SciTower)]
@@ -131,7 +131,13 @@ public class SkillTests
             Enter(dir);
         foreach (var u in session.fight.team1.units)
             u.health = u.totalMaxHealth = 10000f;
+        var exceptions = new List<string>();
+        Application.LogCallback log = (condition, _, type) => { if (type == LogType.Exception) exceptions.Add(condition); };
+        Application.logMessageReceived += log;
         Assert.True(UnityPlayer.RunUntil(() => session.fight.team1.units.Any(u => u.classValue == summon), 60 * 30), $"no {summon} summoned");
+        Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 150), "fight not over");
+        Application.logMessageReceived -= log;
+        Assert.Empty(exceptions);
     }
 
     [Fact]

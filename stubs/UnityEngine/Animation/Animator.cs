@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Animator: keeps parameters and, per layer, the state last played with its
 // normalized time advancing each frame (Time.deltaTime * speed over the clip length, 1 s without a clip);
 // calls the states' StateMachineBehaviours (its own copies of them, as Unity makes per Animator) on enter, update and exit;
-// before its first update it reports the default state, and after it was disabled it starts again from it;
+// before its first update it reports the default state, and after it was disabled it starts again from it (its object
+// deactivated: its parameters back to their defaults too);
 // fires the events of a state's clip whose time the advance passes (each loop of a looping clip) on the MonoBehaviours of
 // the animator's object, by function name with the event's parameter. Transitions are not run here.
 using System;

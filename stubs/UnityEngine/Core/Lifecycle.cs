@@ -119,7 +119,8 @@ namespace UnityEngine
             }
         }
 
-        // The object stopped being active in hierarchy: OnDisable for each component (its coroutines stop), then the children.
+        // The object stopped being active in hierarchy: OnDisable for each component (its coroutines stop; an animator, unless
+        // told to keep its state, forgets it and its parameters, as Unity's does), then the children.
         internal static void Deactivate(GameObject go)
         {
             foreach (var c in go.components.ToArray())
@@ -128,6 +129,10 @@ namespace UnityEngine
                 {
                     DisableIfEnabled(mb);
                     CoroutineRunner.StopAll(mb);
+                }
+                else if (c is Animator animator && !animator.keepAnimatorStateOnDisable)
+                {
+                    animator.Rebind();
                 }
             }
             foreach (var child in go.transform.children.ToArray())
