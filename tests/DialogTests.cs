@@ -119,6 +119,10 @@ public class DialogTests
         ChangeLevelTo("Gamble");
         Press(2);
         WaitShown("Dialog.Gamble.Raised");
+        // Escape opens the game menu over the dialog: the mouse reaches its buttons, not the rows under them.
+        Tap(Key.Escape);
+        DungeonTests.Click(GameObject.Find("Screen gamemenu/Inner/Help").transform.position);
+        Assert.True(Global.Root.uiScreens["help"].active);
 
         // Quitting saves the session; the main menu's Continue loads it.
         QuitAndContinue();
