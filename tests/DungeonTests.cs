@@ -169,6 +169,15 @@ public class DungeonTests : IDisposable
         throw new Exception("no minimap cell at " + room.position);
     }
 
+    // The current room's pipes, once open, clicked: the team in the next level's dungeon.
+    internal static void ThroughThePipes()
+    {
+        int next = session.levels.currentLevel + 1;
+        Assert.True(UnityPlayer.RunUntil(() => current.view.pipes.isOpen, 600), "the pipes did not open");
+        Click(current.view.pipes.transform.position);
+        Assert.True(UnityPlayer.RunUntil(() => session.levels.currentLevel == next && session.stage == SessionStage.Dungeon, 60 * 30), $"not in level {next}; stage {session.stage}");
+    }
+
     internal static void WalkTo(M_Room target)
     {
         foreach (var dir in Way(target) ?? Way(target, throughQuest: true))

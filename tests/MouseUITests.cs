@@ -157,13 +157,10 @@ public class MouseUITests
         Assert.Equal((2, 0f), (session.itemShop.level, session.gold));
 
         // The fourth slot, empty until the next roll, takes no click (nor throws); after a Reroll its item is bought by click.
-        var (fourth, errors) = (upgrade.parent.Find("Item 3"), 0);
+        var fourth = upgrade.parent.Find("Item 3");
         session.Set(M_Session._gold, 100f);
-        Application.LogCallback log = (condition, stackTrace, type) => errors += type == LogType.Exception ? 1 : 0;
-        Application.logMessageReceived += log;
-        Click(fourth);
-        Application.logMessageReceived -= log;
-        Assert.Equal((0, 100f), (errors, session.gold));
+        Assert.Empty(ExceptionsLoggedDuring(() => Click(fourth)));
+        Assert.Equal(100f, session.gold);
         Click(upgrade.parent.Find("Reroll"));
         var offer = session.itemShop.items[3];
         Click(fourth);

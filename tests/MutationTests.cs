@@ -55,11 +55,8 @@ public class MutationTests
     // Through the boss room's pipes into the next level.
     static void NextLevel()
     {
-        var boss = Room(RoomType.Boss);
-        DungeonTests.WalkTo(boss);
-        Assert.True(UnityPlayer.RunUntil(() => boss.view.pipes.isOpen, 600), "the pipes did not open");
-        DungeonTests.Click(boss.view.pipes.transform.position);
-        Assert.True(UnityPlayer.RunUntil(() => session.levels.currentLevel == 2 && session.stage == SessionStage.Dungeon, 60 * 30), $"not in level 2; stage {session.stage}");
+        DungeonTests.WalkTo(Room(RoomType.Boss));
+        DungeonTests.ThroughThePipes();
         DungeonTests.AnswerDialogs();
     }
 

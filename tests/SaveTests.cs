@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -130,18 +129,11 @@ public class SaveTests
         Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
         File.WriteAllText(SaveFile, "not a save");
         StartToMainMenu();
-        var errors = new List<string>();
-        Application.LogCallback log = (condition, stackTrace, type) => { if (type == LogType.Exception) errors.Add(condition); };
-        Application.logMessageReceived += log;
-        try
+        var errors = ExceptionsLoggedDuring(() =>
         {
             ClickMainMenu("Continue");
             UnityPlayer.RunFrames(30);
-        }
-        finally
-        {
-            Application.logMessageReceived -= log;
-        }
+        });
         Assert.Single(errors);
         Assert.Null(session);
         Assert.False(Global.Root.hasActiveSession);

@@ -131,13 +131,11 @@ public class SkillTests
             Enter(dir);
         foreach (var u in session.fight.team1.units)
             u.health = u.totalMaxHealth = 10000f;
-        var exceptions = new List<string>();
-        Application.LogCallback log = (condition, _, type) => { if (type == LogType.Exception) exceptions.Add(condition); };
-        Application.logMessageReceived += log;
-        Assert.True(UnityPlayer.RunUntil(() => session.fight.team1.units.Any(u => u.classValue == summon), 60 * 30), $"no {summon} summoned");
-        Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 150), "fight not over");
-        Application.logMessageReceived -= log;
-        Assert.Empty(exceptions);
+        Assert.Empty(ExceptionsLoggedDuring(() =>
+        {
+            Assert.True(UnityPlayer.RunUntil(() => session.fight.team1.units.Any(u => u.classValue == summon), 60 * 30), $"no {summon} summoned");
+            Assert.True(UnityPlayer.RunUntil(() => session.stage != SessionStage.Fight, 60 * 150), "fight not over");
+        }));
     }
 
     [Fact]
@@ -155,9 +153,7 @@ public class SkillTests
             {
                 foreach (var dir in DungeonTests.Way(room => room.type.Has(RoomType.Boss)) ?? new List<Direction>())
                     Enter(dir);
-                Assert.True(UnityPlayer.RunUntil(() => current.view.pipes.isOpen, 600), "the pipes did not open");
-                DungeonTests.Click(current.view.pipes.transform.position);
-                Assert.True(UnityPlayer.RunUntil(() => session.levels.currentLevel == 2 && session.stage == SessionStage.Dungeon, 60 * 30), $"not in level 2; stage {session.stage}");
+                DungeonTests.ThroughThePipes();
                 for (int i = 0; session.data.dialogs.current != null && i < 10; i++)
                 {
                     Tap(Key.Digit1);

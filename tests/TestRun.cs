@@ -55,6 +55,23 @@ static class TestRun
         Assert.True(UnityPlayer.RunUntil(() => GameHost.SessionBegan, 1200), "no session");
     }
 
+    // The exceptions logged (their messages) while run runs.
+    internal static System.Collections.Generic.List<string> ExceptionsLoggedDuring(Action run)
+    {
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition); };
+        Application.logMessageReceived += log;
+        try
+        {
+            run();
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+        }
+        return exceptions;
+    }
+
     // A player who has been through the tutorial: its tips marked done in the settings (which the
     // whole test run shares) until the returned scope ends, which puts them back.
     internal static IDisposable TutorialDone()
