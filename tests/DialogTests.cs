@@ -150,6 +150,11 @@ public class DialogTests
     public void TheLevelsQuestRunsFromItsRoomThroughItsExtraRoomToItsReward()
     {
         NewGame();
+        // The team at level 3, as its fights would raise it: the unit bitten later is above the levels
+        // of the enemies' classes.
+        foreach (var u in session.team.units)
+            for (int i = 0; i < 2; i++)
+                CS_Units.LevelUp(u);
         ChangeLevelTo("Gamble");
         Press(3);
         Assert.True(UnityPlayer.RunUntil(() => Closed, 60), "dialog not left");
@@ -164,6 +169,7 @@ public class DialogTests
         // The extra room is locked until the quest is accepted (its doors hidden: V_Door). The level's
         // start room leads only into the quest room, so the team meets the quest before it can reach them.
         Assert.Equal(RoomState.Locked, quest.extraRoom.state);
+        Assert.Null(DungeonTests.MinimapCell(quest.extraRoom));
         var (side, beside) = quest.extraRoom.neighbors.First(n => !n.Value.type.Has(RoomType.Quest));
         var toExtra = side.Reverse();
 
@@ -175,6 +181,7 @@ public class DialogTests
         ClickChoice(view, "Accept");
         Assert.Equal(QuestStatus.Accepted, quest.status);
         Assert.Equal(RoomState.Unexplored, quest.extraRoom.state);
+        Assert.NotNull(DungeonTests.MinimapCell(quest.extraRoom));
         Assert.Null(ShownBubble(view));
 
         // The camera back, the team arranges itself there: a click on a unit, a right click on a free cell.
@@ -197,12 +204,12 @@ public class DialogTests
         Assert.True(UnityPlayer.RunUntil(() => (extra = quest.extraRoom.view.GetComponentInChildren<V_Quest>()) != null && ShownBubble(extra) != null, 60 * 30), $"no extra quest; stage {session.stage}");
         Assert.Equal("two-units(Clone)", extra.name);
         var bitten = quest.actors[0];
-        Assert.Equal(Class.Novice, bitten.classValue);
+        Assert.Equal((Class.Novice, 3), (bitten.classValue, bitten.level));
         Assert.Equal("There it is: the experiment!", BubbleText(WaitBubble(extra, "Found")));
         DungeonTests.Click(extra.transform.position);
         WaitBubble(extra, "Bitten");
         var zombie = quest.actors[0];
-        Assert.True(bitten.disposed && zombie.classValue == Class.Zombie && zombie.questUnit && session.team.units.Contains(zombie));
+        Assert.True(bitten.disposed && zombie.classValue == Class.Zombie && zombie.level == 3 && zombie.questUnit && session.team.units.Contains(zombie));
         DungeonTests.Click(extra.transform.position);
         Assert.Equal(QuestStatus.Acquired, quest.status);
         Assert.All(quest.extraRoom.doors.Values, d => Assert.Equal(DoorState.Open, d.state));

@@ -159,14 +159,14 @@ public class DungeonTests : IDisposable
         return distance;
     }
 
-    // The minimap's cell of a room: the shown cell at the room's grid position.
-    static GameObject MinimapCell(M_Room room)
+    // The minimap's cell of a room: the shown cell at the room's grid position (null: not shown).
+    internal static GameObject MinimapCell(M_Room room)
     {
         var map = GameObject.Find("Minimap/Map").transform;
         foreach (Transform child in map)
             if (child.gameObject.activeSelf && ((RectTransform)child).anchoredPosition == new Vector2(room.position.x * 10f, -room.position.y * 6f))
                 return child.gameObject;
-        throw new Exception("no minimap cell at " + room.position);
+        return null;
     }
 
     // The current room's pipes, once open, clicked: the team in the next level's dungeon.

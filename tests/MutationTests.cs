@@ -106,15 +106,21 @@ public class MutationTests
         Assert.All(tokens, token => Assert.Contains(token, seen));
     }
 
-    // Boss sense: the next level's boss room is shown from its start.
+    // Boss sense: without it, a boss room away from the team is not on the minimap; with it, the
+    // next level's boss room is, from the level's start and after a quit and Continue there.
     [Fact]
     public void BossVisionShowsTheNextLevelsBossRoom()
     {
         using var tutorialDone = NewGame("Bow");
+        Assert.DoesNotContain(Room(RoomType.Boss), current.neighbors.Values);
+        Assert.Null(DungeonTests.MinimapCell(Room(RoomType.Boss)));
         Buy("BossVision", null);
         NextLevel();
         var boss = Room(RoomType.Boss);
         Assert.DoesNotContain(boss, current.neighbors.Values);
         Assert.Equal(RoomState.Unexplored, boss.state);
+        Assert.NotNull(DungeonTests.MinimapCell(boss));
+        QuitAndContinue();
+        Assert.NotNull(DungeonTests.MinimapCell(Room(RoomType.Boss)));
     }
 }

@@ -55,7 +55,7 @@ public class SkillTests
     {
         ["Animate"] = "unit Zombie", ["BlinkAway"] = "jump|Effects/Prefabs/aoe-stun", ["Clap"] = "knockback by {0}", ["Charge"] = "knockback by {0}",
         ["Devour"] = "hidden", ["Panic"] = "M_TauntedStatus|Effects/Prefabs/fear-taunt", ["SciCast"] = "Effects/Prefabs/sci-tower-cast",
-        ["Stun"] = "M_StunStatus", ["ReduceStatAround"] = "M_ArmorBonusStatus|M_ASBonusStatus", ["SuperPunch"] = "M_SuperPunchStatus",
+        ["Stun"] = "M_StunStatus", ["ReduceStatAround"] = "ReduceArmorAround -3 on Ally|ReduceAttackSpeedAround -30 on Ally", ["SuperPunch"] = "M_SuperPunchStatus",
         ["AoeBurn"] = "M_BurningStatus", ["ExplodeOnDeath"] = "Effects/Prefabs/explode-on-death", ["ExplodeProjectile"] = "Effects/Prefabs/explode-attack",
         ["ManaBreak"] = "Effects/Prefabs/mana-break", ["Splash"] = "Effects/Prefabs/splash", ["FearsomeAttack"] = "M_FearStatus",
         ["FurySwipe"] = "bonus damage", ["Vampirism"] = "Effects/Prefabs/vampirism",
@@ -64,9 +64,10 @@ public class SkillTests
     };
 
     // One fight: the team made to last (but for the frail, left at 1 health), and what its units show
-    // recorded until it is over; also by side (Ally, Enemy): the statuses on them, the effects at them,
-    // their evasions, their projectiles' ways and add-ons, the hits they deal (damage type, crit), a
-    // spawn's speed, a default attack's cooldown below the attack period; and their skills' chances.
+    // recorded until it is over; also by side (Ally, Enemy): the statuses on them (an active stat's also by
+    // its source and amount), the effects at them, their evasions, their projectiles' ways and add-ons, the
+    // hits they deal (damage type, crit), a spawn's speed, a default attack's cooldown below the attack
+    // period; and their skills' chances.
     internal static void Fight(Dictionary<string, string> fielded, HashSet<string> seen, Func<M_Unit, bool> frail = null)
     {
         var enemies = session.fight.team2.units.ToList();
@@ -94,6 +95,7 @@ public class SkillTests
             foreach (var u in team.Union(session.fight?.team1.units ?? new CList<M_Unit>()).Concat(session.fight?.team2.units ?? new CList<M_Unit>()).Where(u => !u.disposed))
             {
                 seen.UnionWith(u.statuses.SelectMany(s => new[] { s.GetType().Name, $"{s.GetType().Name} on {u.teamIdentity}" }));
+                seen.UnionWith(u.statuses.OfType<M_StatBonusStatus>().Where(s => s.active).Select(s => $"{s.source} {s.value} on {u.teamIdentity}"));
                 seen.Add("unit " + u.classValue);
                 if (u.knockback != null) seen.Add("knockback by " + u.knockback.damage?.source?.classValue);
                 if (u.hidden && u.teamIdentity == Team.Ally) seen.Add("hidden");

@@ -1,11 +1,13 @@
 using System.Collections.Generic;
+using System.Linq;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
 /// Map of the level's rooms, one cell per room at its grid position. Explored rooms show, and so
-/// do the unexplored rooms next to them (quest side rooms only once explored). The map is
+/// do the unexplored rooms next to them and those revealed from afar: a quest side room once its
+/// quest is accepted, the boss rooms to a team with boss vision. The map is
 /// maximized while the navigator is in the Minimap state; then a click on a room the party can
 /// teleport to (a portal room, from a cleared portal room) teleports there.
 /// </summary>
@@ -37,6 +39,7 @@ public class V_Minimap : MonoBehaviour, IRootLoaded, ISessionStart, ISessionEnd
     private readonly Dictionary<M_Room, Cell> cells = new Dictionary<M_Room, Cell>();
     private readonly List<SubscriptionToken> roomSubs = new List<SubscriptionToken>();
     private SubscriptionToken roomsSub;
+    private SubscriptionToken mutationsSub;
     private M_Session session;
     private M_Rooms rooms;
 
@@ -57,12 +60,16 @@ public class V_Minimap : MonoBehaviour, IRootLoaded, ISessionStart, ISessionEnd
         roomsSub.Unsubscribe();
         // A new level brings a new rooms model.
         roomsSub = session.Get(M_Session._rooms).Subscribe(Build);
+        // A mutation bought (boss vision) can reveal rooms at once.
+        mutationsSub.Unsubscribe();
+        mutationsSub = session.team.mutations.Get(M_Mutations._simpleMutations).Cast<ListObservable<M_Mutation>>().SubscribeToInserted(_ => Render());
         Build(session.rooms);
     }
 
     public void OnSessionEnd(M_Session _session)
     {
         roomsSub.Unsubscribe();
+        mutationsSub.Unsubscribe();
         Build(null);
         session = null;
     }
@@ -151,8 +158,13 @@ public class V_Minimap : MonoBehaviour, IRootLoaded, ISessionStart, ISessionEnd
     {
         if (Visited(room))
             return true;
-        if (room.state != RoomState.Unexplored || room.type.Has(RoomType.QuestExtra) || room.neighbors == null)
+        if (room.state != RoomState.Unexplored || room.neighbors == null)
             return false;
+        // Revealed from afar (their state set to Unexplored, which notifies nothing for a room that
+        // already was): a quest side room, Locked until its quest is accepted (C_Quest), and the boss
+        // rooms of every level to a team with boss vision (C_BossVisionMutation).
+        if (room.type.Has(RoomType.QuestExtra) || room.type.Has(RoomType.Boss) && HasBossVision())
+            return true;
         foreach (var neighbor in room.neighbors.Values)
         {
             if (neighbor != null && Visited(neighbor))
@@ -160,6 +172,9 @@ public class V_Minimap : MonoBehaviour, IRootLoaded, ISessionStart, ISessionEnd
         }
         return false;
     }
+
+    // As C_BossVisionMutation works: for the player's team, outside King of the Hill.
+    private bool HasBossVision() => session.mode != GameMode.KingOfTheHill && session.team.mutations.simpleMutations.Any(m => m is M_BossVisionMutation);
 
     private bool CanTeleport(M_Room room)
     {
