@@ -150,8 +150,8 @@ public class DialogTests
     public void TheLevelsQuestRunsFromItsRoomThroughItsExtraRoomToItsReward()
     {
         NewGame();
-        // The team at level 3, as its fights would raise it: the unit bitten later is above the levels
-        // of the enemies' classes.
+        // The team at level 3, as its fights would raise it: the unit bitten later is above level 2, the
+        // last level that the enemy classes' rows (and so the zombie's, once) had.
         foreach (var u in session.team.units)
             for (int i = 0; i < 2; i++)
                 CS_Units.LevelUp(u);
