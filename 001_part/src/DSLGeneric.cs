@@ -43,7 +43,7 @@ public class DSLGeneric<T> : DSLValue<T>, IDSLValue<T>
                     if (result == null)
                         result = new DSLString();
 
-                    ((DSLString)result).value = value.ToString();
+                    ((DSLString)result).value = value != null ? value.ToString() : "";
                     break;
                 }
 
