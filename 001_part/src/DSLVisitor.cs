@@ -60,7 +60,9 @@ public class DSLVisitor : DSLParserBaseVisitor<DSLValue>
         // rather than converting it to text.
         if (context.children.Count == 1 && context.program(0) != null)
         {
-            return Visit(context.program(0));
+            DSLValue single = Visit(context.program(0));
+            baseName = null;
+            return single;
         }
 
         cache.TryGetValue(context, out DSLValue outValue);
@@ -436,12 +438,14 @@ public class DSLVisitor : DSLParserBaseVisitor<DSLValue>
         if (count > 1)
         {
 
+            DSLValue[] args = new DSLValue[count - 1];
             for (int i = 1; i < count; i++)
             {
                 // Slot 0 holds the second expression, because the first expression is the receiver
                 // the function is called on.
-                funcArguments[i-1] = Visit(context.expression(i));
+                args[i-1] = Visit(context.expression(i));
             }
+            Array.Copy(args, funcArguments, count - 1);
         }
 
         bool ok = cache.TryGetValue(context, out DSLValue outValue);
