@@ -95,9 +95,8 @@ public static class FS {
             }
          }
 
-         // GetBuffer returns the whole internal buffer, which can be longer than the written
-         // archive; the array may carry trailing unused bytes.
-         return outStream.GetBuffer();
+         // ToArray copies only the written archive bytes; it still works after the stream is closed.
+         return outStream.ToArray();
       }
    }
 
@@ -148,8 +147,8 @@ public static class FS {
             // more character than data.
             zip.WriteByte(125);
          }
-         // As with Zip(string), GetBuffer can include unused bytes past the end of the gzip data.
-         return stream.GetBuffer();
+         // As with Zip(string), ToArray returns only the written gzip data.
+         return stream.ToArray();
       }
    }
 
