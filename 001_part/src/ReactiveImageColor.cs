@@ -32,8 +32,8 @@ public class ReactiveImageColor : MonoBehaviour, IReactiveRenderer
 
     public void Render(string value)
     {
-        // TryGetValue throws on a null key, so the template must not yield null.
-        if (colors.TryGetValue(value, out var color))
+        // TryGetValue throws on a null key, so a null value is treated as unmapped.
+        if (value != null && colors.TryGetValue(value, out var color))
         {
             img.enabled = true;
             img.color = colors[value];
