@@ -39,7 +39,7 @@ public class ReactiveTextColor : MonoBehaviour, IReactiveRenderer
 	public void Render(string value)
 	{
 
-		if (colors.TryGetValue(value, out var _))
+		if (value != null && colors.TryGetValue(value, out var _))
 		{
 			tmp.enabled = true;
 			tmp.color = colors[value];
