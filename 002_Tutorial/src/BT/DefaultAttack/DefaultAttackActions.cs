@@ -183,13 +183,13 @@ namespace BT.DefaultAttack
 		}
 
 		/// <summary>
-		/// Resets the phase to 0 on any stop; an interrupt also aborts the controller, and that
-		/// abort call has no disposed check.
+		/// Resets the phase to 0 on any stop; an interrupt also aborts the controller, and both
+		/// are skipped once the skill is disposed.
 		/// </summary>
 		protected override void OnStop(bool interrupted)
 		{
 			if (akm != null && !akm.disposed) akm.attackState = attackState.value = 0;
-			if (interrupted) akm.controller.OnAbort();
+			if (interrupted && akm != null && !akm.disposed) akm.controller.OnAbort();
 		}
 	}
 }
