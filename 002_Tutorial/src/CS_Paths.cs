@@ -87,7 +87,7 @@ public static class CS_Paths
             }
 
             valid = true;
-            var mpath = unit.view.pathfinder.SearchMultiPath(targetPoints, mask, OnMultiPathComplete, Cancel, this);
+            var mpath = unit.view.pathfinder.SearchMultiPath((Vector3[])targetPoints.Clone(), mask, OnMultiPathComplete, Cancel, this);
             mpath.traversalProvider = traversalProvider;
             unitsByPath[mpath] = unit;
         }
