@@ -16,8 +16,13 @@ public class C_ASBonusStatus<TStatusModel> : C_StatBonusStatus<TStatusModel> whe
 
 	protected C_ASBonusStatus() { }
 
+	// Multiplier held before a zero factor was applied, so removal can restore it.
+	private float _multBeforeZero = 1;
+
 	protected override void ApplyStatus()
 	{
+		if (1 + _model.value / 100 == 0)
+			_multBeforeZero = _model.unit.asMult;
 		// value is a percent: 20 multiplies by 1.2 and removal divides by 1.2. A value of -100
 		// makes the factor zero.
 		_model.unit.asMult *= 1 + _model.value / 100;
@@ -29,7 +34,10 @@ public class C_ASBonusStatus<TStatusModel> : C_StatBonusStatus<TStatusModel> whe
 
 	protected override void RemoveStatus()
 	{
-		_model.unit.asMult /= 1 + _model.value / 100;
+		if (1 + _model.value / 100 == 0)
+			_model.unit.asMult = _multBeforeZero;
+		else
+			_model.unit.asMult /= 1 + _model.value / 100;
 		if (Mathf.Approximately(_model.unit.asMult, 1))
 			_model.unit.asMult = 1;
 	}
