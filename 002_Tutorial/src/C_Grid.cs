@@ -181,10 +181,10 @@ public class C_Grid
 
         // Each ring rad covers cells at Manhattan distance rad, visiting the four sign
         // combinations so nearer cells are tried before farther ones.
-        for (int rad = 1; rad <= dim; rad++)
+        for (int rad = 1; rad <= dim + Mathf.Min(width, height); rad++)
         {
             int edge = (rad / 2);
-            for (int dimr = 0; dimr <= edge; dimr++)
+            for (int dimr = 0; dimr <= rad - edge; dimr++)
             {
                 for (int s1 = 1; s1 >= -1; s1 -= 2)
                 {
@@ -192,7 +192,7 @@ public class C_Grid
                     {
                         // Skips dimr = 0 for the first candidate so cells on the axis between the
                         // two offsets are not checked twice.
-                        if (dimr > 0 && edge + dimr < rad)
+                        if (dimr > 0 && edge + dimr <= rad)
                         {
                             int _ix = ix + (rad - edge - dimr) * s1;
                             int _iy = iy + (edge + dimr) * s2;
@@ -204,7 +204,7 @@ public class C_Grid
 
                         int __ix = ix + (rad - edge + dimr) * s1;
                         int __iy = iy + (edge - dimr) * s2;
-                        if (IsCellValid(__ix, __iy, radius) && (!emptyOnly || !IsCellOccupied(__ix, __iy)))
+                        if (dimr <= edge && IsCellValid(__ix, __iy, radius) && (!emptyOnly || !IsCellOccupied(__ix, __iy)))
                         {
                             return (first + new Vector3(__ix * cellSize, __iy * cellSize), true);
                         }
@@ -228,7 +228,7 @@ public class C_Grid
 
         // Walks a square spiral of count cells around the centre cell, enough to cover the
         // circle's bounding box; radius 40 with cellSize 32 gives ceil(2.5) = 3, so 9 cells.
-        int count = Mathf.CeilToInt(radius * 2f / cellSize);
+        int count = Mathf.CeilToInt(radius * 2f / cellSize) | 1;
         count *= count;
 
 		int dx = 1;
