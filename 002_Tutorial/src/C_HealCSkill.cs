@@ -80,7 +80,7 @@ public class C_HealCSkill : C_ClassSkill<M_CSkill, M_HealCSGroup>
 		{
 			M_Unit target = jc[i];
 
-			if (!target.hidden && target.health < target.totalMaxHealth)
+			if (!target.hidden && !target.traits.HasAny(Traits.Dead) && target.health < target.totalMaxHealth)
 				return target;
 		}
 
@@ -119,7 +119,7 @@ public class C_HealCSkill : C_ClassSkill<M_CSkill, M_HealCSGroup>
 		for (int i = 0; i < jc.Count; i++)
 		{
 			var unit = jc[i];
-			if (!unit.hidden && unit.health < unit.totalMaxHealth)
+			if (!unit.hidden && !unit.traits.HasAny(Traits.Dead) && unit.health < unit.totalMaxHealth)
 				list.Add(unit);
 		}
 
