@@ -171,8 +171,10 @@ public class C_ItemShop : C_Shop<M_ItemShop>
         // Level is capped at levelCount.
         if (model.level == itemShopData.levelCount) //already max
             return;
+        if (session.gold < model.upgradeCost)
+            return;
         model.Set(M_ItemShop._level, model.level + 1);
-        // Gold is charged without a balance check here.
+        // Gold is charged after the balance check above.
         session.Set(M_Session._gold, session.gold - model.upgradeCost);
         FillWeightedList();
         // At max level the upgrade cost becomes 0; otherwise prices[level] is the next step's
