@@ -67,7 +67,7 @@ public class C_KnockbackAttack : C_DefaultAttack
 			if (!firstTargetEvade.evaded)
 			{
 				M_Knockback k = CreateKnockback(jc[i]);
-				k.damage = damage.Clone();
+				k.damage = M_Damage.Get(DamageType.Physical | DamageType.CantBeEvaded, 0f, unit, jc[i]);
 				k.damage.target = jc[i];
 				jc[i].fightController.ApplyKnockBack(k); //Knocks the enemies back a bit again.
 			}
