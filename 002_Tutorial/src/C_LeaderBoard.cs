@@ -42,7 +42,7 @@ public class C_LeaderBoard
             // An id of 0 means no Steam account, so the user is keyed by nickname alone.
             if ( steamID == 0 )
             {
-                entry.user = GetSimpleUser( nickname );
+                entry.user = nickname == null ? new M_User() : GetSimpleUser( nickname );
             }
             else
             {
