@@ -212,11 +212,13 @@ public abstract class C_SummonCSGroup<TModel> : C_CSGroup<TModel>, IC_SummoningC
                 {
                     float angleForUnit = (angle + angleOffset * k) * Mathf.Deg2Rad;
                     freeTargets[k] = subgroup.targetPos + new Vector3(24f * Mathf.Cos(angleForUnit), 24f * Mathf.Sin(angleForUnit));
-                    var (cell, found) = grid.GetClosestCell(freeTargets[k], 12);
-                    if (!found || cell != freeTargets[k])
+                    if (freeTarget)
                     {
-                        freeTarget = false;
-                        break;
+                        var (cell, found) = grid.GetClosestCell(freeTargets[k], 12);
+                        if (!found || cell != freeTargets[k])
+                        {
+                            freeTarget = false;
+                        }
                     }
                 }
 
