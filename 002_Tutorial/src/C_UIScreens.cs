@@ -110,6 +110,10 @@ public class C_UIScreens
         // still be popped later.
         if (screen == current)
         {
+            while (stack.Count > 0 && !stack.Peek().active)
+            {
+                stack.Pop();
+            }
             if (stack.Count > 0)
             {
                 current = stack.Pop();
