@@ -76,6 +76,11 @@ public class C_UnitDungeon : IGroundPathRequester {
     }
 
     public void PathFailed() {
+        model.target = null;
+        model.path = null;
+        model.hasNewPath = false;
+        model.searching = false;
+        movingUnits.Remove(model);
         view.Stop();
     }
 
