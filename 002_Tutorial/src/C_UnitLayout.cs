@@ -473,6 +473,9 @@ public class C_UnitLayout : BaseController {
                             if (listIndex >= usedCellList.Count) {
                                 //cannot find anymore spots.
                                 ListPool<Vector2Int>.Release(usedCellList);
+                                DictionaryPool<M_Unit, Vector2Int>.Release(overlappedUnitNewPositions);
+                                ListPool<M_Unit>.Release(overlappedUnits);
+                                ListPool<M_Unit>.Release(keepUnits);
                                 DictionaryPool<M_Unit, Vector2Int>.Release(oldPositions);
                                 return false;
                             }
