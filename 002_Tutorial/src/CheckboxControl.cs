@@ -93,7 +93,8 @@ public class CheckboxControl : BaseControl, IRootLoaded
         // Setting toggle.isOn raises onValueChanged; the flag stops that from being read as a user
         // edit.
         isUpdatingControlState = true;
-        value = originalValue = toggle.isOn = _value;
+        value = toggle.isOn = _value;
+        if (!isUpdatingModel) originalValue = _value;
         UpdateSprites(_value);
         isUpdatingControlState = false;
     }
