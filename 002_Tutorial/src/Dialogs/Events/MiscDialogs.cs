@@ -78,6 +78,7 @@ namespace Dialogs.Events {
 			if (prioritizeClass != null) {
 				unit = GetRandomUnitWithClass(prioritizeClass.Value);
 				item = unit?.item;
+				if (item == null) unit = null;
 			}
 
 			if (item != null) {
