@@ -24,6 +24,6 @@ public class FollowPath : BTAction {
             model.searching = false;
             model.nextSearchTime = float.NegativeInfinity;
         }
-        model.isRunning = false;
+        if(model != null) model.isRunning = false;
     }
 }
