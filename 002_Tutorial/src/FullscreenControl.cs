@@ -18,12 +18,16 @@ public class FullscreenControl : CheckboxControl
 
     private void SetFullscreen()
     {
-        // Only the switch into fullscreen is done here, at the current display resolution; leaving
-        // fullscreen changes nothing here.
+        // The switch into fullscreen is done here at the current display resolution; otherwise
+        // the window is switched back to windowed mode.
         if (value)
         {
             var resolution = Screen.currentResolution;
             Screen.SetResolution(resolution.width, resolution.height, true);
+        }
+        else
+        {
+            Screen.fullScreen = false;
         }
     }
 }
