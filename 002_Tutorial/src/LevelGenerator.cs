@@ -70,13 +70,17 @@ public partial class LevelGenerator
 
     /// <summary>
     /// Order matters: start needs finish's distances, quest extra needs quest, and later pickers
-    /// skip rooms that already have a type. Returns false only when no quest or quest extra room
-    /// fits.
+    /// skip rooms that already have a type. Returns false only when no finish, quest or quest extra
+    /// room fits.
     /// </summary>
     private bool PositionRooms()
     {
         //start & finish
         finish = ChooseFinishRoom();
+        if (finish == null)
+        {
+            return false;
+        }
         // Start is picked after the boss room because its filter measures distance to finish.
         start = ChooseStartRoom(finish);
 
@@ -232,8 +236,12 @@ public partial class LevelGenerator
             poss.Add(node);
         }
 
-        RoomNode ret = Global.rnd.Element(poss);
-        ret.type |= RoomType.Boss;
+        RoomNode ret = null;
+        if (poss.Count > 0)
+        {
+            ret = Global.rnd.Element(poss);
+            ret.type |= RoomType.Boss;
+        }
 
         ListPool<RoomNode>.Release(poss);
 
@@ -283,9 +291,9 @@ public partial class LevelGenerator
     {
         List<RoomNode> choices = ListPool<RoomNode>.Claim(8);
         List<RoomNode> localPoss = ListPool<RoomNode>.Claim(8);
-        // This loop ends only once count rooms fit. With fewer free rooms than count, it never
-        // ends.
-        while (choices.Count < count)
+        // This loop ends once count rooms fit. With fewer free rooms than count, it ends when the
+        // threshold falls below zero and no room of this type is placed.
+        while (choices.Count < count && distanceThreshold >= 0)
         {
             for (int j = 0; j < 10; j++)
             {
