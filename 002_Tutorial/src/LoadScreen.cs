@@ -4,6 +4,8 @@ using MEC;
 using System;
 
 public class LoadScreen : MonoBehaviour {
+    private int _loadVersion;
+
     private void Awake() {
         // The renderer is forced on so the screen shows on its first frame whatever its scene
         // setting.
@@ -13,11 +15,12 @@ public class LoadScreen : MonoBehaviour {
     }
 
     private void OnLoading(bool loading) {
+        int version = ++_loadVersion;
         if(loading) {
             gameObject.SetActive(true);
         } else {
             MECUtils.Delay(() => {
-                gameObject.SetActive(false);
+                if(version == _loadVersion) gameObject.SetActive(false);
             }, 2);
         }
     }
