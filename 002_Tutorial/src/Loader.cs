@@ -212,9 +212,9 @@ public class Loader : MonoBehaviour {
         }
 
         if(Global.Root.hasActiveSession) {
-            // A running session is restarted in the mode from ModeOnLaunch, not in the mode that
-            // was passed in.
-            Loader.Restart(GetMode(null), afterDataLoad);
+            // A running session is restarted in the mode that was passed in, or in the mode from
+            // ModeOnLaunch if none was.
+            Loader.Restart(GetMode(mode), afterDataLoad);
             return;
         }
 
