@@ -61,6 +61,7 @@ using Newtonsoft.Json;
             effect.address = address;
             effect.pos = pos;
             effect.hasParent = hasParent;
+            effect.isInvisible = isInvisible;
             // The view reference is shared, not duplicated; both effects point at the same view.
             effect.view = view;
 
@@ -115,6 +116,7 @@ using Newtonsoft.Json;
             view = null;
             address = null;
             hasParent = false;
+            isInvisible = false;
             unit = null;
             addons.Clear();
             pos = Vector3.zero;
