@@ -112,6 +112,7 @@ public class M_Status : Model {
     protected virtual void Release()
     {
         active = false;
+        hidden = false;
         timeRemaining = timeAmount = 0;
         referenceModel = null;
         name = null;
