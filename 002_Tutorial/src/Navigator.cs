@@ -72,6 +72,8 @@ public class Navigator : Navigable
         base.NavigateFrom();
         if (currentNavigable != null)
             currentNavigable.NavigateFrom();
+        if (resetCurrentOnNavigateFrom)
+            ResetCurrent();
     }
 
     public override void ResetCurrent() {
