@@ -82,7 +82,7 @@ public class PaletteSwap : MonoBehaviour, IActivatable {
             // source rect, in the same row order.
             Color[] swapPixels = swap.texture.GetPixels(
                 (int)swap.textureRect.x + borderLeft,
-                (int)swap.textureRect.y + borderTop,
+                (int)swap.textureRect.y + borderBottom,
                 (int)swap.textureRect.width - borderLeft - borderRight,
                 (int)swap.textureRect.height - borderTop - borderBottom
             );
