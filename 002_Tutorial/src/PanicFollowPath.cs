@@ -12,7 +12,7 @@ public class PanicFollowPath : BTAction {
             model.dungeonController.Move();
             if(view.animator.HasClip("run-panic")) view.animator.Play("run-panic");
             else view.animator.Play("run");
-            model.isRunning = false;
+            model.isRunning = true;
         }else if(model.searching) return;
         if(C_Session.time < model.nextSearchTime) return;
         model.dungeonController.Search();
@@ -31,6 +31,6 @@ public class PanicFollowPath : BTAction {
             akm.lastSortTime = float.NegativeInfinity;
         }
         // The running flag is cleared on every stop.
-        model.isRunning = false;
+        if(model != null) model.isRunning = false;
     }
 }
