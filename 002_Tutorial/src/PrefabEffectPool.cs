@@ -31,9 +31,9 @@ public class PrefabEffectPool : MonoBehaviour
     {
         IList<IResourceLocation> locations = await Addressables.LoadResourceLocationsAsync("Effects", typeof(GameObject)).ToUniTask();
         IList<GameObject> instances = await Addressables.LoadAssetsAsync<GameObject>(locations, null).ToUniTask();
-        objects = new();
+        objects ??= new();
         for (int i = 0; i < instances.Count; i++) {
-            objects.Add(locations[i].PrimaryKey, instances[i]);
+            objects.TryAdd(locations[i].PrimaryKey, instances[i]);
         }
     }
 
@@ -75,10 +75,12 @@ public class PrefabEffectPool : MonoBehaviour
     {
         // While the asset is loading, returns null and retries on completion.
         if (!reference.IsDone) {
-            reference.LoadAssetAsync().Completed += (_) => Create(model, reference, singleEffectDelay);
+            AsyncOperationHandle handle = reference.OperationHandle.IsValid() ? reference.OperationHandle : reference.LoadAssetAsync();
+            handle.Completed += (_) => Create(model, reference, singleEffectDelay);
             return null;
         }
         string guid = reference.AssetGUID;
+        objects ??= new();
         if (!objects.ContainsKey(guid))
             objects[guid] = (GameObject)reference.Asset;
 
@@ -88,10 +90,12 @@ public class PrefabEffectPool : MonoBehaviour
     public M_Effect Create(M_Effect model, AssetReferenceGameObject reference, Vector3 pos)
     {
         if (!reference.IsDone) {
-            reference.LoadAssetAsync().Completed += (_) => Create(model, reference, pos);
+            AsyncOperationHandle handle = reference.OperationHandle.IsValid() ? reference.OperationHandle : reference.LoadAssetAsync();
+            handle.Completed += (_) => Create(model, reference, pos);
             return null;
         }
         string guid = reference.AssetGUID;
+        objects ??= new();
         if (!objects.ContainsKey(guid))
             objects[guid] = (GameObject)reference.Asset;
         return Create(model, guid, pos);

@@ -23,6 +23,7 @@ namespace UnityEngine.AddressableAssets
         public virtual string AssetGUID => m_AssetGUID;
         public virtual object Asset => m_Operation.IsValid() ? m_Operation.Result : null;
         public bool IsDone => m_Operation.IsDone;
+        public AsyncOperationHandle OperationHandle => m_Operation;
 
         // A second load while one is under way or done gives back the same handle.
         public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()

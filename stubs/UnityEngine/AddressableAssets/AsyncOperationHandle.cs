@@ -246,6 +246,22 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public Exception OperationException => op?.OperationException;
         public Task<object> Task => op.TypelessTask;
 
+        // A handler added after completion runs at once.
+        public event Action<AsyncOperationHandle> Completed
+        {
+            add
+            {
+                if (op.IsDone)
+                    value(this);
+                else
+                    op.completedTypeless += value;
+            }
+            remove
+            {
+                op.completedTypeless -= value;
+            }
+        }
+
         public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>((ResourceOperation<T>)op);
 
         public bool Equals(AsyncOperationHandle other) => op == other.op;
