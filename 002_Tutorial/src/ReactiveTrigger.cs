@@ -52,13 +52,19 @@ public class ReactiveTrigger : MonoBehaviour, IRootLoaded {
 			return;
 		}
         
-        triggered.Trigger();
+        if (triggered != null)
+        {
+            triggered.Trigger();
+        }
 
-        if (components.Length > 0)
+        if (components != null && components.Length > 0)
         {
             for (int i = 0; i < components.Length; i++)
             {
-                triggereds[i].Trigger();
+                if (triggereds[i] != null)
+                {
+                    triggereds[i].Trigger();
+                }
             }
         }
 	}
