@@ -71,11 +71,17 @@ public static class Savegame
             return;
 
         saving = true;
-        // Waits until after late update so the whole frame's changes are captured.
-        await UniTask.Yield( PlayerLoopTiming.PostLateUpdate );
+        try
+        {
+            // Waits until after late update so the whole frame's changes are captured.
+            await UniTask.Yield( PlayerLoopTiming.PostLateUpdate );
 
-        SaveSync( session, path );
-        saving = false;
+            SaveSync( session, path );
+        }
+        finally
+        {
+            saving = false;
+        }
     }
 
     private static void SaveSync( M_Session session, string path )
