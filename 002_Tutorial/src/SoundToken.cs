@@ -54,8 +54,9 @@ public class SoundToken {
         // A null PlayingVariation marks a token as already released. This stops it being queued
         // twice when finish and interrupt both fire.
         if(this.PlayingVariation == null) return;
-        // The SoundFinished handler is not removed here, so the variation keeps a reference to
+        // The SoundFinished handler is removed here, so the variation no longer keeps a reference to
         // this token.
+        this.PlayingVariation.SoundFinished -= this.soundFinishedDelegate;
         this.PlayingVariation = null;
         pool.Enqueue(this);
     }
