@@ -66,8 +66,8 @@ namespace Tutorial {
           continue;
         if (!hasNovice && gold < item.cost + session.itemShop.humanCost)
           continue;
-        // csGroup stays null when no class group matches the item's class, and the variants check
-        // below reads it.
+        // csGroup stays null when no class group matches the item's class, and the check below
+        // skips the item then.
         M_CSGroup csGroup=null;
         var csGroups= session.team.classSkills;
         for (int cg = 0; cg < csGroups.Count; cg++) {
@@ -76,8 +76,8 @@ namespace Tutorial {
             break;
           }
         }
-        // Groups with no variants yet are skipped.
-        if (csGroup.variants == 0)
+        // Items without a class group, and groups with no variants yet, are skipped.
+        if (csGroup == null || csGroup.variants == 0)
           continue;
         // An item whose name the group already holds adds no new variant.
         if (csGroup.itemNames.Contains(item.name))
