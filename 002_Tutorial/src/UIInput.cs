@@ -90,8 +90,11 @@ public class UIInput : MonoBehaviour {
 	
 	public void Restart()
 	{
+		if (Global.Root.session == null) {
+			return;
+		}
 		// King of the Hill restarts into the mode that was played before it.
-		Loader.Restart(Global.Root.session?.mode != GameMode.KingOfTheHill ? Global.Root.session.mode : Global.Root.kingOfTheHill.lastMode);
+		Loader.Restart(Global.Root.session.mode != GameMode.KingOfTheHill ? Global.Root.session.mode : Global.Root.kingOfTheHill.lastMode);
 	}
 	
 	public void NewGame()
