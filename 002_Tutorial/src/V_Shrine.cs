@@ -41,7 +41,7 @@ public class V_Shrine : Clickable, INavigable, IInteractable, IInteractor
                 // the opening.
                 anim.Play("shrine-idle", 0, 1);
                 col.enabled = true;
-                GetComponentInChildren<Tooltip>().Attach(model.mutation.tooltip);
+                if (model.mutation != null) GetComponentInChildren<Tooltip>().Attach(model.mutation.tooltip);
                 SetSprite().Forget();
             }
             else if (model.mutation != null) OnClosing();
@@ -144,12 +144,13 @@ public class V_Shrine : Clickable, INavigable, IInteractable, IInteractor
             anim.SetTrigger("open");
         }
 
-        GetComponentInChildren<Tooltip>().Attach(model.mutation.tooltip);
+        if (model.mutation != null) GetComponentInChildren<Tooltip>().Attach(model.mutation.tooltip);
         SetSprite().Forget();
     }
 
     private async UniTaskVoid SetSprite()
     {
+        if (model.mutation == null) return;
         var container = MultiAssetContainer<Sprite>.Get("Icons/Skills");
         await container.LoadAsync();
         var sprite = container.Find(model.mutation.icon);
@@ -165,7 +166,8 @@ public class V_Shrine : Clickable, INavigable, IInteractable, IInteractor
         for (int i = corpses.Count - 1; i >= 0; i--)
         {
             var corpse = corpses[i];
-            if (bounds.Contains(corpse.pos)) Destroy(corpse.view.gameObject);
+            if (!bounds.Contains(corpse.pos)) continue;
+            Destroy(corpse.view.gameObject);
             corpses.RemoveAt(i);
             corpse.Dispose();
         }
