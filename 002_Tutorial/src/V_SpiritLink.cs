@@ -70,6 +70,7 @@ public class V_SpiritLink : PrefabEffect<M_SpiritLinkEffect>
         for(; i < baseList.Count; i++)
         {
             baseList[i].SetActive(false);
+            baseMonkList[i].SetActive(false);
             ribbonList[i - 1].SetActive(false);
         }
     }
