@@ -103,7 +103,7 @@ public class V_UIScreen<T> : Clickable, IRootLoaded where T : M_UIScreen
     {
         if (shown)
         {
-            if (col != null && model.modal) col.enabled = true;
+            if (col != null && model.modal && readyToshow) col.enabled = true;
 
             // While readyToshow is false, a show request is refused by setting shown back to false
             // in the same frame.
