@@ -157,12 +157,17 @@ public class V_Unit:MonoBehaviour
         else GetComponent<PaletteSwap>()?.Unswap();
         if(Utils.IsTestUnit(model))
             Utils.ShowAsTestUnit(this).Forget();
+        var owner = model;
         model.Get<Traits>(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Hidden, hidden =>
         {
+            if (model != owner)
+                return;
             gameObject.SetActive(!hidden);
         });
         model.Get<Traits>(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Unrendered, hidden => 
         {
+            if (model != owner)
+                return;
             sr.enabled = !hidden;
         });
         // Applies the current hidden state, because the subscription above only reacts to later
