@@ -274,7 +274,7 @@ public class V_UnitAnimator : MonoBehaviour {
 		var sequenceLength = 0f;
 
 		for(int i = 0; i < sequence.Length; i++) {
-			sequenceLength += clips[sequence[i]].lengths[index];
+			sequenceLength += clips[sequence[i]].lengths[Math.Min(index, clips[sequence[i]].count - 1)];
 		}
 
 		// Speeds up so the whole sequence fits maxTime: a 3s sequence with maxTime 1.5 plays at
