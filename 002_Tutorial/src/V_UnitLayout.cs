@@ -428,9 +428,9 @@ public class V_UnitLayout : MonoBehaviour, IClickable, IAltNavigable, IMonoBehav
             }
             for(int i = team.units.Count - 1; i >= 0; i--) {
                 var unit = team.units[i];
-                if(unit.disposed || unit.dead) continue;
-                // Every living unit is indexed here. This relies on each one having been found in
-                // the loop above, otherwise the lookup throws.
+                if(unit.disposed || unit.dead || !unitsAndOrigins.ContainsKey(unit)) continue;
+                // Every living unit found in the loop above is re-registered at its recorded
+                // origin.
                 modelController.RegisterUnit(unit, unitsAndOrigins[unit], unit.cellSize, true);
                 modelController.MoveUnit(unit.view, unitsAndOrigins[unit].x, unitsAndOrigins[unit].y);
             }
@@ -606,7 +606,7 @@ public class V_UnitLayout : MonoBehaviour, IClickable, IAltNavigable, IMonoBehav
 
     public void SelectFirstInClass(Class @class) {
         var session = Global.Root.session;
-        if(session.player.selected.classValue == @class) {
+        if(session.player.selected != null && session.player.selected.classValue == @class) {
             return;
         }
         var units = session.team.units;
