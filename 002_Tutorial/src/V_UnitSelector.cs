@@ -11,6 +11,7 @@ public class V_UnitSelector : Clickable {
 
 	private M_Session session;
 	private Sprite sprite;
+	private bool lastFlip;
 	private bool corpse;
 	private static SessionStage stage;
 
@@ -37,8 +38,10 @@ public class V_UnitSelector : Clickable {
 		// them.
 		if(corpse || stage == SessionStage.Dungeon) return;
 		var current = sr.sprite;
-		if(current == sprite || current == null) return;
+		var flip = view.animator.flip;
+		if((current == sprite && flip == lastFlip) || current == null) return;
 		sprite = current;
+		lastFlip = flip;
 		paths.TryGetValue(current, out var list);
 		List<Vector2[]> flipped = null;
 
