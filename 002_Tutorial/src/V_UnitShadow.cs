@@ -13,6 +13,8 @@ public class V_UnitShadow : MonoBehaviour {
 	public bool IsSelected => selection.activeSelf;
 
 	private SubscriptionToken<Traits> deadSub;
+	private SubscriptionToken<Traits> hiddenSub;
+	private SubscriptionToken<Traits> unrenderedSub;
 	private Action<bool> onDeathDelegate;
 	private Action<bool> onHiddenDelegate;
 	private GameObject selection;
@@ -39,8 +41,10 @@ public class V_UnitShadow : MonoBehaviour {
 		// Resubscribing on Init keeps only one Dead subscription when a shadow is reused.
 		deadSub.Unsubscribe();
 		deadSub = model.Get(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Dead, onDeathDelegate);
-		model.Get(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Hidden, onHiddenDelegate);
-		model.Get(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Unrendered, hidden => {
+		hiddenSub.Unsubscribe();
+		hiddenSub = model.Get(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Hidden, onHiddenDelegate);
+		unrenderedSub.Unsubscribe();
+		unrenderedSub = model.Get(M_Unit._traits).Cast<EnumObservable<Traits>>().Subscribe(Traits.Unrendered, hidden => {
 			// The Unrendered state overrides visible, but only the shadow sprite honours visible.
 			sr.enabled = !hidden & visible;
 			srSelection.enabled = !hidden;
