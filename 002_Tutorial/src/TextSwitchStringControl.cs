@@ -52,8 +52,9 @@ public abstract class TextSwitchStringControl<T> : BaseControl, IRootLoaded, IPo
         
         // A model value not in the list falls back to GetDefaultIndex; the base one throws, so
         // subclasses whose list may miss the value have to override it.
-        originalIndex = index = values.IndexOf(value);
-        if (index == -1) originalIndex = index = GetDefaultIndex(value);
+        index = values.IndexOf(value);
+        if (index == -1) index = GetDefaultIndex(value);
+        if (!isUpdatingModel) originalIndex = index;
 
         tmpValue.text = useKeysAsIs ? keys[index] : BaseServices.Language.Get(keys[index]);
         
