@@ -36,6 +36,7 @@ public class LibraryTests
     [InlineData("HP {hp > 5 && !false ? 'high' : 'low'}!", "HP high!")]
     [InlineData("{round(speed * 3, 1)}", "3.8")]
     [InlineData("{$twice = hp * 2; $twice + 1}", "21")]
+    [InlineData("{leftpad(hp, 4, leftpad('x', 1))}", "xx10")]
     public void DslProgramEvaluatesAgainstModel(string template, string expected)
     {
         root.hp = 10;
@@ -77,6 +78,16 @@ public class LibraryTests
         root.Commit();
         Assert.Equal(new[] { 42 }, hps);
         Assert.Equal(new[] { 1 }, counts);
+    }
+
+    // What goes to the server is one gzip member and nothing after it: it ends with the size of the
+    // text (and the byte added after it), as the format's trailer.
+    [Fact]
+    public void ServerPayloadEndsWithItsGzipTrailer()
+    {
+        var payload = "{\"score\":12".GZipForServer();
+        Assert.Equal("{\"score\":12}", payload.UnGZipFromServer());
+        Assert.Equal(12, BitConverter.ToInt32(payload, payload.Length - 4));
     }
 
     class Language : ILocalizationProvider
