@@ -171,44 +171,42 @@ public static class CS_Units {
             unit.attributes = item.attributes;
         } else {
             unit.avatar = levelTemplate["meta"].Get<string>("Avatar", null);
-            // The "Attrs" string is parsed to the enum and passed through int before the cast back
-            // to Attributes.
-            unit.attributes = (Attributes) (int) levelTemplate["meta"].Value<string>("Attrs").ToEnum<Attributes>();
+            unit.attributes = levelTemplate["meta"].Value<string>("Attrs").ToEnum<Attributes>();
         }
 
-        unit.baseRange = (float) valueSource.Get("Range", 0f);
+        unit.baseRange = valueSource.Get("Range", 0f);
         unit.level = level;
-        unit.armor = (float) valueSource.Get("Armor", 0f);
-        unit.attackSpeed = (float) valueSource.Get("AttackSpeed", 0f);
+        unit.armor = valueSource.Get("Armor", 0f);
+        unit.attackSpeed = valueSource.Get("AttackSpeed", 0f);
         unit.attackPeriod = 1 / unit.attackSpeed;
         // All three health values start equal, so the unit begins at full health; the health
         // argument may override this at the end.
-        unit.health = unit.maxHealth = unit.totalMaxHealth = (float) valueSource.Get("Health", 0f);
-        unit.mana = unit.maxMana = unit.totalMaxMana = (float) valueSource.Get("Mana", 0f);
-        unit.damage = (float) valueSource.Get("Damage", 0f);
+        unit.health = unit.maxHealth = unit.totalMaxHealth = valueSource.Get("Health", 0f);
+        unit.mana = unit.maxMana = unit.totalMaxMana = valueSource.Get("Mana", 0f);
+        unit.damage = valueSource.Get("Damage", 0f);
         // Multipliers reset to 1 here so the item bonus applied below starts from neutral values.
         unit.damageMult = unit.armorMult = unit.asMult = unit.healthMult = unit.manaMult = 1;
         unit.pixelSize = view.pathfinder.radius;
-        unit.cellSize = (int) levelTemplate["meta"].Get("Size", 0);
+        unit.cellSize = levelTemplate["meta"].Get("Size", 0);
 
         if (item != null && item.cellSize > 0)
             unit.cellSize = item.cellSize;
 
-        unit.speed = (float) valueSource.Get("Speed", 0f);
+        unit.speed = valueSource.Get("Speed", 0f);
 
         // A Resistance of 25 in the template is stored as 0.25.
         if (valueSource["Resistance"].Type != JTokenType.Null)
-            unit.resistance = (float) valueSource.Get("Resistance", 0f) / 100;
+            unit.resistance = valueSource.Get("Resistance", 0f) / 100;
 
         if (valueSource["GoldReward"].Type != JTokenType.Null) {
-            unit.goldReward = (float) valueSource.Get("GoldReward", 0f);
+            unit.goldReward = valueSource.Get("GoldReward", 0f);
         }
 
         if (item != null)
             unit.goldReward += item.goldReward;
 
         if (valueSource["ExpReward"].Type != JTokenType.Null) {
-            unit.expReward = (float) valueSource.Get("ExpReward", 0f);
+            unit.expReward = valueSource.Get("ExpReward", 0f);
         }
 
         if (item != null)
@@ -248,7 +246,7 @@ public static class CS_Units {
                 if (unit.skillIds == null)
                     unit.skillIds = new();
 
-                unit.skillIds.Add((int) levelTemplate.Get(skillKey, 0));
+                unit.skillIds.Add(levelTemplate.Get(skillKey, 0));
             }
         }
 
@@ -296,38 +294,38 @@ public static class CS_Units {
         if (Const.PlayerClassValues.Contains(unit.classValue))
              valueSource = Global.Root.session.data.units.templates[Class.Novice][newLevel];
 
-        unit.baseRange = (float) valueSource.Get("Range", 0f);
-        unit.damage = (float) valueSource.Get("Damage", 0f);
-        unit.armor = (float) valueSource.Get("Armor", 0f);
-        unit.attackSpeed = (float) valueSource.Get("AttackSpeed", 0f);
+        unit.baseRange = valueSource.Get("Range", 0f);
+        unit.damage = valueSource.Get("Damage", 0f);
+        unit.armor = valueSource.Get("Armor", 0f);
+        unit.attackSpeed = valueSource.Get("AttackSpeed", 0f);
         // The health and mana fractions are kept across the level change: at 50 of 100 health with
         // a new total of 140, health becomes 70.
         float ratio;
         ratio = unit.health / unit.totalMaxHealth;
-        unit.maxHealth = (float) valueSource.Get("Health", 0f);
+        unit.maxHealth = valueSource.Get("Health", 0f);
         // Commit makes the subscriptions recompute totalMaxHealth before it is read on the next
         // line.
         unit.Commit(M_Unit._maxHealth);
         unit.health = unit.totalMaxHealth * ratio;
         ratio = unit.mana / unit.totalMaxMana;
-        unit.maxMana = (float) valueSource.Get("Mana", 0f);
+        unit.maxMana = valueSource.Get("Mana", 0f);
         unit.Commit(M_Unit._maxMana);
         unit.mana = unit.totalMaxMana * ratio;
-        unit.speed = (float) valueSource.Get("Speed", 0f);
+        unit.speed = valueSource.Get("Speed", 0f);
 
         if (valueSource["Resistance"].Type != JTokenType.Null)
-            unit.resistance = (float) valueSource.Get("Resistance", 0f) / 100;
+            unit.resistance = valueSource.Get("Resistance", 0f) / 100;
 
         CS_Item.ApplyBonus(unit, unit.item, newLevel);
 
         unit.range = unit.baseRange == 0 ? 8 : unit.baseRange * 16;
 
         if (valueSource["GoldReward"].Type != JTokenType.Null) {
-            unit.goldReward = (float) valueSource.Get("GoldReward", 0f);
+            unit.goldReward = valueSource.Get("GoldReward", 0f);
         }
 
         if (valueSource["ExpReward"].Type != JTokenType.Null) {
-            unit.expReward = (float) valueSource.Get("ExpReward", 0f);
+            unit.expReward = valueSource.Get("ExpReward", 0f);
         }
     }
 }

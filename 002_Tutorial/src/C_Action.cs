@@ -47,7 +47,7 @@ public abstract class C_Action<TSkillModel> : IC_Action<TSkillModel>, IMultiPath
 		Construct(model, _unit);
 		// Parameters override model fields, then the skill starts ready to cast.
 		if (parameters != default && parameters.Count > 0)
-			Model.Populate(_model as TSkillModel, parameters);
+			Model.Populate(_model, parameters);
 		_model.elapsedCooldown = _model.cooldown;
 		Init();
 	}

@@ -16,6 +16,6 @@ public abstract class C_BonusOverTimeStatus<TStatusModel> : C_OverTimeStatus<TSt
 	/// The cast is needed because the tooltip takes the base model type, not the generic parameter.
 	/// </summary>
 	protected override C_Tooltip CreateTooltip(TStatusModel model) {
-		return new C_BonusOverTimeStatusTooltip((M_BonusOverTimeStatus)model);
+		return new C_BonusOverTimeStatusTooltip(model);
 	}
 }

@@ -19,7 +19,7 @@ public class C_GlobalSilenceMutation : C_Mutation<M_GlobalSilenceMutation>
 	{
 		session.triggers.Get<bool>(M_SessionTriggers._beforeFight).Subscribe(OnFightBegin);
 		session.triggers.Get<bool>(M_SessionTriggers._afterFight).Subscribe(OnFightEnd);
-		(model as Model).OnDispose += OnDispose;
+		model.OnDispose += OnDispose;
 	}
 
 	private void OnDispose()

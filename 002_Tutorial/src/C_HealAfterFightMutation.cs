@@ -9,7 +9,7 @@ public class C_HealAfterFightMutation : C_Mutation<M_HealAfterFightMutation>
 		: base(_model, fromSave, parameters)
 	{
 		session.triggers.Get<bool>(M_SessionTriggers._afterFight).Subscribe(OnFightEnd);
-		(model as Model).OnDispose += () => session.triggers.Get<bool>(M_SessionTriggers._afterFight).Unsubscribe(OnFightEnd);
+		model.OnDispose += () => session.triggers.Get<bool>(M_SessionTriggers._afterFight).Unsubscribe(OnFightEnd);
 	}
 
 	private void OnFightEnd(bool value)

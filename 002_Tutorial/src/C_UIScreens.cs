@@ -20,14 +20,14 @@ public class C_UIScreens
         root = _root;
         // Non-modal screens never become current and never push onto the stack, so they open over
         // modal screens without freezing the game.
-        root.uiScreens.Add("tooltip", new M_TooltipScreen() as M_UIScreen);
+        root.uiScreens.Add("tooltip", new M_TooltipScreen());
         root.uiScreens.Add("tutorial", new M_UIScreen());
 
         root.uiScreens.Add("gamemenu", new M_UIScreen { modal = true });
         root.uiScreens.Add("mainmenu", new M_UIScreen { modal = true });
         root.uiScreens.Add("settings", new M_UIScreen { modal = true });
-        root.uiScreens.Add("dialog", new M_DialogScreen { modal = true } as M_UIScreen);
-        root.uiScreens.Add("mutations", new M_DialogScreen { modal = true } as M_UIScreen);
+        root.uiScreens.Add("dialog", new M_DialogScreen { modal = true });
+        root.uiScreens.Add("mutations", new M_DialogScreen { modal = true });
         root.uiScreens.Add("help", new M_UIScreen { modal = true });
         root.uiScreens.Add("koth", new M_UIScreen { modal = true });
     }

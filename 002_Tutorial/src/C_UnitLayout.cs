@@ -44,8 +44,8 @@ public class C_UnitLayout : BaseController {
         int xTo = dirH == Direction.Left ? layout.width : -1;
         int xStep = dirH == Direction.Left ? 1 : -1;
         // Down priority scans from the bottom row upward, e.g. height 5 gives y = 4, 3, 2, 1, 0.
-        int yFrom = dirV == Direction.Down ? (int)layout.height - 1 : 0;
-        int yTo = dirV == Direction.Down ? -1 : (int)layout.height;
+        int yFrom = dirV == Direction.Down ? layout.height - 1 : 0;
+        int yTo = dirV == Direction.Down ? -1 : layout.height;
         int yStep = dirV == Direction.Down ? -1 : 1;
         for (int ix = xFrom; ix != xTo; ix += xStep) {
             for (int iy = yFrom; iy != yTo; iy += yStep) {

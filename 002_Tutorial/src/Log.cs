@@ -20,7 +20,7 @@ public class Log {
         entry["platform"] = EnumUtils.ToString(Application.platform);
         entry["backend"] = "Mono";
         entry["debugBuild"] = Debug.isDebugBuild;
-        entry["version"] = Application.version.ToString();
+        entry["version"] = Application.version;
         entry["syslang"] = EnumUtils.ToString(Application.systemLanguage);
 
         if (Global.Root.steamUser?.nickname != null) {

@@ -10,23 +10,23 @@ public class M_Status : Model {
     private static Dictionary<System.Type, Stack<M_Status>> _cache = new Dictionary<System.Type, Stack<M_Status>>();
     private bool _pooled = false;
     public static ReactiveStringProperty _name = new ReactiveStringProperty();
-    public string name { get { return (string)_name.Get(this); } set { _name.Set(this, (string)value); } }
+    public string name { get { return _name.Get(this); } set { _name.Set(this, value); } }
     public static ReactiveStringProperty _source = new ReactiveStringProperty();
-    public string source { get { return (string)_source.Get(this); } set { _source.Set(this, (string)value); } }
+    public string source { get { return _source.Get(this); } set { _source.Set(this, value); } }
     public static ReactiveStringProperty _icon = new ReactiveStringProperty();
-    public string icon { get { return (string)_icon.Get(this); } set { _icon.Set(this, (string)value); } }
+    public string icon { get { return _icon.Get(this); } set { _icon.Set(this, value); } }
     public static ReactiveProperty<bool> _active = new ReactiveProperty<bool>();
-    public bool active { get { return (bool)_active.Get(this); } set { _active.Set(this, (bool)value); } }
+    public bool active { get { return _active.Get(this); } set { _active.Set(this, value); } }
     public static ReactiveProperty<bool> _hidden = new ReactiveProperty<bool>();
-    public bool hidden { get { return (bool)_hidden.Get(this); } set { _hidden.Set(this, (bool)value); } }
+    public bool hidden { get { return _hidden.Get(this); } set { _hidden.Set(this, value); } }
     public static ModelProperty<M_Unit> _unit = new ModelProperty<M_Unit> { link = true };
-    public M_Unit unit { get { return (M_Unit)_unit.Get(this); } set { _unit.Set(this, (M_Unit)value); } }
+    public M_Unit unit { get { return _unit.Get(this); } set { _unit.Set(this, value); } }
     public static ReactiveProperty<float> _timeAmount = new ReactiveProperty<float>();
-    public float timeAmount { get { return (float)_timeAmount.Get(this); } set { _timeAmount.Set(this, (float)value); } }
+    public float timeAmount { get { return _timeAmount.Get(this); } set { _timeAmount.Set(this, value); } }
     public static ReactiveProperty<float> _timeRemaining = new ReactiveProperty<float>();
-    public float timeRemaining { get { return (float)_timeRemaining.Get(this); } set { _timeRemaining.Set(this, (float)value); } }
+    public float timeRemaining { get { return _timeRemaining.Get(this); } set { _timeRemaining.Set(this, value); } }
     public static ModelProperty<M_Tooltip> _tooltip = new ModelProperty<M_Tooltip>();
-    public M_Tooltip tooltip { get { return (M_Tooltip)_tooltip.Get(this); } set { _tooltip.Set(this, (M_Tooltip)value); } }
+    public M_Tooltip tooltip { get { return _tooltip.Get(this); } set { _tooltip.Set(this, value); } }
     public StatusPriority priority = StatusPriority.Temporary;
     public string controllerName;
     public IModel referenceModel;

@@ -510,7 +510,7 @@ public class M_Unit : Model
 			
 			// Only subtrees under the node tagged FightSelector are read back, and only those with
 			// a running instance.
-			foreach (var child in (view.tree.behaviour as Graph).GetNodeWithTag<Selector>("FightSelector").GetChildNodes())
+			foreach (var child in view.tree.behaviour.GetNodeWithTag<Selector>("FightSelector").GetChildNodes())
 			{
 				if((child as SubTree).currentInstance != null)
 				{

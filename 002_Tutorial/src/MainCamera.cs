@@ -83,7 +83,7 @@ public class MainCamera : MonoBehaviour
             Vector3 result = EasingUtils.Apply(Easing.InOutCirc, zoomTime, resolutionBefore, targetResolution - resolutionBefore, zoomDuration);
             // The pixel-perfect camera needs whole-pixel resolutions; the eased value is rounded
             // each frame.
-            Vector2Int rounded = new Vector2Int((int)Mathf.RoundToInt(result.x), (int)Mathf.RoundToInt(result.y));
+            Vector2Int rounded = new Vector2Int(Mathf.RoundToInt(result.x), Mathf.RoundToInt(result.y));
             ppc.refResolutionX = Global.Width = rounded.x;
             ppc.refResolutionY = Global.Height = rounded.y;
             // Half the reference height. For example, a height of 360 gives an orthographic size

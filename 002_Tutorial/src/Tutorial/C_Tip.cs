@@ -151,7 +151,7 @@ namespace Tutorial
 			OnBeforeActivation();
 
 			// A different active tip is stacked so it can come back once this one is deactivated.
-			if (tutorial.activeTip != null && tutorial.activeTip != (M_Tip) model)
+			if (tutorial.activeTip != null && tutorial.activeTip != model)
 			{
 				tutorial.controller.Push(tutorial.activeTip);
 			}
@@ -230,7 +230,7 @@ namespace Tutorial
 		{
 			model.Set(M_Tip._active, false);
 
-			if (tutorial.activeTip == (M_Tip) model)
+			if (tutorial.activeTip == model)
 				tutorial.Set(M_Tutorial._activeTip, null);
 
 			// All blocks are cleared, whatever this tip set.
