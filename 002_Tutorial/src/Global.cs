@@ -48,14 +48,14 @@ public class Global
     
     public Global()
     {
-        Width = 640;
-        Height = 360;
+        Width = Const.Width;
+        Height = Const.Height;
         
         // Raycasts and overlaps that start inside a collider will not report that collider.
         Physics2D.queriesStartInColliders = false;
         
         // This touches Timing so the controller exists before any coroutine work starts.
-        var t = Timing.Instance;
+        _ = Timing.Instance;
         
         EnsureTypes();
         
@@ -75,14 +75,14 @@ public class Global
     
     public void Init()
     {
-        var t1 = new C_Settings();
+        new C_Settings();
 
         // if first launch, disable firstLaunch setting
         isFirstLaunch = Root.settings.firstLaunch;
         // The old value must be read before this overwrite, so only the first run ever sees true.
         Services.Settings.Set(M_Settings._firstLaunch, false);
 
-        var l = new C_Language(Root.settings);
+        new C_Language(Root.settings);
     }
     
     private void EnsureTypes()

@@ -235,8 +235,7 @@ public class Loader : MonoBehaviour {
         if(afterDataLoad != null) {
             afterDataLoad();
         }
-        M_Data modeData = null;
-        processedData[sMode] = Services.RootLoader.LoadData(modeData);
+        processedData[sMode] = Services.RootLoader.LoadData();
 
         // Fight is reloaded on restart, so this waits until the fresh scene is ready before making
         // it active.

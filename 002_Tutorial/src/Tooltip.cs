@@ -96,14 +96,12 @@ public class Tooltip : Clickable, IRootLoaded, IActivatable, IReactiveRenderer {
             if(tooltip == null) {
                 Attach(new M_Tooltip());
             }
-            bool _m;
-            tooltip.text = TextUtils.HandleText(BaseServices.Language.Get(key), out _m);
+            tooltip.text = TextUtils.HandleText(BaseServices.Language.Get(key), out _);
             tooltip.Set<bool>(M_Tooltip._dirty, true);
 
             // Re-reads the text on every language change.
             BaseServices.Language.Subscribe(iso => {
-                bool m;
-                tooltip.text = TextUtils.HandleText(BaseServices.Language.Get(key), out m);
+                tooltip.text = TextUtils.HandleText(BaseServices.Language.Get(key), out _);
                 tooltip.Set<bool>(M_Tooltip._dirty, true);
             });
         }

@@ -142,7 +142,7 @@ namespace Tutorial
 
 			// Activation is put off until the width is back to 640, then Activate runs again from
 			// the top.
-			if (Global.Width != 640)
+			if (Global.Width != Const.Width)
 			{
 				WaitForUnzoom().Forget();
 				return;
@@ -165,7 +165,7 @@ namespace Tutorial
 
 		async UniTask WaitForUnzoom()
 		{
-			while (Global.Width != 640)
+			while (Global.Width != Const.Width)
 				await UniTask.Yield();
 			Activate();
 		}
