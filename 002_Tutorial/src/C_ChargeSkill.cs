@@ -145,18 +145,18 @@ public class C_ChargeSkill : C_ActiveSkill<M_ChargeSkill>
         }
         // Speed ramps from 50 to 200 at 350 per second, e.g. after 0.1 s it is 85; the top speed
         // is reached after about 0.43 s.
-        float dt = _model.currentSpeed;
-        if (endSpeed > startSpeed && dt < endSpeed)
+        float currentSpeed = _model.currentSpeed;
+        if (endSpeed > startSpeed && currentSpeed < endSpeed)
         {
-            dt = Mathf.Min(endSpeed, dt + acceleration * Time.deltaTime);
+            currentSpeed = Mathf.Min(endSpeed, currentSpeed + acceleration * Time.deltaTime);
         }
-        else if (endSpeed < startSpeed && dt > endSpeed)
+        else if (endSpeed < startSpeed && currentSpeed > endSpeed)
         {
-            dt = Mathf.Max(endSpeed, dt + acceleration * Time.deltaTime);
+            currentSpeed = Mathf.Max(endSpeed, currentSpeed + acceleration * Time.deltaTime);
         }
-        _model.currentSpeed = dt;
+        _model.currentSpeed = currentSpeed;
         Vector3 dir = (_model.target.view.tr.position - view.tr.position).normalized;
-        view.tr.position += dir * Time.deltaTime * dt;
+        view.tr.position += dir * Time.deltaTime * currentSpeed;
         return false;
     }
 }

@@ -59,11 +59,11 @@ public class C_Dialogs
 
     // Entry events are prepared with choice 0; if any of them is disabled the dialog does not
     // start at all.
-    var (pm, valid, _) = PrepareEvents(dialog.events, 0);
+    var (preparedEvents, valid, _) = PrepareEvents(dialog.events, 0);
     if (!valid)
         return false;
 
-		ApplyEvents(pm);
+		ApplyEvents(preparedEvents);
 
     if (!StartDialog(dialog))
         return false;

@@ -46,30 +46,30 @@ public class C_FearAction : C_Action<M_Action>
 		if (Mathf.Abs(pos.x - unit.view.tr.position.x) < unit.pixelSize || Mathf.Abs(pos.y - unit.view.tr.position.y) < unit.pixelSize)
 		{
 			q = true;
-			float mindist = 1000f;
+			float minAngle = 1000f;
 			var corners = grid.GetCorners();
 			float angle = Vector3.Angle(direction, corners.BottomLeftCorner - unit.view.tr.position);
-			if (angle < mindist)
+			if (angle < minAngle)
 			{
-				mindist = angle;
+				minAngle = angle;
 				secondaryPos = corners.BottomLeftCorner;
 			}
 			angle = Vector3.Angle(direction, corners.BottomRightCorner - unit.view.tr.position);
-			if (angle < mindist)
+			if (angle < minAngle)
 			{
-				mindist = angle;
+				minAngle = angle;
 				secondaryPos = corners.BottomRightCorner;
 			}
 			angle = Vector3.Angle(direction, corners.TopLeftCorner - unit.view.tr.position);
-			if (angle < mindist)
+			if (angle < minAngle)
 			{
-				mindist = angle;
+				minAngle = angle;
 				secondaryPos = corners.TopLeftCorner;
 			}
 			angle = Vector3.Angle(direction, corners.TopRightCorner - unit.view.tr.position);
-			if (angle < mindist)
+			if (angle < minAngle)
 			{
-				mindist = angle;
+				minAngle = angle;
 				secondaryPos = corners.TopRightCorner;
 			}
 			var otherUnits = ListPool<M_Unit>.Claim();

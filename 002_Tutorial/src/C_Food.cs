@@ -32,7 +32,7 @@ public class C_Food {
     }
 
     private M_CombinedStatus ConstructStatus(M_Unit unit) {
-        var statuses = _statusController.CreateStatus(
+        var hungerStatus = _statusController.CreateStatus(
             statusOwner: unit,
             scope: StatusScope.Permanent,
             priority: StatusPriority.Permanent,
@@ -49,7 +49,7 @@ public class C_Food {
         );
         // Penalties are applied as negative percentage bonuses to damage and armor.
         status.Setup(-model.damagePenalty, true);
-        statuses.AddChild(status);
+        hungerStatus.AddChild(status);
         
         status = M_Status.LookForController<M_ArmorBonusStatus>().CreateStatus(
             statusOwner: unit,
@@ -59,10 +59,10 @@ public class C_Food {
             source: "Hunger"
         );
         status.Setup(-model.armorPenalty, true);
-        statuses.AddChild(status);
+        hungerStatus.AddChild(status);
         unit.Commit(M_Unit._statuses);
 
-        return statuses;
+        return hungerStatus;
     }
     
     private void OnUnitsChange(M_Unit unit) {

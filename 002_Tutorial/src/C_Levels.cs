@@ -17,13 +17,13 @@ public class C_Levels {
         levelData = session.data.levels.templates;
         LoadDialogs();
         LoadTreasureIds();
-        var defense = 0;
+        var attempts = 0;
         // Redraws style assignments until it finds an unused, fully filled one; after 1000 tries
         // the used history is cleared so the loop can end.
         while (StyleWasUsed(model.styles)) {
             DetermineLevelStyles();
-            if (++defense > 1000) {
-                defense = 0;
+            if (++attempts > 1000) {
+                attempts = 0;
                 usedStyles.Clear();
                 model.styles = null;
             }

@@ -136,9 +136,9 @@ public class C_Mutations {
                 classes.Add(Const.UpgradedClassValues[j]);
             }
         } else if (classString.Contains(",")) {
-            string[] classy = classString.Split(',');
-            for (int j = 0; j < classy.Length; j++) {
-                classes.Add(EnumUtils.ToEnum<Class>(classy[j].Trim()));
+            string[] classNames = classString.Split(',');
+            for (int j = 0; j < classNames.Length; j++) {
+                classes.Add(EnumUtils.ToEnum<Class>(classNames[j].Trim()));
             }
         } else if (string.Compare(classString, "all", StringComparison.OrdinalIgnoreCase) == 0) {
             classes.Add(Class.Empty);
@@ -195,12 +195,12 @@ public class C_Mutations {
         // here; callers reserve separately.
         int index = Global.rnd.Next(possible.Count);
         JObject treasureJson = possible[index];
-        List<Class> classses = _availableMutations[treasureJson];
+        List<Class> availableClasses = _availableMutations[treasureJson];
         Class @class;
-        if (classses.Count == 1) {
-            @class = classses[0];
+        if (availableClasses.Count == 1) {
+            @class = availableClasses[0];
         } else {
-            @class = Global.rnd.Element(classses);
+            @class = Global.rnd.Element(availableClasses);
         }
         // The template is cloned so the shared template is not modified. "Class" is removed so
         // only the chosen "class" remains.

@@ -370,10 +370,10 @@ public class C_Session
 			var dat = Loader.data["Game"].Value<JObject>("Team");
 			int humans = dat.Value<int>("Humans");
 
-			var typesdata = dat.Value<JObject>("Classes");
-			var clsomedata = dat.Value<JObject>("Items");
+			var classCounts = dat.Value<JObject>("Classes");
+			var itemCounts = dat.Value<JObject>("Items");
 
-			foreach (var pair in typesdata)
+			foreach (var pair in classCounts)
 			{
 				int num = (int)pair.Value;
 				for (int i = 0; i < num; i++)
@@ -383,17 +383,17 @@ public class C_Session
 			}
 			// Each item gives one Novice holding it until the Humans count is reached; further
 			// items go to the inventory. Humans left over get a Novice with no item.
-			int makedhumans = 0;
-			foreach (var pair in clsomedata)
+			int humansCreated = 0;
+			foreach (var pair in itemCounts)
 			{
 				int num = (int)pair.Value;
 				for (int i = 0; i < num; i++)
 				{
-					if (makedhumans < humans)
+					if (humansCreated < humans)
 					{
 						var item = Services.Items.CreateItem(pair.Key);
 						asyncOperations.Add(Services.Player.CreateUnit(Class.Novice, item));
-						makedhumans++;
+						humansCreated++;
 					}
 					else
 					{
@@ -401,7 +401,7 @@ public class C_Session
 					}
 				}
 			}
-			for (int i = makedhumans; i < humans; i++)
+			for (int i = humansCreated; i < humans; i++)
 			{
 				asyncOperations.Add(Services.Player.CreateUnit(Class.Novice));
 			}
@@ -411,17 +411,17 @@ public class C_Session
 			// Each layout line is a row; comma-separated cells name a zone, and each zone collects
 			// its (column,row) cells. For row 1 "a,,b" gives a:(0,1) and b:(2,1).
 			var lines = Loader.data["Game"]["Team"].Value<JArray>("Layout");
-			var corrs = DictionaryPool<string, List<Vector2Int>>.Claim();
+			var zoneCells = DictionaryPool<string, List<Vector2Int>>.Claim();
 			for (int i = 0; i < lines.Count; i++)
 			{
 				var positions = lines[i].Value<string>().Split(',');
 				for (int p = 0; p < positions.Length; p++)
 				{
 					if (string.IsNullOrWhiteSpace(positions[p])) continue;
-					if (!corrs.TryGetValue(positions[p], out var li))
+					if (!zoneCells.TryGetValue(positions[p], out var li))
 					{
 						li = ListPool<Vector2Int>.Claim(positions.Length);
-						corrs[positions[p]] = li;
+						zoneCells[positions[p]] = li;
 					}
 					li.Add(new Vector2Int(p, i));
 				}
@@ -445,10 +445,10 @@ public class C_Session
 				for (int n = amt - 1; n >= 0; n--)
 				{
 					int size = SerializationUtils.Get<int>(model.data.units.templates[classValue][lv]["meta"], "Size", 0);
-					var topleft = corrs[zone][0];
+					var topleft = zoneCells[zone][0];
 					for (int s = topleft.x; s < topleft.x + size; s++)
 						for (int t = topleft.y; t < topleft.y + size; t++)
-							corrs[zone].Remove(new Vector2Int(s, t));
+							zoneCells[zone].Remove(new Vector2Int(s, t));
 					// Zone cells are relative to the room layout; the corner offset makes them
 					// room positions.
 					topleft += model.rooms.current.roomLayout.topLeftCorner;
@@ -463,9 +463,9 @@ public class C_Session
 					}
 				}
 			}
-			foreach (var li in corrs.Values)
+			foreach (var li in zoneCells.Values)
 				ListPool<Vector2Int>.Release(li);
-			DictionaryPool<string, List<Vector2Int>>.Release(corrs);
+			DictionaryPool<string, List<Vector2Int>>.Release(zoneCells);
 		}
 
 		await UniTask.WhenAll(asyncOperations);

@@ -394,14 +394,14 @@ public class C_Team
 			classSkills[i].controller.AfterFight();
 		}
 
-		var corpseGo = model.deadUnits;
-		for (int i = corpseGo.Count - 1; i >= 0; i--)
+		var deadUnits = model.deadUnits;
+		for (int i = deadUnits.Count - 1; i >= 0; i--)
 		{
-			var unit = corpseGo[i];
+			var unit = deadUnits[i];
 			session.rooms.current.unitLayout.controller.RemoveUnit(unit);
 			session.rooms.current.controller.CreateCorpse(unit);
 		}
-		corpseGo.Clear();
+		deadUnits.Clear();
 
 		model.enemy = null;
 	}

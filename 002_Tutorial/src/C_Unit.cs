@@ -431,26 +431,26 @@ public class C_Unit {
                 // Controllers are found by name ("C_" + csClass + "Skill"); the model falls back
                 // to the base active or passive skill type.
                 var res = session.data.skills.skills[model.skillIds[i]];
-                var Controller = Type.GetType("C_" + res.csClass + "Skill");
+                var controllerType = Type.GetType("C_" + res.csClass + "Skill");
                 // A controller whose model is named otherwise (C_ExplodeOnDeathSkill's M_ExplodeSkill) takes its own.
-                var Model = Type.GetType("M_" + res.csClass + "Skill") ?? Controller.GetConstructors()[0].GetParameters()[0].ParameterType;
+                var modelType = Type.GetType("M_" + res.csClass + "Skill") ?? controllerType.GetConstructors()[0].GetParameters()[0].ParameterType;
                 if (!res.passive) {
-                    if (Model == null) Model = typeof(M_ActiveSkill);
+                    if (modelType == null) modelType = typeof(M_ActiveSkill);
 
-                    var skill = Activator.CreateInstance(Model) as M_ActiveSkill;
+                    var skill = Activator.CreateInstance(modelType) as M_ActiveSkill;
                     skill.name = res.csClass;
                     skill.subType = res.subType;
                     model.actions.Add(skill);
                     model.activeSkills.Add(skill);
-                    Activator.CreateInstance(Controller, skill, model, res.parameters);
+                    Activator.CreateInstance(controllerType, skill, model, res.parameters);
                 } else {
-                    if (Model == null) Model = typeof(M_PassiveSkill);
+                    if (modelType == null) modelType = typeof(M_PassiveSkill);
 
-                    var skill = Activator.CreateInstance(Model) as M_PassiveSkill;
+                    var skill = Activator.CreateInstance(modelType) as M_PassiveSkill;
                     skill.name = res.csClass;
                     skill.subType = res.subType;
                     model.passiveSkills.Add(skill);
-                    Activator.CreateInstance(Controller, skill, model, res.parameters);
+                    Activator.CreateInstance(controllerType, skill, model, res.parameters);
                 }
             }
 
@@ -633,8 +633,8 @@ public class C_Unit {
 
     private M_Action CreateDefaultAttackModel() {
         var name = GetDefaultAttackName(GetDefaultAttackToken());
-        var Model = Type.GetType("M_" + name + "Attack") ?? typeof(M_DefaultAttack);
-        var attack = Activator.CreateInstance(Model) as M_Action;
+        var modelType = Type.GetType("M_" + name + "Attack") ?? typeof(M_DefaultAttack);
+        var attack = Activator.CreateInstance(modelType) as M_Action;
         attack.name = "default";
         model.defaultAttack = attack;
         model.actions.Add(attack);
@@ -648,10 +648,10 @@ public class C_Unit {
 
         // An empty name means the plain default controller; any other name is looked up by type
         // name.
-        var Controller = name != string.Empty ? Type.GetType("C_" + name + "Attack") : typeof(C_DefaultAttack);
+        var controllerType = name != string.Empty ? Type.GetType("C_" + name + "Attack") : typeof(C_DefaultAttack);
 
         if (fromSave) {
-            Activator.CreateInstance(Controller, attack, model, true);
+            Activator.CreateInstance(controllerType, attack, model, true);
 
             return;
         }
@@ -659,7 +659,7 @@ public class C_Unit {
         // A token that is a plain string has no parameters, so an empty object is passed.
         var parameters = token.Type == JTokenType.Object ? (JObject)token["Parameters"] : Const.EMPTY_JOBJECT;
 
-        Activator.CreateInstance(Controller, attack, model, parameters);
+        Activator.CreateInstance(controllerType, attack, model, parameters);
     }
 
     private JToken GetDefaultAttackToken() {
@@ -686,9 +686,9 @@ public class C_Unit {
         var controllerName =
             SerializationUtils.Get(itemTemplate, "meta.CSController", classDatum.Value<string>("Skill"));
 
-        var Controller = Type.GetType("C_" + controllerName + "CSkill");
+        var controllerType = Type.GetType("C_" + controllerName + "CSkill");
 
-        if (Controller == null) return null;
+        if (controllerType == null) return null;
 
         var modelName = SerializationUtils.Get(itemTemplate, "meta.CSModel", "");
 
@@ -701,7 +701,7 @@ public class C_Unit {
         model.csGroup = this.model.csGroup;
         this.model.actions.Add(model);
 
-        CreateClassSkill(model, Controller, false);
+        CreateClassSkill(model, controllerType, false);
 
         return model;
     }

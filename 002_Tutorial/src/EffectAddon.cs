@@ -6,10 +6,10 @@ public abstract class EffectAddon<TEffectModel> : Addon, IEffectAddon where TEff
 
     public static IAddon Get<T>(TEffectModel visualEffect) where T : EffectAddon<TEffectModel>, new()
     {
-        var effect = Get<T, IAddon>();
-        ((T)effect).Init(visualEffect);
+        var addon = Get<T, IAddon>();
+        ((T)addon).Init(visualEffect);
 
-        return effect;
+        return addon;
     }
 
     public override IAddon Clone()

@@ -8,10 +8,10 @@ public class HideUnitAddon : EffectAddon<M_Effect>
 {
     public static IAddon Get(M_Unit unit, M_Effect visualEffect)
     {
-        var effect = Get<HideUnitAddon, IAddon>();
-        ((HideUnitAddon)effect).Init(unit, visualEffect);
+        var addon = Get<HideUnitAddon, IAddon>();
+        ((HideUnitAddon)addon).Init(unit, visualEffect);
 
-        return effect;
+        return addon;
     }
 
     [JsonProperty] protected M_Unit unit;

@@ -190,16 +190,16 @@ public class MouseInput : MonoBehaviour
         // already captured.
         if (uiCaptured == null || state.captured != null) {
             for (var i = 0; i < hitCount; i++) {
-                var pointer = hits[i];
+                var hit = hits[i];
 
                 // hits come in the order Physics2D returns them, so the first clickable able to
                 // consume an event wins.
-                var clickables = clickablesCache.Get(pointer.collider);
+                var clickables = clickablesCache.Get(hit.collider);
                 if (clickables == null) {
-                    clickables = pointer.collider.GetComponents<IClickable>();
-                    clickablesCache.Add(pointer.collider, clickables);
+                    clickables = hit.collider.GetComponents<IClickable>();
+                    clickablesCache.Add(hit.collider, clickables);
                 }
-                state.point = pointer.point;
+                state.point = hit.point;
                 for (var j = 0; j < clickables.Length; j++) {
                     var clickable = clickables[j];
 

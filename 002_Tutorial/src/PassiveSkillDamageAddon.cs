@@ -7,10 +7,10 @@ public abstract class PassiveSkillDamageAddon<TSkill> : Addon, IDamageAddon wher
 {
     public static IDamageAddon Get<T>(TSkill model, M_Unit unit, M_Damage damage) where T : PassiveSkillDamageAddon<TSkill>, new()
     {
-        var effect = Get<T, IDamageAddon>();
-        ((T)effect).Init(model, unit, damage);
+        var addon = Get<T, IDamageAddon>();
+        ((T)addon).Init(model, unit, damage);
 
-        return effect;
+        return addon;
     }
 
     private bool _released = false;

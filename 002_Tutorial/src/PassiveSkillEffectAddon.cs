@@ -12,10 +12,10 @@ public abstract class PassiveSkillEffectAddon<TSkill, TEffect> : EffectAddon<TEf
 
     public static IAddon Get<T>(TSkill model, M_Unit unit, TEffect visualEffect) where T : PassiveSkillEffectAddon<TSkill, TEffect>, new()
     {
-        var effect = Get<T, IAddon>();
-        ((T)effect).Init(model, unit, visualEffect);
+        var addon = Get<T, IAddon>();
+        ((T)addon).Init(model, unit, visualEffect);
 
-        return effect;
+        return addon;
     }
 
     public override IAddon Clone()

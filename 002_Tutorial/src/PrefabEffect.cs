@@ -130,7 +130,7 @@ public class PrefabEffect<TEffectModel> : MonoBehaviour, IPrefabEffect, IMonoBeh
     /// <summary>
     /// A hidden unit takes its effect with it; otherwise the effect stays behind, detached.
     /// </summary>
-    void OnBeforeUnitDispose(Model sender, ref bool a)
+    void OnBeforeUnitDispose(Model sender, ref bool declineDispose)
     {
         if (((M_Unit)sender).hidden)
             DoDestroy();

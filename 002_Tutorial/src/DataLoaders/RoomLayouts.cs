@@ -12,33 +12,33 @@ namespace DataLoaders
     {
       model = Global.Root.data.roomLayouts = new M_RoomLayouts();
 
-      string[] rows3 = Loader.csvData["RoomLayouts"].Split('\n');
-      string[] rows = Loader.csvData["SpecialRoomLayouts"].Split('\n');
+      string[] layoutRows = Loader.csvData["RoomLayouts"].Split('\n');
+      string[] specialRows = Loader.csvData["SpecialRoomLayouts"].Split('\n');
       int i;
       JArray rowsType = (JArray) Loader.data["Game"]["EnemyTeam"]["Layouts"];
       // Rows are joined in order: EnemyTeam layouts first, then special layouts, then RoomLayouts.
-      string[] rows2 = new string[rows3.Length + rows.Length + rowsType.Count];
+      string[] allRows = new string[layoutRows.Length + specialRows.Length + rowsType.Count];
       for (i = 0 ; i < rowsType.Count ; i++) 
       {
-        rows2[i] = rowsType[i].Value<string>();
+        allRows[i] = rowsType[i].Value<string>();
       }
-      for ( ; i < rows.Length + rowsType.Count; i++) 
+      for ( ; i < specialRows.Length + rowsType.Count; i++) 
       {
-        rows2[i] = rows[i - rowsType.Count];
+        allRows[i] = specialRows[i - rowsType.Count];
       }
-      for ( ; i < rows3.Length + rows.Length + rowsType.Count ; i++) 
+      for ( ; i < layoutRows.Length + specialRows.Length + rowsType.Count ; i++) 
       {
-        rows2[i] = rows3[i - rows.Length - rowsType.Count];
+        allRows[i] = layoutRows[i - specialRows.Length - rowsType.Count];
       }
       i = 0;
       M_RoomLayout layout = null;
       List<string[]> zoneData = ListPool<string[]>.Claim(16);
       // Reading stops at the first row that begins with "-". Blank rows are skipped.
-      while (i < rows2.Length && (rows2[i].Length == 0 || rows2[i][0] != '-'))
+      while (i < allRows.Length && (allRows[i].Length == 0 || allRows[i][0] != '-'))
       {
-        if (!string.IsNullOrWhiteSpace(rows2[i]))
+        if (!string.IsNullOrWhiteSpace(allRows[i]))
         {
-          string[] row = rows2[i].Split(',');
+          string[] row = allRows[i].Split(',');
           // A row whose first cell is "id" starts a new layout (ID in cell 1, type in cell 3) and
           // closes the previous one; every other row is a grid row.
           if (row[0].ToLowerInvariant() == "id")

@@ -59,10 +59,10 @@ namespace Tutorial
 		{
 			if (model.stack.Count > 0)
 			{
-				M_Tip model = this.model.stack.Pop();
+				M_Tip tip = model.stack.Pop();
 				// A finished tip is dropped when popped, so nothing is restored in its place.
-				if (model.finished) return null;
-				return model;
+				if (tip.finished) return null;
+				return tip;
 			}
 
 			return null;
