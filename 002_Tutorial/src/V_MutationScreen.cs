@@ -100,18 +100,18 @@ public class V_MutationScreen : V_UIScreen, ISessionStart, ISessionEnd
             OnInserted(list[i]);
         }
 
-        var bSkills = Global.Root.session.team.classSkills;
+        var classSkills = Global.Root.session.team.classSkills;
 
-        for (int i = 0; i < bSkills.Count; ++i)
+        for (int i = 0; i < classSkills.Count; ++i)
         {
-            var bSkill = bSkills[i];
-            var key = bSkill.classValue;
+            var classSkill = classSkills[i];
+            var key = classSkill.classValue;
 
             if (!Const.PlayerClassValues.Contains(key))
                 continue;
 
             // Assumes CreateGroup has already made a group for every player class.
-            groups[key][0].parent.Find("mutation-class").GetComponent<Tooltip>().Attach(bSkills[i].classModel.tooltip);
+            groups[key][0].parent.Find("mutation-class").GetComponent<Tooltip>().Attach(classSkills[i].classModel.tooltip);
         }
     }
 

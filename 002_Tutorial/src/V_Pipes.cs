@@ -80,7 +80,7 @@ public class V_Pipes : Clickable, IInteractable, IInteractor, INavigable
     {
         var current = session.rooms.current;
         col.enabled = true;
-        var player = session.team.units;
+        var units = session.team.units;
         var bounds = col.bounds;
         // Waits until no team unit is within 16 units of the collider before the graph update, so
         // no one is caught inside newly blocking geometry.
@@ -88,9 +88,9 @@ public class V_Pipes : Clickable, IInteractable, IInteractor, INavigable
         bool wait;
         do {
             wait = false;
-            for (int i = player.Count - 1; i >= 0; i--)
+            for (int i = units.Count - 1; i >= 0; i--)
             {
-                if (bounds.Contains(player[i].view.tr.position))
+                if (bounds.Contains(units[i].view.tr.position))
                 {   
                     wait = true;
                     break;

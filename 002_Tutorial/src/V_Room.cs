@@ -33,7 +33,7 @@ public class V_Room : MonoBehaviour {
 	[NonSerialized] public Bounds bounds;
 	[NonSerialized] public Bounds walkableBounds;
 	
-	V_UnitLayout placementGrid;
+	V_UnitLayout unitLayout;
 	SuperMap map;
 	Grid grid;
 	Transform markers;
@@ -50,7 +50,7 @@ public class V_Room : MonoBehaviour {
 	};
 
 	void Awake() {
-		MBUtils.ComponentsInChildren(this, out map, out grid, out placementGrid, out quest);
+		MBUtils.ComponentsInChildren(this, out map, out grid, out unitLayout, out quest);
 		markers = grid.transform.Find("Markers");
 		markers.gameObject.SetActive(true);
 		
@@ -91,7 +91,7 @@ public class V_Room : MonoBehaviour {
 
 	/// <summary>
 	/// Order matters: InitBounds sets walkableBounds before the layout and teleport corners use it,
-	/// and InitLayoutView places placementGrid before pipes and shrine are offset from it.
+	/// and InitLayoutView places unitLayout before pipes and shrine are offset from it.
 	/// </summary>
 	public void Init(M_Room _model) {
 		session = Global.Root.session;
@@ -180,7 +180,7 @@ public class V_Room : MonoBehaviour {
 	void InitPipes() { // tech debt: initing wrapping pipes
 		if (model.type.Has(RoomType.Boss) && session.mode != GameMode.Prologue) {
 			pipes = Instantiate(pipesPrefab, transform);
-			pipes.transform.localPosition = placementGrid.transform.localPosition + new Vector3(
+			pipes.transform.localPosition = unitLayout.transform.localPosition + new Vector3(
 				model.roomLayout.pipesPosition.x * tileSize,
 				(-model.roomLayout.pipesPosition.y) * tileSize - tileSize / 2f,
 				-1f);
@@ -191,7 +191,7 @@ public class V_Room : MonoBehaviour {
 	void InitShrine() {
 		if (model.type.Has(RoomType.Shrine) && session.mode != GameMode.Prologue) {
 			shrine = Instantiate(shrinePrefab, transform);
-			shrine.transform.localPosition = placementGrid.transform.localPosition + new Vector3(
+			shrine.transform.localPosition = unitLayout.transform.localPosition + new Vector3(
 				model.roomLayout.shrinePosition.x * tileSize,
 				(-model.roomLayout.shrinePosition.y) * tileSize - tileSize / 2f,
 				-1f);
@@ -206,8 +206,8 @@ public class V_Room : MonoBehaviour {
 
 	public void InitLayoutView() {
 		float x = walkableBounds.min.x, y = walkableBounds.max.y;
-		placementGrid.transform.position = new Vector3(x, y, 0f);
-		placementGrid.Init(model);
+		unitLayout.transform.position = new Vector3(x, y, 0f);
+		unitLayout.Init(model);
 	}
 
 	void InitFragments() { // Activate random childs of elements marked as 'randomize == true'
@@ -218,9 +218,9 @@ public class V_Room : MonoBehaviour {
 	
 	void RandomizeChildren(Transform parent) {
 		// Every child is hidden first, so exactly one variant ends up active.
-		var withoutVariants = ListPool<Transform>.Claim(8);
+		var variants = ListPool<Transform>.Claim(8);
 		foreach (Transform child in parent) {
-			withoutVariants.Add(child);
+			variants.Add(child);
 			child.gameObject.SetActive(false);
 		}
 		
@@ -232,16 +232,16 @@ public class V_Room : MonoBehaviour {
 			grid.transform.Find(path + name).gameObject.SetActive(true);
 		} else {
 			if (path == "ground/" && model.type.HasAny(RoomType.Boss | RoomType.Treasure)) { // No ground/v3 in boss or treasure rooms
-				for (var i = withoutVariants.Count - 1; i >= 0; i--) {
-					if (withoutVariants[i].name == "v3") withoutVariants.RemoveAt(i);
+				for (var i = variants.Count - 1; i >= 0; i--) {
+					if (variants[i].name == "v3") variants.RemoveAt(i);
 				}
 			}
-			var transform = Global.rnd.Element(withoutVariants);
+			var transform = Global.rnd.Element(variants);
 			transform.gameObject.SetActive(true);
 			model.randomizedFragments[path] = transform.name;
 		}
 		
-		ListPool<Transform>.Release(withoutVariants);
+		ListPool<Transform>.Release(variants);
 	}
 	
 	/// <summary>
@@ -257,11 +257,11 @@ public class V_Room : MonoBehaviour {
 	}
 
 	public void CreateQuest(M_Quest quest, GameObject prefab) {
-		var questGO = Instantiate(prefab, transform).GetComponent<V_Quest>();
+		var questView = Instantiate(prefab, transform).GetComponent<V_Quest>();
 		// The quest sits at the room's center, at z -2 in front of the room.
-		questGO.transform.localPosition = new Vector3(width / 2, -height / 2, -2f);
-		questGO.Init(quest, model);
-		questGO.Launch(true, true).Forget();
+		questView.transform.localPosition = new Vector3(width / 2, -height / 2, -2f);
+		questView.Init(quest, model);
+		questView.Launch(true, true).Forget();
 	}
 
 	public void ShowLayout(M_RoomLayout layout) {

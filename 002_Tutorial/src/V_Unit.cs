@@ -208,8 +208,8 @@ public class V_Unit:MonoBehaviour
     public void LaunchProjectile(M_Damage damage)
     {
         // Relies on projectile origins having been found in Awake; the direction flip picks the
-        // side and rnd picks the origin index.
-        var origin = projectileOrigins[animator.flip][animator.rnd];
+        // side and variantIndex picks the origin index.
+        var origin = projectileOrigins[animator.flip][animator.variantIndex];
         var projEffect = M_Effect.Get<M_ProjectileEffect>();
         projEffect.source = projEffect.target = null;
         projEffect.damage = damage;
@@ -221,7 +221,7 @@ public class V_Unit:MonoBehaviour
     public M_ProjectileEffect LaunchProjectile(M_Unit destination, string projectileAddress = null)
     {
         // Units that are not ranged fire from their own transform.
-        var origin = ranged ? projectileOrigins[animator.flip][animator.rnd] : transform;
+        var origin = ranged ? projectileOrigins[animator.flip][animator.variantIndex] : transform;
         var projEffect = M_Effect.Get<M_ProjectileEffect>();
         projEffect.damage = null;
         projEffect.source = model;

@@ -42,7 +42,7 @@ public class V_UnitAnimator : MonoBehaviour {
 	[NonSerialized]
 	public float speed;
 	[NonSerialized]
-	public int rnd;
+	public int variantIndex;
 	[NonSerialized]
 	public bool flip;
 	public M_Unit model;
@@ -241,15 +241,15 @@ public class V_UnitAnimator : MonoBehaviour {
 		var _speed = speed ?? (sameName ? this.speed : 1);
 
 		if(sameName) {
-			var currTime = (float)(current.playables[rnd].GetTime());
-			var length = current.lengths[rnd];
+			var currTime = (float)(current.playables[variantIndex].GetTime());
+			var length = current.lengths[variantIndex];
 			// The playable time keeps growing as it loops, so the modulo gives the position in the
 			// current loop; for length 1.0 and time 2.3, 0.7 is left.
 			var timeLeft = length - currTime % length;
 
 			if(_speed != this.speed) {
 				this.speed = _speed;
-				current?.Play(mixer, rnd, currTime, _speed);
+				current?.Play(mixer, variantIndex, currTime, _speed);
 			}
 
 			return timeLeft / _speed;
@@ -290,7 +290,7 @@ public class V_UnitAnimator : MonoBehaviour {
 		currentAnimationName = current.names[index];
 		currentName = clipName;
 		this.speed = _speed;
-		rnd = index;
+		variantIndex = index;
 
 		// Unlike the same-name path, this assumes time is within the clip length.
 		return (current.lengths[index] - (float)time) / _speed;
@@ -298,7 +298,7 @@ public class V_UnitAnimator : MonoBehaviour {
 
 	public bool HasClip(string clipName) => clips.ContainsKey(clipName);
 
-	public double GetCurrentTime() => current.playables[rnd].GetTime();
+	public double GetCurrentTime() => current.playables[variantIndex].GetTime();
 
 	public void SetDirection(Vector3 pos, Vector3 other) => SetDirection((other - pos).normalized);
 
@@ -307,9 +307,9 @@ public class V_UnitAnimator : MonoBehaviour {
 		// Right-facing covers angles in [-90, 90); straight up or down counts as left. A zero
 		// delta gives angle 0, which counts as right.
 		var angle = Mathf.Atan2(dir.y, dir.x) * 180f / Mathf.PI;
-		var changed = angle >= -90 && angle < 90;
+		var facesRight = angle >= -90 && angle < 90;
 		var prevFlip = flip;
-		flip = (allowFlip && !changed) ^ flipLeftAndRight;
+		flip = (allowFlip && !facesRight) ^ flipLeftAndRight;
 
 		if(flip != prevFlip) {
 			sr.flipX = flip;
@@ -325,16 +325,16 @@ public class V_UnitAnimator : MonoBehaviour {
 		var containerUniversal = MultiAssetContainer<AnimationClip>.Get($"UnitAnimations/Universal");
 		var universalClips = containerUniversal.LoadAsync();
 
-		var (as1, as2) = await UniTask.WhenAll(clips, universalClips);
+		var (ownClips, universalClipList) = await UniTask.WhenAll(clips, universalClips);
 
 		// Another instance of the same type may have filled the dictionary during the await.
 		if(clipDictionary != null) return;
-		clipDictionary = clipDictionaries[_name] = new Dictionary<string, AnimationClip>(as1.Count + as2.Count);
+		clipDictionary = clipDictionaries[_name] = new Dictionary<string, AnimationClip>(ownClips.Count + universalClipList.Count);
 
 		var classSpecific = HashSetPool<string>.Claim();
 
-		for(int i = 0; i < as1.Count; i++) {
-			var clip = as1[i];
+		for(int i = 0; i < ownClips.Count; i++) {
+			var clip = ownClips[i];
 			var (name, index) = GetClipName(clip);
 			classSpecific.Add(name);
 			// Keys are normalized to "name-index" with "-R" removed, so the check for "-R-" keys
@@ -342,8 +342,8 @@ public class V_UnitAnimator : MonoBehaviour {
 			clipDictionary[$"{name}-{index}"] = clip;
 		}
 
-		for(int i = 0; i < as2.Count; i++) {
-			var clip = as2[i];
+		for(int i = 0; i < universalClipList.Count; i++) {
+			var clip = universalClipList[i];
 			var (name, index) = GetClipName(clip);
 
 			// A class-specific clip replaces every universal variant of the same name, not only

@@ -455,7 +455,7 @@ public class V_UnitLayout : MonoBehaviour, IClickable, IAltNavigable, IMonoBehav
 
     M_Unit FindTopLeftSelectedUnit() {
         // find top left of all selections
-        M_Unit chooser = null;
+        M_Unit topLeftUnit = null;
 
         topLeftCell = new Vector2Int(int.MaxValue, int.MaxValue);
         for(int i = 0; i < selectedUnits.Count; i++) {
@@ -473,28 +473,28 @@ public class V_UnitLayout : MonoBehaviour, IClickable, IAltNavigable, IMonoBehav
                     continue;
                 }
                 topLeftCell = cell;
-                chooser = unit;
+                topLeftUnit = unit;
             }
             else {
                 // discern based on world coordinates
-                if(chooser == null) {
-                    chooser = unit;
+                if(topLeftUnit == null) {
+                    topLeftUnit = unit;
                     continue;
                 }
-                var vTopLeft = unit.view.tr.position;
-                var vPit = chooser.view.tr.position;
+                var candidatePos = unit.view.tr.position;
+                var chosenPos = topLeftUnit.view.tr.position;
                 // Flips y so that both positions are measured from the top-left. The smallest x +
                 // y wins.
-                vTopLeft = new Vector3(vTopLeft.x, Height * CELL_SIZE - vTopLeft.y, 0);
-                vPit = new Vector3(vPit.x, Height * CELL_SIZE - vPit.y, 0);
+                candidatePos = new Vector3(candidatePos.x, Height * CELL_SIZE - candidatePos.y, 0);
+                chosenPos = new Vector3(chosenPos.x, Height * CELL_SIZE - chosenPos.y, 0);
                 // now vectors start at top left
-                if(vTopLeft.x + vTopLeft.y >= vPit.x + vPit.y) {
+                if(candidatePos.x + candidatePos.y >= chosenPos.x + chosenPos.y) {
                     continue;
                 }
-                chooser = unit;
+                topLeftUnit = unit;
             }
         }
-        return chooser;
+        return topLeftUnit;
     }
     public void RefreshSelectionCornerPoints() {
         // Sentinel values. With no valid units they stay at int.MaxValue and int.MinValue.

@@ -26,7 +26,7 @@ namespace BT.AlternatingAttack
 		protected override void OnUpdate()
 		{
 			// The wait is doubled. Example: a 0.8 second clip gives an end time 1.6 seconds later.
-			var clipLength = view.animator.Play(action.controller.animationNames[1], view.animator.rnd, 0,
+			var clipLength = view.animator.Play(action.controller.animationNames[1], view.animator.variantIndex, 0,
 				                 float.PositiveInfinity, null, true) *
 			                 2f;
 			model.animEndTime = C_Fight.time + clipLength;
@@ -52,7 +52,7 @@ namespace BT.AlternatingAttack
 		{
 			// Unlike the first attack, this clip is offset by the overrun past the previous end
 			// time.
-			var clipLength = view.animator.Play(action.controller.animationNames[2], view.animator.rnd,
+			var clipLength = view.animator.Play(action.controller.animationNames[2], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			model.animEndTime = C_Fight.time + clipLength;
 			action.attackState = attackState.value = 3;

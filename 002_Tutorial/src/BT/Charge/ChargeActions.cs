@@ -18,7 +18,7 @@ namespace BT.Charge
 
 		protected override void OnUpdate()
 		{
-			view.animator.Play(akm.controller.animationNames[1], view.animator.rnd,
+			view.animator.Play(akm.controller.animationNames[1], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			EndAction(true);
 		}
@@ -32,7 +32,7 @@ namespace BT.Charge
 		protected override void OnUpdate()
 		{
 			if (!akm.controller.OnChanneling()) return;
-			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.rnd, 0,
+			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex, 0,
 				float.PositiveInfinity, null, true);
 			model.animEndTime = C_Fight.time + clipLength;
 			akm.attackState = attackState.value = 2;

@@ -54,7 +54,7 @@ namespace BT.Cultist
 			((IC_ClassSkill) akm.controller).Channel();
 			// Starts the third clip offset by how far the fight clock has passed the previous
 			// clip's end, so overrun time is not lost.
-			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.rnd,
+			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			// Example: time 10.0 with a 1.5 second clip gives an end time of 11.5.
 			model.animEndTime = C_Fight.time + clipLength;
@@ -74,7 +74,7 @@ namespace BT.Cultist
 			// Waits frame by frame until channeling reports it can continue.
 			if (!akm.controller.OnChanneling()) return;
 			// The channel clip starts from its beginning, with offset 0.
-			var clipLength = view.animator.Play(akm.controller.animationNames[3], view.animator.rnd, 0,
+			var clipLength = view.animator.Play(akm.controller.animationNames[3], view.animator.variantIndex, 0,
 				float.PositiveInfinity, null, true);
 			model.animEndTime = C_Fight.time + clipLength;
 			akm.attackState = attackState.value = 4;

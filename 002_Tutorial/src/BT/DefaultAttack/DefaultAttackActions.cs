@@ -143,7 +143,7 @@ namespace BT.DefaultAttack
 		protected override void OnUpdate()
 		{
 			// The recovery clip continues from the overrun past the attack clip's end.
-			var clipLength = view.animator.Play(akm.controller.animationNames[1], view.animator.rnd,
+			var clipLength = view.animator.Play(akm.controller.animationNames[1], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			// Called after the recovery clip starts but before its end time is stored.
 			akm.controller.EndAttackAnimation();

@@ -18,7 +18,7 @@ namespace BT.Devour
 		protected override void OnUpdate()
 		{
 			// The grab clip continues from the overrun past the previous clip's end.
-			var clipLength = view.animator.Play(akm.controller.animationNames[1], view.animator.rnd,
+			var clipLength = view.animator.Play(akm.controller.animationNames[1], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			akm.AfterGrabStart();
 			// Runs after AfterGrabStart and before the end time is taken from this clip's length.
@@ -36,7 +36,7 @@ namespace BT.Devour
 
 		protected override void OnUpdate()
 		{
-			view.animator.Play(akm.controller.animationNames[2], view.animator.rnd,
+			view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			// Pushes the end time one second later instead of using the clip length.
 			model.animEndTime++;
@@ -56,7 +56,7 @@ namespace BT.Devour
 			if (C_Fight.time < model.animEndTime) return;
 			if (akm.controller.OnChanneling())
 			{
-				var clipLength = view.animator.Play(akm.controller.animationNames[3], view.animator.rnd, 0,
+				var clipLength = view.animator.Play(akm.controller.animationNames[3], view.animator.variantIndex, 0,
 					float.PositiveInfinity, null, true);
 				model.animEndTime = C_Fight.time + clipLength;
 				akm.attackState = attackState.value = 4;

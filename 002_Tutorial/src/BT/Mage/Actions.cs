@@ -18,7 +18,7 @@ namespace BT.Mage
 		{
 			// Offset by the overrun past the previous clip's end; animEndTime and attackState are
 			// left as they are.
-			view.animator.Play(akm.controller.animationNames[1], view.animator.rnd,
+			view.animator.Play(akm.controller.animationNames[1], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			EndAction(true);
 		}
@@ -33,7 +33,7 @@ namespace BT.Mage
 		{
 			// Blocks until the class skill's channeling step reports true.
 			if (!((IC_ClassSkill) akm.controller).OnChanneling()) return;
-			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.rnd, 0,
+			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex, 0,
 				float.PositiveInfinity, null, true);
 			// The next step reads this end time to know when the channel clip is over.
 			model.animEndTime = C_Fight.time + clipLength;
