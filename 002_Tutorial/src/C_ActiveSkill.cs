@@ -14,7 +14,7 @@ public abstract class C_ActiveSkill<TModel> : C_Action<TModel>, IC_ActiveSkill<T
     public override string[] animationNames => 
         ClipAvailable("cast") ? _animationNames : _fallbackAnimationNames;
 
-    public override int priority => 200;
+    public override int priority => (int)ActionPriority.Skill;
 
     public C_ActiveSkill(TModel model, M_Unit _unit, Newtonsoft.Json.Linq.JObject parameters = null) : base(model, _unit, parameters)
     {

@@ -8,7 +8,7 @@ public abstract class C_ClassSkill<TModel, TGroupModel> : C_Action<TModel>, IC_C
 {
     protected TGroupModel csGroup;
 
-    public override int priority => 300;
+    public override int priority => (int)ActionPriority.ClassSkill;
 
     public C_ClassSkill(TModel model, M_Unit _unit, JObject parameters = null) : base(model, _unit, parameters)
     {

@@ -6,7 +6,7 @@ public class C_DefaultAttack<TSkillModel> : C_Action<TSkillModel> where TSkillMo
 
 	public override string BTName => "NC-DefaultAttack";
 
-	public override int priority => 100;
+	public override int priority => (int)ActionPriority.Attack;
 
 	public override string[] animationNames
 	{

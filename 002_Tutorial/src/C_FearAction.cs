@@ -8,7 +8,7 @@ using UnityEngine;
 public class C_FearAction : C_Action<M_Action>
 {
 	public override string BTName => "NC-Fear";
-	public override int priority => 400;
+	public override int priority => (int)ActionPriority.Fear;
 	public override string[] animationNames => null;
 
 	public C_FearAction(M_Action model, M_Unit _unit, JObject parameters = null) : base(model, _unit, parameters)

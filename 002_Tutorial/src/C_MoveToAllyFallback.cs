@@ -13,7 +13,7 @@ public class C_MoveToAllyFallback : C_Action<M_Action>
 	/// <summary>
 	/// Lowest priority (0), against 100 for default attacks.
 	/// </summary>
-	public override int priority => 0;
+	public override int priority => (int)ActionPriority.None;
 
 	public override string[] animationNames => _animationNames;
 

@@ -142,7 +142,7 @@ public abstract class C_SummonCSGroup<TModel> : C_CSGroup<TModel>, IC_SummoningC
             others.Insert(0, first);
 
             // The centre of the three is the x/y mean; z stays 0.
-            Vector3 average = new Vector3(others.Average(0, 3, unit=>unit.view.tr.position.x), others.Average(0, 3, unit=>unit.view.tr.position.y));
+            Vector3 average = new Vector3(others.Average(0, _UNIT_COUNT, unit=>unit.view.tr.position.x), others.Average(0, _UNIT_COUNT, unit=>unit.view.tr.position.y));
             var (target, found) = grid.GetClosestCell(average, 24, true);
             
             // With no free cell near the centre, grouping stops for this tick and the remaining

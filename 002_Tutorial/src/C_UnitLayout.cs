@@ -150,8 +150,8 @@ public class C_UnitLayout : BaseController {
             if (unit.disposed || unit.dead) continue;
             // The test box runs from 0.8 of the unit's height above its position to 0.2 below,
             // scaled by 0.8; e.g. cellSize 1 gives offsets (-9.6, 15.36) and (9.6, -3.84).
-            var topLeft = unit.view.tr.position + .8f * new Vector3(-24f * .5f * unit.cellSize, 24f * .8f * unit.cellSize, 0f);
-            var bottomRight = unit.view.tr.position + .8f * new Vector3(24f * .5f * unit.cellSize, -24f * .2f * unit.cellSize, 0f);
+            var topLeft = unit.view.tr.position + .8f * new Vector3(-V_UnitLayout.CELL_SIZE * .5f * unit.cellSize, V_UnitLayout.CELL_SIZE * .8f * unit.cellSize, 0f);
+            var bottomRight = unit.view.tr.position + .8f * new Vector3(V_UnitLayout.CELL_SIZE * .5f * unit.cellSize, -V_UnitLayout.CELL_SIZE * .2f * unit.cellSize, 0f);
             if (bounds.Contains(topLeft) && bounds.Contains(bottomRight)) {
                 toFill.Add(unit);
             }
@@ -262,17 +262,17 @@ public class C_UnitLayout : BaseController {
     public void PositionUnit(V_Unit view, Vector2Int cell, int size) {
         // Cells are 24 units wide with y growing downward on screen; the unit is centred on its
         // block, e.g. cell (2,1) size 2 gives (72, -48) plus the offset.
-        var localPos = (Vector3)_model.worldOffset + new Vector3(24 * (cell.x + size / 2f), -24 * (cell.y + size / 2f), 0);
+        var localPos = (Vector3)_model.worldOffset + new Vector3(V_UnitLayout.CELL_SIZE * (cell.x + size / 2f), -V_UnitLayout.CELL_SIZE * (cell.y + size / 2f), 0);
         view.transform.position = localPos;
     }
 
     public void MoveUnit(V_Unit view, int ix, int iy, bool sacrifice = false) {
-        var localPos = (Vector3)_model.worldOffset + new Vector3(24 * (ix + view.model.cellSize / 2f), -24 * (iy + view.model.cellSize / 2f), 0);
+        var localPos = (Vector3)_model.worldOffset + new Vector3(V_UnitLayout.CELL_SIZE * (ix + view.model.cellSize / 2f), -V_UnitLayout.CELL_SIZE * (iy + view.model.cellSize / 2f), 0);
         view.model.dungeonController.SetTarget(localPos, sacrifice);
     }
 
     public void TeleportUnit(V_Unit view, int ix, int iy) {
-        var localPos = (Vector3)_model.worldOffset + new Vector3(24 * (ix + view.model.cellSize / 2f), -24 * (iy + view.model.cellSize / 2f), 0);
+        var localPos = (Vector3)_model.worldOffset + new Vector3(V_UnitLayout.CELL_SIZE * (ix + view.model.cellSize / 2f), -V_UnitLayout.CELL_SIZE * (iy + view.model.cellSize / 2f), 0);
         view.transform.position = localPos;
         view.OccupyCurrentPosition(true);
     }
@@ -554,6 +554,6 @@ public class C_UnitLayout : BaseController {
     }
 
     public Vector3 CellToLocalCoords(Vector2Int coords) {
-        return new(((coords.x + .5f) * 24), -((coords.y + .5f) * 24), 0);
+        return new(((coords.x + .5f) * V_UnitLayout.CELL_SIZE), -((coords.y + .5f) * V_UnitLayout.CELL_SIZE), 0);
     }
 }

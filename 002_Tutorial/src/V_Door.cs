@@ -105,9 +105,7 @@ public class V_Door : MonoBehaviour
         this.room = room;
         this.withDoorFragment = withDoorFragment;
         this.withoutDoorFragment = withoutDoorFragment;
-        // The neighbour must be an M_Room; the cast yields null otherwise and the next line would
-        // throw.
-        var from = room.neighbors[direction] as M_Room;
+        var from = room.neighbors[direction];
         if (from.type.Has(RoomType.QuestExtra) && from.state == RoomState.Locked)
         {
             SetVisible(false);

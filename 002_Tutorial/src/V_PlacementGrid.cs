@@ -4,9 +4,9 @@ using UnityEngine;
 
 public class V_PlacementGrid : Clickable
 {
-    protected int cellW = 24;
+    protected int cellW = V_UnitLayout.CELL_WIDTH;
 
-    protected int cellH = 24;
+    protected int cellH = V_UnitLayout.CELL_HEIGHT;
 
     protected int width = 7;
 
