@@ -78,10 +78,10 @@ public class CV_UnitLayout<TModel> : BaseController,
             Vector2 center = (model.dragPoint + model.dragStartPoint) / 2;
             // Example: a start of (2, 5) and a drag to (10, 1) give a center of (6, 3) and a size
             // of (8, 4).
-            Vector2 dot = new(Mathf.Abs(model.dragPoint.x - model.dragStartPoint.x), Mathf.Abs(model.dragPoint.y - model.dragStartPoint.y)); // Size is calculated from Abs value of difference between start point and end point
-            Bounds boundingBox = new(center, new Vector3(dot.x, dot.y, 1));
+            Vector2 size = new(Mathf.Abs(model.dragPoint.x - model.dragStartPoint.x), Mathf.Abs(model.dragPoint.y - model.dragStartPoint.y)); // Size is calculated from Abs value of difference between start point and end point
+            Bounds boundingBox = new(center, new Vector3(size.x, size.y, 1));
 
-            model.MoveLasso(center, dot);
+            model.MoveLasso(center, size);
             // The selection is rebuilt from scratch each frame, so units leaving the box are
             // deselected.
             model.ClearSelection();

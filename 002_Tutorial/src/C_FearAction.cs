@@ -40,12 +40,12 @@ public class C_FearAction : C_Action<M_Action>
 		var grid = C_Grid.Get("units", 6);
 		var (pos, _) = grid.GetClosestCell(hit.point, (int)unit.pixelSize, true);
 		Vector3 secondaryPos = default;
-		bool q = false;
+		bool fleeToCorner = false;
 		// If the wall point is within one body width on either axis, the unit is already against
 		// that side and flees toward the corner best aligned with its escape direction.
 		if (Mathf.Abs(pos.x - unit.view.tr.position.x) < unit.pixelSize || Mathf.Abs(pos.y - unit.view.tr.position.y) < unit.pixelSize)
 		{
-			q = true;
+			fleeToCorner = true;
 			float minAngle = 1000f;
 			var corners = grid.GetCorners();
 			float angle = Vector3.Angle(direction, corners.BottomLeftCorner - unit.view.tr.position);
@@ -92,7 +92,7 @@ public class C_FearAction : C_Action<M_Action>
         }
         // Being one body width from the goal counts as arrival: the unit turns catatonic and stops
         // moving.
-        if (DistanceUtils.Distance(unit, pos) < unit.pixelSize || (q && DistanceUtils.Distance(unit, secondaryPos) < unit.pixelSize))
+        if (DistanceUtils.Distance(unit, pos) < unit.pixelSize || (fleeToCorner && DistanceUtils.Distance(unit, secondaryPos) < unit.pixelSize))
         {
             unit.traits |= Traits.Catatonic;
             unit.dungeonController.ReachedTarget();

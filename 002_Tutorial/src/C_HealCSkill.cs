@@ -92,9 +92,9 @@ public class C_HealCSkill : C_ClassSkill<M_CSkill, M_HealCSGroup>
 		M_Damage damage = CS_Damage.Apply(CreateDamage());
 
 		// effect
-		M_Effect input = M_Effect.Get();
-		input.unit = damage.target;
-		Services.PrefabEffectPool.Create(input, "Effects/Prefabs/heal");
+		M_Effect effect = M_Effect.Get();
+		effect.unit = damage.target;
+		Services.PrefabEffectPool.Create(effect, "Effects/Prefabs/heal");
 
 		// Disposed only after the effect has taken its target from it.
 		damage.Dispose();

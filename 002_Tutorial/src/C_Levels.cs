@@ -124,16 +124,16 @@ public class C_Levels {
             // Running out of styles leaves null entries, which StyleWasUsed treats as a failed
             // draw.
             if (styleToLevels.Count == 0) { return; }
-            var array = ListPool<string>.Claim(styleToLevels.Count);
+            var candidateStyles = ListPool<string>.Claim(styleToLevels.Count);
             int min = int.MaxValue;
             foreach (var kvp in styleToLevels) {
                 if (kvp.Value.Count <= min) {
                     min = kvp.Value.Count;
-                    array.Add(kvp.Key);
+                    candidateStyles.Add(kvp.Key);
                 }
             }
-            var key = Global.rnd.Element(array);
-            ListPool.Release(array);
+            var key = Global.rnd.Element(candidateStyles);
+            ListPool.Release(candidateStyles);
             var list = styleToLevels[key];
             if (list.Count > 0) {
                 var level = Global.rnd.Element(list);

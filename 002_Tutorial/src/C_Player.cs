@@ -89,49 +89,49 @@ public class C_Player
 		int index = team.units.IndexOf(oldUnit);
 		// The footprint is the larger of the current and upgraded sizes, so the reservation covers
 		// whichever unit ends up there.
-		int num = Mathf.Max(oldUnit.cellSize, oldUnit.item.cellSize);
+		int footprint = Mathf.Max(oldUnit.cellSize, oldUnit.item.cellSize);
 		C_UnitLayout layoutController = session.rooms.current.unitLayout.controller;
-		Vector2Int? vector2Int = layoutController.GetCellByUnit(oldUnit);
-		layoutController.ReserveCell(oldUnit.item.reservedCell, num, reserve: false);
-		// The original cell is saved here because vector2Int may be cleared or replaced below, and
+		Vector2Int? targetCell = layoutController.GetCellByUnit(oldUnit);
+		layoutController.ReserveCell(oldUnit.item.reservedCell, footprint, reserve: false);
+		// The original cell is saved here because targetCell may be cleared or replaced below, and
 		// the fallback and the animation start both need the old cell.
-		Vector2Int value = vector2Int.Value;
+		Vector2Int originalCell = targetCell.Value;
 		layoutController.RemoveUnit(oldUnit);
 		if (oldUnit.item.cellSize > oldUnit.cellSize)
 		{
-			if (!layoutController.IsCellEmpty(vector2Int.Value.x, vector2Int.Value.y, oldUnit.item.cellSize))
+			if (!layoutController.IsCellEmpty(targetCell.Value.x, targetCell.Value.y, oldUnit.item.cellSize))
 			{
-				vector2Int = null;
+				targetCell = null;
 			}
-			vector2Int = vector2Int ?? layoutController.GetEmptyCell(oldUnit.item.cellSize);
+			targetCell = targetCell ?? layoutController.GetEmptyCell(oldUnit.item.cellSize);
 		}
 		// There is no room for a larger upgraded unit, so the old unit is put back on its cell and
 		// the upgrade is abandoned without touching the team list.
-		if (!vector2Int.HasValue)
+		if (!targetCell.HasValue)
 		{
-			layoutController.RegisterUnit(oldUnit, value, oldUnit.cellSize);
+			layoutController.RegisterUnit(oldUnit, originalCell, oldUnit.cellSize);
 			suspendEndGameCheck = false;
 			return;
 		}
 		teamController.RemoveUnit(index);
-		layoutController.ReserveCell(vector2Int.Value, num);
+		layoutController.ReserveCell(targetCell.Value, footprint);
 		M_Unit newUnit = await teamController.UpgradeUnit(oldUnit);
 		suspendEndGameCheck = false;
 		if (model.disposed)
 		{
 			return;
 		}
-		layoutController.ReserveCell(vector2Int.Value, num, reserve: false);
+		layoutController.ReserveCell(targetCell.Value, footprint, reserve: false);
 		// When the upgraded unit had to move, it appears on the old cell and then walks to its new
 		// registered cell.
-		if (vector2Int.Value == value)
+		if (targetCell.Value == originalCell)
 		{
-			layoutController.AddUnit(newUnit, vector2Int.Value);
+			layoutController.AddUnit(newUnit, targetCell.Value);
 		}
 		else
 		{
-			layoutController.PositionUnit(newUnit.view, value, 1);
-			layoutController.RegisterUnit(newUnit, vector2Int.Value, newUnit.cellSize);
+			layoutController.PositionUnit(newUnit.view, originalCell, 1);
+			layoutController.RegisterUnit(newUnit, targetCell.Value, newUnit.cellSize);
 			layoutController.MoveUnitToLayoutPosition(newUnit);
 		}
 		newUnit.experience = oldUnit.experience;
@@ -264,16 +264,16 @@ public class C_Player
 		// disposed.
 		do
 		{
-			bool flag = true;
-			for (int num = units.Count - 1; num >= 0; num--)
+			bool allSacrificed = true;
+			for (int i = units.Count - 1; i >= 0; i--)
 			{
-				if (units[num].toBeSacrificed && !units[num].corpse)
+				if (units[i].toBeSacrificed && !units[i].corpse)
 				{
-					flag = false;
+					allSacrificed = false;
 					break;
 				}
 			}
-			if (flag)
+			if (allSacrificed)
 			{
 				break;
 			}

@@ -131,22 +131,22 @@ public class C_Quest
         M_Unit zombie = null;
         for (int i = 0; i < model.actors.Count; i++)
         {
-            M_Unit m_Unit = model.actors[i];
-            if (!m_Unit.disposed && !m_Unit.dead && m_Unit.questUnit && m_Unit.classValue == Class.Zombie)
+            M_Unit actor = model.actors[i];
+            if (!actor.disposed && !actor.dead && actor.questUnit && actor.classValue == Class.Zombie)
             {
-                zombie = m_Unit;
+                zombie = actor;
             }
         }
         model.hasZombie = zombie != null;
         model.actors.Clear();
-        M_UnitLayout mModel = model.room.unitLayout;
-        Vector2Int[] guaranteedPositions = mModel.guaranteedPositions;
+        M_UnitLayout layout = model.room.unitLayout;
+        Vector2Int[] guaranteedPositions = layout.guaranteedPositions;
         for (int i = 0; i < guaranteedPositions.Length; i++)
         {
             // The first unit on a guaranteed position, other than the zombie, becomes actor 0.
-            if (mModel.units.TryGetValue(guaranteedPositions[i], out var value) && value != zombie)
+            if (layout.units.TryGetValue(guaranteedPositions[i], out var value) && value != zombie)
             {
-                model.actors.Add(mModel.units[guaranteedPositions[i]]);
+                model.actors.Add(layout.units[guaranteedPositions[i]]);
                 break;
             }
         }
@@ -235,35 +235,35 @@ public class C_Quest
         }
         // If no unit has a player class, units[0] is returned. Novices rank weakest, then lower
         // item quality, then lower level, then lower health.
-        M_Unit mUnit = units[0];
+        M_Unit weakest = units[0];
         for (int i = 0; i < units.Count; i++)
         {
-            M_Unit mUnit2 = units[i];
-            if (!Const.PlayerClassValues.Contains(mUnit2.classValue))
+            M_Unit candidate = units[i];
+            if (!Const.PlayerClassValues.Contains(candidate.classValue))
             {
                 continue;
             }
-            if (!Const.PlayerClassValues.Contains(mUnit.classValue))
+            if (!Const.PlayerClassValues.Contains(weakest.classValue))
             {
-                mUnit = mUnit2;
+                weakest = candidate;
             }
-            else if (mUnit2.classValue == Class.Novice)
+            else if (candidate.classValue == Class.Novice)
             {
-                if (mUnit.classValue != Class.Novice)
+                if (weakest.classValue != Class.Novice)
                 {
-                    mUnit = mUnit2;
+                    weakest = candidate;
                 }
-                else if (mUnit.classValue == Class.Novice && (mUnit2.level < mUnit.level || (mUnit2.level == mUnit.level && mUnit2.health < mUnit.health)))
+                else if (weakest.classValue == Class.Novice && (candidate.level < weakest.level || (candidate.level == weakest.level && candidate.health < weakest.health)))
                 {
-                    mUnit = mUnit2;
+                    weakest = candidate;
                 }
             }
-            else if (mUnit.classValue != Class.Novice && (mUnit2.item.quality < mUnit.item.quality || (mUnit2.item.quality == mUnit.item.quality && (mUnit2.level < mUnit.level || (mUnit2.level == mUnit.level && mUnit2.health < mUnit.health)))))
+            else if (weakest.classValue != Class.Novice && (candidate.item.quality < weakest.item.quality || (candidate.item.quality == weakest.item.quality && (candidate.level < weakest.level || (candidate.level == weakest.level && candidate.health < weakest.health)))))
             {
-                mUnit = mUnit2;
+                weakest = candidate;
             }
         }
-        return mUnit;
+        return weakest;
     }
 
     public void CallFunction(string name)
@@ -292,13 +292,13 @@ public class C_Quest
                 break;
             case QuestStatus.Accepted:
                 {
-                    M_UnitLayout mModel = model.room.unitLayout;
-                    Vector2Int[] guaranteedPositions = mModel.guaranteedPositions;
+                    M_UnitLayout layout = model.room.unitLayout;
+                    Vector2Int[] guaranteedPositions = layout.guaranteedPositions;
                     for (int i = 0; i < guaranteedPositions.Length; i++)
                     {
-                        if (mModel.units.TryGetValue(guaranteedPositions[i], out var _))
+                        if (layout.units.TryGetValue(guaranteedPositions[i], out var _))
                         {
-                            model.actors.Add(mModel.units[guaranteedPositions[i]]);
+                            model.actors.Add(layout.units[guaranteedPositions[i]]);
                             break;
                         }
                     }
@@ -311,9 +311,9 @@ public class C_Quest
     public bool HaveActorsReachedPlaces()
     {
         CList<M_Unit> actors = model.actors;
-        for (int num = actors.Count - 1; num >= 0; num--)
+        for (int i = actors.Count - 1; i >= 0; i--)
         {
-            if (C_UnitDungeon.IsUnitMoving(actors[num]))
+            if (C_UnitDungeon.IsUnitMoving(actors[i]))
             {
                 return false;
             }
@@ -325,11 +325,11 @@ public class C_Quest
     {
         for (int i = 0; i < model.actors.Count; i++)
         {
-            M_Unit m_Unit = model.actors[i];
-            if (m_Unit.questUnit && m_Unit.classValue == Class.Zombie)
+            M_Unit actor = model.actors[i];
+            if (actor.questUnit && actor.classValue == Class.Zombie)
             {
-                m_Unit.Set(M_Unit._traits, m_Unit.traits | Traits.Hidden);
-                m_Unit.Set(M_Unit._health, 0f);
+                actor.Set(M_Unit._traits, actor.traits | Traits.Hidden);
+                actor.Set(M_Unit._health, 0f);
             }
         }
     }

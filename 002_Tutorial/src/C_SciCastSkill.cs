@@ -61,18 +61,18 @@ public class C_SciCastSkill : C_ActiveSkill<M_SciCastSkill>
 	#region private
 	private M_StatBonusStatus ConstructStatus(IC_Status<M_StatBonusStatus> statusController, M_Unit unit)
 	{
-		bool cond = _model.castType == M_SciCastSkill.CastType.Buff;
+		bool isBuff = _model.castType == M_SciCastSkill.CastType.Buff;
 		float amount;
 		switch (_model.stat)
 		{
 			case Stat.Damage:
-				amount = cond ? _model.damageBuff : -_model.damageDebuff;
+				amount = isBuff ? _model.damageBuff : -_model.damageDebuff;
 				break;
 			case Stat.Armor:
-				amount = cond ? _model.armorBuff : -_model.armorDebuff;
+				amount = isBuff ? _model.armorBuff : -_model.armorDebuff;
 				break;
 			case Stat.AttackSpeed:
-				amount = cond ? _model.asBuff : -_model.asDebuff;
+				amount = isBuff ? _model.asBuff : -_model.asDebuff;
 				break;
 			// Unreachable with the fixed stats array.
 			default:

@@ -82,10 +82,10 @@ public class C_Team
 		for (int i = 0; i < lists.Count; i++)
 		{
 			var asyncOps = ListPool<UniTask>.Claim();
-			var lis = lists[i];
-			for (int j = 0; j < lis.Count; j++)
+			var units = lists[i];
+			for (int j = 0; j < units.Count; j++)
 			{
-				asyncOps.Add(CreateUnit(lis[j].classValue, lis[j].level, lis[j].item, lis[j]));
+				asyncOps.Add(CreateUnit(units[j].classValue, units[j].level, units[j].item, units[j]));
 			}
 
 			await UniTask.WhenAll(asyncOps);
@@ -95,10 +95,10 @@ public class C_Team
 			// Commits are allowed only around this batch so restored units send their state once
 			// their views are initialised.
 			Model.allowCommit = true;
-			for (int j = 0; j < lis.Count; j++)
+			for (int j = 0; j < units.Count; j++)
 			{
-				lis[j].view.Init();
-				lis[j].Commit();
+				units[j].view.Init();
+				units[j].Commit();
 			}
 			Model.allowCommit = false;
 		}
@@ -154,17 +154,17 @@ public class C_Team
 				new C_ItemTooltip(item);
 		}
 
-		var cC = CreateCSGroup(classValue);
+		var classGroup = CreateCSGroup(classValue);
 
-		unit.classModel = cC.classModel;
+		unit.classModel = classGroup.classModel;
 		// Only new units holding an item are tied to the class group, and only when the group is
 		// an M_CSGroup.
 		if (!fromSave)
 		{
 			if (item != null)
 			{
-				if (cC is M_CSGroup)
-					unit.csGroup = (M_CSGroup)cC;
+				if (classGroup is M_CSGroup)
+					unit.csGroup = (M_CSGroup)classGroup;
 			}
 		}
 
@@ -225,9 +225,9 @@ public class C_Team
 	/// </summary>
 	public void RemoveUnit(int index)
 	{
-		M_Unit item = model.units[index];
+		M_Unit unit = model.units[index];
 		model.units.RemoveAt(index);
-		classSkills[item.classValue].controller.RemoveUnit(item);
+		classSkills[unit.classValue].controller.RemoveUnit(unit);
 		model.Commit(M_Team._units);
 
 		Services.Player.CheckEndGame();

@@ -48,18 +48,18 @@ namespace DataLoaders
 			}
 
 			Dictionary<string, List<string>> stylePacks = new Dictionary<string, List<string>>();
-			foreach (var add in packsByStyle)
+			foreach (var entry in packsByStyle)
 			{
-				string packID = add.Value<string>("Pack");
-				string style = add.Value<string>("Style");
-                List<string> pStyle;
-				stylePacks.TryGetValue(packID, out pStyle);
-				if (pStyle == null)
+				string packID = entry.Value<string>("Pack");
+				string style = entry.Value<string>("Style");
+                List<string> packStyles;
+				stylePacks.TryGetValue(packID, out packStyles);
+				if (packStyles == null)
 				{
-                    pStyle = new List<string>();
-					stylePacks.Add(packID, pStyle);
+                    packStyles = new List<string>();
+					stylePacks.Add(packID, packStyles);
 				}
-                pStyle.Add(style);
+                packStyles.Add(style);
 			}
 
 			foreach (JToken template in packs)
@@ -91,21 +91,21 @@ namespace DataLoaders
 						stylePacks.TryGetValue(id, out styles);
 						if (styles != null)
 						{
-                            foreach (var sPack in styles)
+                            foreach (var style in styles)
 							{
-								Dictionary<RoomType, List<M_EnemyPack>> pStyle;
-                                data.packsByType.TryGetValue(sPack, out pStyle);
-								if (pStyle == null)
+								Dictionary<RoomType, List<M_EnemyPack>> packsByRoomType;
+                                data.packsByType.TryGetValue(style, out packsByRoomType);
+								if (packsByRoomType == null)
 								{
-									pStyle = new Dictionary<RoomType, List<M_EnemyPack>>();
-									data.packsByType.Add(sPack, pStyle);
+									packsByRoomType = new Dictionary<RoomType, List<M_EnemyPack>>();
+									data.packsByType.Add(style, packsByRoomType);
 								}
 								List<M_EnemyPack> styleRTypes;
-								pStyle.TryGetValue(rType, out styleRTypes);
+								packsByRoomType.TryGetValue(rType, out styleRTypes);
 								if (styleRTypes == null)
 								{
 									styleRTypes = new List<M_EnemyPack>();
-									pStyle.Add(rType, styleRTypes);
+									packsByRoomType.Add(rType, styleRTypes);
 								}
 								if (!styleRTypes.Contains(pack))
 								{
@@ -115,16 +115,16 @@ namespace DataLoaders
 						        
 						}
 					}
-                    List<string> roomPacks;
-					packLayouts.TryGetValue(id, out roomPacks);
-					if (roomPacks == null)
+                    List<string> layouts;
+					packLayouts.TryGetValue(id, out layouts);
+					if (layouts == null)
 					{
-                        roomPacks = new List<string>();
-						packLayouts.Add(id, roomPacks);
+                        layouts = new List<string>();
+						packLayouts.Add(id, layouts);
 					}
 					// A pack with no rows in LayoutsByPack still receives an empty layout list,
 					// never null.
-					pack.layouts = roomPacks;
+					pack.layouts = layouts;
 				}
 
 				if (pack.enemiesByZone.ContainsKey(zone))
@@ -140,16 +140,16 @@ namespace DataLoaders
 
 				Class classEnum = EnumUtils.ToEnum<Class>(cls);
 				int level = template.Get("Level", 1);
-				JToken unitData2 = unitData.templates[classEnum][level];
+				JToken levelTemplate = unitData.templates[classEnum][level];
 				if (Const.PlayerClassValues.Contains(classEnum))
 				{
 					// Player classes take their stats from the Novice template at the same level.
-					unitData2 = unitData.templates[Class.Novice][level];
+					levelTemplate = unitData.templates[Class.Novice][level];
 				}
 
-				if (unitData2["Power"].Type != JTokenType.Null)
+				if (levelTemplate["Power"].Type != JTokenType.Null)
 				{
-					float power = unitData2.Value<float>("Power");
+					float power = levelTemplate.Value<float>("Power");
 					if (!string.IsNullOrWhiteSpace(itemName))
 					{
 						power += itemData.templates[itemName].Value<float>("Power");

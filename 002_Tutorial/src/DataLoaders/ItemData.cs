@@ -32,13 +32,13 @@ namespace DataLoaders
 
         // add templates to quality templates
         int quality = template.Value<int>("Quality");
-        data.templatesByQuality.TryGetValue(quality, out classTemplates);
-        if (classTemplates == null)
+        data.templatesByQuality.TryGetValue(quality, out var qualityTemplates);
+        if (qualityTemplates == null)
         {
-          classTemplates = new List<JToken>();
-          data.templatesByQuality.Add(quality, classTemplates);
+          qualityTemplates = new List<JToken>();
+          data.templatesByQuality.Add(quality, qualityTemplates);
         }
-        classTemplates.Add(template);
+        qualityTemplates.Add(template);
 
         // Each item is indexed three ways: by class, by quality and by name, and a duplicate name
         // throws.
