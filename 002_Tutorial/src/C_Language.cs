@@ -20,7 +20,6 @@ public class C_Language : ILocalizationProvider
     {
         // Set service
         BaseServices.Language = this;
-        BaseServices.Language = this;
         // Keep model
         this.settings = _settings;
         // Get language from Steam

@@ -280,7 +280,6 @@ public class C_Mutations {
 
     private void CreateModels(JToken json) {
         var mutationsJsons = (IDictionary<string, JToken>) json["Mutations"];
-        JToken mutationJson = Loader.data["Meta"]["Mutations"];
 
         // Keys are JSON coordinate arrays in the form [x, y].
         foreach (string position in mutationsJsons.Keys) {

@@ -13,7 +13,7 @@ public class C_PlagueHealCSkill : C_HealCSkill
 		// constructor adds none.
 		var passiveSkillModel = new M_PassiveSkill() { name = "PlagueAntiHeal"};
 		_unit.passiveSkills.Add(passiveSkillModel);
-		var antiHeal = new C_PlagueAntiHealSkill(passiveSkillModel, unit);
+		new C_PlagueAntiHealSkill(passiveSkillModel, unit);
 		unit.SetDirty(M_Unit._passiveSkills);
 		unit.Commit(M_Unit._passiveSkills);
 	}
@@ -63,9 +63,9 @@ public class C_PlagueHealCSkill : C_HealCSkill
 		var damage = CS_Damage.Apply(CreateDamage());
 
 		// effect
-		var input = M_Effect.Get();
-		input.unit = damage.target;
-		Services.PrefabEffectPool.Create(input, "Effects/Prefabs/anti-heal");
+		var effect = M_Effect.Get();
+		effect.unit = damage.target;
+		Services.PrefabEffectPool.Create(effect, "Effects/Prefabs/anti-heal");
 
 		damage.Dispose();
 	}

@@ -206,8 +206,6 @@ public class C_Room {
 
 	public async UniTask<bool> WaitForUnitsToReachRoom(M_Room prev) {
 		var bounds = model.view.walkableBounds;
-		// ReSharper disable once UnusedVariable
-		var unitsList = Global.Root.session.team.units;
 		// The team list is copied, so units can be removed as they arrive without changing the
 		// team.
 		var units = ListPool<M_Unit>.Claim(Global.Root.session.team.units);

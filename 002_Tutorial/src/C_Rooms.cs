@@ -306,7 +306,7 @@ public partial class C_Rooms
                     }
                     pack = lastPack;
                 }
-                var (layout, pow) = pack.Create(0, 0, false, null);
+                var (layout, _) = pack.Create(0, 0, false, null);
                 model.controller.InitLayout(layout);
                 lastPack = pack;
             }

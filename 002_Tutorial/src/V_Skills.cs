@@ -67,7 +67,6 @@ public class V_Skills:MonoBehaviour
     private void CreatePassiveSkill()
     {
         var t = Instantiate(passiveSkillPrefab, tPassiveSkills).GetComponent<Transform>();
-        var es = t.GetComponentsInChildren<ReactiveGOEnabler>();
         t.SetReactiveIds(passiveCount);
         passiveCount++;
         var navigable = t.GetComponent<Navigable>();

@@ -127,10 +127,6 @@ namespace DataLoaders
 			if (data.ContainsKey("events"))
 			{
 				JArray evts = (JArray) data["events"];
-				if (evts.Count > 0)
-				{
-					dialog.events = new M_Event[evts.Count];
-				}
 				dialog.events = new M_Event[evts.Count];
 				for (int j = 0; j < evts.Count; j++)
 				{
