@@ -2,9 +2,9 @@ using NodeCanvas.Framework;
 
 /// <summary>
 /// Base of the units' behaviour-tree actions. The agent is the unit's view; OnInit takes from it
-/// the unit model and the running session, and akm, the unit's action whose sub-tree the task
+/// the unit model and the running session, and action, the unit's action whose sub-tree the task
 /// runs in: C_Unit maps the sub-tree's "actionName" variable to the action's name. Tasks of the
-/// base unit tree have no action, and akm stays null there (also when the action is not of type
+/// base unit tree have no action, and action stays null there (also when the action is not of type
 /// TAction).
 /// </summary>
 public abstract class BTAction<TAction> : ActionTask<V_Unit> where TAction : M_Action
@@ -12,14 +12,14 @@ public abstract class BTAction<TAction> : ActionTask<V_Unit> where TAction : M_A
     protected V_Unit view;
     protected M_Unit model;
     protected M_Session session;
-    protected TAction akm;
+    protected TAction action;
 
     protected override string OnInit()
     {
         view = agent;
         model = view.model;
         session = Global.Root.session;
-        akm = FindAction(model, blackboard) as TAction;
+        action = FindAction(model, blackboard) as TAction;
         return null;
     }
 
@@ -41,7 +41,7 @@ public abstract class BTAction<TAction> : ActionTask<V_Unit> where TAction : M_A
 }
 
 /// <summary>
-/// An action task whose akm is the unit's action of any type.
+/// An action task whose action is the unit's action of any type.
 /// </summary>
 public abstract class BTAction : BTAction<M_Action>
 {

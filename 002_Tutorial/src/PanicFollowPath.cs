@@ -26,9 +26,9 @@ public class PanicFollowPath : BTAction {
     }
 
     protected override void OnStop() {
-        if(akm != null && !akm.disposed) {
-            akm.searching = false;
-            akm.lastSortTime = float.NegativeInfinity;
+        if(action != null && !action.disposed) {
+            action.searching = false;
+            action.lastSortTime = float.NegativeInfinity;
         }
         // The running flag is cleared on every stop.
         if(model != null) model.isRunning = false;

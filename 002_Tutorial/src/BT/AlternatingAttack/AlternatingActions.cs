@@ -13,24 +13,24 @@ namespace BT.AlternatingAttack
 	public class AfterAttackAnimation : BTAction
 	{
 		public BBParameter<int> attackState;
-		private M_AlternatingAttack action;
+		private M_AlternatingAttack alternatingAttack;
 
 		protected override string OnInit()
 		{
 			base.OnInit();
-			// Cached once at init so each frame avoids the cast; it stays unset if akm is null.
-			if (akm != null) action = (M_AlternatingAttack) akm;
+			// Cached once at init so each frame avoids the cast; it stays unset if action is null.
+			if (action != null) alternatingAttack = (M_AlternatingAttack) action;
 			return null;
 		}
 
 		protected override void OnUpdate()
 		{
 			// The wait is doubled. Example: a 0.8 second clip gives an end time 1.6 seconds later.
-			var clipLength = view.animator.Play(action.controller.animationNames[1], view.animator.variantIndex, 0,
+			var clipLength = view.animator.Play(alternatingAttack.controller.animationNames[1], view.animator.variantIndex, 0,
 				                 float.PositiveInfinity, null, true) *
 			                 2f;
 			model.animEndTime = C_Fight.time + clipLength;
-			action.attackState = attackState.value = 2;
+			alternatingAttack.attackState = attackState.value = 2;
 			EndAction(true);
 		}
 	}
@@ -39,12 +39,12 @@ namespace BT.AlternatingAttack
 	public class AfterAltAttackAnimation : BTAction
 	{
 		public BBParameter<int> attackState;
-		private M_AlternatingAttack action;
+		private M_AlternatingAttack alternatingAttack;
 
 		protected override string OnInit()
 		{
 			base.OnInit();
-			if (akm != null) action = (M_AlternatingAttack) akm;
+			if (action != null) alternatingAttack = (M_AlternatingAttack) action;
 			return null;
 		}
 
@@ -52,10 +52,10 @@ namespace BT.AlternatingAttack
 		{
 			// Unlike the first attack, this clip is offset by the overrun past the previous end
 			// time.
-			var clipLength = view.animator.Play(action.controller.animationNames[2], view.animator.variantIndex,
+			var clipLength = view.animator.Play(alternatingAttack.controller.animationNames[2], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			model.animEndTime = C_Fight.time + clipLength;
-			action.attackState = attackState.value = 3;
+			alternatingAttack.attackState = attackState.value = 3;
 			EndAction(true);
 		}
 	}

@@ -17,11 +17,11 @@ namespace BT.ChannelingAttack
 		protected override void OnUpdate()
 		{
 			// The channel clip starts from its beginning, not offset by overrun.
-			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex, 0,
+			var clipLength = view.animator.Play(action.controller.animationNames[2], view.animator.variantIndex, 0,
 				float.PositiveInfinity, null, true);
 			model.animEndTime = C_Fight.time + clipLength;
 			// Phase 3 marks that the channel clip is playing.
-			akm.attackState = attackState.value = 3;
+			action.attackState = attackState.value = 3;
 			EndAction(true);
 		}
 	}

@@ -18,7 +18,7 @@ namespace BT.Charge
 
 		protected override void OnUpdate()
 		{
-			view.animator.Play(akm.controller.animationNames[1], view.animator.variantIndex,
+			view.animator.Play(action.controller.animationNames[1], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			EndAction(true);
 		}
@@ -31,11 +31,11 @@ namespace BT.Charge
 
 		protected override void OnUpdate()
 		{
-			if (!akm.controller.OnChanneling()) return;
-			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex, 0,
+			if (!action.controller.OnChanneling()) return;
+			var clipLength = view.animator.Play(action.controller.animationNames[2], view.animator.variantIndex, 0,
 				float.PositiveInfinity, null, true);
 			model.animEndTime = C_Fight.time + clipLength;
-			akm.attackState = attackState.value = 2;
+			action.attackState = attackState.value = 2;
 			EndAction(true);
 		}
 

@@ -29,7 +29,7 @@ namespace BT.Cultist
 	{
 		protected override void OnUpdate()
 		{
-			akm.controller.SetTarget();
+			action.controller.SetTarget();
 			EndAction(true);
 		}
 	}
@@ -40,7 +40,7 @@ namespace BT.Cultist
 		protected override void OnUpdate()
 		{
 			// Keeps running every frame until the controller is ready, so the sequence waits here.
-			if (akm.controller.ReadyToAct()) EndAction(true);
+			if (action.controller.ReadyToAct()) EndAction(true);
 		}
 	}
 
@@ -51,15 +51,15 @@ namespace BT.Cultist
 
 		protected override void OnUpdate()
 		{
-			((IC_ClassSkill) akm.controller).Channel();
+			((IC_ClassSkill) action.controller).Channel();
 			// Starts the third clip offset by how far the fight clock has passed the previous
 			// clip's end, so overrun time is not lost.
-			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex,
+			var clipLength = view.animator.Play(action.controller.animationNames[2], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			// Example: time 10.0 with a 1.5 second clip gives an end time of 11.5.
 			model.animEndTime = C_Fight.time + clipLength;
 			// Writes the phase to the skill and the blackboard together so both read 3.
-			akm.attackState = attackState.value = 3;
+			action.attackState = attackState.value = 3;
 			EndAction(true);
 		}
 	}
@@ -72,12 +72,12 @@ namespace BT.Cultist
 		protected override void OnUpdate()
 		{
 			// Waits frame by frame until channeling reports it can continue.
-			if (!akm.controller.OnChanneling()) return;
+			if (!action.controller.OnChanneling()) return;
 			// The channel clip starts from its beginning, with offset 0.
-			var clipLength = view.animator.Play(akm.controller.animationNames[3], view.animator.variantIndex, 0,
+			var clipLength = view.animator.Play(action.controller.animationNames[3], view.animator.variantIndex, 0,
 				float.PositiveInfinity, null, true);
 			model.animEndTime = C_Fight.time + clipLength;
-			akm.attackState = attackState.value = 4;
+			action.attackState = attackState.value = 4;
 			EndAction(true);
 		}
 	}

@@ -33,15 +33,15 @@ namespace BT.DefaultAttack
 				view.animator.Play("run");
 				model.isRunning = true;
 			}
-			else if (akm.searching) return;
+			else if (action.searching) return;
 			// Before the next search time, the step fails only if there is no valid path.
-			if (C_Fight.time < akm.nextSearchTime)
+			if (C_Fight.time < action.nextSearchTime)
 			{
 				if (!model.hasValidPath) EndAction(false);
 				return;
 			}
 			// A search that cannot start ends the step with failure.
-			if (!akm.controller.Search()) EndAction(false);
+			if (!action.controller.Search()) EndAction(false);
 		}
 
 		protected override void OnStop(bool interrupted) => OnStop();
@@ -52,9 +52,9 @@ namespace BT.DefaultAttack
 		/// </summary>
 		protected override void OnStop()
 		{
-			if (akm == null || akm.disposed) return;
-			akm.searching = false;
-			akm.nextSearchTime = float.NegativeInfinity;
+			if (action == null || action.disposed) return;
+			action.searching = false;
+			action.nextSearchTime = float.NegativeInfinity;
 		}
 	}
 
@@ -93,7 +93,7 @@ namespace BT.DefaultAttack
 		protected override void OnUpdate()
 		{
 			// Same test as IsNotOnCooldown, but it waits here each frame instead of failing.
-			if (akm.controller.IsNotOnCooldown() || akm.attackState != 0) EndAction(true);
+			if (action.controller.IsNotOnCooldown() || action.attackState != 0) EndAction(true);
 		}
 	}
 
@@ -116,15 +116,15 @@ namespace BT.DefaultAttack
 		{
 			// Execution is held off while the fight is delayed.
 			if (C_Fight.delayed) return;
-			akm.controller.StartExecution();
+			action.controller.StartExecution();
 			// The whole clip list is passed only when the animation speed is adjusted; otherwise
 			// an empty shared array is used.
-			var sequence = akm.controller.adjustAnimationSpeed ? akm.controller.animationNames : emptySequence;
+			var sequence = action.controller.adjustAnimationSpeed ? action.controller.animationNames : emptySequence;
 			// The first clip is stretched to the cooldown, and its length sets the end time.
-			var clipLength = view.animator.Play(akm.controller.animationNames[0],
-				maxTime: akm.cooldown, sequence: sequence);
+			var clipLength = view.animator.Play(action.controller.animationNames[0],
+				maxTime: action.cooldown, sequence: sequence);
 			model.animEndTime = C_Fight.time + clipLength;
-			akm.attackState = attackState.value = 1;
+			action.attackState = attackState.value = 1;
 			EndAction(true);
 		}
 	}
@@ -143,12 +143,12 @@ namespace BT.DefaultAttack
 		protected override void OnUpdate()
 		{
 			// The recovery clip continues from the overrun past the attack clip's end.
-			var clipLength = view.animator.Play(akm.controller.animationNames[1], view.animator.variantIndex,
+			var clipLength = view.animator.Play(action.controller.animationNames[1], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			// Called after the recovery clip starts but before its end time is stored.
-			akm.controller.EndAttackAnimation();
+			action.controller.EndAttackAnimation();
 			model.animEndTime = C_Fight.time + clipLength;
-			akm.attackState = attackState.value = 2;
+			action.attackState = attackState.value = 2;
 			EndAction(true);
 		}
 	}
@@ -160,7 +160,7 @@ namespace BT.DefaultAttack
 
 		protected override void OnUpdate()
 		{
-			akm.controller.OnFinish();
+			action.controller.OnFinish();
 			model.tick = true;
 			view.animator.Play("idle");
 			EndAction(true);
@@ -178,8 +178,8 @@ namespace BT.DefaultAttack
 
 		protected override void OnStop()
 		{
-			if (akm == null || akm.disposed) return;
-			akm.attackState = attackState.value = 0;
+			if (action == null || action.disposed) return;
+			action.attackState = attackState.value = 0;
 		}
 
 		/// <summary>
@@ -188,8 +188,8 @@ namespace BT.DefaultAttack
 		/// </summary>
 		protected override void OnStop(bool interrupted)
 		{
-			if (akm != null && !akm.disposed) akm.attackState = attackState.value = 0;
-			if (interrupted && akm != null && !akm.disposed) akm.controller.OnAbort();
+			if (action != null && !action.disposed) action.attackState = attackState.value = 0;
+			if (interrupted && action != null && !action.disposed) action.controller.OnAbort();
 		}
 	}
 }

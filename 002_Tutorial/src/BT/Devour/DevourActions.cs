@@ -18,13 +18,13 @@ namespace BT.Devour
 		protected override void OnUpdate()
 		{
 			// The grab clip continues from the overrun past the previous clip's end.
-			var clipLength = view.animator.Play(akm.controller.animationNames[1], view.animator.variantIndex,
+			var clipLength = view.animator.Play(action.controller.animationNames[1], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
-			akm.AfterGrabStart();
+			action.AfterGrabStart();
 			// Runs after AfterGrabStart and before the end time is taken from this clip's length.
-			akm.controller.CommitCast();
+			action.controller.CommitCast();
 			model.animEndTime = C_Fight.time + clipLength;
-			akm.attackState = attackState.value = 2;
+			action.attackState = attackState.value = 2;
 			EndAction(true);
 		}
 	}
@@ -36,11 +36,11 @@ namespace BT.Devour
 
 		protected override void OnUpdate()
 		{
-			view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex,
+			view.animator.Play(action.controller.animationNames[2], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			// Pushes the end time one second later instead of using the clip length.
 			model.animEndTime++;
-			akm.attackState = attackState.value = 3;
+			action.attackState = attackState.value = 3;
 			EndAction(true);
 		}
 	}
@@ -54,12 +54,12 @@ namespace BT.Devour
 		{
 			// Does nothing until the current clip's end time is reached.
 			if (C_Fight.time < model.animEndTime) return;
-			if (akm.controller.OnChanneling())
+			if (action.controller.OnChanneling())
 			{
-				var clipLength = view.animator.Play(akm.controller.animationNames[3], view.animator.variantIndex, 0,
+				var clipLength = view.animator.Play(action.controller.animationNames[3], view.animator.variantIndex, 0,
 					float.PositiveInfinity, null, true);
 				model.animEndTime = C_Fight.time + clipLength;
-				akm.attackState = attackState.value = 4;
+				action.attackState = attackState.value = 4;
 				EndAction(true);
 			}
 			else model.animEndTime++;

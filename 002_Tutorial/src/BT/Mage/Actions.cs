@@ -18,7 +18,7 @@ namespace BT.Mage
 		{
 			// Offset by the overrun past the previous clip's end; animEndTime and attackState are
 			// left as they are.
-			view.animator.Play(akm.controller.animationNames[1], view.animator.variantIndex,
+			view.animator.Play(action.controller.animationNames[1], view.animator.variantIndex,
 				C_Fight.time - model.animEndTime, float.PositiveInfinity, null, true);
 			EndAction(true);
 		}
@@ -32,12 +32,12 @@ namespace BT.Mage
 		protected override void OnUpdate()
 		{
 			// Blocks until the class skill's channeling step reports true.
-			if (!((IC_ClassSkill) akm.controller).OnChanneling()) return;
-			var clipLength = view.animator.Play(akm.controller.animationNames[2], view.animator.variantIndex, 0,
+			if (!((IC_ClassSkill) action.controller).OnChanneling()) return;
+			var clipLength = view.animator.Play(action.controller.animationNames[2], view.animator.variantIndex, 0,
 				float.PositiveInfinity, null, true);
 			// The next step reads this end time to know when the channel clip is over.
 			model.animEndTime = C_Fight.time + clipLength;
-			akm.attackState = attackState.value = 2;
+			action.attackState = attackState.value = 2;
 			EndAction(true);
 		}
 	}

@@ -18,7 +18,7 @@ namespace BT.SciCast
 		{
 			// Mana at or below the cost of one cast despawns the unit by zeroing its health;
 			// otherwise it goes back to idle.
-			if (model.mana <= akm.manaCost)
+			if (model.mana <= action.manaCost)
 			{
 				model.traits |= Traits.DeSpawning;
 				model.health = 0f;

@@ -8,7 +8,7 @@ namespace BT.Scientist {
 	public class SetTarget : BTScientistAction {
 		protected override void OnUpdate() {
 			// Completes with success in a single tick.
-			akm.controller.SetTarget();
+			action.controller.SetTarget();
 			EndAction(true);
 		}
 	}
@@ -18,7 +18,7 @@ namespace BT.Scientist {
 		protected override void OnUpdate() {
 			// Keeps running each tick until the controller is ready. This action never ends with
 			// failure.
-			if(akm.controller.ReadyToAct()) {
+			if(action.controller.ReadyToAct()) {
 				EndAction(true);
 			}
 		}
@@ -30,7 +30,7 @@ namespace BT.Scientist {
 
 		protected override void OnUpdate() {
 			// Keeps running each tick until channeling reports true.
-			if(akm.controller.OnChanneling()) {
+			if(action.controller.OnChanneling()) {
 				EndAction(true);
 			}
 		}
