@@ -185,7 +185,7 @@ public class V_Item : Clickable, INavigable, IInteractable, IInteractor
         var dPos = state.viewportMousePos - mousePosition;
         // Viewport deltas lie in 0..1, so they are scaled to a 640 by 360 space; a move of 0.1
         // across moves the ghost 64 units.
-        var rectDelta = new Vector3(dPos.x * 640f, dPos.y * 360f, 0);
+        var rectDelta = new Vector3(dPos.x * Const.Width, dPos.y * Const.Height, 0);
 
         dragged.position += rectDelta;
         mousePosition = state.viewportMousePos;

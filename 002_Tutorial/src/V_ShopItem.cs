@@ -175,7 +175,7 @@ public class V_ShopItem : Clickable, IActivatable, INavigable, IInteractable, II
         var diff = (Vector3)(state.viewportMousePos - mousePosition);
         // A viewport change in 0..1 is scaled to a 640x360 canvas; a move of 0.5 across is 320
         // units.
-        var screenDiff = new Vector3(diff.x * 640, diff.y * 360);
+        var screenDiff = new Vector3(diff.x * Const.Width, diff.y * Const.Height);
 
         dragged.position += screenDiff;
         mousePosition = state.viewportMousePos;

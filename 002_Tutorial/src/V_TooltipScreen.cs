@@ -175,11 +175,11 @@ public class V_TooltipScreen : V_UIScreen<M_TooltipScreen>
 
         // Keeps the whole width on screen. For example, x 0.95 gives 608, which becomes 420 when
         // the width is 200.
-        var x = Mathf.Clamp(mousePosition.x * 640f, border, 640 - border - width);
+        var x = Mathf.Clamp(mousePosition.x * Const.Width, border, Const.Width - border - width);
 
         // Turns a y measured upward into an offset down from the top. For example, y 0.25 gives
         // -270 plus the adjust.
-        var ptr = new Vector3(x, (-(1 - mousePosition.y) * 360 + adjust), 0);
+        var ptr = new Vector3(x, (-(1 - mousePosition.y) * Const.Height + adjust), 0);
 
         onScreen = ptr;
     }

@@ -26,8 +26,8 @@ public class WindowSizeControl : TextSwitchStringControl<WindowSize>
         var i = 1;
         while (true)
         {
-            var width = 640 * i;
-            var height = 360 * i;
+            var width = Const.Width * i;
+            var height = Const.Height * i;
             if (width > resolution.width || height > resolution.height) break;
             
             keys.Add($"{width}x{height}");
