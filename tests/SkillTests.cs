@@ -60,14 +60,15 @@ public class SkillTests
         ["ManaBreak"] = "Effects/Prefabs/mana-break", ["Splash"] = "Effects/Prefabs/splash", ["FearsomeAttack"] = "M_FearStatus",
         ["FurySwipe"] = "bonus damage", ["Vampirism"] = "Effects/Prefabs/vampirism",
         ["Knockback"] = "knockback by {0}", ["Channeling"] = "Effects/Prefabs/Projectiles/plasma-ray", ["Burn"] = "Effects/Prefabs/Projectiles/plasma-ray",
-        ["RailProjectile"] = "ProjectileRailStrategy",
+        ["RailProjectile"] = "ProjectileRailStrategy", ["AntiHeal"] = "heal hurts Ally",
     };
 
     // One fight: the team made to last (but for the frail, left at 1 health), and what its units show
     // recorded until it is over; also by side (Ally, Enemy): the statuses on them (an active stat's also by
     // its source and amount), the effects at them, their evasions, their projectiles' ways and add-ons, the
-    // hits they deal (damage type, crit), a spawn's speed, a default attack's cooldown below the attack
-    // period; and their skills' chances.
+    // hits they deal (damage type, crit), the heals that hurt them (in a fight with or without an
+    // anti-healer), a spawn's speed, a default attack's cooldown below the attack period; and their skills'
+    // chances.
     internal static void Fight(Dictionary<string, string> fielded, HashSet<string> seen, Func<M_Unit, bool> frail = null)
     {
         var enemies = session.fight.team2.units.ToList();
@@ -77,14 +78,16 @@ public class SkillTests
             if (frail?.Invoke(u) == true) u.health = 1f;
             else u.health = u.totalMaxHealth = 10000f;
         var unhook = new Dictionary<M_Unit, Action>();
+        var antiHealer = enemies.Any(e => e.passiveSkills.Any(p => p.name == "AntiHeal"));
         void Hook(M_Unit u)
         {
             var fc = u.fightController;
             C_Unit.AfterArmorAppliedDelegate hit = (d, _) => seen.Add($"{d.type}{(d.crit ? " crit" : "")} hit by {d.source?.classValue} {d.source?.teamIdentity}");
             C_Unit.AfterResistanceAppliedDelegate magicHit = hit.Invoke;
             C_Unit.EvasionDelegate evade = (ref bool evaded) => { if (evaded) seen.Add("evaded by " + u.teamIdentity); };
-            fc.OnAfterArmorApplied += hit; fc.OnAfterResistanceApplied += magicHit; fc.OnTryToEvade += evade;
-            unhook[u] = () => { fc.OnAfterArmorApplied -= hit; fc.OnAfterResistanceApplied -= magicHit; fc.OnTryToEvade -= evade; };
+            C_Unit.HealDelegate heal = d => { if (!d.type.Has(DamageType.Heal)) seen.Add($"heal hurts {u.teamIdentity}{(antiHealer ? "" : " with no anti-healer")}"); };
+            fc.OnAfterArmorApplied += hit; fc.OnAfterResistanceApplied += magicHit; fc.OnTryToEvade += evade; fc.OnHeal += heal;
+            unhook[u] = () => { fc.OnAfterArmorApplied -= hit; fc.OnAfterResistanceApplied -= magicHit; fc.OnTryToEvade -= evade; fc.OnHeal -= heal; };
         }
         foreach (var enemy in enemies)
             foreach (var name in enemy.actions.OfType<M_ActiveSkill>().Select(a => a.name).Concat(enemy.passiveSkills.Select(p => p.name)).Append(enemy.defaultAttack.controller.GetType().Name[2..^6]))
@@ -172,8 +175,9 @@ public class SkillTests
             }
         }
         Debug.Log($"[skills] fielded: {string.Join(", ", fielded.Select(p => p.Key + " (" + p.Value + ")"))}; seen: {string.Join(", ", seen)}");
-        // The plague medic's heal hurts the enemies.
+        // The plague medic's heal hurts the enemies; an anti-healer's fight over, heals heal again.
         Assert.Contains("Effects/Prefabs/anti-heal", seen);
+        Assert.DoesNotContain("heal hurts Ally with no anti-healer", seen);
         foreach (var (skill, cls) in fielded)
             if (evidence.TryGetValue(skill, out var token))
                 Assert.True(string.Format(token, cls).Split('|').Any(seen.Contains), $"{skill} of {cls} did not act ({token})");

@@ -38,7 +38,7 @@ public class C_AntiHealSkill
 
 
 	/// <summary>
-	/// Unhooks only medics, both living and dead, since dead units can still hold the handler.
+	/// Unhooks every enemy, both living and dead, since dead units can still hold the handler.
 	/// </summary>
 	public override void AfterFight()
 	{
@@ -46,16 +46,14 @@ public class C_AntiHealSkill
 		{
 			var u = unit.team.enemy.units[i];
 
-			if (u.classValue == Class.Medic)
-				u.fightController.OnHeal -= OnHeal;
+			u.fightController.OnHeal -= OnHeal;
 		}
 
 		for (var i = 0; i < unit.team.enemy.deadUnits.Count; i++)
 		{
 			var u = unit.team.enemy.deadUnits[i];
 
-			if (u.classValue == Class.Medic)
-				u.fightController.OnHeal -= OnHeal;
+			u.fightController.OnHeal -= OnHeal;
 		}
 	}
 }
