@@ -123,4 +123,15 @@ public class MutationTests
         QuitAndContinue();
         Assert.NotNull(DungeonTests.MinimapCell(Room(RoomType.Boss)));
     }
+
+    // After a quit and Continue, the next level's mutation shop sells that level's treasures:
+    // DejaVu is a treasure of level 2 only.
+    [Fact]
+    public void AfterAContinueTheNextLevelOffersItsOwnTreasures()
+    {
+        using var tutorialDone = NewGame("Bow");
+        QuitAndContinue();
+        NextLevel();
+        Buy("DejaVu", null);
+    }
 }

@@ -54,13 +54,13 @@ public class C_Mutations {
         
         if (!fromSave) {
             CreateSimpleMutations(json);
-            // King of the Hill does not track level treasures. Otherwise this is refreshed
-            // whenever the rooms change.
-            if (session.mode != GameMode.KingOfTheHill) {
-                session.Get(M_Session._rooms).Subscribe(OnLevelChange);
-            }
         } else {
             OnLevelChange(session.rooms);
+        }
+        // King of the Hill does not track level treasures. Otherwise this is refreshed
+        // whenever the rooms change.
+        if (session.mode != GameMode.KingOfTheHill) {
+            session.Get(M_Session._rooms).Subscribe(OnLevelChange);
         }
     }
     
