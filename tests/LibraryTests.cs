@@ -37,6 +37,7 @@ public class LibraryTests
     [InlineData("{round(speed * 3, 1)}", "3.8")]
     [InlineData("{$twice = hp * 2; $twice + 1}", "21")]
     [InlineData("{leftpad(hp, 4, leftpad('x', 1))}", "xx10")]
+    [InlineData("{string('AbC', 0)} {string('AbC', 1)}", "AbC abc")]
     public void DslProgramEvaluatesAgainstModel(string template, string expected)
     {
         root.hp = 10;

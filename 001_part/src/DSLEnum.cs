@@ -45,18 +45,14 @@ public class DSLEnum<T> : DSLValue<T>, IDSLValue<T> where T : struct, Enum
     {
         switch (func)
         {
-            // Argument 1 gives lowercase text; another argument leaves res null, so the result
-            // text becomes null.
+            // Argument 1 gives lowercase text; no argument, or another one, gives the name as is.
             case "string":
                 {
                     string res = null;
 
-                    if (arguments != null)
+                    if (arguments != null && ((DSLInt)arguments[0]).value == 1)
                     {
-                        if (((DSLInt)arguments[0]).value == 1)
-                        {
-                            res = EnumUtils.ToLowerCaseString(value);
-                        }
+                        res = EnumUtils.ToLowerCaseString(value);
                     }
                     else
                     {

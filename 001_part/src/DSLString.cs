@@ -66,14 +66,11 @@ public class DSLString : DSLValue<string>, IDSLValue<string>
                     if (result == null)
                         result = new DSLString();
 
-                    // With a first argument of 1 the text is lowercased; any other argument leaves
-                    // result unchanged.
-                    if (arguments != null)
+                    // With a first argument of 1 the text is lowercased; without one, or with any
+                    // other argument, it is copied as is.
+                    if (arguments != null && ((DSLInt)arguments[0]).value == 1)
                     {
-                        if (((DSLInt)arguments[0]).value == 1)
-                        {
-                            ((DSLString)result).value = value?.ToLowerInvariant();
-                        }
+                        ((DSLString)result).value = value?.ToLowerInvariant();
                     }
                     else
                     {
