@@ -284,9 +284,11 @@ public static class CS_Units {
             unit.maxExperience = Global.Root.session.data.game.experienceForLevels[newLevel - 1].Value<float>();
 
         // Non-player classes only gain the level number, the effect and the threshold; their stats
-        // stay unchanged.
-        if (!Const.PlayerClassValues.Contains(unit.classValue))
+        // stay unchanged but for the item's bonus, reapplied for the new level.
+        if (!Const.PlayerClassValues.Contains(unit.classValue)) {
+            CS_Item.ApplyBonus(unit, unit.item, newLevel);
             return;
+        }
 
         JToken levelTemplate = Global.Root.session.data.units.templates[unit.classValue][newLevel];
         JToken valueSource = levelTemplate;
