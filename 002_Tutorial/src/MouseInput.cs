@@ -216,7 +216,7 @@ public class MouseInput : MonoBehaviour
                     var middleHandler = clickHandler as IMiddleClickHandler;
                     
 
-                    if (hoverHandler != null)
+                    if (hoverHandler != null && !hovered.Contains(clickable))
                         hovered.Add(clickable);
 
                     if (uiBlock)
