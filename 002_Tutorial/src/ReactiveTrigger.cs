@@ -10,6 +10,7 @@ public class ReactiveTrigger : MonoBehaviour, IRootLoaded {
     private ITriggered[]            triggereds;
 	public	string			        path;
 	public	StringStringDictionary	vars;
+    private SubscriptionToken       subscription;
 
     // Lifecycle -------------------------------------------------------------------
 
@@ -40,8 +41,13 @@ public class ReactiveTrigger : MonoBehaviour, IRootLoaded {
 			path = DSLEvaluator.InterpolateTemplate(path, vars);
 		}
 
-		Model.GetAtPath<bool>(path).Subscribe(Render);
+		subscription = Model.GetAtPath<bool>(path).Subscribe(Render);
 	}
+
+    private void OnDestroy()
+    {
+        subscription.Unsubscribe();
+    }
 
     // Internal --------------------------------------------------------------------
 
