@@ -48,7 +48,7 @@ public class DSLEnum<T> : DSLValue<T>, IDSLValue<T> where T : struct, Enum
             // Argument 1 gives lowercase text; no argument, or another one, gives the name as is.
             case "string":
                 {
-                    string res = null;
+                    string res;
 
                     if (arguments != null && ((DSLInt)arguments[0]).value == 1)
                     {
